@@ -1,0 +1,10 @@
+namespace BLL
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class LoginBO
+    {
+    }
+
+}

@@ -1,0 +1,7 @@
+namespace SuchtmittelnachweisService.IPC
+{
+    public class IPCServer
+    {
+
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+
+namespace SuchtmittelnachweisService
+{
+	public static class ImportUpdate
+	{
+		private static string sPublic = "<RSAKeyValue><Modulus>tIORIDbi8F0hdt5KNu2+YedLN7MyFWsMuLkwdpBTe5UUsXL0XPSIilaAbvMK5wsLP1XGO3HJMFkwEXRdpEB5cmezkTpYPiwBpp4jdvorf+ZRJfWYyg8hmqMluEaVSSvn4AGOJfwNrtPuwmGWgHiX7f+TNEowy5zy6T9LTHl7A8IkMuzFWpC5mWelFvnYqvM25dLzBbcWvtysNRoXeY9sXsXZO5pY96cEt7Jz/zudspVhknXK5NZMezQoPa7QfdXU+fSm6Ms91KfnNgcuANLXlJQa7e81rKV7CSFBHGcJM4HxwnulExvyNzxLUsZ5GrzydbRlwwiny4Gj0cWPBPvSIw==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+
+		/// <summary>
+		/// Quotes are trimmed because the path may come from a command line.
+		/// </summary>
+		public static string ImportFile(string sFilename)
+		{
+			try
+			{
+				sFilename = sFilename.Trim('"');
+				using FileStream fs = new FileStream(sFilename, FileMode.Open, FileAccess.Read, FileShare.Read);
+				// The signature is checked before anything is installed. Any result other than
+				// "OK" stops the import.
+				string text = CheckZipFileSignature(fs);
+				fs.Close();
+				fs.Dispose();
+				if (text != "OK")
+				{
+					return text;
+				}
+				FileInfo fileInfo = new FileInfo(sFilename);
+				ServiceMain.ServiceActionResult serviceActionResult = Aufgaben.VerarbeiteProgZip(fileInfo.CreationTime, fileInfo.Length, File.ReadAllBytes(sFilename));
+				// A failed cleanup must not change the outcome of the import.
+				try
+				{
+					Aufgaben.CleanupOldUpdateVersion();
+				}
+				catch
+				{
+				}
+				Logging.TryWriteMessage("ImportFile", "sRes.MarkAsCompleted = " + serviceActionResult.MarkAsCompleted + ", sRes.ActionResult = " + serviceActionResult.ActionResult);
+				Logging.TryWriteMessage("ImportFile", "  -> Status:  " + serviceActionResult.Status);
+				if (serviceActionResult != null && serviceActionResult.ActionResult)
+				{
+					return "Alles OK!";
+				}
+				return "Fehler beim Einspielen!";
+			}
+			catch (Exception ex)
+			{
+				return "Unbekannter Fehler ... \r\n" + ex.ToString();
+			}
+		}
+
+		/// <summary>
+		/// Hashes.txt has CRLF-separated lines. Line 0 is the MSI signature and line 1 is the CAB
+		/// signature, and fewer than two lines is rejected.
+		/// </summary>
+		public static string CheckZipFileSignature(Stream fs)
+		{
+			ZipInManager zipInManager = new ZipInManager((Stream)fs, (string)null);
+			ZipFileInfo fileInfoOrDefault = zipInManager.GetFilesFromFolder("").FirstOrDefault((ZipFileInfo n) => n.FileName == "Hashes.txt");
+			if (fileInfoOrDefault == null)
+			{
+				return "Kein Hashfile gefunden!";
+			}
+			string[] array = null;
+			using (StreamReader streamReader = new StreamReader((Stream)new MemoryStream(fileInfoOrDefault.Content, writable: false)))
+			{
+				array = streamReader.ReadToEnd().Split(new string[1] { "\r\n" }, StringSplitOptions.None);
+			}
+			if (array == null || array.Length < 2)
+			{
+				return "Falsches Hashfile gefunden!";
+			}
+			// The public key must be set before the verification calls below use it.
+			Helper.SetKey(sPublic);
+			ZipFileInfo fileInfo = zipInManager.GetFilesFromFolder("").FirstOrDefault((ZipFileInfo n) => n.FileName == "AIT2Suchtmittelnachweis.msi");
+			ZipFileInfo fileInfo2 = zipInManager.GetFilesFromFolder("").FirstOrDefault((ZipFileInfo n) => n.FileName == "SMWN1.cab");
+			if (fileInfo2 == null || fileInfo == null)
+			{
+				return "CAB/MSI fehlt!";
+			}
+			if (!Helper.VerifySignedHash(fileInfo.Content, array[0]))
+			{
+				return "MSI-File beschädigt!";
+			}
+			if (!Helper.VerifySignedHash(fileInfo2.Content, array[1]))
+			{
+				return "CAB-File beschädigt!";
+			}
+			return "OK";
+		}
+	}
+}
