@@ -24,8 +24,8 @@ namespace ZaldeVan
         private static readonly string AIT_CONNECTIONSTRING1 =
             "Driver={Microsoft ODBC for Oracle};Server=";
         private static readonly string AIT_CONNECTIONSTRING2 = ";" +
-            "Uid=" + Class1.u1 + ";" +
-            "Pwd=" + Class1.p1 + ";";
+            "Uid=" + ConnectInteropNames.PrimaryUser + ";" +
+            "Pwd=" + ConnectInteropNames.PrimaryProvider + ";";
 
         /// <summary>
         /// The Char parameter sizes below must match the column widths in the database. A shorter
