@@ -106,7 +106,7 @@ namespace FensaRex
         {
             get
             {
-                if (BelegArt == BelegArt.AblieferungOhneRef && cboBelegReferenz.SelectedItem.GetObject<Beleg>() == null)
+                if (BelegArt == BelegArt.KorrekturBeleg && cboBelegReferenz.SelectedItem.GetObject<Beleg>() == null)
                 {
                     return lvBelegPositionenOhneRef;
                 }
@@ -223,7 +223,7 @@ namespace FensaRex
                 this.IsInDoCheck++;
 
                 //check der Jahressummen beim Verlassen des Datumsfeldes
-                if (this.BelegArtEcht == BelegArt.Inventur || this.BelegArtEcht == BelegArt.Warenzugang || this.BelegArtEcht == BelegArt.WarenzugangOhneLieferschein || this.BelegArtEcht == BelegArt.Ablieferung || this.BelegArtEcht == BelegArt.AblieferungOhneRef)
+                if (this.BelegArtEcht == BelegArt.Inventur || this.BelegArtEcht == BelegArt.LieferantenBeleg || this.BelegArtEcht == BelegArt.KundenBeleg || this.BelegArtEcht == BelegArt.EntsorgungsBeleg || this.BelegArtEcht == BelegArt.KorrekturBeleg)
                 {
                     // The year-total check runs first, so that a failed check clears the document
                     // and marks the focus change as handled before the first-booking check below
@@ -265,7 +265,7 @@ namespace FensaRex
                         }
                     }
                 }
-                else if (this.BelegArtEcht == BelegArt.Warenzugang || this.BelegArtEcht == BelegArt.WarenzugangOhneLieferschein || this.BelegArtEcht == BelegArt.Ablieferung || this.BelegArtEcht == BelegArt.AblieferungOhneRef)
+                else if (this.BelegArtEcht == BelegArt.LieferantenBeleg || this.BelegArtEcht == BelegArt.KundenBeleg || this.BelegArtEcht == BelegArt.EntsorgungsBeleg || this.BelegArtEcht == BelegArt.KorrekturBeleg)
                 {
                     if (CanShowCheckMeldung() && !_NoCheckErsterfassung)
                     {
@@ -426,13 +426,13 @@ namespace FensaRex
         /// </summary>
         private bool IsUIEmpty()
         {
-            if(this.BelegArt == BelegArt.ZugangkorrekturU || this.BelegArt == BelegArt.AbgangkorrekturU)
+            if(this.BelegArt == BelegArt.Inventur || this.BelegArt == BelegArt.Jahresabschluss)
             {
                 if (this.CheckBoxList.Any<System.Windows.Controls.CheckBox>(n => n.IsChecked == true))
                     return false;
                 if (!String.IsNullOrWhiteSpace(this.txtBelegBemerkung.Text))
                 {
-                    if(this.BelegArt != BelegArt.AbgangkorrekturU || this.txtBelegBemerkung.Text != (string)txtBelegBemerkung.Tag)
+                    if(this.BelegArt != BelegArt.Jahresabschluss || this.txtBelegBemerkung.Text != (string)txtBelegBemerkung.Tag)
                         return false;
                 }
                 if (this.lstDokumente != null && this.lstDokumente.Dokumente.Items.Count > 0)
@@ -664,7 +664,7 @@ namespace FensaRex
         internal void Escape_EscapePressed(object Source)
         {
             //bei Korrekturbuchungen zwei Mal escape, um zurück zusetzen
-            if (this.BelegArt == BelegArt.ZugangkorrekturU || this.BelegArt == BelegArt.AbgangkorrekturU)
+            if (this.BelegArt == BelegArt.Inventur || this.BelegArt == BelegArt.Jahresabschluss)
             {
                 // For correction bookings, the count jumps from 1 to 2 here, so the press after
                 // the first one already cancels the whole booking.

@@ -29,8 +29,8 @@ namespace FensaRex
 
         public void Init()
         {
-            conf.txtButtonImage.Background = App.Current.Resources["imgUebertragen"] as Brush;
-            conf.txtButtonImageManuell.Background = App.Current.Resources["imgFax"] as Brush;
+            conf.txtButtonImage.Background = Application.Current.Resources["imgUebertragen"] as Brush;
+            conf.txtButtonImageManuell.Background = Application.Current.Resources["imgFax"] as Brush;
 
             en = BLL.DT.GetNewEntities();
 

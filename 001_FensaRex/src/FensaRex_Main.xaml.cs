@@ -10,20 +10,15 @@ using System.Windows.Xps.Packaging;
 
 using BLL;
 using BLL.Events;
-using static BLL.BusinessLogic;
 using DAL;
-using DAL.Documents;
 using System.Windows.Controls;
 using static DraleRia.Fixwerte;
 using DraleRia;
 using BelveDex;
-using DAL.Json.BI016;
 using System.Drawing.Drawing2D;
 using System.Windows.Threading;
 using Ribbon;
-using PermissionManager;
 using static DAL.SPAccess;
-using DAL.Telemetrie;
 using System.Threading;
 
 namespace FensaRex
@@ -377,14 +372,14 @@ namespace FensaRex
             // be assigned before this method is called.
             cboLSortierung.ItemsSource = lbo.Sortierungen.ToList().ToPflegeList("Value");
 
-            bestandsliste.AktuelleListe = ListenArt.Bestandsliste;
+            bestandsliste.AktuelleListe = ListenArt.Bestand;
 
             bestandsliste.DocumentEvent += ShowCreatedDocument;
             bestandsliste.StatusChanged += UpdateStatus;
             bestandsliste.StatusAdd += AddStatus;
             bestandsliste.StatusInit += InitStatus;
 
-            journalliste.AktuelleListe = ListenArt.Journalliste;
+            journalliste.AktuelleListe = ListenArt.Journal;
 
             journalliste.DocumentEvent += ShowCreatedDocument;
             journalliste.StatusChanged += UpdateStatus;
@@ -432,11 +427,11 @@ namespace FensaRex
         /// </summary>
         private void InitializeBuchen(BelegArt? toLoad = null)
         {
-            if (tiLieferanten.IsSelected || toLoad == BelegArt.Lieferantenbeleg)
+            if (tiLieferanten.IsSelected || toLoad == BelegArt.LieferantenBeleg)
             {
                 Reload_acbLBLieferant();
             }
-            else if (tiKundenBeleg.IsSelected || toLoad == BelegArt.Kundenbeleg)
+            else if (tiKundenBeleg.IsSelected || toLoad == BelegArt.KundenBeleg)
             {
                 Reload_acbKBKunde();
             }
@@ -461,7 +456,7 @@ namespace FensaRex
                 acbLBLieferant.DefaultValue = lLieferant.FirstOrDefault(n => (n.Content as Lieferant).LieferantNr == lDefaultLieferant.LieferantNr);
             }
             if (showLieferant != null)
-                acbLBLieferant.SetSelectedItemContentByKey((n) => n.LieferantNr, showLieferant.LieferantNr, selectLieferant != null);
+                acbLBLieferant.SetSelectedItemContentByKey<Lieferant, int>((n) => n.LieferantNr, showLieferant.LieferantNr, selectLieferant != null);
             acbLBLieferant.EndDefaultValueChange();
         }
         private void Reload_acbKBKunde(bool KeepSelection = true, Kunde selectKunde = null)
@@ -473,13 +468,13 @@ namespace FensaRex
             lKunden.ForEach(n => n.SearchFunctionOverride = mcb.SearchKunde);
             acbKBKunde.ItemsSource = lKunden;
             if (showKunde != null)
-                acbKBKunde.SetSelectedItemContentByKey((n) => n.KundeNr, showKunde.KundeNr, selectKunde!= null);
+                acbKBKunde.SetSelectedItemContentByKey<Kunde, int>((n) => n.KundeNr, showKunde.KundeNr, selectKunde!= null);
         }
         private void UpdateSubBelegTabs()
         {
             // A parameter value of 0 means deactivated substances stay excluded from the booking
             // strength choices.
-            bool disableCompanyDisabled = Parameter.SuchtmittelauswahlDeaktivierte == 0;
+            bool disableCompanyDisabled = Fixwerte.Parameter.SuchtmittelauswahlDeaktivierte == 0;
 
             // Each checked booking type reloads its own substance and strength lists. The checks
             // are independent, so more than one can run in a single call.
@@ -487,21 +482,21 @@ namespace FensaRex
             {
                 _BuchungsstatusInfo.Select(tiLieferantenBeleg);
                 LoadBelegSuchtmittel(_BuchungsstatusLB, acbLBSuchtmittel, txtLBDatum, bboLB);
-                UpdateBelegStaerkeComboBox(_BuchungsstatusLB, acbLBSuchtmittel, acbLBStaerke, true, disableCompanyDisabled, BelegArt.Lieferantenbeleg);
+                UpdateBelegStaerkeComboBox(_BuchungsstatusLB, acbLBSuchtmittel, acbLBStaerke, true, disableCompanyDisabled, BelegArt.LieferantenBeleg);
             }
 
             if (rrbKundenBeleg.IsChecked == true)
             {
                 _BuchungsstatusInfo.Select(tiKundenBeleg);
                 LoadBelegSuchtmittel(_BuchungsstatusKB, acbKBSuchtmittel, txtKBDatum, bboKB);
-                UpdateBelegStaerkeComboBox(_BuchungsstatusKB, acbKBSuchtmittel, acbKBStaerke, true, disableCompanyDisabled, BelegArt.Kundenbeleg);
+                UpdateBelegStaerkeComboBox(_BuchungsstatusKB, acbKBSuchtmittel, acbKBStaerke, true, disableCompanyDisabled, BelegArt.KundenBeleg);
             }
 
             if (rrbEntsorgungsBeleg.IsChecked == true)
             {
                 _BuchungsstatusInfo.Select(tiEntsorgungsBeleg);
                 LoadBelegSuchtmittel(_BuchungsstatusEB, acbEBSuchtmittel, txtEBDatum, bboEB);
-                UpdateBelegStaerkeComboBox(_BuchungsstatusEB, acbEBSuchtmittel, acbEBStaerke, true, disableCompanyDisabled, BelegArt.Entsorgung);
+                UpdateBelegStaerkeComboBox(_BuchungsstatusEB, acbEBSuchtmittel, acbEBStaerke, true, disableCompanyDisabled, BelegArt.EntsorgungsBeleg);
             }
         }
     }

@@ -31,7 +31,7 @@ namespace FensaRex
         private void LoadBestandslisteXPSIntoQueue(DateTime stichtag)
         {
             BLL.ListenBO lbo = new ListenBO(UIBindingHelper.Current.GetJahrOrNowInt(), Dispatcher);
-            lbo.AktuelleListe = ListenArt.Bestandsliste;
+            lbo.AktuelleListe = ListenArt.Bestand;
             lbo.Stichtag = stichtag;
             lbo.CreateBestandsliste();
             TObservableCollection<ScanDataAttached> lstSDs = InitBelegQueue();
@@ -62,7 +62,7 @@ namespace FensaRex
         private ScanDataAttached LoadDeckblattXPS(Abschluss a)
         {
             BLL.ListenBO lbo = new ListenBO(UIBindingHelper.Current.GetJahrOrNowInt(), Dispatcher);
-            lbo.AktuelleListe = ListenArt.Abschluss;
+            lbo.AktuelleListe = ListenArt.Deckblatt;
             lbo.Abschluss = a;
             lbo.CreateDeckblatt();
 
@@ -78,7 +78,7 @@ namespace FensaRex
             ClearTemporaryGeneratedFromQueue(lstSDs);
 
             BLL.ListenBO lbo = new ListenBO(UIBindingHelper.Current.GetJahrOrNowInt(), Dispatcher);
-            lbo.AktuelleListe = ListenArt.Bestandsliste;
+            lbo.AktuelleListe = ListenArt.Bestand;
             lbo.Stichtag = stichtag;
             // The five year-end lists are queued in this order. Only the last one, the customer
             // account, is shown at the end.
@@ -87,7 +87,7 @@ namespace FensaRex
             sd.IsTemporaryGenerated = true;
 
             BLL.ListenBO lbo1 = new ListenBO(UIBindingHelper.Current.GetJahrOrNowInt(), Dispatcher);
-            lbo1.AktuelleListe = ListenArt.LieferantenkontoUeberwachungUeberfuehrung;
+            lbo1.AktuelleListe = ListenArt.Journal;
             // The account lists use the calendar year of the cut-off date, while the stock list
             // uses the date itself.
             lbo1.Jahr = stichtag.Year;
@@ -103,14 +103,14 @@ namespace FensaRex
             sd.IsTemporaryGenerated = true;
 
             BLL.ListenBO lbo3 = new ListenBO(UIBindingHelper.Current.GetJahrOrNowInt(), Dispatcher);
-            lbo3.AktuelleListe = ListenArt.LieferantenkontoUeberwachung;
+            lbo3.AktuelleListe = ListenArt.Lieferantenkonto;
             lbo3.Jahr = stichtag.Year;
             lbo3.CreateLiefKtoORKundenKtoORJournal(true);
             sd = AddXPS(lstSDs, sd, lbo3);
             sd.IsTemporaryGenerated = true;
 
             BLL.ListenBO lbo4 = new ListenBO(UIBindingHelper.Current.GetJahrOrNowInt(), Dispatcher);
-            lbo4.AktuelleListe = ListenArt.KundenkontoUeberwachung;
+            lbo4.AktuelleListe = ListenArt.Kundenkonto;
             lbo4.Jahr = stichtag.Year;
             lbo4.CreateLiefKtoORKundenKtoORJournal(true);
             sd = AddXPS(lstSDs, sd, lbo4);
@@ -299,11 +299,11 @@ namespace FensaRex
             currState.cboBelegStaerke.IsEnabled = bEdit;
             currState.txtBelegMenge.IsEnabled = bEdit;
 
-            if (currState.BelegArtEcht == BelegArt.Fertigarzneimittelbezug ||
-                currState.BelegArtEcht == BelegArt.Sonderbedarf)
+            if (currState.BelegArtEcht == BelegArt.KundenBeleg ||
+                currState.BelegArtEcht == BelegArt.LieferantenBeleg)
             {
                 currState.txtTablettenZahl.IsEnabled = bEdit;
-                if (currState.BelegArtEcht == BelegArt.Fertigarzneimittelbezug)
+                if (currState.BelegArtEcht == BelegArt.KundenBeleg)
                     currState.txtZaehlMengeSG2.IsEnabled = bEdit;
             }
             // The remark stays editable for unsigned bookings even when the other fields are
@@ -337,21 +337,21 @@ namespace FensaRex
                 }
             }
             // Je nach ArtDesBelegs Kunde bzw. Lieferant freigeben
-            if (ba == BelegArt.Fertigarzneimittelbezug) //Kunde
+            if (ba == BelegArt.KundenBeleg) //Kunde
             {
                 acbKBKunde.IsEnabled = PermissionManager.GetPermissionBuchen() && !bSigniert;
                 txtKBSGVignette.IsEnabled = PermissionManager.GetPermissionBuchen() && !bSigniert;
                 txtKBRezeptNummer.IsEnabled = PermissionManager.GetPermissionBuchen() && !bSigniert;
             }
 
-            if (ba == BelegArt.Fertigarzneimittellieferung) //Lieferant
+            if (ba == BelegArt.LieferantenBeleg) //Lieferant
             {
                 acbLBLieferant.IsEnabled = PermissionManager.GetPermissionBuchen() && !bSigniert;
                 txtLBBelegNummer.IsEnabled = PermissionManager.GetPermissionBuchen() && !bSigniert;
             }
 
             if (!Beleg.IsNotKorrBeleg((int)ba) &&
-                ba != BelegArt.KorrMengenAenderungOhneBeleg)
+                ba != BelegArt.KorrekturBeleg)
             {
                 cmdKorrBZeilestornieren.IsEnabled = bEdit;
             }

@@ -189,20 +189,20 @@ namespace FensaRex
 		{
 			switch (ba)
 			{
-				case BelegArt.Lieferantenbeleg:
+				case BelegArt.LieferantenBeleg:
 					return !_BuchungsstatusLB.StateIsEmpty;
-				case BelegArt.Kundenbeleg:
+				case BelegArt.KundenBeleg:
 					return !_BuchungsstatusKB.StateIsEmpty;
-				case BelegArt.Entsorgungsbeleg:
+				case BelegArt.EntsorgungsBeleg:
 					return !_BuchungsstatusEB.StateIsEmpty;
-				case BelegArt.Ersterfassung:
+				case BelegArt.ErsterfassungsBeleg:
 					return !_BuchungsstatusEE.StateIsEmpty;
-				case BelegArt.StornoLieferantenbeleg:
-				case BelegArt.StornoKundenbeleg:
-				case BelegArt.StornoEntsorgungsbeleg:
-				case BelegArt.StornoDokumentationsbuchung:
-				case BelegArt.Reparaturbuchung:
-				case BelegArt.Dokumentationsbuchung:
+				case BelegArt.KorrekturLieferantenBeleg:
+				case BelegArt.KorrekturKundenBeleg:
+				case BelegArt.KorrekturEntsorgungsBeleg:
+				case BelegArt.KorrekturErsterfassungsBeleg:
+				case BelegArt.KorrekturBeleg:
+				case BelegArt.PSEUDO_KorrekturBelegMitReferenz:
 					return !_BuchungsstatusKorrB.StateIsEmpty;
 				default:
 					return false;
@@ -217,40 +217,40 @@ namespace FensaRex
 		{
 			switch (ba)
 			{
-				case BelegArt.Lieferantenbeleg:
+				case BelegArt.LieferantenBeleg:
 					if (_BuchungsstatusLB.StateIsViewing)
 					{
 						CleanUpBeleg(_BuchungsstatusLB);
 						return true;
 					}
 					return false;
-				case BelegArt.Kundenbeleg:
+				case BelegArt.KundenBeleg:
 					if (_BuchungsstatusKB.StateIsViewing)
 					{
 						CleanUpBeleg(_BuchungsstatusKB);
 						return true;
 					}
 					return false;
-				case BelegArt.Entsorgungsbeleg:
+				case BelegArt.EntsorgungsBeleg:
 					if (_BuchungsstatusEB.StateIsViewing)
 					{
 						CleanUpBeleg(_BuchungsstatusEB);
 						return true;
 					}
 					return false;
-				case BelegArt.Ersterfassung:
+				case BelegArt.ErsterfassungsBeleg:
 					if (_BuchungsstatusEE.StateIsViewing)
 					{
 						CleanUpBeleg(_BuchungsstatusEE);
 						return true;
 					}
 					return false;
-				case BelegArt.StornoLieferantenbeleg:
-				case BelegArt.StornoKundenbeleg:
-				case BelegArt.StornoEntsorgungsbeleg:
-				case BelegArt.StornoDokumentationsbuchung:
-				case BelegArt.Reparaturbuchung:
-				case BelegArt.Dokumentationsbuchung:
+				case BelegArt.KorrekturLieferantenBeleg:
+				case BelegArt.KorrekturKundenBeleg:
+				case BelegArt.KorrekturEntsorgungsBeleg:
+				case BelegArt.KorrekturErsterfassungsBeleg:
+				case BelegArt.KorrekturBeleg:
+				case BelegArt.PSEUDO_KorrekturBelegMitReferenz:
 					if (_BuchungsstatusKorrB.StateIsViewing)
 					{
 						CleanUpBeleg(_BuchungsstatusKorrB);
@@ -270,44 +270,44 @@ namespace FensaRex
 			_BASelect = ba;
 			switch (ba)
 			{
-				case DAL.BelegArt.Lieferantenbeleg:
+				case DAL.BelegArt.LieferantenBeleg:
 					rtBuchen.IsSelected = true;
 					if (rrbLieferantenBeleg.IsChecked == false) rrbLieferantenBeleg.IsChecked = true;
 					break;
-				case DAL.BelegArt.Kundenbeleg:
+				case DAL.BelegArt.KundenBeleg:
 					rtBuchen.IsSelected = true;
 					if (rrbKundenBeleg.IsChecked == false) rrbKundenBeleg.IsChecked = true;
 					break;
-				case DAL.BelegArt.Ersterfassung:
+				case DAL.BelegArt.ErsterfassungsBeleg:
 					rtSonderbuchungen.IsSelected = true;
 					if (rrbErsterfassung.IsChecked == false)
 						rrbErsterfassung.IsChecked = true;
 					break;
-				case DAL.BelegArt.Entsorgungsbeleg:
+				case DAL.BelegArt.EntsorgungsBeleg:
 					rtBuchen.IsSelected = true;
 					// Unlike the other cases this assignment is not guarded by a check of the
 					// current state.
 					rrbEntsorgungsBeleg.IsChecked = true;
 					break;
-				case DAL.BelegArt.StornoEntsorgungsbeleg:
-				case DAL.BelegArt.StornoKundenbeleg:
-				case DAL.BelegArt.StornoLieferantenbeleg:
-				case DAL.BelegArt.StornoDokumentationsbuchung:
-				case DAL.BelegArt.Reparaturbuchung:
+				case DAL.BelegArt.KorrekturEntsorgungsBeleg:
+				case DAL.BelegArt.KorrekturKundenBeleg:
+				case DAL.BelegArt.KorrekturLieferantenBeleg:
+				case DAL.BelegArt.KorrekturErsterfassungsBeleg:
+				case DAL.BelegArt.KorrekturBeleg:
 					rtSonderbuchungen.IsSelected = true;
 					if (rrbKorrekturbeleg.IsChecked == false) rrbKorrekturbeleg.IsChecked = true;
 					break;
 				// These types switch no tab and check no button.
-				case DAL.BelegArt.Umwidmungsbuchung:
+				case DAL.BelegArt.Anbruch:
 					break;
-				case DAL.BelegArt.Dokumentationsbuchung:
+				case DAL.BelegArt.PSEUDO_KorrekturBelegMitReferenz:
 					break;
-				case DAL.BelegArt.AnonymeVernichtung:
+				case DAL.BelegArt.KorrekturAnbruch:
 					break;
-				case DAL.BelegArt.AenderungVernichtung:
+				case DAL.BelegArt.PSEUDO_Benutzer:
 					break;
-				case DAL.BelegArt.Abschluss:
-				case DAL.BelegArt.AbschlussAufheben:
+				case DAL.BelegArt.Jahresabschluss:
+				case DAL.BelegArt.PSEUDO_AbschlussAufheben:
 					rtAbschluss.IsSelected = true;
 					if (rrbAbschlussAufheben.IsChecked == false) rrbAbschlussAufheben.IsChecked = true;
 					break;
@@ -377,7 +377,7 @@ namespace FensaRex
 		public void StartListenThrobber(ListenArt listenArt)
 		{
 			UIElement dv = GetDocumentViewer(listenArt);
-			Throbber.CircularProgressBar bar = GetThrobber(listenArt);
+			BelveDex.Throbber.CircularProgressBar bar = GetThrobber(listenArt);
 			// A list type may have no throbber, so only the bar is null-checked; the document
 			// viewer is dimmed and disabled regardless.
 			if (bar != null)
@@ -389,7 +389,7 @@ namespace FensaRex
 		public void StopListenThrobber(ListenArt listenArt)
 		{
 			UIElement dv = GetDocumentViewer(listenArt);
-			Throbber.CircularProgressBar bar = GetThrobber(listenArt);
+			BelveDex.Throbber.CircularProgressBar bar = GetThrobber(listenArt);
 			if (bar != null)
 				bar.Stop();
 			dv.Opacity = 1.0;

@@ -13,7 +13,6 @@ using BLL;
 
 using BelveDex.PflegeControls;
 using FensaRex.Dialoge;
-using BelveDex.JournalControls;
 using Application = System.Windows.Application;
 using BindingFlags = System.Reflection.BindingFlags;
 using Control = System.Windows.Controls.Control;

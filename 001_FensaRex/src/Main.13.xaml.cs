@@ -11,11 +11,9 @@ using System.Linq;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using BLL;
-using BLL.Listen;
 using BLL.Events;
 using FensaRex.Dialoge;
 using BelveDex;
-using NM = NativeMethods;
 using DAL.ViewKlassen;
 using Ribbon.Ribbon;
 using System.Windows.Forms;
@@ -24,9 +22,7 @@ using System.Windows.Xps.Packaging;
 using Ribbon;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Spd.Data;
 using System.Data.SqlTypes;
-using DAL.Helper;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Windows.Automation;
@@ -35,10 +31,6 @@ namespace FensaRex
 {
 	public partial class Main : Ribbon.Ribbon.RibbonWindow 
 	{
-		BLL.JournalBO jbo;
-		BLL.AbschlussBO abo;
-		BLL.ListenBO lbo;
-        private TabItem lastSelected;
 
         private void cmiSignaturSetzen_Click(object sender, RoutedEventArgs e)
         {
@@ -579,9 +571,9 @@ namespace FensaRex
         #region Journal
         private void rbJournalDrucken_Click(object sender, RoutedEventArgs e)
         {
-            UpdateStatus(this, new StatusChangedEventArgs("Bereite Daten auf ...", 1, BLL.ListenArt.JournalKomplett));
+            UpdateStatus(this, new StatusChangedEventArgs("Bereite Daten auf ...", 1, BLL.ListenArt.Journal));
 
-            CreateCurrentList(BLL.ListenArt.JournalKomplett, UIBindingHelper.Current.GetLastOfCurrentYear());
+            CreateCurrentList(BLL.ListenArt.Journal, UIBindingHelper.Current.GetLastOfCurrentYear());
         }
 
         private void rbJournalAuswahlDrucken_Click(object sender, RoutedEventArgs e)
@@ -610,25 +602,25 @@ namespace FensaRex
             // sent back to the UI thread through the Dispatcher.
             Thread tr = new Thread(new ThreadStart(() =>
             {
-                UpdateStatusSync("Bereite Daten auf ...", 20, BLL.ListenArt.Belege);
+                UpdateStatusSync("Bereite Daten auf ...", 20, BLL.ListenArt.SelektiverJournalDruck);
 
                 var lstBelege = lstAll.GroupBy(n => n.BelegNummer.ToString() + " " + n.BelegArt.ToString());
 
-                UpdateStatusSync("Bereite Daten auf ...", 30, BLL.ListenArt.Belege);
+                UpdateStatusSync("Bereite Daten auf ...", 30, BLL.ListenArt.SelektiverJournalDruck);
 
                 bool bNichtAlleBelegzeilenMarkiert = false;
                 List<VWJournal> lstAlleBetroffenen;
 
                 CheckAllBelegeMarkiert(lstSelected, lstBelege.ToList(), ref bNichtAlleBelegzeilenMarkiert, out lstAlleBetroffenen);
 
-                UpdateStatusSync("Bereite Daten auf ...", 40, BLL.ListenArt.Belege);
+                UpdateStatusSync("Bereite Daten auf ...", 40, BLL.ListenArt.SelektiverJournalDruck);
 
                 Dispatcher.Invoke(new Action(() => 
                 { 
                     ExpandJournalSelection(lstAlleBetroffenen);
                 }));
 
-                CreateCurrentList(BLL.ListenArt.Belege, UIBindingHelper.Current.GetLastOfCurrentYear(), lstAlleBetroffenen);
+                CreateCurrentList(BLL.ListenArt.SelektiverJournalDruck, UIBindingHelper.Current.GetLastOfCurrentYear(), lstAlleBetroffenen);
             }
             ));
             tr.SetApartmentState(ApartmentState.STA);

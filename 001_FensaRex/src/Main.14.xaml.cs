@@ -15,14 +15,11 @@ using System.Xml.Serialization;
 using BelveDex;
 using BelveDex.PflegeControls;
 using DraleRia;
-using DraleRia.Fixwerte;
-using FensaRex.Controls;
 using BLL;
 using DAL;
 using DAL.ViewKlassen;
 using Microsoft.Win32;
 using ScanDAL;
-using TaskDialogInterop;
 
 #endregion
 
@@ -46,7 +43,7 @@ namespace FensaRex
 					List<Beleg> lstBelege = new List<Beleg>();
 					// Alle Belegnummern der markierten Journalzeilen ermitteln
 					// und zugehörige Belege aufsammeln
-					var bbo = GetBelegBO(BelegArt.Geschaeftsbuchungen, true);
+					var bbo = GetBelegBO(BelegArt.KorrekturBeleg, true);
 					// Grouping by receipt number means each receipt is confirmed once, even when
 					// several of its journal lines are selected.
 					foreach (var g in lstJournalsorts.GroupBy(n => n.BelegNr))
@@ -77,7 +74,7 @@ namespace FensaRex
 					foreach (Beleg b in lstBelege)
 					{
 						// Beleg mit Rückbestätigung versehen, bzw. Rückbestätigung protokollieren
-						var newconf = bbo.AddBelegConf_Impl(b, null, Parameter.WebserviceIDF);
+						var newconf = bbo.AddBelegConf_Impl(b, null, Fixwerte.Parameter.WebserviceIDF);
 						// Only a positive confirmation number is written back; all journal lines
 						// of the receipt get it, not just the selected ones, so rows that were not
 						// selected show the new status as well.
@@ -304,7 +301,7 @@ namespace FensaRex
 				if (pvLB.DokumenteQueue.Items.Count == 0 || pvLB.DokumenteQueue.SelectedItem == null)
 				{
 					dv.CurrentDocument = null;
-					dv.SetDocument(null, null);
+					dv.SetDocument(null, false);
 					dv.ClearZugeordnet();
 				}
 			}

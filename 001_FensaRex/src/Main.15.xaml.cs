@@ -311,7 +311,7 @@ namespace FensaRex
                             sSummary = "Neue Daten komplett gelöscht, Dauer: " + s.ElapsedMilliseconds.ToString() + " ms.";
                             // The -1 arguments are passed as they stand. The log entry records how
                             // long the deletion took in milliseconds.
-                            Utils.LogWithNewEntities(sSummary, (int)AppEvents.AppEvent.NeueDatenGelöscht, -1, -1);
+                            Utils.LogWithNewEntities(sSummary, (int)Utils.LogEintragTyp.NeueDatenGelöscht, -1, -1);
 
                             // The shared context is refreshed before the counts and lists are
                             // rebuilt, so that cached entities of deleted rows are not shown.
@@ -370,7 +370,7 @@ namespace FensaRex
                             SPAccess.DeleteOldData(1);
                             s.Stop();
                             sSummary = "Alte Daten komplett gelöscht, Dauer: " + s.ElapsedMilliseconds.ToString() + " ms.";
-                            Utils.LogWithNewEntities(sSummary, (int)AppEvents.AppEvent.AltDatenGelöscht, -1, -1);
+                            Utils.LogWithNewEntities(sSummary, (int)Utils.LogEintragTyp.AltDatenGelöscht, -1, -1);
 
                             ReloadAll(true);
                             LoadAltdatenUebernahme();

@@ -73,7 +73,7 @@ namespace FensaRex {
 				}
 
 				if (belegZuKorrigieren != null) {
-					if (belegZuKorrigieren.BelegArt == (int)BelegArt.Lieferbeleg) {
+					if (belegZuKorrigieren.BelegArt == (int)BelegArt.LieferantenBeleg) {
 						// A delivery document can only be the original when every current line
 						// refers to an orderable strength.
 						if (currState.lvBelegPositionen.ItemsSource.OfType<PositionsEintrag>().ToList().Any(pe => pe.Position.StaerkeStueck != null && pe.Position.StaerkeStueck.IstBestellbar == false)) {
@@ -108,8 +108,8 @@ namespace FensaRex {
 				CheckClearAnbruch(currState, null);
 				if (currState.BelegReferenzGesetzt == true) {
 					currState.BelegReferenzGesetzt = false;
-					currState.lvBelegPositionen.ItemsSource.OfType<PositionsEintrag>().ToList().ForEach(n => n.BelegArt = BelegArt.KorrekturbelegOhneReferenz);
-					currState.lvBelegPositionenOhneRef.ItemsSource.OfType<PositionsEintrag>().ToList().ForEach(n => n.BelegArt = BelegArt.KorrekturbelegOhneReferenz);
+					currState.lvBelegPositionen.ItemsSource.OfType<PositionsEintrag>().ToList().ForEach(n => n.BelegArt = BelegArt.KorrekturBeleg);
+					currState.lvBelegPositionenOhneRef.ItemsSource.OfType<PositionsEintrag>().ToList().ForEach(n => n.BelegArt = BelegArt.KorrekturBeleg);
 					currState.lvBelegPositionen.Items.Refresh();
 				}
 
@@ -132,7 +132,7 @@ namespace FensaRex {
 			if (belegZuKorrigieren != null) {
 				LoadBelegText(_BuchungsstatusKorrB, Beleg.GetStornoBelegArt((BelegArt)belegZuKorrigieren.BelegArt));
 			} else {
-				this.LoadBelegText(_BuchungsstatusKorrB, BelegArt.KorrekturbelegOhneReferenz);
+				this.LoadBelegText(_BuchungsstatusKorrB, BelegArt.KorrekturBeleg);
 			}
 			UpdateBelegStaerkeComboBox(currState, true);
 			StaerkeChangedImpl(currState, true, currState.cboBelegStaerke.SelectedItem.GetObject<StaerkeStueck>());
@@ -305,8 +305,8 @@ namespace FensaRex {
 				this.gridKorrBOhneBelegReferenz.Visibility = PermissionManagerUI.GetVB(false);
 			} else {
 				//Ohne Belegreferenz wird im Korrekturbeleg-Modus die echte Belegart auf Korrekturbeleg ohne Referenz gesetzt.
-				if ((BelegArt)currState.BelegArt == BelegArt.Korrekturbeleg) {
-					currState.BelegArtEcht = BelegArt.KorrekturbelegOhneReferenz; //Somit können wir immer auf diese Variable zugreifen, für den Fall der Korrektur
+				if ((BelegArt)currState.BelegArt == BelegArt.KorrekturBeleg) {
+					currState.BelegArtEcht = BelegArt.KorrekturBeleg; //Somit können wir immer auf diese Variable zugreifen, für den Fall der Korrektur
 				}
 
 				this.gridKorrBMitBelegReferenz.Visibility = PermissionManagerUI.GetVB(false);
@@ -413,7 +413,7 @@ namespace FensaRex {
 		}
 
 		private static bool IsAnbruchAndNotAllowed(Buchungsstatus currState, PositionsEintrag pe) {
-			if (currState.BelegArtEcht == BelegArt.KundenKorrekturbeleg || currState.BelegArtEcht == BelegArt.KundenBeleg) {
+			if (currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg || currState.BelegArtEcht == BelegArt.KundenBeleg) {
 				// Only when broken packs are switched off (Anbruch parameter 0) and the document
 				// type is customer or customer correction are broken packs blocked. Every other
 				// case allows the cancellation.

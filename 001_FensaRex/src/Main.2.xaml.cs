@@ -7,25 +7,13 @@ using BelveDex;
 using DraleRia;
 using DAL;
 using BLL;
-using TaskDialogInterop;
 using System.Media;
-using DraleRia.Fixwerte;
 using ScanDAL;
-using DraleRia.Helper;
 using Ribbon.Ribbon;
-using BelveDex.InputControls;
-using BelveDex.Berichte;
-using DraleRia.Helper.LocalConfiguration;
-using BelriNia.Plugins.POS;
 using Microsoft.Win32;
-using InformationManagerUI.Views;
 using System.Linq;
 using System.Data.SqlClient;
-using AIT2SuchtmittelnachweisApp.Berichte.Ribbon;
-using Berichte.Auswertungen;
-using DraleRia.Helper.Spezial.Selbstkostenbepreisung;
 using System.Collections.Generic;
-using DraleRia.Export;
 
 #pragma warning disable 414
 
@@ -43,7 +31,7 @@ namespace FensaRex
         /// </summary>
         private void LoadKundenBelegText()
         {
-            LoadBelegText(_BuchungsstatusKB, BelegArt.Gelb);
+            LoadBelegText(_BuchungsstatusKB, BelegArt.KundenBeleg);
         }
 
         /// <summary>
@@ -88,7 +76,7 @@ namespace FensaRex
         /// </summary>
         private void LoadLieferantenBelegText()
         {
-            LoadBelegText(_BuchungsstatusLB, BelegArt.Grün);
+            LoadBelegText(_BuchungsstatusLB, BelegArt.LieferantenBeleg);
         }
 
         /// <summary>
@@ -139,7 +127,7 @@ namespace FensaRex
         /// </summary>
         private void LoadEntsorgungsBelegText()
         {
-            LoadBelegText(_BuchungsstatusEB, BelegArt.Grau);
+            LoadBelegText(_BuchungsstatusEB, BelegArt.EntsorgungsBeleg);
         }
 
         /// <summary>
@@ -195,7 +183,7 @@ namespace FensaRex
         /// </summary>
         private void LoadErstErfassungsBelegText()
         {
-            LoadBelegText(_BuchungsstatusEE, BelegArt.Grün_Ausbuchung);
+            LoadBelegText(_BuchungsstatusEE, BelegArt.ErsterfassungsBeleg);
         }
 
         /// <summary>
@@ -211,7 +199,7 @@ namespace FensaRex
         /// </summary>
         private void LoadKorrekturBelegText()
         {
-            LoadBelegText(_BuchungsstatusKorrB, BelegArt.Korrekturbeleg_ManuelleKorrektur);
+            LoadBelegText(_BuchungsstatusKorrB, BelegArt.KorrekturBeleg);
         }
 
         /// <summary>
@@ -346,7 +334,7 @@ namespace FensaRex
                         toFocus = toFocus ?? currState.txtBelegMenge;
                         valid = false;
                     }
-                    else if (currState.BelegArt == BelegArt.Gelb || currState.BelegArtEcht == BelegArt.Rot)
+                    else if (currState.BelegArt == BelegArt.KundenBeleg || currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg)
                     {
                         // A visible opened-package column, meaning width greater than zero, means
                         // the user enters both a package count and a piece count, which must
@@ -520,21 +508,21 @@ namespace FensaRex
         {
             // Blue and yellow Belege share the customer BelegBO, and all correction and transfer
             // kinds share the correction BelegBO.
-            if (art == BelegArt.Grün)
+            if (art == BelegArt.LieferantenBeleg)
                 return bboLB;
-            if (art == BelegArt.Blau || art == BelegArt.Gelb)
+            if (art == BelegArt.Anbruch || art == BelegArt.KundenBeleg)
                 return bboKB;
-            if (art == BelegArt.Grau)
+            if (art == BelegArt.EntsorgungsBeleg)
                 return bboEB;
-            if (art == BelegArt.Grün_Ausbuchung)
+            if (art == BelegArt.ErsterfassungsBeleg)
                 return this.bboEE;
-            if (art == BelegArt.Korrekturbeleg_ManuelleKorrektur ||
-                art == BelegArt.Korrekturbeleg_Buchungsstorno ||
-                art == BelegArt.Rot ||
-                art == BelegArt.Grün_Einbuchung ||
-                art == BelegArt.SuchtgiftÜbertragung ||
-                art == BelegArt.Korrektur ||
-                art == BelegArt.Korrekturbeleg_Umbuchung)
+            if (art == BelegArt.KorrekturBeleg ||
+                art == BelegArt.PSEUDO_KorrekturBelegMitReferenz ||
+                art == BelegArt.KorrekturKundenBeleg ||
+                art == BelegArt.KorrekturBeleg ||
+                art == BelegArt.KorrekturAnbruch ||
+                art == BelegArt.KorrekturLieferantenBeleg ||
+                art == BelegArt.KorrekturEntsorgungsBeleg)
                 return bboKorrB;
 
             // Any kind not listed falls back to bboDefault.
@@ -590,7 +578,7 @@ namespace FensaRex
                 valid -= 1;
             }
 
-            if (currState.BelegArtEcht == BelegArt.Grün)
+            if (currState.BelegArtEcht == BelegArt.LieferantenBeleg)
             {
                 if (!acbLBLieferant.IsValid
                    || acbLBLieferant.SelectedItem.GetObject<Lieferant>() == null)
@@ -600,14 +588,14 @@ namespace FensaRex
                     valid -= 1;
                 }
             }
-            else if (currState.BelegArtEcht == BelegArt.Gelb)
+            else if (currState.BelegArtEcht == BelegArt.KundenBeleg)
             {
 
             }
             else
             {
                 // A correction entry must not be dated before the Beleg it corrects.
-                if (datumOk && currState.BelegArt == BelegArt.Grün_Einbuchung)
+                if (datumOk && currState.BelegArt == BelegArt.KorrekturBeleg)
                 {
                     var org = currState.cboBelegReferenz.SelectedItem.GetObject<Beleg>();
                     if (org != null && org.Datum > DateTime.Parse(currState.txtBelegDatum.Text))

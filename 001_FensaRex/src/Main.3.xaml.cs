@@ -35,7 +35,7 @@ namespace FensaRex
       // it means "no fixed supplier" rather than a real supplier number.
       LieferantAuswahl iLieferantAuswahl = (LieferantAuswahl)Fixwerte.Parameter.LieferantNr;
 
-      if (UIBindingHelper.Current.Jahr != null && false == UIBindingHelper.Current.Jahr.Abgeschlossen && LieferantAuswahl.AlleLieferanten == iLieferantAuswahl)
+      if (UIBindingHelper.Current.Jahr != null && false == UIBindingHelper.Current.Jahr.Abgeschlossen && LieferantAuswahl.Vorbeleg == iLieferantAuswahl)
       {
         // Dispatcher.Invoke is synchronous, so the list box is updated before this method returns.
         // Background priority lets pending UI work run first.
@@ -70,7 +70,7 @@ namespace FensaRex
           // SetSelectedItemContentByKey has items to search.
           if (null == acbLBLieferant.ItemsSource)
           {
-            InitializeBuchen(BelegArt.Lieferantenbeleg);
+            InitializeBuchen(BelegArt.LieferantenBeleg);
           }
 
           // The current selection is taken before the default changes, so a choice already made by
@@ -170,16 +170,16 @@ namespace FensaRex
       {
         switch (currState.BelegArt)
         {
-          case BelegArt.Lieferantenbeleg:
+          case BelegArt.LieferantenBeleg:
             // BemerkungAktiv 1 or 3 enables the remark for supplier receipts. While editing or
             // viewing, the remark is always enabled.
             SetBemerkungAktiv(currState, (currState.StateIsEditing || currState.StateIsViewing || Fixwerte.Parameter.BemerkungAktiv == 1 || Fixwerte.Parameter.BemerkungAktiv == 3));
             break;
-          case BelegArt.Kundenbeleg:
+          case BelegArt.KundenBeleg:
             // BemerkungAktiv 2 or 3 enables the remark for customer receipts.
             SetBemerkungAktiv(currState, (currState.StateIsEditing || currState.StateIsViewing || Fixwerte.Parameter.BemerkungAktiv == 2 || Fixwerte.Parameter.BemerkungAktiv == 3));
             break;
-          case BelegArt.Fremdverbrauch:
+          case BelegArt.KorrekturBeleg:
             // For Fremdverbrauch the remark is always enabled, whatever the parameter or state.
             SetBemerkungAktiv(currState, true);
             break;
@@ -284,7 +284,7 @@ namespace FensaRex
       {
 
         //2014-12-21 temporaerer Workaround
-        if (currState.BelegArt != BelegArt.Erstanlage && currState.BelegArt != BelegArt.Fremdverbrauch)
+        if (currState.BelegArt != BelegArt.ErsterfassungsBeleg && currState.BelegArt != BelegArt.KorrekturBeleg)
         {
           var bLB = DocumentManager.CheckLBBarcodeFound(AliveId.Value);
           var bKB = DocumentManager.CheckKBBarcodeFound(AliveId.Value);
@@ -295,7 +295,7 @@ namespace FensaRex
 
           // The supplier barcode is checked first. If a page has both barcode types, only the move
           // to supplier receipts is offered.
-          if (bLB == true && currState.BelegArt != BelegArt.Lieferantenbeleg && iQueueLB != -1)
+          if (bLB == true && currState.BelegArt != BelegArt.LieferantenBeleg && iQueueLB != -1)
           {
             // es liegt ein LB vor
 
@@ -312,7 +312,7 @@ namespace FensaRex
               rrbLieferantenBeleg.IsChecked = true;
             }
           }
-          else if (bKB == true && currState.BelegArt != BelegArt.Kundenbeleg && iQueueKB != -1)
+          else if (bKB == true && currState.BelegArt != BelegArt.KundenBeleg && iQueueKB != -1)
           {
             // es liegt ein KB vor
             if (MessageBoxResult.Yes == TMessageBox.ShowCustomButtons("Achtung! Sie befinden sich im Scandialog für " + Beleg.GetBelegName(currState.BelegArt, false) + ", jedoch wurde auf mindestens einer Scanseite ein" +
@@ -376,7 +376,7 @@ namespace FensaRex
 
         // Disposal records and closings take every queued document. All other receipt types take
         // only the first one.
-        if (currState.BelegArt == BelegArt.Entsorgungsnachweis || currState.BelegArt == BelegArt.Abschluss)
+        if (currState.BelegArt == BelegArt.EntsorgungsBeleg || currState.BelegArt == BelegArt.Jahresabschluss)
         {
           // alle Dokumente von Queue abziehen
           List<ScanDataAttached> lstScanDataToMove = new List<ScanDataAttached>();

@@ -1,13 +1,8 @@
-using AIT2Enums;
-using AIT2IO;
 using BelveDex;
 using BelveDex.Throbber;
 using DraleRia;
-using AIT2SuchtmittelnachweisExtensions;
-using FensaRex.CustomUIElements;
 using BLL;
 using DAL;
-using DAL.Exceptions;
 using DAL.ViewKlassen;
 using Microsoft.Win32;
 using Ribbon.Ribbon;
@@ -285,7 +280,7 @@ namespace FensaRex
                 return (BelveDex.TThreadOperation)ADD_CURRENT_BEMERKUNG___DOKUBUCHUNG_NOK;
         }
 
-        private static void DisplayBuchungsdatum(Main.Buchungsstatus currState, DateTime? belegDatum)
+        private static void DisplayBuchungsdatum(Buchungsstatus currState, DateTime? belegDatum)
         {
             if (currState.radLagerstandBuchungsdatum != null)
             {
@@ -342,7 +337,7 @@ namespace FensaRex
         }
 
 
-        private void GetLagerstandNachher(Main.Buchungsstatus currentState, 
+        private void GetLagerstandNachher(Buchungsstatus currentState, 
                                                                                   TList<LagerstandInfo> lstLagerstandNachher,
                                                                                   DateTime belegDatum, 
                                                                                   int BelegNummer, 
@@ -402,7 +397,7 @@ namespace FensaRex
         }
 
 
-        private decimal GetLagerstandVorher(Main.Buchungsstatus currentState, TList<LagerstandInfo> lstLagerstandVorher,
+        private decimal GetLagerstandVorher(Buchungsstatus currentState, TList<LagerstandInfo> lstLagerstandVorher,
                                                                                  DateTime belegDatum, int BelegNummer, 
                                                                                  StaerkeStueck ss, decimal Menge)
         {
@@ -439,9 +434,9 @@ namespace FensaRex
         }
         
 
-        private void AddAnbruch(Main.Buchungsstatus currState, List<StaerkeStueck> lstDistinctBetroffene)
+        private void AddAnbruch(Buchungsstatus currState, List<StaerkeStueck> lstDistinctBetroffene)
         {
-            if (currState.BelegArtEcht == BelegArt.Lagerzugang || currState.BelegArtEcht == BelegArt.Lagerabgang || currState.BelegArtEcht == BelegArt.Abfall)
+            if (currState.BelegArtEcht == BelegArt.KundenBeleg || currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg || currState.BelegArtEcht == BelegArt.Anbruch)
             {
                 foreach (StaerkeStueck ss in lstDistinctBetroffene.ToArray())
                 {
@@ -497,7 +492,7 @@ namespace FensaRex
             }
         }
 
-        private void ShowCurrentPosition(Main.Buchungsstatus currState)
+        private void ShowCurrentPosition(Buchungsstatus currState)
         {
             if (currState == null)
                 return;

@@ -2,8 +2,6 @@ using BelveDex;
 using DraleRia;
 
 using BLL;
-using BLL.InputHelper;
-using BLL.PDFExtensions;
 
 using DAL;
 using DAL.ViewKlassen;
@@ -145,7 +143,7 @@ namespace FensaRex
                                 ListenBO blo = new ListenBO(UIBindingHelper.Current.Jahr.Jahr
                                                                 , this.Dispatcher);
 
-                                blo.AktuelleListe = ListenArt.Notwendige_Konsistenzprüfung___NeueBuchung;
+                                blo.AktuelleListe = ListenArt.SelektiverJournalDruck;
 
                                 List<object> journalpositionen = new List<object>();
                                 // Journals are loaded once per distinct year of the affected
@@ -215,7 +213,7 @@ namespace FensaRex
                                         // Only customer and supplier vouchers fill partner fields.
                                         // For any other voucher type, name, SV number,
                                         // prescription and vignette number stay unset.
-                                        if (newbs.BelegArt == BelegArt.Kundenbeleg)
+                                        if (newbs.BelegArt == BelegArt.KundenBeleg)
                                         {
                                             Kunde k = ControlHelper.GetObject<Kunde>(newbs.cboKBBelegKunde.SelectedItem);
                                             if (k != null)
@@ -232,7 +230,7 @@ namespace FensaRex
                                             fk.NEU_SGVignetteNummer = newbs.txtKBSGVignettenummer.Text;
                                         }
                                         else
-                                            if (newbs.BelegArt == BelegArt.Lieferantenbeleg)
+                                            if (newbs.BelegArt == BelegArt.LieferantenBeleg)
                                         {
                                             Lieferant l = ControlHelper.GetObject<Lieferant>(newbs.cboLBBelegLieferant.SelectedItem);
                                             if (l != null)

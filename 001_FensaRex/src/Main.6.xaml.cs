@@ -67,13 +67,13 @@ namespace FensaRex
                     return null;
                 }
 
-                if (ukb.BelegArtEcht == BelegArt.Kundenbeleg)
+                if (ukb.BelegArtEcht == BelegArt.KundenBeleg)
                 {
                     var saveBelegResult = SaveBelegImpl_CheckKundenbelegNummern(cm, ukb);
                     if (saveBelegResult.Item1)
                         return saveBelegResult.Item2;
                 }
-                if (ukb.BelegArtEcht == BelegArt.Lieferantenbeleg)
+                if (ukb.BelegArtEcht == BelegArt.LieferantenBeleg)
                 {
                     var saveBelegResult = SaveBelegImpl_CheckLieferantenbelegNummern(cm, ukb);
                     if (saveBelegResult.Item1)
@@ -83,7 +83,7 @@ namespace FensaRex
                 // Uses BelegArt, not BelegArtEcht, unlike the number checks above. For supplier
                 // names containing "herba", the number must be exactly 10 digits, e.g.
                 // "0123456789". The check is skipped when any position has a negative quantity.
-                if (ukb.BelegArt == BelegArt.Lieferantenbeleg)
+                if (ukb.BelegArt == BelegArt.LieferantenBeleg)
                 {
                     string text = ukb.txtLBBelegNummer.Text;
                     Lieferant l = ukb.cboLBBelegLieferant.SelectedItem.GetObject<Lieferant>();
@@ -136,7 +136,7 @@ namespace FensaRex
                     if (!GetLagerstandFromUI(ref lstLagerstandVorher, ukb.lvBelegPositionenLagerstandVorher)
                        && !GetLagerstandFromUI(ref lstLagerstandNachher, ukb.lvBelegPositionenLagerstandNachher))
                     {
-                        if (ukb.BelegArt != BelegArt.Inventur && ukb.BelegArt != BelegArt.ErstErfassungsbeleg)
+                        if (ukb.BelegArt != BelegArt.Inventur && ukb.BelegArt != BelegArt.ErsterfassungsBeleg)
                             return null;
                     }
 
@@ -278,7 +278,7 @@ namespace FensaRex
                         //refresh own original belegs = actually get them first, because the IList<> datatype is not supported and still the relationship might have changed
                         var bz = ukb.BeiKorrekturOriginalBelegMitSignieren;
                         bz.GetContext().Refresh(RefreshMode.StoreWins, bz);
-                        bz = GetBelegBO(BelegArt.SignaturInfo, true).GetBeleg(bz);
+                        bz = GetBelegBO(BelegArt.PSEUDO_KorrekturBelegMitReferenz, true).GetBeleg(bz);
                         ukb.BeiKorrekturOriginalBelegMitSignieren = bz;
 
 
@@ -371,7 +371,7 @@ namespace FensaRex
                             k.Sig_Erfasser_Datum = DateTime.Now;
                         }
                         // Empty text is stored as null rather than as an empty string.
-                        if (ukb.BelegArtEcht == BelegArt.Kundenbeleg)
+                        if (ukb.BelegArtEcht == BelegArt.KundenBeleg)
                         {
                             if (!String.IsNullOrEmpty(txtKBSGVignette.Text))
                             {
@@ -396,7 +396,7 @@ namespace FensaRex
                         }
 
 
-                        if (ukb.BelegArtEcht == BelegArt.Kundenbeleg)
+                        if (ukb.BelegArtEcht == BelegArt.KundenBeleg)
                         {
                             // The customer must be set before the document assignment is ensured
                             // below.
@@ -407,7 +407,7 @@ namespace FensaRex
                             }
                             _lstTemporaereKunden.Clear();
                         }
-                        if (ukb.BelegArtEcht == BelegArt.Lieferantenbeleg)
+                        if (ukb.BelegArtEcht == BelegArt.LieferantenBeleg)
                         {
                             k.Lieferant = GetBelegBO().GetLieferant(acbLBLieferant.SelectedItem.GetObject<Lieferant>());
                             if (ukb.StateIsCreating && k.Lieferant != null)
@@ -420,8 +420,8 @@ namespace FensaRex
                         // These document types must reference the document they correct.
                         // KorrigiertVon is mirrored on that document and on its opening document,
                         // when it has one.
-                        if (ukb.BelegArtEcht == BelegArt.Korrektur || ukb.BelegArtEcht == BelegArt.Anbruch ||
-                            ukb.BelegArtEcht == BelegArt.AnbruchKorrektur || ukb.BelegArtEcht == BelegArt.Vernichtung || ukb.BelegArtEcht == BelegArt.SignaturInfo)
+                        if (ukb.BelegArtEcht == BelegArt.KorrekturLieferantenBeleg || ukb.BelegArtEcht == BelegArt.Anbruch ||
+                            ukb.BelegArtEcht == BelegArt.KorrekturAnbruch || ukb.BelegArtEcht == BelegArt.KorrekturKundenBeleg || ukb.BelegArtEcht == BelegArt.PSEUDO_KorrekturBelegMitReferenz)
                         {
                             k.Korrigiert = ukb.cboBelegReferenz.SelectedItem.GetObject<Beleg>();
 
@@ -549,8 +549,8 @@ namespace FensaRex
                         // changed.
                         Utils.LogWithNewEntities(k.BelegText + " geändert"
                                                     + (ddresult.Result ? "-> Dokument(e) geändert" : "")
-                                                    + (ukb.BelegPositionen.Max(n => n.Position.BemerkungGeandert) ? "-> Bemerkung geändert" : ""), null,
-                                              (int)BenutzerAktion.BelegGeaendert, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
+                                                    + (ukb.BelegPositionen.Max(n => n.Position.BemerkungGeandert) ? "-> Bemerkung geändert" : ""),
+                                              (int)Utils.LogEintragTyp.BelegGeaendert, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
                     }
                     else if (ukb.StateIsCreating)
                     {
@@ -567,16 +567,15 @@ namespace FensaRex
                         AktiviereSuchtmittel(ukb, pos);
 
                         GetBelegBO().AddBelegAndSave(k, pos, s, abc, hst == null ? null : hst.OUT_CustomerId);
-                        Utils.LogWithNewEntities(k.BelegText + " gebucht"
-                                              , null,
-                                              (int)BenutzerAktion.BelegGebucht, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
+                        Utils.LogWithNewEntities(k.BelegText + " gebucht",
+                                              (int)Utils.LogEintragTyp.BelegGebucht, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
                     }
 
                     // Remembers the supplier and date for the next document, and resets the
                     // per-type default flags so the date defaults are applied again.
                     if (ukb.StateIsCreating)
                     {
-                        if (ukb.BelegArtEcht == BelegArt.Lieferantenbeleg)
+                        if (ukb.BelegArtEcht == BelegArt.LieferantenBeleg)
                         {
                             _VorbelegLieferant = k.Lieferant;
                         }
@@ -584,19 +583,19 @@ namespace FensaRex
                         ukb.VorbelegDatum = k.Datum;
 
 
-                        if (ukb.BelegArtEcht == BelegArt.Kundenbeleg)
+                        if (ukb.BelegArtEcht == BelegArt.KundenBeleg)
                         {
                             bStdKundenBelegSet = false;
                         }
-                        else if (ukb.BelegArtEcht == BelegArt.Lieferantenbeleg)
+                        else if (ukb.BelegArtEcht == BelegArt.LieferantenBeleg)
                         {
                             bStdLieferantenBelegSet = false;
                         }
-                        else if (ukb.BelegArtEcht == BelegArt.Entsorgungsbeleg)
+                        else if (ukb.BelegArtEcht == BelegArt.EntsorgungsBeleg)
                         {
                             bStdEntsorgungsBelegSet = false;
                         }
-                        else if (ukb.BelegArtEcht == BelegArt.ErstErfassungsbeleg)
+                        else if (ukb.BelegArtEcht == BelegArt.ErsterfassungsBeleg)
                         {
                             bStdErstErfassungsBelegSet = false;
                         }

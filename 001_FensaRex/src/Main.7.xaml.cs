@@ -6,7 +6,6 @@ using DAL;
 using Microsoft.Win32;
 using Ribbon.Ribbon;
 using ScanDAL;
-using ScanUI;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -16,7 +15,6 @@ using System.Printing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using WPF_Ribbon_Extension;
 using MessageBox = System.Windows.MessageBox;
 using Timer = System.Windows.Forms.Timer;
 
@@ -27,17 +25,11 @@ namespace FensaRex;
 /// </summary>
 public partial class Main : RibbonWindow
 {
-    private BLL.JournalBO jbo;
-    private MainCodeBehind mcb;
-
-    private const int ADD_CURRENT_BEMERKUNG___DOKUBUCHUNG_OK = 10;
 
 
-    internal TTextBox txtLBBelegNummer;
-    internal TTextBox txtKBRezeptNummer;
-    internal TTextBox txtKBSGVignette;
 
-    internal BuchungsstatusInfo _BuchungsstatusInfo = new(null);
+
+    internal BuchungsstatusInfo _BuchungsstatusInfo = new();
 
     /// <summary>
     /// Checks the prescription and vignette numbers against bookings from the last three months,
@@ -497,24 +489,24 @@ public partial class Main : RibbonWindow
 
             switch (currState.BelegArt)
             {
-                case BelegArt.Kundenbeleg:
+                case BelegArt.KundenBeleg:
                     CleanUpKundenBeleg();
                     break;
-                case BelegArt.Lieferantenbeleg:
+                case BelegArt.LieferantenBeleg:
                     CleanUpLieferantenBeleg();
                     break;
-                case BelegArt.EntsorgungSignBuch:
+                case BelegArt.EntsorgungsBeleg:
                     CleanUpEntsorgungsBeleg();
                     break;
-                case BelegArt.Erstbuchung:
+                case BelegArt.ErsterfassungsBeleg:
                     CleanUpErstErfassungsBeleg();
                     break;
-                case BelegArt.Korr_kBeleg:
-                case BelegArt.Korr_lBeleg:
-                case BelegArt.Korr_eBeleg:
-                case BelegArt.Korr_uBeleg:
-                case BelegArt.Korr_iBeleg:
-                case BelegArt.Korr_eBelegChange:
+                case BelegArt.KorrekturKundenBeleg:
+                case BelegArt.KorrekturLieferantenBeleg:
+                case BelegArt.KorrekturEntsorgungsBeleg:
+                case BelegArt.KorrekturBeleg:
+                case BelegArt.KorrekturErsterfassungsBeleg:
+                case BelegArt.PSEUDO_KorrekturBelegMitReferenz:
                     CleanUpKorrekturBeleg();
                     KorrBReferenzSelectedValueApplied(null);
                     break;
@@ -558,24 +550,24 @@ public partial class Main : RibbonWindow
             currState.SetIstDokuBeleg(false);
         }
 
-        if (currState.BelegArt == BelegArt.Lieferantenbeleg)
+        if (currState.BelegArt == BelegArt.LieferantenBeleg)
         {
             txtLBBelegNummer.Clear();
             currState.LagerAuftragsNummer = "";
         }
 
-        if (currState.BelegArt == BelegArt.Kundenbeleg)
+        if (currState.BelegArt == BelegArt.KundenBeleg)
         {
             txtKBRezeptNummer.Clear();
             txtKBSGVignette.Clear();
         }
         // The inventory and year-end kinds keep their date, remark, positions and viewer. Only the
         // shared state below is reset for them.
-        if (currState.BelegArt != BelegArt.Inventur_Jahresabschluss &&
+        if (currState.BelegArt != BelegArt.PSEUDO_AbschlussAufheben &&
             currState.BelegArt != BelegArt.Inventur &&
             currState.BelegArt != BelegArt.Jahresabschluss &&
-            currState.BelegArt != BelegArt.Inventur_MarkedInventur &&
-            currState.BelegArt != BelegArt.Jahresabschluss_MarkedInventur)
+            currState.BelegArt != BelegArt.Inventur_EXT &&
+            currState.BelegArt != BelegArt.Jahresabschluss_EXT)
         {
             currState.txtBelegDatum.Clear();
             currState.txtBelegBemerkung.Clear();
@@ -624,7 +616,7 @@ public partial class Main : RibbonWindow
 
             LockUnlockBelegFields(true);
             SetBelegFieldsForEdit(currState, currState.BelegArtEcht, false, false, false);
-            _ = mcb.Buchen_CloseAllPopups();
+            mcb.Buchen_CloseAllPopups();
             ChangeKorrekturbelegTyp(currState, null, false);
 
         }
@@ -636,11 +628,11 @@ public partial class Main : RibbonWindow
             Documents_BackToQueue(currState);
         }
 
-        if (currState.BelegArt != BelegArt.Inventur_Jahresabschluss &&
+        if (currState.BelegArt != BelegArt.PSEUDO_AbschlussAufheben &&
             currState.BelegArt != BelegArt.Inventur &&
             currState.BelegArt != BelegArt.Jahresabschluss &&
-            currState.BelegArt != BelegArt.Inventur_MarkedInventur &&
-            currState.BelegArt != BelegArt.Jahresabschluss_MarkedInventur)
+            currState.BelegArt != BelegArt.Inventur_EXT &&
+            currState.BelegArt != BelegArt.Jahresabschluss_EXT)
         {
             currState.cmdPositionOK.Content = "Position OK";
             currState.cmdSignaturTemporaerAufheben.IsEnabled = false;

@@ -16,10 +16,8 @@ using System.Threading;
 using DraleRia;
 using System.Diagnostics;
 using ScanDAL.Ipc;
-using DAL.Helper;
 using System.Printing;
 using System.Windows.Media;
-using WPFToolkit.Controls;
 using System.Windows.Interop;
 using System.Windows.Forms;
 using FensaRex.Dialoge;
@@ -183,11 +181,11 @@ namespace FensaRex
       if (
         (lbo.AktuelleListe == e.GenerierteListe)
          ||
-        (e.GenerierteListe == ListenArt.Journal_Filter)
+        (e.GenerierteListe == ListenArt.SelektiverJournalDruck)
          ||
         (e.GenerierteListe == ListenArt.Journal)
          ||
-        (e.GenerierteListe == ListenArt.DOK_Buchung_OK)
+        (e.GenerierteListe == ListenArt.Kontrollliste)
         )
       {
         _statusText = e.Text;
@@ -197,7 +195,7 @@ namespace FensaRex
         {
           if (tiListen.IsEnabled || (!tiListen.IsEnabled && !tiJahresAbschluss.IsEnabled))
           {
-            if ((e.GenerierteListe == ListenArt.Journal_Filter)
+            if ((e.GenerierteListe == ListenArt.SelektiverJournalDruck)
                 ||
                 (e.GenerierteListe == ListenArt.Journal))
             {
@@ -517,7 +515,7 @@ namespace FensaRex
         }
         catch
         {
-          TMessageBox.ShowError("Fehler beim Prozessaufruf!");
+          TMessageBox.ShowError("Fehler beim Prozessaufruf!", "AIT2 Suchtmittelnachweis");
         }
       }
       else
@@ -578,11 +576,11 @@ namespace FensaRex
                   DT.RejectChanges(DT.ASEntities);
                   if (ex is SuchtmittelNichtGefunden || ex is Bestanduebernahme_SuchtmittelNichtGefunden)
                   {
-                    TMessageBox.ShowError(ex.Message);
+                    TMessageBox.ShowError(ex.Message, "AIT2 Suchtmittelnachweis");
                   }
                   else
                   {
-                    TMessageBox.ShowError("Fehler bei der Altdatenübernahme [1]: " + ex.ToString());
+                    TMessageBox.ShowError("Fehler bei der Altdatenübernahme [1]: " + ex.ToString(), "AIT2 Suchtmittelnachweis");
                   }
                   datenUebernahme.ErrorOccured = true;
                   _dlgStatusDatenUebernahme.Close();
@@ -619,7 +617,7 @@ namespace FensaRex
           }
           catch (Exception ex)
           {
-            TMessageBox.ShowError(ex);
+            TMessageBox.ShowError(ex, "AIT2 Suchtmittelnachweis");
           }
         }
         // Refreshes the import tab in every case, including cancel, failure and success.
@@ -638,7 +636,7 @@ namespace FensaRex
 
     private void datenUebernahme_FailureReportGenerated(object sender, AltdatenEventArgs e)
     {
-      this.PreviewCreatedDocument(sender, new ListenEventArgs(e.Dokument, ListenArt.Fehlerbericht_Altdatenübernahme));
+      this.PreviewCreatedDocument(sender, new ListenEventArgs(e.Dokument, ListenArt.Importfehlerbericht, false, null));
     }
 
     private void ShowFehlerbericht(object sender, AltdatenEventArgs e)

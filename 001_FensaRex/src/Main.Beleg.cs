@@ -65,7 +65,7 @@ namespace FensaRex
                             oldSMs = suchtmittelbox.ItemsSource.OfType<PflegeListBoxItem>().Where(n => n.Content is Suchtmittel).ToList<PflegeListBoxItem>();
                         }
                         Func<object, bool> IsDeaktiviert = n => ((Suchtmittel)n).IstDeaktiviert;
-                        List<PflegeListBoxItem> newSMs = ControlHelper.ToPflegeList(sms, "Bezeichnung", IsDeaktiviert: IsDeaktiviert).ToList<PflegeListBoxItem>();
+                        List<PflegeListBoxItem> newSMs = ControlHelper.ToPflegeList(sms, "Bezeichnung", deaktiviert: IsDeaktiviert).ToList<PflegeListBoxItem>();
                         newSMs.ForEach(n => n.SearchFunctionOverride = mcb.SearchSuchtmittel);
                         // If the old and new lists have the same length and every new substance
                         // has an old entry, the existing items are updated in place. This keeps
@@ -117,7 +117,7 @@ namespace FensaRex
 
                             if (sameCount)
                             {
-                                suchtmittelbox.SortMode = iSuchtmittellisteSortierung == 0 ? VSuchtMittelMgmt.SortMode.Indiv : VSuchtMittelMgmt.SortMode.FullList;
+                                suchtmittelbox.SortMode = iSuchtmittellisteSortierung == 0 ? TExtendedAutoCompleteBox.SORTMODE_ORDER_AND_DESCRIPTION : TExtendedAutoCompleteBox.SORTMODE_DESCRIPTION;
                                 suchtmittelbox.ReSortList();
                             }
                         }
@@ -253,7 +253,7 @@ namespace FensaRex
         internal void ClearPosition(Buchungsstatus currState, bool bClearCurrentlyEditedPositionsEintrag = true)
         {
             // Stocktake and interim balance vouchers have no entry line to clear.
-            if (currState.BelegArt == BelegArt.Inventur || currState.BelegArt == BelegArt.ZwischenbilanzBestand)
+            if (currState.BelegArt == BelegArt.Inventur || currState.BelegArt == BelegArt.Jahresabschluss)
             {
                 return;
             }
@@ -267,12 +267,12 @@ namespace FensaRex
             SetSG3Fields(currState, null, null, false);
             currState.txtBelegBemerkung.Clear();
 
-            if (currState.BelegArtEcht == BelegArt.Kundenabgabe)
+            if (currState.BelegArtEcht == BelegArt.KundenBeleg)
             {
                 mcb.Buchen_Kunden_ClearPosition();
             }
 
-            if(currState.BelegArtEcht == BelegArt.Korrekturbeleg)
+            if(currState.BelegArtEcht == BelegArt.KorrekturBeleg)
             {
                 mcb.Buchen_Kunden_KorrB_ClearPosition();
             }
@@ -323,7 +323,7 @@ namespace FensaRex
             {
                 SaveInventur();
             }
-            else if (currState.BelegArt == BelegArt.ZwischenbilanzBestand)
+            else if (currState.BelegArt == BelegArt.Jahresabschluss)
             {
                 SaveAbschluss();
             }

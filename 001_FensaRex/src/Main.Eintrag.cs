@@ -11,7 +11,6 @@ using DraleRia;
 using BelveDex.PflegeControls;
 using BLL;
 using Microsoft.Win32;
-using System.Windows.Controls.DataVisualization.Charting;
 using Ribbon.Ribbon;
 
 namespace FensaRex
@@ -33,7 +32,7 @@ namespace FensaRex
             {
                 switch (currState.BelegArt)
                 {
-                    case BelegArt.Kunde:
+                    case BelegArt.KundenBeleg:
                         if (!bStdKundenBelegSet && currState.txtBelegDatum != null)
                         {
                             currState.txtBelegDatum.Clear();
@@ -42,7 +41,7 @@ namespace FensaRex
                             RefreshLagerstand(currState, false);
                         }
                         break;
-                    case BelegArt.Lieferant:
+                    case BelegArt.LieferantenBeleg:
                         if (!bStdLieferantenBelegSet && currState.txtBelegDatum != null)
                         {
                             currState.txtBelegDatum.Clear();
@@ -51,7 +50,7 @@ namespace FensaRex
                             RefreshLagerstand(currState, false);
                         }
                         break;
-                    case BelegArt.Entsorgung:
+                    case BelegArt.EntsorgungsBeleg:
                         if (!bStdEntsorgungsBelegSet && currState.txtBelegDatum != null)
                         {
                             currState.txtBelegDatum.Clear();
@@ -60,7 +59,7 @@ namespace FensaRex
                             RefreshLagerstand(currState, false);
                         }
                         break;
-                    case BelegArt.ErstErfassung:
+                    case BelegArt.ErsterfassungsBeleg:
                         if (!bStdErstErfassungsBelegSet)
                         {
                             currState.txtBelegDatum.Clear();
@@ -78,9 +77,9 @@ namespace FensaRex
         {
             switch (da)
             {
-                case DatumAuswahl.AusDatumsFenster:
+                case DatumAuswahl.KeinVorschlag:
                     break;
-                case DatumAuswahl.AbJahresEnde:
+                case DatumAuswahl.TagesDatum:
                     {
                         // A missing year counts as not closed; only an open year gets the default
                         // date.
@@ -95,7 +94,7 @@ namespace FensaRex
                         }
                     }
                     break;
-                case DatumAuswahl.LetztesBuchungsdatum:
+                case DatumAuswahl.Vorbeleg:
                     {
                         if (!UIBindingHelper.Current.Jahr?.Abgeschlossen ?? true)
                         {
@@ -153,7 +152,7 @@ namespace FensaRex
                 if (ret == 2)
                 {
                     TMessageBox.Show("Eine leere Bemerkung kann nicht für alle Positionen übernommen werden. \r\n\r\nBitte geben Sie zuerst in das Feld \"Bemerkung\" eine neue Bemerkung ein, um diese dann für alle Positionen zu übernehmen.",
-                        icon: MessageBoxImage.Asterisk);
+                        MessageBoxImage.Asterisk);
                     if (currState.txtBelegBemerkung != null)
                         currState.txtBelegBemerkung.Focus();
                 }
@@ -450,7 +449,7 @@ namespace FensaRex
         /// </summary>
         private static void FillAnbruchsMetaData(Buchungsstatus currState, int? TablettenZahl, TempPosition position, bool bStueckMengeSet, bool bTablettenZahlParseResult)
         {
-            if (currState.BelegArtEcht == BelegArt.Entnahme || currState.BelegArtEcht == BelegArt.VernKorrBelegAusgang)
+            if (currState.BelegArtEcht == BelegArt.KundenBeleg || currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg)
             {
                 if (!bStueckMengeSet)
                 {
@@ -565,7 +564,7 @@ namespace FensaRex
             // Open packs are only offered on outgoing documents (Entnahme, VernKorrBelegAusgang),
             // only for countable items, never for a strength that is itself an open pack, and only
             // if an open pack exists.
-            if (currState.BelegArtEcht == BelegArt.Entnahme || currState.BelegArtEcht == BelegArt.VernKorrBelegAusgang)
+            if (currState.BelegArtEcht == BelegArt.KundenBeleg || currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg)
             {
                 if (!ss.Suchtmittel.IsSubstanz && !ss.IsAnbruch() && ss.ExistsAnbruch())
                 {
@@ -696,7 +695,7 @@ namespace FensaRex
             // Returns early only when neither list view exists, except for EntsorgungsLieferung.
             if (!GetLagerstandFromUI(ref lstLagerstand1, currState.lvBelegPositionenLagerstandVorher)
                 && !GetLagerstandFromUI(ref lstLagerstand2, currState.lvBelegPositionenLagerstandNachher)
-                && currState.BelegArt != BelegArt.EntsorgungsLieferung)
+                && currState.BelegArt != BelegArt.KorrekturBeleg)
             {   // KorrBelegAusgang : Ist nur für Anbruch/Stueck/SG2 wegen Dose wichtig.
                 // SG1(KB-Ausgang) würde Entfernen, wenn Ursachenbeleg da ist.
                 return;

@@ -206,7 +206,7 @@ namespace FensaRex
                 var position = jbo.GetPositionFromJournal(vw, GetBelegBO((BelegArt)vw.BelegArt, true).en);
                 // For transfers and UN destructions the correction applies to the matching main
                 // position, not to the selected row.
-                if (position != null && (position.Beleg.BelegArt == (int)BelegArt.Umbuchung || position.Beleg.BelegArt == (int)BelegArt.VernichtungUN)) //Bei Umbuchungen und Vernichtung UN MGU bzw HGU korrigieren.
+                if (position != null && (position.Beleg.BelegArt == (int)BelegArt.EntsorgungsBeleg || position.Beleg.BelegArt == (int)BelegArt.KorrekturBeleg)) //Bei Umbuchungen und Vernichtung UN MGU bzw HGU korrigieren.
                 {
                     position = GetBelegBO((BelegArt)vw.BelegArt, true).GetCorrelatingHauptPosition(position);
                 }
@@ -243,7 +243,7 @@ namespace FensaRex
                 {
                     // Year-end markers select closings of type 2 and inventory markers closings of
                     // type 1, matched by number; no match leaves the selection null.
-                    if (vw.BelegArt == (int)BelegArt.Belegmarker)
+                    if (vw.BelegArt == (int)BelegArt.Jahresabschluss)
                     {
                         if (!CheckAbschlussPermission())
                             return;
@@ -253,7 +253,7 @@ namespace FensaRex
                         Abschluss abschluss = lstAbschluesse.Items.OfType<Abschluss>().FirstOrDefault(n => n.AbschlussNummer == vw.BelegNummer && n.Typ == 2);
                         lstAbschluesse.SelectedItem = abschluss;
                     }
-                    else if (vw.BelegArt == (int)BelegArt.Inventurmarker)
+                    else if (vw.BelegArt == (int)BelegArt.Inventur)
                     {
                         if (!CheckInventurPermission())
                             return;
@@ -369,18 +369,18 @@ namespace FensaRex
                 if (Korrektur || !Beleg.IsNotKorrekturbeleg(beleg.BelegArt))
                 {
                     baSelect = Beleg.GetStornoBelegArt(baSelect);
-                    bs = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => n.BelegArt == BelegArt.Korrekturbeleg);
+                    bs = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => n.BelegArt == BelegArt.KorrekturBeleg);
                 }
 
                 // True only for the five Korrekturbeleg kinds; these may be loaded even though
                 // their base type is not in the editable list below.
-                bool bIstKorrigiert = baSelect == BelegArt.KorrekturbelegLieferant || baSelect == BelegArt.KorrekturbelegAbgabe || baSelect == BelegArt.KorrekturbelegUmbuchung || baSelect == BelegArt.KorrekturbelegBelegerfassung || baSelect == BelegArt.KorrekturbelegLagerverlust;
+                bool bIstKorrigiert = baSelect == BelegArt.KorrekturLieferantenBeleg || baSelect == BelegArt.KorrekturKundenBeleg || baSelect == BelegArt.KorrekturEntsorgungsBeleg || baSelect == BelegArt.KorrekturErsterfassungsBeleg || baSelect == BelegArt.KorrekturAnbruch;
 
                 // Only whole vouchers of the editable kinds are loaded; a position from another
                 // voucher, or another type such as VernichtungUN, ends the method without any
                 // change or message.
                 if ( (position == null || position.Beleg == beleg) 
-                    && (belegArt == BelegArt.Abgabe || belegArt == BelegArt.Lieferant || belegArt == BelegArt.Umbuchung || belegArt == BelegArt.Belegerfassung || bIstKorrigiert))
+                    && (belegArt == BelegArt.KundenBeleg || belegArt == BelegArt.LieferantenBeleg || belegArt == BelegArt.EntsorgungsBeleg || belegArt == BelegArt.ErsterfassungsBeleg || bIstKorrigiert))
                 {
                     bool bLockedByAbschluss = GetBelegBO((BelegArt)beleg.BelegArt, true).IsLockedByAbschluss(beleg);
 
@@ -455,7 +455,7 @@ namespace FensaRex
                             bs.txtBelegDatum.Text = beleg.Datum.ToShortDateString();
                         bs.txtBelegDatum.ValidateAndFormat();
 
-                        RefreshLagerstand(bs);
+                        RefreshLagerstand(bs, true);
 
                         CalculateResultierendenBeleg(bs);
 
@@ -471,7 +471,7 @@ namespace FensaRex
 
                         beleg.KorrigiertVonReference.Load();
 
-                        if (baSelect == BelegArt.Abgabe)
+                        if (baSelect == BelegArt.KundenBeleg)
                         {
                             acbKBKunde.SetSelectedItem(beleg.Kunde);
                             // If the customer object is not found by reference (for example a
@@ -496,7 +496,7 @@ namespace FensaRex
                             txtKBRezeptNummer.Text = beleg.RezeptNummer;
                             CheckKBSG_RezeptNummerValid();
                         }
-                        else if (baSelect == BelegArt.Belegerfassung)
+                        else if (baSelect == BelegArt.ErsterfassungsBeleg)
                         {
                             if (beleg.KorrigiertVon != null)
                             {
@@ -507,7 +507,7 @@ namespace FensaRex
                                 txtStatusErsterfassungsbeleg.Text = "Sie bearbeiten einen bereits verbuchten Beleg!";
                             }
                         }
-                        else if (baSelect == BelegArt.Umbuchung)
+                        else if (baSelect == BelegArt.EntsorgungsBeleg)
                         {
                             if (beleg.KorrigiertVon != null)
                             {
@@ -518,10 +518,10 @@ namespace FensaRex
                                 txtStatusEntsorgungsbeleg.Text = "Sie bearbeiten einen bereits verbuchten Beleg!";
                             }
                         }
-                        else if (bIstKorrigiert || baSelect == BelegArt.VernichtungUN)
+                        else if (bIstKorrigiert || baSelect == BelegArt.KorrekturBeleg)
                             txtStatusKorrekturBeleg.Text = "Sie bearbeiten einen bereits verbuchten Beleg!";
 
-                        else if (baSelect == BelegArt.Lieferant)
+                        else if (baSelect == BelegArt.LieferantenBeleg)
                         {
                             acbLBLieferant.SetSelectedItem(beleg.Lieferant);
                             if (beleg.Lieferant != null && acbLBLieferant.SelectedItem == null)
@@ -584,11 +584,11 @@ namespace FensaRex
                             {
                                 if (Korrektur == false)
                                 {
-                                    if (bs.BelegArt == BelegArt.Lieferant)
+                                    if (bs.BelegArt == BelegArt.LieferantenBeleg)
                                         bs.Focusmanager.LastFocused = bs.cboLBBelegLieferant;
-                                    else if (bs.BelegArt == BelegArt.Abgabe)
+                                    else if (bs.BelegArt == BelegArt.KundenBeleg)
                                         bs.Focusmanager.LastFocused = bs.cboKBBelegKunde;
-                                    else if (bs.BelegArt == BelegArt.Umbuchung || bs.BelegArt == BelegArt.Korrekturbeleg || bs.BelegArt == BelegArt.Belegerfassung)
+                                    else if (bs.BelegArt == BelegArt.EntsorgungsBeleg || bs.BelegArt == BelegArt.KorrekturBeleg || bs.BelegArt == BelegArt.ErsterfassungsBeleg)
                                         bs.Focusmanager.LastFocused = bs.txtBelegBemerkung;
                                 }
                                 else
@@ -647,7 +647,7 @@ namespace FensaRex
             CheckAllBelegeMarkiert(lstSelect, lstgrp, ref bAllMarked, out lstRefObjects);
             ListenBO lb = new ListenBO(UIBindingHelper.Current.GetJahrOrNowInt(), Dispatcher);
             lb.JournalPositionen = lstRefObjects.Select((VWJournal n) => new Tuple<VWJournal, List<string>>(n, new List<string>())).ToList();
-            lb.AktuelleListe = ListenArt.Ausdruck;
+            lb.AktuelleListe = ListenArt.BelegDruck;
             // The print has no test version watermark because it stands in for the original
             // voucher.
             lb.NoTestversionWasserzeichen = true;

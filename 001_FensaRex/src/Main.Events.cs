@@ -10,7 +10,6 @@ using DAL.ViewKlassen;
 using DAL.WaWi;
 using DraleRia;
 using FensaRex.Dialoge;
-using FensaRex.Dialoge.UmschlagAbfrageDialog;
 using Ribbon;
 using System.Windows.Controls;
 using System.Windows;
@@ -19,19 +18,14 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Data.Common;
 using System.Data.Objects;
-using FensaRex.Dialoge.ArzneimttelHerkunftDialog;
-using FensaRex.Dialoge.MahnungDialog;
 using System.Windows.Documents;
 using WebDAL;
 using System.Threading;
 using System.Data;
 using System.Windows.Input;
 using BelveDex;
-using FensaRex.Dialoge.SettingsWindows.Warning;
-using FensaRex.Dialoge.ArztanforderungDialog;
 using System.Windows.Automation;
 using System.Windows.Automation.Peers;
-using FensaRex.KundenVorlagen;
 
 namespace FensaRex
 {
@@ -79,14 +73,14 @@ namespace FensaRex
                 //Also den Anwender fragen, welchen Artikel man verwenden möchte
                 bool? bShowDialog;
 
-                List<PZNUneinedeutigDialog.DisplayClass> lstData = new List<PZNUneinedeutigDialog.DisplayClass>();
+                List<PZNUneindeutigDialog.DisplayClass> lstData = new List<PZNUneindeutigDialog.DisplayClass>();
                 var lstViewLager = DAL.ViewAccess.GetLagerstand(DateTime.Now, -1, -2);
 
                 foreach (StaerkeStueck ss in staerken)
                 {
                     VWLagerstand vwl = lstViewLager.FirstOrDefault(n => n.StaerkeStueckNr == ss.StaerkeStueckNr);
 
-                    PZNUneinedeutigDialog.DisplayClass pud = new PZNUneinedeutigDialog.DisplayClass();
+                    PZNUneindeutigDialog.DisplayClass pud = new PZNUneindeutigDialog.DisplayClass();
                     pud.Bezeichnung = ss.GesamtBezeichnung;
                     pud.IsSubstanz = ss.Suchtmittel.IsSubstanz;
                     pud.Quelle = ss.Suchtmittel.DD_Eigenpflege ? "eigengepflegt" : "datendienstgepflegt";
@@ -97,13 +91,13 @@ namespace FensaRex
 
                 //Ask der User what he wants
                 bShowDialog = null;
-                PZNUneinedeutigDialog.DisplayClass pudSelected = null;
+                PZNUneindeutigDialog.DisplayClass pudSelected = null;
                 // The dialog has to be built and shown on the UI thread, because this method can
                 // run on the download thread. Invoke blocks until the user closes it, so the
                 // captured results are set before they are read.
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    PZNUneinedeutigDialog dlg = new PZNUneinedeutigDialog();
+                    PZNUneindeutigDialog dlg = new PZNUneindeutigDialog();
                     dlg.SetList(lstData);
                     dlg.Owner = this;
                     bShowDialog = dlg.ShowDialog();
@@ -177,8 +171,8 @@ namespace FensaRex
             pos.StaerkeStueck = bboKB.GetStaerkeStueck(ss, false);
             // Only dispensing vouchers and finished medicinal products multiply the line amount by
             // the conversion content here. Every other case books the raw line amount.
-            if (currState.BelegArtEcht == BelegArt.Abgabe || line.MagistralTyp == MagistralTyp.Fertigarzneimittel) //Nur in Abgabebelegen/FAM wird umgerechnet der Rest behandelt das SAPBO
-                pos.Menge = (line.Menge * su.Mengeninhalt.Value).EncodeMenge(currState.BelegArtEcht, false);
+            if (currState.BelegArtEcht == BelegArt.KundenBeleg || line.MagistralTyp == MagistralTyp.Fertigarzneimittel) //Nur in Abgabebelegen/FAM wird umgerechnet der Rest behandelt das SAPBO
+                pos.Menge = LagerstandUmrechnung.EncodeMenge((line.Menge * su.Mengeninhalt.Value), currState.BelegArtEcht, false);
             else
             {
                 // A pharmacy line for a substance may send its amount only in MengeStueck. It is
@@ -189,7 +183,7 @@ namespace FensaRex
                     line.Menge = line.MengeStueck;
                     line.MengeStueck = 0;
                 }
-                pos.Menge = ((decimal)line.Menge).EncodeMenge(currState.BelegArtEcht, false);
+                pos.Menge = LagerstandUmrechnung.EncodeMenge(((decimal)line.Menge), currState.BelegArtEcht, false);
 
             }
 
@@ -211,7 +205,7 @@ namespace FensaRex
             if (line.MengeStueck == 0) //Normale Abgabe
             {
                 pos.StaerkeStueck = bboKB.GetStaerkeStueck(ss, false);
-                pos.Menge = ((decimal)line.Menge).EncodeMenge(currState.BelegArtEcht, false);
+                pos.Menge = LagerstandUmrechnung.EncodeMenge(((decimal)line.Menge), currState.BelegArtEcht, false);
                 pos.StueckVoll = pos.CalcStueckVoll;
                 pos.AbgabeStueck = pos.StueckVoll;
             }
@@ -234,7 +228,7 @@ namespace FensaRex
                 if (Fixwerte.Parameter.Anbruch == 2 || Fixwerte.Parameter.Anbruch == 1) //Anbruch wird berücksichtigt, AbgabeStueck ist also die Zahl drin und Menge ist der aufgerundete Anbruch
                 {
 
-                    pos.Menge = ((decimal)((int)dblCount)).EncodeMenge(currState.BelegArtEcht, false);
+                    pos.Menge = LagerstandUmrechnung.EncodeMenge(((decimal)((int)dblCount)), currState.BelegArtEcht, false);
                     pos.StueckVoll = pos.CalcStueckVoll;
 
                     // The sign of StueckVoll after encoding carries the booking direction, so
@@ -249,7 +243,7 @@ namespace FensaRex
                 }
                 else //Anbruch wird NICHT berücksichtigt, die Menge (StueckVoll) ist also der aufgerundete Anbruch und AbgabeStueck ist von der Packungsgröße berechnet
                 {
-                    pos.Menge = ((decimal)((int)dblCount)).EncodeMenge(currState.BelegArtEcht, false);
+                    pos.Menge = LagerstandUmrechnung.EncodeMenge(((decimal)((int)dblCount)), currState.BelegArtEcht, false);
                     pos.StueckVoll = pos.CalcStueckVoll;
                     pos.AbgabeStueck = pos.StueckVoll;
                 }
@@ -262,7 +256,7 @@ namespace FensaRex
 
         public void QuerySAPData(bool bSearchAlways, bool bForce)
         {
-            Buchungsstatus currState = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => n.BelegArt == BelegArt.Lieferant);
+            Buchungsstatus currState = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => n.BelegArt == BelegArt.LieferantenBeleg);
 
             if (!bForce)
             {
@@ -332,7 +326,7 @@ namespace FensaRex
 
                         string strSeriousSAPError = strSAPError + "\r\n\r\nErweiterte Fehlermeldung:\r\n" + ex.ToString();
 
-                        ExceptionLog.SchreibeFehler(strSeriousSAPError);
+                        DAL.Logging.WriteError(strSeriousSAPError);
 
                         // Logging to the database is best effort. A failure there must not hide
                         // the status shown in the UI.
@@ -459,14 +453,14 @@ namespace FensaRex
         private void ShowUneindeutigDialog(List<StaerkeStueck> lstMatches, out bool? bShowDialog, out StaerkeStueck Selected)
         {
             bool? bShowDialogRes;
-            List<PZNUneinedeutigDialog.DisplayClass> lstData = new List<PZNUneinedeutigDialog.DisplayClass>();
+            List<PZNUneindeutigDialog.DisplayClass> lstData = new List<PZNUneindeutigDialog.DisplayClass>();
             var lstViewLager = DAL.ViewAccess.GetLagerstand(DateTime.Now, -1, -2);
 
             foreach (StaerkeStueck ss in lstMatches)
             {
                 VWLagerstand vwl = lstViewLager.FirstOrDefault(n => n.StaerkeStueckNr == ss.StaerkeStueckNr);
 
-                PZNUneinedeutigDialog.DisplayClass pud = new PZNUneinedeutigDialog.DisplayClass();
+                PZNUneindeutigDialog.DisplayClass pud = new PZNUneindeutigDialog.DisplayClass();
                 pud.Bezeichnung = ss.GesamtBezeichnung;
                 pud.IsSubstanz = ss.Suchtmittel.IsSubstanz;
                 pud.Quelle = ss.Suchtmittel.DD_Eigenpflege ? "eigengepflegt" : "datendienstgepflegt";
@@ -482,7 +476,7 @@ namespace FensaRex
             StaerkeStueck ssRes = null;
             Dispatcher.Invoke(new Action(() =>
             {
-                PZNUneinedeutigDialog dlg = new PZNUneinedeutigDialog();
+                PZNUneindeutigDialog dlg = new PZNUneindeutigDialog();
                 dlg.SetList(lstData);
                 dlg.Owner = this;
                 bShowDialogRes = dlg.ShowDialog();
@@ -662,7 +656,7 @@ namespace FensaRex
 
                 if (currState != null)
                 {
-                    if (currState.BelegArt != BelegArt.RueckgabeVernichtung)
+                    if (currState.BelegArt != BelegArt.KorrekturBeleg)
                     {
                         FindAndSelectinPositionsListView(currState.lvBelegPositionen, currState.lvBelegPositionenLagerstandNachher);
                     }
@@ -671,7 +665,7 @@ namespace FensaRex
 #region Rückgabevernichtung
                         // Return and destruction vouchers show original and resulting vouchers,
                         // except pharmacy returns, which compare stock before and after.
-                        if (currState.BelegArtEcht != BelegArt.RueckgabeApothekeVernichtung)
+                        if (currState.BelegArtEcht != BelegArt.KorrekturBeleg)
                         {
                             FindAndSelectinPositionsListView(currState.lvBelegPositionen, currState.lvBelegPositionenOriginalBeleg);
                             FindAndSelectinPositionsListView(currState.lvBelegPositionen, currState.lvBelegPositionenResultierenderBeleg);

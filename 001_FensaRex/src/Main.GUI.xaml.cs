@@ -14,9 +14,7 @@ using BelveDex.PflegeControls;
 using DraleRia;
 using FensaRex.Dialoge;
 using DAL;
-using DAL.Views;
 using ScanDAL;
-using Lieferanten = DAL.Lieferanten;
 
 namespace FensaRex
     {
@@ -157,7 +155,7 @@ namespace FensaRex
                                 // both are null.
                                 if (sda.ImageBytes?.Length == sda.BitmapHighRes?.Length)
                                     {
-                                    sda.BitmapHighRes = ScanDAL.D.GetImage(conn, sda.TemporaryReference, true).BitmapHighRes;
+                                    sda.BitmapHighRes = ScanDAL.ScanDataAccess.GetImage(conn, sda.TemporaryReference, true).BitmapHighRes;
                                     if (sda.ImageBytes?.Length == sda.BitmapHighRes?.Length || sda.BitmapHighRes == null)
                                         {
                                         // With the tab visible, the high-res image is cleared and
@@ -265,7 +263,7 @@ namespace FensaRex
                                         conn2.Open();
                                         foreach (var f in lstSDAPost)
                                         {
-                                            f.BitmapHighRes = ScanDAL.D.GetImage(conn2, f.TemporaryReference, true).BitmapHighRes;
+                                            f.BitmapHighRes = ScanDAL.ScanDataAccess.GetImage(conn2, f.TemporaryReference, true).BitmapHighRes;
                                         }
                                     }
                                 }

@@ -1,7 +1,6 @@
 using BelveDex;
 using BelveDex.PflegeControls;
 using DraleRia;
-using FensaRex.UserControls;
 using DAL;
 using System;
 using System.Collections.Generic;
@@ -70,7 +69,7 @@ namespace FensaRex
 
                 // The order of these checks decides which reason is reported; the non-orderable
                 // case applies only while the voucher type is still unknown.
-                if (currState.cboBelegStaerke.SelectedItem == null && pe.Position.StaerkeStueck.IstBestellbar == false && currState.BelegArtEcht == BelegArt.Unbekannt)
+                if (currState.cboBelegStaerke.SelectedItem == null && pe.Position.StaerkeStueck.IstBestellbar == false && currState.BelegArtEcht == BelegArt.LieferantenBeleg)
                 {
                     TMessageBox.Show("Fehler beim Laden der Position - Die aktuelle Position verwendet eine Packungsgröße, welche nicht bestellbar ist. Sie kann deshalb nicht angezeigt werden!");
 
@@ -107,7 +106,7 @@ namespace FensaRex
                 currState.txtBelegMenge.ValidateAndFormat();
                 // Tablet counts exist only on dispensing vouchers; without a dispensed count the
                 // full pack count is shown.
-                if (currState.BelegArtEcht == BelegArt.Abgabebeleg || currState.BelegArtEcht == BelegArt.Korrekturbeleg_Abgabe_KB)
+                if (currState.BelegArtEcht == BelegArt.KundenBeleg || currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg)
                 {
                     if (pe.Position.AbgabeStueck != null)
                         currState.txtTablettenZahl.Text = pe.Position.AbgabeStueck.ToString();
@@ -144,7 +143,7 @@ namespace FensaRex
 
                 currState.cboBelegStaerke.IsInputRequired = false;
                 currState.cboBelegStaerke.Validate();
-                currState.txtBelegMenge.FormatType = TextBoxFormatType.Decimal_3;
+                currState.txtBelegMenge.FormatType = TextBoxFormatType.Decimal;
                 // The default text uses a decimal comma, matching the Decimal_3 format.
                 currState.txtBelegMenge.DefaultValue = "0,000";
                 currState.txtBelegMenge.ValidateAndFormat();
@@ -152,7 +151,7 @@ namespace FensaRex
             else if (bPackungNeeded == true)
             {
                 currState.cboBelegStaerke.IsInputRequired = true;
-                currState.txtBelegMenge.FormatType = TextBoxFormatType.Int;
+                currState.txtBelegMenge.FormatType = TextBoxFormatType.Integer;
                 currState.txtBelegMenge.DefaultValue = "0";
                 currState.txtBelegMenge.ValidateAndFormat();
             }
@@ -271,7 +270,7 @@ namespace FensaRex
                     {
                         currState.txtZaehlMengeSG2.ClearNumberField();
                     }
-                    if (currState.BelegArt == BelegArt.Abgabebeleg && suchtmittel.SG2_Kz)
+                    if (currState.BelegArt == BelegArt.KundenBeleg && suchtmittel.SG2_Kz)
                     {
                         // Uses the correction-voucher state, not currState, so that panel's
                         // computed amount follows the drug change.
@@ -304,30 +303,30 @@ namespace FensaRex
         {
             bShowAll = bShowAll || currState.StateIsEditing;
             List<StaerkeStueck> result = null;
-            if (currState.BelegArtEcht == BelegArt.Unbekannt || currState.BelegArtEcht == BelegArt.Erfassungsbeleg)
+            if (currState.BelegArtEcht == BelegArt.LieferantenBeleg || currState.BelegArtEcht == BelegArt.KorrekturLieferantenBeleg)
             {
                 // Unknown and intake vouchers show supplier-visible packs.
                 result = suchtmittel.StaerkeStueck.Where(n => bShowAll || n.IsVisibleLieferantenBeleg()).ToList();
             }
-            else if (currState.BelegArtEcht == BelegArt.Abgabebeleg || currState.BelegArtEcht == BelegArt.Korrekturbeleg_Abgabe_KB)
+            else if (currState.BelegArtEcht == BelegArt.KundenBeleg || currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg)
             {
                 result = suchtmittel.StaerkeStueck.Where(n => bShowAll || n.IsVisibleKundenBeleg_Entsorgungsbeleg(Fixwerte.GetAnbruch_ohneBuchfuehrung())).ToList();
             }
-            else if (currState.BelegArtEcht == BelegArt.Vernichtungsbeleg_AMVV || currState.BelegArtEcht == BelegArt.Vernichtungsbeleg)
+            else if (currState.BelegArtEcht == BelegArt.ErsterfassungsBeleg || currState.BelegArtEcht == BelegArt.KorrekturErsterfassungsBeleg)
             {
                 result = suchtmittel.StaerkeStueck.Where(n => bShowAll || n.IsVisibleErstErfassungsBeleg(Fixwerte.GetAnbruch_ohneBuchfuehrung())).ToList();
             }
-            else if (currState.BelegArtEcht == BelegArt.Dokubuchung_OK)
+            else if (currState.BelegArtEcht == BelegArt.EntsorgungsBeleg)
             {
                 result = suchtmittel.StaerkeStueck.Where(n => bShowAll || n.IsVisibleKundenBeleg_Entsorgungsbeleg(Fixwerte.GetAnbruch_ohneBuchfuehrung())).ToList();
             }
-            else if (currState.BelegArtEcht == BelegArt.Retouren)
+            else if (currState.BelegArtEcht == BelegArt.KorrekturBeleg)
             {
                 // Returns and expiry destruction accept packs visible on either the supplier or
                 // the customer side.
                 result = suchtmittel.StaerkeStueck.Where(n => bShowAll || n.IsVisibleLieferantenBeleg() || n.IsVisibleKundenBeleg_Entsorgungsbeleg(Fixwerte.GetAnbruch_ohneBuchfuehrung())).ToList();
             }
-            else if (currState.BelegArtEcht == BelegArt.Verfallsvernichtungsbeleg)
+            else if (currState.BelegArtEcht == BelegArt.KorrekturEntsorgungsBeleg)
             {
                 result = suchtmittel.StaerkeStueck.Where(n => bShowAll || n.IsVisibleLieferantenBeleg() || n.IsVisibleKundenBeleg_Entsorgungsbeleg(Fixwerte.GetAnbruch_ohneBuchfuehrung())).ToList();
             }
@@ -406,7 +405,7 @@ namespace FensaRex
             {
                 SetEinheit(currState, false, "");
 
-                if (currState.BelegArtEcht == BelegArt.Abgabebeleg || currState.BelegArtEcht == BelegArt.Korrekturbeleg_Abgabe_KB)
+                if (currState.BelegArtEcht == BelegArt.KundenBeleg || currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg)
                 {
                     SetVisbilitySG2Fields(currState, true, base.Dispatcher, bTemporary);
                 }
@@ -428,7 +427,7 @@ namespace FensaRex
                 if (sm.SG2_Kz)
                 {
                     // Zählmenge als fixe Stückzahl!
-                    if (currState.BelegArtEcht == BelegArt.Abgabebeleg)
+                    if (currState.BelegArtEcht == BelegArt.KundenBeleg)
                     {
                         SetVisbilitySG2Fields(currState, false, base.Dispatcher, bTemporary);
                         SetZaehlmengeField(currState, sm);
@@ -467,7 +466,7 @@ namespace FensaRex
                         bool bContainsConvertableVP = false;
                         if (sm != null && pg != null)
                         {
-                            if (currState.BelegArtEcht == BelegArt.Abgabebeleg || currState.BelegArtEcht == BelegArt.Korrekturbeleg_Abgabe_KB)
+                            if (currState.BelegArtEcht == BelegArt.KundenBeleg || currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg)
                             {
                                 // The opened-pack field appears only on dispensing vouchers when
                                 // an active, allowed opened pack of the same strength exists to
@@ -492,11 +491,11 @@ namespace FensaRex
             currState.txtBelegMenge.CustomExtension = sEinheit;
             if (bIsSubstanz)
             {
-                currState.txtBelegMenge.FormatType = TextBoxFormatType.Decimal_3;
+                currState.txtBelegMenge.FormatType = TextBoxFormatType.Decimal;
             }
             else
             {
-                currState.txtBelegMenge.FormatType = TextBoxFormatType.Int;
+                currState.txtBelegMenge.FormatType = TextBoxFormatType.Integer;
             }
             currState.txtBelegMenge.ValidateAndFormat();
         }

@@ -12,14 +12,12 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using BelveDex;
-using FensaRex.Controls;
 using FensaRex.Dialoge;
 using BLL;
 using Ribbon;
 using DAL;
 using PrintDialog = System.Windows.Controls.PrintDialog;
 using Point = System.Windows.Point;
-using BelveDex.Extensions;
 
 namespace FensaRex
 {
@@ -52,11 +50,11 @@ namespace FensaRex
 
 					if (bDeaktivieren == true)
 					{
-						Utils.LogWithNewEntities("Der Lieferant '" + lSelektierterLieferant.Name + "' wurde deaktiviert.", (int)LogType.Lieferantenpflege_Deaktivierung);
+						Utils.LogWithNewEntities("Der Lieferant '" + lSelektierterLieferant.Name + "' wurde deaktiviert.", (int)Utils.LogEintragTyp.Lieferantenpflege_Deaktivierung);
 					}
 					else
 					{
-						Utils.LogWithNewEntities("Der Lieferant '" + lSelektierterLieferant.Name + "' wurde reaktiviert.", (int)LogType.Lieferantenpflege_Reaktivierung);
+						Utils.LogWithNewEntities("Der Lieferant '" + lSelektierterLieferant.Name + "' wurde reaktiviert.", (int)Utils.LogEintragTyp.Lieferantenpflege_Reaktivierung);
 					}
 					gpbo.en.SaveChanges();
 				}
@@ -188,7 +186,7 @@ namespace FensaRex
 									en.DeleteObject(sm);
 									en.SaveChanges();
 									trans.Commit();
-									Utils.LogWithNewEntities("Das Suchtmittel '" + sof.Bezeichnung + "' wurde gelöscht!", (int)LogType.Suchtmittelpflege_Loeschung);
+									Utils.LogWithNewEntities("Das Suchtmittel '" + sof.Bezeichnung + "' wurde gelöscht!", (int)Utils.LogEintragTyp.Suchtmittelpflege_Loeschung);
 								}
 							}
 						}
@@ -391,18 +389,18 @@ namespace FensaRex
 				using (CursorManager cm = new CursorManager(this, false))
 				{
 
-					if (abschluss.Typ == (int)AbschlussTypEnum.Inventur && (PermissionManager.GetPermissionSuperuser() == false) && (PermissionManager.GetPermissionInventur() == false))
+					if (abschluss.Typ == (int)AbschlussTyp.Inventur && (PermissionManager.GetPermissionSuperuser() == false) && (PermissionManager.GetPermissionInventur() == false))
 					{
 						TMessageBox.Show("Zum Aufheben einer Inventur Sie die Berechtigung \"Superuser\" oder \"Inventur\". Bitte melden Sie sich mit einem Benutzer mit der entsprechenden Berechtigung an!", MessageBoxImage.Warning);
 						return;
 					}
-					if (abschluss.Typ == (int)AbschlussTypEnum.Jahresabschluss && (PermissionManager.GetPermissionSuperuser() == false) && (PermissionManager.GetPermissionJahresabschluss() == false))
+					if (abschluss.Typ == (int)AbschlussTyp.JahresAbschluss && (PermissionManager.GetPermissionSuperuser() == false) && (PermissionManager.GetPermissionJahresabschluss() == false))
 					{
 						TMessageBox.Show("Zum Aufheben eines Jahresabschlusses benötigen Sie die Berechtigung \"Superuser\" oder \"Jahresabschluss\". Bitte melden Sie sich mit einem Benutzer mit der entsprechenden Berechtigung an!", MessageBoxImage.Warning);
 						return;
 					}
 
-					List<Abschluss> lstAs = lstAbschluesse.Items.OfType<Abschluss>().Where(n => n.Status == (int)AbschlussStatusEnum.Abgeschlossen).ToList();
+					List<Abschluss> lstAs = lstAbschluesse.Items.OfType<Abschluss>().Where(n => n.Status == (int)AbschlussStatus.Abgeschlossen).ToList();
 					// Abschlüsse that are not in status Abgeschlossen are filtered out, and the
 					// first remaining list entry counts as the latest one. This relies on
 					// GetAbschluesse returning the newest first. If none is closed, First()
@@ -419,7 +417,7 @@ namespace FensaRex
 						return;
 					}
 
-					if (abschluss.Typ == (int)AbschlussTypEnum.Jahresabschluss)
+					if (abschluss.Typ == (int)AbschlussTyp.JahresAbschluss)
 					{
 						try
 						{
@@ -468,7 +466,7 @@ namespace FensaRex
 								// The log is written after Commit through fresh entities. It
 								// therefore records only a reversal that actually persisted, and
 								// it is not rolled back with the transaction.
-								Utils.LogWithNewEntities("Jahresabschluss aufgehoben (" + abschluss.Jahr.ToString() + ") AbschlussNr: " + abschluss.AbschlussNr.ToString() + ", Abschl/" + abschluss.AbschlussNummer.ToString(), (int)LogType.Jahresabschluss_Aufhebung, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
+								Utils.LogWithNewEntities("Jahresabschluss aufgehoben (" + abschluss.Jahr.ToString() + ") AbschlussNr: " + abschluss.AbschlussNr.ToString() + ", Abschl/" + abschluss.AbschlussNummer.ToString(), (int)Utils.LogEintragTyp.Jahresabschluss_Aufhebung, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
 
 								cm.ShowDefault();
 
@@ -484,7 +482,7 @@ namespace FensaRex
 							System.Windows.Forms.Application.DoEvents();
 							System.Windows.Forms.Application.DoEvents();
 
-							Utils.LogWithNewEntities("Jahresabschluss aufheben - Fehler (" + abschluss.Jahr.ToString() + ") \r\n" + ex.ToString(), (int)LogType.Jahresabschluss_AufhebungFehler, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
+							Utils.LogWithNewEntities("Jahresabschluss aufheben - Fehler (" + abschluss.Jahr.ToString() + ") \r\n" + ex.ToString(), (int)Utils.LogEintragTyp.Jahresabschluss_AufhebungFehler, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
 							ExceptionManager.ShowErrorWithExceptionAndOK(ex, "Fehler beim Aufheben des Jahresabschlusses für das Jahr " + abschluss.Jahr.ToString());
 						}
 					}
@@ -524,7 +522,7 @@ namespace FensaRex
 									trans.Commit();
 								}
 
-								Utils.LogWithNewEntities("Inventur aufgehoben (" + abschluss.DatumStichtag.ToDateTimeString() + ") AbschlussNr: " + abschluss.AbschlussNr.ToString() + ", Inv/" + abschluss.AbschlussNummer.ToString(), (int)LogType.Inventur_Aufhebung, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
+								Utils.LogWithNewEntities("Inventur aufgehoben (" + abschluss.DatumStichtag.ToDateTimeString() + ") AbschlussNr: " + abschluss.AbschlussNr.ToString() + ", Inv/" + abschluss.AbschlussNummer.ToString(), (int)Utils.LogEintragTyp.Inventur_Aufhebung, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
 								cm.ShowDefault();
 
 								TMessageBox.Show("Die Inventur vom " + abschluss.DatumStichtag.ToDateTimeString() + " wurde erfolgreich aufgehoben!", "JALVORA Suchtmittelnachweis", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -533,7 +531,7 @@ namespace FensaRex
 						}
 						catch (Exception ex)
 						{
-							Utils.LogWithNewEntities("Inventur aufheben - Fehler (" + abschluss.DatumStichtag.ToDateTimeString() + ") \r\n" + ex.ToString(), (int)LogType.Inventur_AufhebungFehler, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
+							Utils.LogWithNewEntities("Inventur aufheben - Fehler (" + abschluss.DatumStichtag.ToDateTimeString() + ") \r\n" + ex.ToString(), (int)Utils.LogEintragTyp.Inventur_AufhebungFehler, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
 							ExceptionManager.ShowErrorWithExceptionAndOK(ex, "Fehler beim Aufheben der Inventur vom " + abschluss.DatumStichtag.ToDateTimeString());
 						}
 

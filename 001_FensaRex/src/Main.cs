@@ -17,7 +17,6 @@ using DAL;
 using DAL.ViewKlassen;
 using Microsoft.Win32;
 using Ribbon.Ribbon;
-using WindowsControls;
 
 namespace FensaRex
 {
@@ -140,7 +139,7 @@ namespace FensaRex
         private void LoadParameter()
         {
             _pbo = BLL.BusinessObjectFactory.CreateParameterBO();
-            DraleRia.Fixwerte.Parameter = _pbo.GetParameter(new DAL.AnyConnectionHelper.dlgSchreibeLog(sMessage => ExceptionLog.SchreibeMessage("LoadParameter", sMessage)));
+            DraleRia.Fixwerte.Parameter = _pbo.GetParameter(new DAL.AnyConnectionHelper.dlgSchreibeLog(sMessage => DAL.Logging.WriteMessage("LoadParameter", sMessage)));
             DraleRia.Fixwerte.ParameterEntities = _pbo.GetEntities();
             DraleRia.Fixwerte.InitLicense();
         }
@@ -650,7 +649,7 @@ namespace FensaRex
 
             _LastYear = Jahr;
 
-            BelveDex.TThreadManager.Current.StartThread(new ThreadStart(() => LoadJournalListView(Jahr)));
+            BelveDex.TThreadManager.Current.StartThread(new ThreadStart(() => LoadJournalListView(Jahr)), TThreadOperation.Reports);
         }
 
         private void LoadJournalWithThread(bool force)
@@ -669,7 +668,7 @@ namespace FensaRex
 
             _LastYear = UIBindingHelper.Current.GetJahrOrNowInt();
 
-            BelveDex.TThreadManager.Current.StartThread(new ThreadStart(() => LoadJournalListView(UIBindingHelper.Current.GetJahrOrNowInt())));
+            BelveDex.TThreadManager.Current.StartThread(new ThreadStart(() => LoadJournalListView(UIBindingHelper.Current.GetJahrOrNowInt())), TThreadOperation.Reports);
         }
 
         public void StartSuchtmittelThrobber()

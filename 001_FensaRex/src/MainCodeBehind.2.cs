@@ -8,7 +8,7 @@ namespace FensaRex
     /// Interaktionslogik für MainCodeBehind.xaml
     /// </summary>
 
-    public partial class MainCodeBehind : Window
+    public partial class MainCodeBehind
     {
         /// <summary>
         /// Valid again is offered only for a record whose document carries the deletion flag; a

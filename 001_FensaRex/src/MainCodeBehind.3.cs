@@ -10,11 +10,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using System.Xps;
 using System.Printing;
 using Microsoft.Win32;
 
-using AIT2SuchtmittelnachweisBLL;
 using BelveDex;
 using DraleRia;
 using WebDAL;

@@ -38,13 +38,13 @@ namespace FensaRex
           else
           {
             _cm.ShowDefault();
-            TMessageBox.ShowError("Aktuelle Buchungsmaske nicht gefunden!");
+            TMessageBox.ShowError("Aktuelle Buchungsmaske nicht gefunden!", "AIT2 Suchtmittelnachweis");
           }
         }
         catch (Exception ex)
         {
           _cm.ShowDefault();
-          TMessageBox.ShowError(ex);
+          TMessageBox.ShowError(ex, "AIT2 Suchtmittelnachweis");
         }
       }
     }
@@ -65,7 +65,7 @@ namespace FensaRex
 
           if (lContinueID == null)
           {
-            TMessageBox.ShowError("Fehler beim Öffnen einer Transaktion zum Verarbeiten der Dokumente!");
+            TMessageBox.ShowError("Fehler beim Öffnen einer Transaktion zum Verarbeiten der Dokumente!", "AIT2 Suchtmittelnachweis");
             return;
           }
 
@@ -165,13 +165,13 @@ namespace FensaRex
         // voucher can still be edited, and only then the confirmation.
         if (!PermissionManager.GetPermissionBuchen())
         {
-          TMessageBox.ShowError("Sie können ohne die Berechtigung \"Buchen\" keine Dokumente aus dem Beleg löschen!");
+          TMessageBox.ShowError("Sie können ohne die Berechtigung \"Buchen\" keine Dokumente aus dem Beleg löschen!", "AIT2 Suchtmittelnachweis");
           return;
         }
 
         if (!parent.IsEnabledForEdit)
         {
-          TMessageBox.ShowError("Die Dokumente können nicht gelöscht werden, da der Beleg bereits signiert ist!");
+          TMessageBox.ShowError("Die Dokumente können nicht gelöscht werden, da der Beleg bereits signiert ist!", "AIT2 Suchtmittelnachweis");
           return;
         }
 
@@ -237,7 +237,7 @@ namespace FensaRex
           if (!PermissionManager.GetPermissionBuchen())
           {
             cm.ShowDefault();
-            TMessageBox.ShowError("Sie können ohne die Berechtigung \"Buchen\" keine Dokumente aus der Warteschlange löschen!");
+            TMessageBox.ShowError("Sie können ohne die Berechtigung \"Buchen\" keine Dokumente aus der Warteschlange löschen!", "AIT2 Suchtmittelnachweis");
             return;
           }
 

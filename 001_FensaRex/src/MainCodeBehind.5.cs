@@ -73,7 +73,7 @@ namespace FensaRex
                 // does not remain.
                 currState.LagerAuftragsNummer = strDMlserial; //seriennummer
 
-                _m.SelectOblezaAsLieferant();
+                _m.SelectHerbaAsLieferant();
                 // Positions entered for the old receipt number no longer belong to the new one, so
                 // they are cleared.
                 _m.ClearPosition(currState);
@@ -360,7 +360,7 @@ namespace FensaRex
                             conn.Open();
                             // The copy is uploaded with a sort key that lands it at the drop
                             // position. The queue sync then loads it into the list.
-                            ScanDAL.D.UploadImage(sd, conn, GetQueueIndex(lst), -1, GetSortIndexPos(item, listBox, lst));
+                            ScanDAL.ScanDataAccess.UploadImage(sd, conn, GetQueueIndex(lst), -1, GetSortIndexPos(item, listBox, lst));
                             DoCheckQueueExSyncAsync(null, false);
                         }
                     }
@@ -416,7 +416,7 @@ namespace FensaRex
                             using (var conn = new System.Data.SqlClient.SqlConnection(ViewAccess.GetConn()))
                             {
                                 conn.Open();
-                                ScanDAL.D.UpdateImagePosition(sd.TemporaryReference, conn, GetSortIndexPos(item, listBox, lst));
+                                ScanDAL.ScanDataAccess.UpdateImagePosition(sd.TemporaryReference, conn, GetSortIndexPos(item, listBox, lst));
                             }
 
                             ReOrderKeys(lst);
@@ -593,39 +593,39 @@ namespace FensaRex
             {
                 switch (ba)
                 {
-                    case BelegArt.Lager:
+                    case BelegArt.LieferantenBeleg:
                         SetBackgroundSM_LB(sm, bSuchtmittellisteFarben);
                         sm.StaerkeStueck
                             .ToList()
                             .ForEach(n => SetBackgroundSS_LB(n, bSuchtmittellisteFarben, bSuchtmittellisteFarbcodesSortierungRelevant));
                         break;
-                    case BelegArt.Kunde:
-                    case BelegArt.Rezept:
+                    case BelegArt.KundenBeleg:
+                    case BelegArt.Anbruch:
                         SetBackgroundSM_KB(sm, bSuchtmittellisteFarben);
                         sm.StaerkeStueck
                             .ToList()
                             .ForEach(n => SetBackgroundSS_KB(n, bSuchtmittellisteFarben, bSuchtmittellisteFarbcodesSortierungRelevant));
                         break;
-                    case BelegArt.LabelSuchtmittelbestellungUndLieferung:
-                    case BelegArt.LieferscheinSuchtmittelbestellung:
-                    case BelegArt.LieferscheinSuchtmittelbestellungDE:
-                    case BelegArt.RechnungSuchtmittelbestellung:
-                    case BelegArt.Belieferungskontrolle:
-                    case BelegArt.WarenausgangsKontrolle:
-                    case BelegArt.Gegenzeichnungsbeleg:
-                    case BelegArt.KlassischeSuchtmittelbestellung:
+                    case BelegArt.ErsterfassungsBeleg:
+                    case BelegArt.KorrekturLieferantenBeleg:
+                    case BelegArt.KorrekturKundenBeleg:
+                    case BelegArt.KorrekturAnbruch:
+                    case BelegArt.KorrekturBeleg:
+                    case BelegArt.KorrekturEntsorgungsBeleg:
+                    case BelegArt.KorrekturErsterfassungsBeleg:
+                    case BelegArt.PSEUDO_KorrekturBelegMitReferenz:
                         SetBackgroundSM_EE(sm, bSuchtmittellisteFarben);
                         sm.StaerkeStueck
                             .ToList()
                             .ForEach(n => SetBackgroundSS_EE(n, bSuchtmittellisteFarben, bSuchtmittellisteFarbcodesSortierungRelevant));
                         break;
-                    case BelegArt.Lagerzu:
+                    case BelegArt.Inventur:
                         break;
-                    case BelegArt.Retoure:
+                    case BelegArt.Jahresabschluss:
                         break;
-                    case BelegArt.Umbuchung:
+                    case BelegArt.EntsorgungsBeleg:
                         break;
-                    case BelegArt.LieferscheinWarenzugangskontrolleApotheke:
+                    case BelegArt.PSEUDO_Benutzer:
                         break;
                 }
             }

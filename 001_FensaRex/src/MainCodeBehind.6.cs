@@ -8,22 +8,15 @@ using System.Security.Principal;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using BelveDex.TStndMeldung;
-using BelveDex.Dialogs;
 using BelveDex.PflegeControls;
-using BelveDex.PflegeControls.SearchList;
 using DraleRia;
-using BelveDex.Buchungen;
-using BelveDex.Berichte;
 using System.Windows.Threading;
-using FensaRex.Administration;
 using System.Windows.Xps.Packaging;
 using System.Printing;
 using System.Drawing.Imaging;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Windows.Xps;
-using DraleRia.BL.XML;
 using System.Data.Objects;
 using System.Drawing.Printing;
 using System.Windows.Xps.Serialization;
@@ -300,8 +293,8 @@ namespace FensaRex
         {
             Buchungsstatus b = new Buchungsstatus();
             b.Name = "Lieferantenbeleg";
-            b.BelegArt = BelegArt.Lieferantenbeleg;
-            b.BelegArtEcht = BelegArt.Lieferantenbeleg;
+            b.BelegArt = BelegArt.LieferantenBeleg;
+            b.BelegArtEcht = BelegArt.LieferantenBeleg;
             b.RibbonRadioButton = _m.rrbLieferantenBeleg;
             b.RibbonTab = _m.rtBuchen;
             b.TTabItem = _m.tiLieferantenBeleg;
@@ -400,8 +393,8 @@ namespace FensaRex
         {
             Buchungsstatus b = new Buchungsstatus();
             b.Name = "Kundenbeleg";
-            b.BelegArt = BelegArt.Kundenbeleg;
-            b.BelegArtEcht = BelegArt.Kundenbeleg;
+            b.BelegArt = BelegArt.KundenBeleg;
+            b.BelegArtEcht = BelegArt.KundenBeleg;
             b.RibbonRadioButton = _m.rrbKundenBeleg;
             b.RibbonTab = _m.rtBuchen;
             b.TTabItem = _m.tiKundenBeleg;
@@ -496,8 +489,8 @@ namespace FensaRex
         {
             Buchungsstatus b = new Buchungsstatus();
             b.Name = "Entsorgungsbeleg";
-            b.BelegArt = BelegArt.Entsorgungsbeleg;
-            b.BelegArtEcht = BelegArt.Entsorgungsbeleg;
+            b.BelegArt = BelegArt.EntsorgungsBeleg;
+            b.BelegArtEcht = BelegArt.EntsorgungsBeleg;
             b.RibbonRadioButton = _m.rrbEntsorgungsBeleg;
             b.RibbonTab = _m.rtBuchen;
             b.TTabItem = _m.tiEntsorgungsBeleg;

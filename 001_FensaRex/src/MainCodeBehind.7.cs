@@ -22,8 +22,8 @@ namespace FensaRex
             // The booking path is the disposition path, while BelegArtEcht keeps the real type, so
             // code that needs to tell a correction from a normal disposition must read
             // BelegArtEcht rather than BelegArt.
-            bs.BelegArt = BelegArt.Dispositionsbuchung;
-            bs.BelegArtEcht = BelegArt.Korrekturbeleg;
+            bs.BelegArt = BelegArt.KorrekturBeleg;
+            bs.BelegArtEcht = BelegArt.KorrekturBeleg;
             bs.RibbonRadioButton = _m.rrbKorrekturbeleg;
             bs.RibbonTab = _m.rtSonderbuchungen;
             bs.TTabItem = _m.tiKorrekturBeleg;
@@ -136,8 +136,8 @@ namespace FensaRex
         {
             Buchungsstatus bs = new Buchungsstatus();
             bs.Name = "Ersterfassung";
-            bs.BelegArt = BelegArt.Anfangsbestand;
-            bs.BelegArtEcht = BelegArt.Anfangsbestand;
+            bs.BelegArt = BelegArt.ErsterfassungsBeleg;
+            bs.BelegArtEcht = BelegArt.ErsterfassungsBeleg;
             bs.RibbonRadioButton = _m.rrbErsterfassung;
             bs.RibbonTab = _m.rtSonderbuchungen;
             bs.TTabItem = _m.tiErsterfassung;
@@ -326,8 +326,8 @@ namespace FensaRex
         {
             Buchungsstatus bs = new Buchungsstatus();
             bs.Name = "Abschluss";
-            bs.BelegArt = BelegArt.Jahresschluss;
-            bs.BelegArtEcht = BelegArt.Jahresschluss;
+            bs.BelegArt = BelegArt.Jahresabschluss;
+            bs.BelegArtEcht = BelegArt.Jahresabschluss;
             bs.RibbonRadioButton = _m.rrbJahresAbschluss;
             bs.RibbonTab = _m.rtAbschluss;
             bs.TTabItem = _m.tiJahresAbschluss;
@@ -394,8 +394,8 @@ namespace FensaRex
         {
             Buchungsstatus bs = new Buchungsstatus();
             bs.Name = "Abschluss aufheben";
-            bs.BelegArt = BelegArt.JAufgehoben;
-            bs.BelegArtEcht = BelegArt.JAufgehoben;
+            bs.BelegArt = BelegArt.PSEUDO_AbschlussAufheben;
+            bs.BelegArtEcht = BelegArt.PSEUDO_AbschlussAufheben;
             bs.RibbonRadioButton = _m.rrbAbschlussAufheben;
             bs.RibbonTab = _m.rtAbschluss;
             bs.TTabItem = _m.tiAbschlussverwaltung;
@@ -451,8 +451,8 @@ namespace FensaRex
         {
             Buchungsstatus bs = new Buchungsstatus();
             bs.Name = "Benutzer";
-            bs.BelegArt = BelegArt.Benutzer;
-            bs.BelegArtEcht = BelegArt.Benutzer;
+            bs.BelegArt = BelegArt.PSEUDO_Benutzer;
+            bs.BelegArtEcht = BelegArt.PSEUDO_Benutzer;
             bs.RibbonRadioButton = _m.rrbBenutzer;
             bs.RibbonTab = _m.rtStammdaten;
             bs.TTabItem = _m.tiBenutzer;

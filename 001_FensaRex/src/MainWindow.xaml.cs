@@ -37,7 +37,7 @@ namespace FensaRex
             // The check is repeated inside the worker thread, because the flag may be set again
             // while the thread is waiting for the lock. In each case the flag is reset, so exactly
             // one query is skipped.
-            Buchungsstatus currState = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => n.BelegArt == BelegArt.KundenBuch);
+            Buchungsstatus currState = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => n.BelegArt == BelegArt.KundenBeleg);
             if(currState.SkipSearchERP)
             {
                 currState.SkipSearchERP = false;
@@ -104,7 +104,7 @@ namespace FensaRex
                 {
 
                     bool bPos = false;
-                    if (WaWiConnectionManager.GetMode(true, false) == WaWiConnectionType.kein)
+                    if (WaWiConnectionManager.GetMode(true, false) == WaWiConnectionType.NothingFound)
                         return;
                     if (currState.SkipSearchERP)
                     {
@@ -345,7 +345,7 @@ namespace FensaRex
 
                     #region JALVORA Quittungsprüfung
 
-                    if (WaWiConnectionManager.GetMode(true, false) == WaWiConnectionType.JALVORA_ObjektManager && _BuchungsstatusKB.BelegPositionen.Count > 0)
+                    if (WaWiConnectionManager.GetMode(true, false) == WaWiConnectionType.DALTATRO2Connection && _BuchungsstatusKB.BelegPositionen.Count > 0)
                     {
                         string strVorschlag = "";
                         Dispatcher.Invoke(new Action(() =>
@@ -443,7 +443,7 @@ namespace FensaRex
                         txtAIT2Status.Text += ", " + Done.ToString() + " erkannt" + uneindeutig;
                         CheckAnbruchVerfuegbarkeit(currState);
                         lvKBPositionen.Items.Refresh();
-                        RefreshLagerstand(currState);
+                        RefreshLagerstand(currState, true);
                     }));
                     #endregion
 
@@ -462,7 +462,7 @@ namespace FensaRex
             try
             {
                 cn.Init();
-                cn.SetSchreibeLog((string sMessage) => { ExceptionLog.SchreibeMessage("JALVORA", sMessage); });
+                cn.SetSchreibeLog((string sMessage) => { DAL.Logging.WriteMessage("JALVORA", sMessage); });
 
                                 // With several prescription numbers separated by commas, they are
                                 // queried one after another until one returns lines.
@@ -489,7 +489,7 @@ namespace FensaRex
             }
             catch (Exception ex)
             {
-                ExceptionLog.SchreibeFehler("Fehler beim Abfragen der " + ShortName + "-Positionsdaten. (" + data.IN_Date.ToString() + ", " + data.IN_Rezeptnummer + ", " + data.IN_SVNr + ", " + data.IN_VignetteNummer + ")\r\n\r\nErweiterte Fehlermeldung:\r\n" + ex.ToString());
+                DAL.Logging.WriteError("Fehler beim Abfragen der " + ShortName + "-Positionsdaten. (" + data.IN_Date.ToString() + ", " + data.IN_Rezeptnummer + ", " + data.IN_SVNr + ", " + data.IN_VignetteNummer + ")\r\n\r\nErweiterte Fehlermeldung:\r\n" + ex.ToString());
                 Dispatcher.Invoke(new Action(() =>
                 {
                     txtAIT2Status.Text = strShortNameDoublePoint + "Fehler";

@@ -352,8 +352,8 @@ namespace FensaRex
             {
                 // TryGetInt and TryGetString are called on the result of GetObject<Lieferant>(),
                 // which may be null when the supplier box is cleared.
-                this.lbo.LiefNr = acbListenLieferant.SelectedItem.GetObject<Lieferant>().TryGetInt(n => n.LieferantNr);
-                this.lbo.LieferantText = acbListenLieferant.SelectedItem.GetObject<Lieferant>().TryGetString(n => n.Name);
+                this.lbo.LiefNr = acbListenLieferant.SelectedItem.GetObject<Lieferant>().TryGetInt<Lieferant>(n => n.LieferantNr);
+                this.lbo.LieferantText = acbListenLieferant.SelectedItem.GetObject<Lieferant>().TryGetString<Lieferant>(n => n.Name);
                 // The list is rebuilt only after every required field is filled, so a partial
                 // choice does not start a report run.
                 if (this.AllMustFieldsSet())

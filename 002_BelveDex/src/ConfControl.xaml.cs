@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Printing;
 using DAL;
-using Scanner;
-using DevExpressSucher;
 
 namespace BelveDex
 {

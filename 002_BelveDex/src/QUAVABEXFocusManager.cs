@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Microsoft.Windows.Controls;
 using System.Threading;
 using System.Windows.Threading;
 
@@ -528,9 +527,9 @@ namespace BelveDex
                 return;
             }
 
-            if (feSelect is Microsoft.Windows.Controls.DatePicker)
+            if (feSelect is DatePicker)
             {
-                ((Microsoft.Windows.Controls.DatePicker)feSelect).SetFocus();
+                ((DatePicker)feSelect).SetFocus();
                 return;
             }
 
@@ -683,10 +682,10 @@ namespace BelveDex
                         {
                             ((TExtendedAutoCompleteBox)_LastFocused).SetFocus();
                         }
-                        else if (_LastFocused is Microsoft.Windows.Controls.DatePicker)
+                        else if (_LastFocused is DatePicker)
                         {
-                            ((Microsoft.Windows.Controls.DatePicker)_LastFocused).SetFocus();
-                            TextBox txt = Helper.FindVisualChildren<TextBox>((Microsoft.Windows.Controls.DatePicker)_LastFocused).FirstOrDefault();
+                            ((DatePicker)_LastFocused).SetFocus();
+                            TextBox txt = Helper.FindVisualChildren<TextBox>((DatePicker)_LastFocused).FirstOrDefault();
                             if (txt != null)
                             {
                                 // Selecting the date text lets the user overwrite it directly

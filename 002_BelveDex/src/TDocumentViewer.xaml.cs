@@ -3,8 +3,6 @@ using DAL;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
-using System.Data.Entity.Infrastructure;
-using System.Data.Entity.Validation;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Packaging;
@@ -24,8 +22,6 @@ using System.Windows.Threading;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using ScanDAL;
-using WindowsPrinting;
-using BelveDex.Extern;
 namespace BelveDex
 {
     public partial class TDocumentViewer : UserControl
@@ -231,7 +227,7 @@ namespace BelveDex
             return (nichtZugeordnet.Visibility == this.Visibility) ? false : true;
         }
 
-        public void SetSource(string source, bool bNichtZugeordnet, bool bGeloescht, bool bOnlyViewing)
+        public void SetSource(string source, bool bNichtZugeordnet = false, bool bGeloescht = false, bool bOnlyViewing = false)
         {
             if (bNichtZugeordnet)
                 nichtZugeordnet.Visibility = System.Windows.Visibility.Visible;
@@ -960,7 +956,7 @@ namespace BelveDex
 
                     }
 
-                    if (cmdPrintDefault != null)
+                    if (cmdPrintDefault == null)
                     {
                         cmdPrintDefault = TryFindResource("cmdPrintDefault") as Button;
 
@@ -1420,6 +1416,14 @@ namespace BelveDex
             // 270 clockwise is used as the equivalent of 90 counter-clockwise, keeping the stored
             // angle non-negative for GetRotation.
             RotateImpl(270);
+        }
+
+        /// <summary>
+        /// Rotates the shown image clockwise by angle degrees (90, 180 or 270), as the rotate buttons do.
+        /// </summary>
+        public void Rotate(int angle)
+        {
+            RotateImpl(angle);
         }
 
         /// <summary>

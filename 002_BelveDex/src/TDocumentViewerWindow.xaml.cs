@@ -15,6 +15,7 @@ using System.IO.Packaging;
 using System.Printing;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Interop;
 using System.Windows.Shapes;
 using DraleRia;

@@ -150,6 +150,20 @@ namespace BelveDex
 
 		#endregion TGridViewScrollViewerStyleKey
 
+		/// <summary>
+		/// A TListView with this view takes the TListView style of the theme (group panel, headers,
+		/// TGridViewScrollViewer), and its rows the TListViewItem style.
+		/// </summary>
+		protected override object DefaultStyleKey
+		{
+			get { return typeof(TListView); }
+		}
+
+		protected override object ItemContainerDefaultStyleKey
+		{
+			get { return typeof(TListViewItem); }
+		}
+
 		#endregion Resources
 
 		#region Constructors

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.Media;
-using Viewer;
 using System.Threading;
 using System.Data.SqlClient;
 

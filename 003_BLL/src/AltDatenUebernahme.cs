@@ -160,7 +160,7 @@ namespace BLL
                 string rSuchtmittelEinheit = r.GetStringOrEmptyIfNull("SuchtmittelEinheit");
 
                 rSuchtmittelBezeichnung = DDSuchtmittel.ParseBezeichnungFromAccess(rSuchtmittelBezeichnung);
-                rSuchtmittelStaerke = DDSuchtmittel.ParseStaerkeFromAccess(rSuchtmittelStaerke);
+                rSuchtmittelStaerke = DDSuchtmittel.ParseStaerkeFromAccess(rSuchtmittelStaerke, 1);
                 rSuchtmittelEinheit = DDSuchtmittel.ParseEinheitFromAccess(rSuchtmittelEinheit);
 
                 string rAnbruchBezeichnung = r.GetStringOrEmptyIfNull("AnbruchBezeichnung");
@@ -169,7 +169,7 @@ namespace BLL
                 string rAnbruchEinheit = r.GetStringOrEmptyIfNull("AnbruchEinheit");
 
                 rAnbruchBezeichnung = DDSuchtmittel.ParseBezeichnungFromAccess(rAnbruchBezeichnung);
-                rAnbruchStaerke = DDSuchtmittel.ParseStaerkeFromAccess(rAnbruchStaerke);
+                rAnbruchStaerke = DDSuchtmittel.ParseStaerkeFromAccess(rAnbruchStaerke, 1);
                 rAnbruchEinheit = DDSuchtmittel.ParseEinheitFromAccess(rAnbruchEinheit);
 
                 // The extra query runs only when more than one substance points at the same
@@ -527,7 +527,7 @@ namespace BLL
 
             // Wenn der Anbruch selbst korrigiert ist, muss die Korrektur auf den Anbruch übertragen werden
             beleg.Korrigiert = beleg.AnbruchHaupt.Korrigiert;
-            if (beleg.BelegArt == (int)BelegArt.Anbruchkorrektur && beleg.Korrigiert == null)
+            if (beleg.BelegArt == (int)BelegArt.KorrekturAnbruch && beleg.Korrigiert == null)
             {
                 // Versuch später erneut
                 if (!bLate)
@@ -535,7 +535,7 @@ namespace BLL
                     return false;
                 }
             }
-            else if (beleg.BelegArt == (int)BelegArt.Anbruchkorrektur && beleg.Korrigiert.AnbruchBeleg != null)
+            else if (beleg.BelegArt == (int)BelegArt.KorrekturAnbruch && beleg.Korrigiert.AnbruchBeleg != null)
             {
                 // The Anbruch of the corrected receipt is marked as corrected by the main receipt
                 // of this correction.
@@ -836,7 +836,7 @@ namespace BLL
             {
                 int Jahr = record.GetInt16("Jahr").Value;
 
-                Abschluss abschluss = DT.ASEntities.Abschluss.Where(a => a.Jahr == Jahr && a.Typ == (int)AbschlussTyp.Jahresabschluss).FirstOrDefault();
+                Abschluss abschluss = DT.ASEntities.Abschluss.Where(a => a.Jahr == Jahr && a.Typ == (int)AbschlussTyp.JahresAbschluss).FirstOrDefault();
                 
                 if (abschluss == null)
                 {
@@ -846,8 +846,8 @@ namespace BLL
                     abschluss.DatumStichtag = new DateTime(abschluss.Jahr, 12, 31);
                     abschluss.DatumErfassung = record.GetDateTime("Dat").Value;                                        
                     abschluss.AbschlussNummer = record.GetInt16("Zaehler").Value;
-                    abschluss.Status = record.GetBoolean("Status").Value ? (byte)AbschlussStatus.Erstellt : (byte)AbschlussStatus.Offen;
-                    abschluss.Typ = (byte) DraleRia.AbschlussTyp.Jahresabschluss;
+                    abschluss.Status = record.GetBoolean("Status").Value ? (byte)AbschlussStatus.Abgeschlossen : (byte)AbschlussStatus.Offen;
+                    abschluss.Typ = (byte) DAL.AbschlussTyp.JahresAbschluss;
                     abschluss.Bemerkung = record.GetStringOrEmptyIfNull("Bem");
                     abschluss.Erfasser = this.SignaturBenutzer;
                     abschluss.Sig_Erfasser_Datum = DateTime.Now;

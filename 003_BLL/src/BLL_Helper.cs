@@ -591,11 +591,11 @@ namespace BLL
             return true;
         }
 
-        static WaWiConnectionType _mode = WaWiConnectionType.NotTested;
+        static WaWiConnectionType _mode = WaWiConnectionType.Unknown;
 
         public static bool IsRezeptkontrolleAvailable()
         {
-            if (GetMode(true, true) == WaWiConnectionType.AIT2Connection)
+            if (GetMode(true, true) == WaWiConnectionType.DALTATRO2Connection)
                 return true;
 
             return false;
@@ -610,7 +610,7 @@ namespace BLL
             if (bUseOnlyParameter)
                 return (WaWiConnectionType)Fixwerte.Parameter.WawiTyp;
 
-            if (_mode==WaWiConnectionType.NotTested)
+            if (_mode==WaWiConnectionType.Unknown)
             {
                 if (bUseParameter && Fixwerte.Parameter.WawiTyp != 0)
                 {
@@ -622,11 +622,11 @@ namespace BLL
                 // systems always gets AIT2 first.
                 if (CheckAIT2Connection())
                 {
-                    _mode = WaWiConnectionType.AIT2Connection;
+                    _mode = WaWiConnectionType.DALTATRO2Connection;
                 }
                 else if (CheckAITConnection())
                 {
-                    _mode = WaWiConnectionType.AITConnection;
+                    _mode = WaWiConnectionType.DALTATROConnection;
                 }
                 else if (CheckDRAMEVANConnection())
                 {
@@ -643,7 +643,7 @@ namespace BLL
                 }
 
                 // NothingFound is never saved, so a later process start probes again.
-                if (bUseParameter && _mode != WaWiConnectionType.NotTested && _mode != WaWiConnectionType.NothingFound)
+                if (bUseParameter && _mode != WaWiConnectionType.Unknown && _mode != WaWiConnectionType.NothingFound)
                 {
                     try
                     {
@@ -672,11 +672,11 @@ namespace BLL
         {
             WaWiConnectionType wawiMode = GetMode(bUseParameter);
 
-            if (wawiMode == WaWiConnectionType.AIT2Connection)
+            if (wawiMode == WaWiConnectionType.DALTATRO2Connection)
             {
                 return new AIT2Connection();
             }
-            else if (wawiMode == WaWiConnectionType.AITConnection)
+            else if (wawiMode == WaWiConnectionType.DALTATROConnection)
             {
                 return new AIT1Connection();
             }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using DraleRia;
+using BLL.Sonstige;
 using System.Data;
 using System.Data.Objects;
 using System.Data.Objects.DataClasses;
@@ -50,15 +51,15 @@ namespace BLL
 
             switch (belegart)
             {
-                case BelegArt.Kunde: Title = "Kundenbeleg "; break;
-                case BelegArt.Lieferant: Title = "Lieferantenbeleg "; break;
-                case BelegArt.Ersterfassung: Title = "Ersterfassungsbeleg "; break;
-                case BelegArt.Entsorgung: Title = "Entsorgungsbeleg "; break;
-                case BelegArt.Korrektur: Title = "Korrekturbeleg "; break;
-                case BelegArt.Korrekturentsorgung: Title = "Korrektur-Entsorgungsbeleg "; break;
-                case BelegArt.Korrekturersterfassung: Title = "Korrektur-Ersterfassungsbeleg "; break;
-                case BelegArt.Korrekturkunde: Title = "Korrektur-Kundenbeleg "; break;
-                case BelegArt.Korrekturlieferant: Title = "Korrektur-Lieferantenbeleg "; break;
+                case BelegArt.KundenBeleg: Title = "Kundenbeleg "; break;
+                case BelegArt.LieferantenBeleg: Title = "Lieferantenbeleg "; break;
+                case BelegArt.ErsterfassungsBeleg: Title = "Ersterfassungsbeleg "; break;
+                case BelegArt.EntsorgungsBeleg: Title = "Entsorgungsbeleg "; break;
+                case BelegArt.KorrekturBeleg: Title = "Korrekturbeleg "; break;
+                case BelegArt.KorrekturEntsorgungsBeleg: Title = "Korrektur-Entsorgungsbeleg "; break;
+                case BelegArt.KorrekturErsterfassungsBeleg: Title = "Korrektur-Ersterfassungsbeleg "; break;
+                case BelegArt.KorrekturKundenBeleg: Title = "Korrektur-Kundenbeleg "; break;
+                case BelegArt.KorrekturLieferantenBeleg: Title = "Korrektur-Lieferantenbeleg "; break;
             }
             // Closed vouchers show dashes instead of their number, but keep the year.
             if (Abgeschlossen == true)
@@ -140,7 +141,7 @@ namespace BLL
                 {
                     // The row version bytes are reversed so BitConverter reads them as one
                     // big-endian number on a little-endian host.
-                    s.LLastChanged = BitConverter.ToInt64(s.LastChanged.ToArray().Reverse().ToArray(), 0);
+                    s.LLastChanged = BitConverter.ToInt64(s.LastChanged.AsEnumerable().Reverse().ToArray(), 0);
                     s.ResetCache();
                     // Store values win, so local changes to these entities are discarded.
                     en.Refresh(RefreshMode.StoreWins, s);
@@ -209,7 +210,7 @@ namespace BLL
         {
             Position res = null;
 
-            if ((((BelegArt)anbruchPos.Beleg.BelegArt == BelegArt.Anbruch) || ((BelegArt)anbruchPos.Beleg.BelegArt == BelegArt.KorrAnbruch)))
+            if ((((BelegArt)anbruchPos.Beleg.BelegArt == BelegArt.Anbruch) || ((BelegArt)anbruchPos.Beleg.BelegArt == BelegArt.KorrekturAnbruch)))
             {
                 var IIIAnbruchPosType = this.GetCorrelatingAnbruchType((BelegArt)anbruchPos.Beleg.BelegArt).Value;
                 if (anbruchPos != null)
@@ -240,8 +241,8 @@ namespace BLL
             if (!hauptPosition.BelegReference.IsLoaded)
                 hauptPosition.BelegReference.Load();
             if (
-                ((BelegArt)hauptPosition.Beleg.BelegArt == BelegArt.Auslieferung) ||
-                ((BelegArt)hauptPosition.Beleg.BelegArt == BelegArt.KorrAuslieferung)
+                ((BelegArt)hauptPosition.Beleg.BelegArt == BelegArt.KundenBeleg) ||
+                ((BelegArt)hauptPosition.Beleg.BelegArt == BelegArt.KorrekturKundenBeleg)
                )
             {
                 var IIIAnbruchPosType = this.GetCorrelatingAnbruchType((BelegArt)hauptPosition.Beleg.BelegArt).Value;
@@ -273,21 +274,21 @@ namespace BLL
         /// </summary>
         private BelegArt? GetCorrelatingAnbruchType(BelegArt ba)
         {
-            if (ba == BelegArt.Auslieferung)
+            if (ba == BelegArt.KundenBeleg)
             {
                 return BelegArt.Anbruch;
             }
-            if (ba == BelegArt.KorrAuslieferung)
+            if (ba == BelegArt.KorrekturKundenBeleg)
             {
-                return BelegArt.KorrAnbruch;
+                return BelegArt.KorrekturAnbruch;
             }
             if (ba == BelegArt.Anbruch)
             {
-                return BelegArt.Auslieferung;
+                return BelegArt.KundenBeleg;
             }
-            if (ba == BelegArt.KorrAnbruch)
+            if (ba == BelegArt.KorrekturAnbruch)
             {
-                return BelegArt.KorrAuslieferung;
+                return BelegArt.KorrekturKundenBeleg;
             }
             return default(BelegArt?);
         }
@@ -396,7 +397,7 @@ namespace BLL
         {
             if (!string.IsNullOrWhiteSpace(beleg.Auftragsnummer))
             {
-                if (beleg.BelegArt == (int)BelegArt.Lieferant && beleg.IstDokuBeleg == false)
+                if (beleg.BelegArt == (int)BelegArt.LieferantenBeleg && beleg.IstDokuBeleg == false)
                 {
                     if (beleg.Lieferant != null && beleg.Lieferant.Name.ToLower().Contains("herba") == true && beleg.Auftragsnummer.Length == 10)
                     {
@@ -493,7 +494,7 @@ namespace BLL
             }
             else
             {
-                anbruchBeleg.BelegArt = (int)BelegArt.KorrAnbruch;
+                anbruchBeleg.BelegArt = (int)BelegArt.KorrekturAnbruch;
             }
             // The opened-package voucher shares number, date and year with its main voucher, so
             // both carry the same number in titles.
@@ -739,15 +740,15 @@ namespace BLL
             string strBelegKuerzel;
             switch (_BelegArt)
             {
-                case BelegArt.Kunde: strBelegKuerzel = "Aus"; break;
-                case BelegArt.Lieferant: strBelegKuerzel = "Ein"; break;
-                case BelegArt.Entsorgung: strBelegKuerzel = "Ent"; break;
-                case BelegArt.Ersterfassung: strBelegKuerzel = "Erst"; break;
-                case BelegArt.Korrekturentsorgung: strBelegKuerzel = "KorrEnt"; break;
-                case BelegArt.Korrekturersterfassung: strBelegKuerzel = "KorrErst"; break;
-                case BelegArt.Korrekturkunde: strBelegKuerzel = "KorrAus"; break;
-                case BelegArt.Korrekturlieferant: strBelegKuerzel = "KorrEin"; break;
-                case BelegArt.Korrektur: strBelegKuerzel = "Korr"; break;
+                case BelegArt.KundenBeleg: strBelegKuerzel = "Aus"; break;
+                case BelegArt.LieferantenBeleg: strBelegKuerzel = "Ein"; break;
+                case BelegArt.EntsorgungsBeleg: strBelegKuerzel = "Ent"; break;
+                case BelegArt.ErsterfassungsBeleg: strBelegKuerzel = "Erst"; break;
+                case BelegArt.KorrekturEntsorgungsBeleg: strBelegKuerzel = "KorrEnt"; break;
+                case BelegArt.KorrekturErsterfassungsBeleg: strBelegKuerzel = "KorrErst"; break;
+                case BelegArt.KorrekturKundenBeleg: strBelegKuerzel = "KorrAus"; break;
+                case BelegArt.KorrekturLieferantenBeleg: strBelegKuerzel = "KorrEin"; break;
+                case BelegArt.KorrekturBeleg: strBelegKuerzel = "Korr"; break;
                 default: strBelegKuerzel = ""; break;
             }
             return strBelegKuerzel;
@@ -766,7 +767,7 @@ namespace BLL
             BelegArt ba = (BelegArt)b.BelegArt;
             // Opened-package vouchers and correction customer or supplier vouchers are never
             // editable here.
-            return !(ba == BelegArt.Anbruch || ba == BelegArt.KorrAnbruch || ba == BelegArt.KorrKunde || ba == BelegArt.KorrLieferant);
+            return !(ba == BelegArt.Anbruch || ba == BelegArt.KorrekturAnbruch || ba == BelegArt.KorrekturKundenBeleg || ba == BelegArt.KorrekturLieferantenBeleg);
         }
 
         public bool IsPositionEditable(Position p)
@@ -789,7 +790,7 @@ namespace BLL
             if (dtLastClosingDate.HasValue && dtLastClosingDate.Value.Date == b.Datum)
             {
                 int maxJNbOfThatDay = b.Position.Max(n => n.JournalNummer);
-                if (LastAbschluss.Abschluss.Typ == (int)AbschlussArt.AbschlussTag)
+                if (LastAbschluss.Abschluss.Typ == (int)AbschlussTyp.Inventur)
                 {
                     return (maxJNbOfThatDay <= LastAbschluss.Abschluss.JournalNummerBis);
                 }
@@ -798,7 +799,7 @@ namespace BLL
                     return b.Jahr <= LastAbschluss.Abschluss.Jahr;
                 }
             }
-            else if (LastAbschluss.Abschluss.Typ == (int)AbschlussArt.AbschlussTag)
+            else if (LastAbschluss.Abschluss.Typ == (int)AbschlussTyp.Inventur)
             {
                 // On other days a day closing locks vouchers dated before the closing date. A year
                 // closing locks all vouchers up to its year.
@@ -812,7 +813,7 @@ namespace BLL
 
         public bool IsBelegAnbruch(Beleg b)
         {
-            return (b.BelegArt == (int)BelegArt.Anbruch || b.BelegArt == (int)BelegArt.KorrAnbruch);
+            return (b.BelegArt == (int)BelegArt.Anbruch || b.BelegArt == (int)BelegArt.KorrekturAnbruch);
         }
 
         public List<Beleg> GetBelege()

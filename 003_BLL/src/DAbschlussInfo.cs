@@ -19,7 +19,7 @@ namespace BLL
         {
             if (Abschluss == null)
                 return "[???]";
-            if (Abschluss.Typ == (int)AbschlussTyp.Jahresabschluss)
+            if (Abschluss.Typ == (int)AbschlussTyp.JahresAbschluss)
                 return "eines bestehenden Jahresabschlusses vom " + Abschluss.DatumStichtag.ToString();
             else
                 return "einer bestehenden Inventur vom " + Abschluss.DatumStichtag.ToString();

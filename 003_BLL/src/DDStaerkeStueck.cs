@@ -231,7 +231,7 @@ namespace BLL
         public bool EqualsToByPZN(DDStaerkeStueck other)
         {
             if (other == null) return false;
-            if (SMRef.Typ == other.SMRef.Typ && SMRef.Typ == SMTyp.Praeparat)
+            if (SMRef.Typ == other.SMRef.Typ && SMRef.Typ == (int)SuchtmittelTyp.FertigArzneiMittel)
             {
                 return this.PZN == other.PZN && !string.IsNullOrEmpty(other.PZN) && !string.IsNullOrWhiteSpace(other.PZN);
             }

@@ -1,5 +1,4 @@
 using DAL;
-using DAL.Enums;
 using DAL.ViewKlassen;
 using System;
 using System.Collections.Generic;

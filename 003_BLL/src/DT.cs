@@ -8,7 +8,6 @@ using System.Data.EntityClient;
 using System.Data.SqlClient;
 using System.Data.Objects.DataClasses;
 using ScanDAL;
-using DALSPReturnTypes;
 
 namespace BLL
 {

@@ -63,9 +63,9 @@ namespace BLL
         public string GetBelegPrintTitleSortable()
         {
             if (NEU_BelegArt == BelegArt.Anbruch)
-                return Beleg.BelegTextEx((int)BelegArt.Ausgang, NEU_BelegNummer, true);
-            else if (NEU_BelegArt == BelegArt.KorAnbruch)
-                return Beleg.BelegTextEx((int)BelegArt.KorAusgang, NEU_BelegNummer, true);
+                return Beleg.BelegTextEx((int)BelegArt.KundenBeleg, NEU_BelegNummer, true);
+            else if (NEU_BelegArt == BelegArt.KorrekturAnbruch)
+                return Beleg.BelegTextEx((int)BelegArt.KorrekturKundenBeleg, NEU_BelegNummer, true);
             else
                 return Beleg.BelegTextEx((int)NEU_BelegArt, NEU_BelegNummer, true);
         }
@@ -76,7 +76,7 @@ namespace BLL
             // 2023 prints as "Ausgang 12 / 2023".
             if (NEU_BelegArt == BelegArt.Anbruch)
                 return $"Ausgang {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
-            else if (NEU_BelegArt == BelegArt.KorAnbruch)
+            else if (NEU_BelegArt == BelegArt.KorrekturAnbruch)
                 return $"Korrektur-Ausgang {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
             else
                 return GetPrintTitle();
@@ -88,46 +88,46 @@ namespace BLL
             // The year always comes from the booking date, not from the Beleg year.
             switch (NEU_BelegArt)
             {
-                case BelegArt.Eingang:
+                case BelegArt.LieferantenBeleg:
                     PrintTitle = $"Eingang {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.Ausgang:
+                case BelegArt.KundenBeleg:
                     PrintTitle = $"Ausgang {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
                 case BelegArt.Anbruch:
                     PrintTitle = $"Anbruch {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
                 // Vernichtung is printed with the title Korrektur.
-                case BelegArt.Vernichtung:
+                case BelegArt.KorrekturBeleg:
                     PrintTitle = $"Korrektur {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.KorEingang:
+                case BelegArt.KorrekturLieferantenBeleg:
                     PrintTitle = $"Korrektur-Eingang {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.KorAusgang:
+                case BelegArt.KorrekturKundenBeleg:
                     PrintTitle = $"Korrektur-Ausgang {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.KorAnbruch:
+                case BelegArt.KorrekturAnbruch:
                     PrintTitle = $"Korrektur-Anbruch {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.EVErfassung:
+                case BelegArt.ErsterfassungsBeleg:
                     PrintTitle = $"Ersterfassung {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.EVEntsorgung:
+                case BelegArt.EntsorgungsBeleg:
                     PrintTitle = $"Entsorgung {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.KorEVErfassung:
+                case BelegArt.KorrekturErsterfassungsBeleg:
                     PrintTitle = $"Korrektur-Ersterfassung {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.KorEVEntsorgung:
+                case BelegArt.KorrekturEntsorgungsBeleg:
                     PrintTitle = $"Korrektur-Entsorgung {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.Inventur100Wert:
-                case BelegArt.Inventur400Wert:
+                case BelegArt.Inventur:
+                case BelegArt.Inventur_EXT:
                     PrintTitle = $"Inventur {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
-                case BelegArt.Jahresabschluss100Wert:
-                case BelegArt.Jahresabschluss400Wert:
+                case BelegArt.Jahresabschluss:
+                case BelegArt.Jahresabschluss_EXT:
                     PrintTitle = $"Jahresabschluss {this.NEU_BelegNummer} / {this.NEU_Datum.Year}";
                     break;
                 // Unlisted BelegArt values get an empty title.

@@ -106,8 +106,8 @@ namespace BLL
             {
                 // Inventory and year-end closing rows keep their stored quantity undecoded and
                 // unsplit.
-                if (posList[x].BelegArt != (int)BelegArt.Inventur100Wert && posList[x].BelegArt != (int)BelegArt.Jahresabschluss100Wert &&
-                    posList[x].BelegArt != (int)BelegArt.Inventur400Wert && posList[x].BelegArt != (int)BelegArt.Jahresabschluss400Wert)
+                if (posList[x].BelegArt != (int)BelegArt.Inventur && posList[x].BelegArt != (int)BelegArt.Jahresabschluss &&
+                    posList[x].BelegArt != (int)BelegArt.Inventur_EXT && posList[x].BelegArt != (int)BelegArt.Jahresabschluss_EXT)
                 {
                     posList[x].Menge = LagerstandUmrechnung.DecodeMenge(posList[x].Menge, (BelegArt)posList[x].BelegArt);
                     // Casting to int drops the sign of values between -1 and 0, for example -0.5

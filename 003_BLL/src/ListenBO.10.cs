@@ -11,7 +11,7 @@ using four = DraleRia.Fixwerte;
 using DAL;
 using DAL.ViewKlassen;
 using BLL.Events;
-using static BLL.BOs;
+using BLL.BOs;
 using System.Windows;
 
 namespace BLL
@@ -180,7 +180,7 @@ namespace BLL
         {
             CreateNewEmptyVisual(tempVisuals, tempDCs, ref visual, ref cx);
             iPosY = 0;
-            cx.DrawText(R.GetText(four.Anschrift, largefont: false, bold: true, size: 16.0), new Point(720.0, iPosY));
+            cx.DrawText(R.GetText(four.Anschrift, false, true, 16.0), new Point(720.0, iPosY));
             iPosY = 70;
             string text = "";
             if (Kopf == null)
@@ -200,7 +200,7 @@ namespace BLL
             }
             PrepareDokUeberschrift(ref text);
             Brush blue = new SolidColorBrush(Color.FromRgb(90, 90, 90));
-            cx.DrawText(R.GetText(text, largefont: true, bold: false, 20.0, blue), new Point(40.0, iPosY));
+            cx.DrawText(R.GetText(text, true, false, 20.0, blue), new Point(40.0, iPosY));
             iPosY += 40;
             // A heading with a line break takes two lines, so it needs an extra 40 units.
             if (text.Contains("\r\n"))
@@ -232,7 +232,7 @@ namespace BLL
                 // Short ones count as one 11-unit line.
                 if (je.NEU_Bemerkung.Length >= ANSCHRIFT_HEIGHT || je.NEU_Bemerkung.Contains("\n"))
                 {
-                    FormattedText ttf = R.GetText(je.NEU_Bemerkung, largefont: false, bold: false, 10.0);
+                    FormattedText ttf = R.GetText(je.NEU_Bemerkung, false, false, 10.0);
                     ttf.MaxTextWidth = 350.0;
                     currentHeight += (int)ttf.Height;
                 }
@@ -251,7 +251,7 @@ namespace BLL
             {
                 if (je.NEU_BemerkungAufgehoben.Length >= ANSCHRIFT_HEIGHT || je.NEU_BemerkungAufgehoben.Contains("\n"))
                 {
-                    FormattedText ttf2 = R.GetText(je.NEU_BemerkungAufgehoben, largefont: false, bold: false, 10.0);
+                    FormattedText ttf2 = R.GetText(je.NEU_BemerkungAufgehoben, false, false, 10.0);
                     ttf2.MaxTextWidth = 350.0;
                     currentHeight += (int)ttf2.Height;
                 }
@@ -306,7 +306,7 @@ namespace BLL
                     CreateNewEmptyVisual(lstVis, lstContext, ref visual, ref cx);
                     currentHeight = 50;
                 }
-                cx.DrawText(R.GetText(beschreibung, largefont: true, bold: false, 14.0, Brushes.Red), new Point(40.0, currentHeight));
+                cx.DrawText(R.GetText(beschreibung, true, false, 14.0, Brushes.Red), new Point(40.0, currentHeight));
                 currentHeight += 28;
 
                 foreach (DbDataRecord zeile in daten)
@@ -320,7 +320,7 @@ namespace BLL
                     // null "stk" is printed as 0, and since "0" is not empty it is never dropped.
                     string[] split = new string[] { zeile.GetStringOrEmptyIfNull("pzn").Trim(), zeile.GetStringOrEmptyIfNull("Bez").Trim(), zeile.GetStringOrEmptyIfNull("staerke").Trim(), zeile.GetInt16("stk").GetValueOrDefault().ToString(), zeile.GetStringOrEmptyIfNull("einh").Trim() };
                     string ausgabe = string.Join(" ", split.Where((string s) => !string.IsNullOrEmpty(s)).ToArray());
-                    cx.DrawText(R.GetText(ausgabe, largefont: false, bold: false, 12.0), new Point(40.0, currentHeight));
+                    cx.DrawText(R.GetText(ausgabe, false, false, 12.0), new Point(40.0, currentHeight));
                     currentHeight += 14;
                 }
                 currentHeight += 14;
@@ -332,7 +332,7 @@ namespace BLL
                     CreateNewEmptyVisual(lstVis, lstContext, ref visual, ref cx);
                     currentHeight = 50;
                 }
-                cx.DrawText(R.GetText("Die Bezeichnungen / Stärken / Einheiten der verschiedenen Anbrüche und Original-\r\nPackungsgrößen stimmen bei den folgenden Suchtmitteln nicht überein - bitte stellen\r\nSie die Daten richtig!", largefont: true, bold: false, 14.0, Brushes.Red), new Point(40.0, currentHeight));
+                cx.DrawText(R.GetText("Die Bezeichnungen / Stärken / Einheiten der verschiedenen Anbrüche und Original-\r\nPackungsgrößen stimmen bei den folgenden Suchtmitteln nicht überein - bitte stellen\r\nSie die Daten richtig!", true, false, 14.0, Brushes.Red), new Point(40.0, currentHeight));
                 // 64 units cover the three-line notice drawn above.
                 currentHeight += 64;
                 for (int j = 0; j < lstFehlerbeschreibungenAnbruch.Count; j++)
@@ -346,7 +346,7 @@ namespace BLL
                         CreateNewEmptyVisual(lstVis, lstContext, ref visual, ref cx);
                         currentHeight = 50;
                     }
-                    cx.DrawText(R.GetText(lstFehlerbeschreibungenAnbruch[j].Item1 + string.Join("", lstFehlerbeschreibungenAnbruch[j].Item2), largefont: false, bold: false, 12.0), new Point(40.0, currentHeight));
+                    cx.DrawText(R.GetText(lstFehlerbeschreibungenAnbruch[j].Item1 + string.Join("", lstFehlerbeschreibungenAnbruch[j].Item2), false, false, 12.0), new Point(40.0, currentHeight));
                     currentHeight += benoetigt + JOURNAL_HEADER_HEIGHT;
                 }
             }
@@ -648,7 +648,7 @@ namespace BLL
 
         public class PrintGroup
         {
-            public PrintGroup(bool JE)
+            public PrintGroup(bool JE = false)
             {
                 // Only the list that matches JE is created; the other one stays null.
                 if (!JE)

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.Entity;
-using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Net.Mime;
 using System.Printing;
@@ -627,7 +626,7 @@ namespace BLL
         {
             // Quantity and unit are drawn only for document kinds other than purchase, sale
             // cancellation, booking in and booking out, and never on documentation rows.
-            if (je.NEU_BelegArt != DAL.BelegArt.Einkauf && je.NEU_BelegArt != DAL.BelegArt.VKStorno && je.NEU_BelegArt != DAL.BelegArt.Einbuchung && je.NEU_BelegArt != DAL.BelegArt.Ausbuchung && !je.IstDokuZeile)
+            if (je.NEU_BelegArt != DAL.BelegArt.Inventur && je.NEU_BelegArt != DAL.BelegArt.Inventur_EXT && je.NEU_BelegArt != DAL.BelegArt.Jahresabschluss && je.NEU_BelegArt != DAL.BelegArt.Jahresabschluss_EXT && !je.IstDokuZeile)
             {
                 // Type 1 draws the whole and decimal parts at the same anchor. Other types draw
                 // the whole part, plus any Teilmenge right-aligned at the page edge.

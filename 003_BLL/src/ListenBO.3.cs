@@ -9,7 +9,6 @@ using DraleRia;
 using System.ComponentModel;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Windows.Media.Imaging;
-using EO.Pdf.Rendering;
 using EO.Pdf;
 using ScanDAL;
 using System.Windows.Xps.Serialization;
@@ -25,7 +24,7 @@ namespace BLL
         #region Render Lieferantenkonto
 
         ListenBO.CreateListeResult RenderLieferantenkonto(List<JournalEintrag> JournalZeilen, String Wasserzeichen,
-            ref List<ScanDAL.TDrawingVisual> tempVisuals, ref List<TDrawingContext> tempDCs,
+            ref List<TDrawingVisual> tempVisuals, ref List<TDrawingContext> tempDCs,
             String sEinschraenkung, String sDruckdatum, Boolean bJahresAbschluss, Boolean bPreview, String Kopf = null)
         {
             SolidColorBrush dkGrey = new SolidColorBrush(Color.FromRgb(230, 230, 230));
@@ -48,10 +47,10 @@ namespace BLL
             String sOldValue = "////////////\\\\\\\\\\";
 
             //Treffer wurden gefunden, jetzt fangen wir mal an:
-            if (tempVisuals == null) tempVisuals = new List<ScanDAL.TDrawingVisual>();
+            if (tempVisuals == null) tempVisuals = new List<TDrawingVisual>();
             if (tempDCs == null) tempDCs = new List<TDrawingContext>();
 
-            ScanDAL.TDrawingVisual cv = null;
+            TDrawingVisual cv = null;
             TDrawingContext ctx = null;
 
             // With no entries the loop never runs, so an empty page with headings and the bare
@@ -196,8 +195,8 @@ namespace BLL
         {
             // Quantity and unit are shown for every document type except receipts and issues
             // (including their supplements) and documentation rows.
-            if (je.NEU_BelegArt != BelegArt.Zugang && je.NEU_BelegArt != BelegArt.Nachtrag_Zugang &&
-                je.NEU_BelegArt != BelegArt.Abgang && je.NEU_BelegArt != BelegArt.Nachtrag_Abgang &&
+            if (je.NEU_BelegArt != BelegArt.Inventur && je.NEU_BelegArt != BelegArt.Inventur_EXT &&
+                je.NEU_BelegArt != BelegArt.Jahresabschluss && je.NEU_BelegArt != BelegArt.Jahresabschluss_EXT &&
                 !je.IstDokuZeile)
             {
                 // Type 1 draws the integer part and the decimal part at the same anchor; other
@@ -250,7 +249,7 @@ namespace BLL
             return iPosY;
         }
 
-        private Int32 DrawUeberschriften_Lieferantenkonto(ScanDAL.TDrawingContext cx, Pen pLine1, Int32 iPosY, Boolean bJahresabschluss, String Kopf)
+        private Int32 DrawUeberschriften_Lieferantenkonto(TDrawingContext cx, Pen pLine1, Int32 iPosY, Boolean bJahresabschluss, String Kopf)
         {
 
             // Each page heading starts at the top, independent of where the caller was.
@@ -383,11 +382,11 @@ namespace BLL
             String sOldValue = "////////////\\\\\\\\\\";
 
             //Treffer wurden gefunden, jetzt fangen wir mal an:
-            if (tempVisuals == null) tempVisuals = new List<ScanDAL.TDrawingVisual>();
+            if (tempVisuals == null) tempVisuals = new List<TDrawingVisual>();
             if (tempDCs == null) tempDCs = new List<TDrawingContext>();
 
-            ScanDAL.TDrawingVisual cv = null;
-            ScanDAL.TDrawingContext ctx = null;
+            TDrawingVisual cv = null;
+            TDrawingContext ctx = null;
 
             if (JournalZeilen.Count == 0)
             {
@@ -535,7 +534,7 @@ namespace BLL
 
                 // Supplements refer to a closing number instead of a receipt number, so the
                 // attachment comes from Abschluss.
-                if (je.NEU_BelegArt != BelegArt.Nachtrag_Zugang && je.NEU_BelegArt != BelegArt.Nachtrag_Abgang)
+                if (je.NEU_BelegArt != BelegArt.Inventur_EXT && je.NEU_BelegArt != BelegArt.Jahresabschluss_EXT)
                 {
                     Int32 BelegNr = je.NEU_BelegNr;
                     Beleg b = DT.ASEntities.Beleg.Where(n => n.BelegNr == BelegNr).FirstOrDefault();
@@ -677,8 +676,8 @@ namespace BLL
         /// </summary>
         private static bool ShouldPrintXPSAsImage(JournalEintrag je)
         {
-            return je.NEU_BelegArt != BelegArt.Zugang && je.NEU_BelegArt != BelegArt.Nachtrag_Zugang &&
-                je.NEU_BelegArt != BelegArt.Abgang && je.NEU_BelegArt != BelegArt.Nachtrag_Abgang;
+            return je.NEU_BelegArt != BelegArt.Inventur && je.NEU_BelegArt != BelegArt.Inventur_EXT &&
+                je.NEU_BelegArt != BelegArt.Jahresabschluss && je.NEU_BelegArt != BelegArt.Jahresabschluss_EXT;
         }
 
         /// <summary>
@@ -687,8 +686,8 @@ namespace BLL
         /// </summary>
         private static int DrawBelegdruck_MengeEinheit(int iPosY, TDrawingContext cx, int MENGE530, int MENGE590, JournalEintrag je)
         {
-            if (je.NEU_BelegArt != BelegArt.Zugang && je.NEU_BelegArt != BelegArt.Nachtrag_Zugang &&
-                je.NEU_BelegArt != BelegArt.Abgang && je.NEU_BelegArt != BelegArt.Nachtrag_Abgang &&
+            if (je.NEU_BelegArt != BelegArt.Inventur && je.NEU_BelegArt != BelegArt.Inventur_EXT &&
+                je.NEU_BelegArt != BelegArt.Jahresabschluss && je.NEU_BelegArt != BelegArt.Jahresabschluss_EXT &&
                 !je.IstDokuZeile)
             {
                 if (je.NEU_Typ == 1)

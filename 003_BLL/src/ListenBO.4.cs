@@ -8,19 +8,14 @@ using System.IO.Compression;
 using System.Windows.Media;
 using System.Windows;
 using System.Printing;
-using DAL.Models;
 using WebDAL;
 using BLL.Events;
 using EO.Pdf;
 using System.Windows.Controls;
 using BLL.BOs;
-using BLL.BOs.Daten;
 using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
 using ScanDAL;
-using BLL.BOs.Kontrolle;
-using BLL.BOs.LVP;
-using BLL.Helper;
 
 namespace BLL
 {
@@ -340,7 +335,7 @@ namespace BLL
         {
             // Cash book and correction bookings and documentation rows show no quantity or unit,
             // but their row height is the same.
-            if ((je.NEU_BelegArt != BelegArt.Kassenbuch) && (je.NEU_BelegArt != BelegArt.Kassenbuch_treuhänderisch) && (je.NEU_BelegArt != BelegArt.Korrekturbuchung) && (je.NEU_BelegArt != BelegArt.Korrekturbuchung_treuhänderisch) && (!je.IstDokuZeile))
+            if ((je.NEU_BelegArt != BelegArt.Inventur) && (je.NEU_BelegArt != BelegArt.Inventur_EXT) && (je.NEU_BelegArt != BelegArt.Jahresabschluss) && (je.NEU_BelegArt != BelegArt.Jahresabschluss_EXT) && (!je.IstDokuZeile))
             {
                 // For Typ 1 the whole-number part and the decimal part are drawn at the same
                 // anchor. Otherwise only the whole-number part is drawn, plus an optional partial
@@ -654,7 +649,7 @@ namespace BLL
         /// </summary>
         private void DrawJournal_MengeTeilMengeEinheit(int iPosY, TDrawingContext cx, int MENGE530, int MENGE590, JournalEintrag je)
         {
-            if ((je.NEU_BelegArt != BelegArt.Kassenbuch) && (je.NEU_BelegArt != BelegArt.Kassenbuch_treuhänderisch) && (je.NEU_BelegArt != BelegArt.Korrekturbuchung) && (je.NEU_BelegArt != BelegArt.Korrekturbuchung_treuhänderisch) && (!je.IstDokuZeile))
+            if ((je.NEU_BelegArt != BelegArt.Inventur) && (je.NEU_BelegArt != BelegArt.Inventur_EXT) && (je.NEU_BelegArt != BelegArt.Jahresabschluss) && (je.NEU_BelegArt != BelegArt.Jahresabschluss_EXT) && (!je.IstDokuZeile))
             {
                 if ((AktuelleListe == ListenArt.Kundenkonto) || (AktuelleListe == ListenArt.Journal))
                 {

@@ -50,10 +50,10 @@ namespace BLL
                 // Reads the bookings for the selected year and month. The four excluded
                 // destruction and other SMVG18 document types never appear in the account.
                 List<VWJournalMinimal> posList = ViewAccess.GetJournalMinimal(Jahr, -1, -1, iMonth).Where(n =>
-                    n.BelegArt != (int)Beleg.BelegArten.Untervernichung &&
-                    n.BelegArt != (int)Beleg.BelegArten.Untervernichtung_SMVG18 &&
-                    n.BelegArt != (int)Beleg.BelegArten.Sonstige_SMVG18_Eingang &&
-                    n.BelegArt != (int)Beleg.BelegArten.Sonstige_SMVG18_Ausgang).ToList();
+                    n.BelegArt != (int)BelegArt.Inventur &&
+                    n.BelegArt != (int)BelegArt.Jahresabschluss &&
+                    n.BelegArt != (int)BelegArt.Inventur_EXT &&
+                    n.BelegArt != (int)BelegArt.Jahresabschluss_EXT).ToList();
 
                 string sEinschraenkung = "";
                 DoSaveStatus();
@@ -347,7 +347,7 @@ namespace BLL
 
                         // Gram-based substances show three decimals; piece counts show whole
                         // numbers.
-                        if (jm.Typ == (int)Fixwerte.SMVGTypen.gr)
+                        if (jm.Typ == (int)SuchtmittelTyp.Substanz)
                         {
                             sFormat = "#,##0.000"; // In G.
                         }
@@ -381,7 +381,7 @@ namespace BLL
                     // Each journal entry
                     if (jm.IsSuchtmittelkontoDummy == false)
                     {
-                        if (jm.Typ == (int)Fixwerte.SMVGTypen.gr)
+                        if (jm.Typ == (int)SuchtmittelTyp.Substanz)
                         {
                             sFormat = "#,##0.000"; // In Gramm
                         }
@@ -400,7 +400,7 @@ namespace BLL
                         dc.DrawText(ft, new Point(190, iPosY));
 
                         int iBelegart = jm.BelegArt;
-                        int[] iBelegartenPlus = new int[] { (int)Beleg.BelegArten.ZugangRezeptur, (int)Beleg.BelegArten.Zugang_SMVG7, (int)Beleg.BelegArten.Zugang_ZurueckNachLieferung, (int)Beleg.BelegArten.DNLieferung_Retour, (int)Beleg.BelegArten.Korrektur_Abschreibung, (int)Beleg.BelegArten.ISLieferungZugang, (int)Beleg.BelegArten.Gutschrift };
+                        int[] iBelegartenPlus = new int[] { (int)BelegArt.LieferantenBeleg, (int)BelegArt.ErsterfassungsBeleg, (int)BelegArt.KorrekturKundenBeleg, (int)BelegArt.KorrekturEntsorgungsBeleg, (int)BelegArt.KorrekturAnbruch, (int)BelegArt.Anbruch, (int)BelegArt.KorrekturBeleg };
 
                         string sValue = "";
 
@@ -415,7 +415,7 @@ namespace BLL
                         // negated and shown as outgoing.
                         if (iBelegartenPlus.Contains(iBelegart))
                         {
-                            if ((iBelegart == (int)Beleg.BelegArten.Gutschrift && jm.Menge > 0) || iBelegart != (int)Beleg.BelegArten.Gutschrift)
+                            if ((iBelegart == (int)BelegArt.KorrekturBeleg && jm.Menge > 0) || iBelegart != (int)BelegArt.KorrekturBeleg)
                             {
                                 sValue = (jm.Menge * decPolarity).ToString(sFormat);
                                 dc.DrawText(R.GetText(sValue, false, true), new Point(485, iPosY));

@@ -38,7 +38,7 @@ namespace BLL
         public ListenBO(int _jahr, Dispatcher disp)
         {
             var bo = BusinessObjectFactory.CreateJournalBO();
-            Monat = Monate.Alle;
+            Monat = Monate.None;
             Sortierung = 1;
             Stichtag = DateTime.Now;
             Jahr = _jahr;
@@ -107,7 +107,7 @@ namespace BLL
             return newheight;
         }
 
-        private void DisplayXPS(byte[] bCurrentDok, bool bPartOnly)
+        private void DisplayXPS(byte[] bCurrentDok, bool bPartOnly = false)
         {
             _ms = new MemoryStream(bCurrentDok);
             // The package keeps reading from _ms, so the stream must stay open for as long as the
@@ -258,43 +258,43 @@ namespace BLL
             String s = "";
             switch (m)
             {
-                case Monate.Januar:
+                case Monate.Jan:
                     // The Austrian month name "Jänner" is used. Every name ends with a space so it
-                    // can be put directly before a year, and an unknown value such as Alle gives
+                    // can be put directly before a year, and an unknown value such as None gives
                     // an empty string.
                     s = "Jänner ";
                     break;
-                case Monate.Februar:
+                case Monate.Feb:
                     s = "Februar ";
                     break;
-                case Monate.Maerz:
+                case Monate.Mar:
                     s = "März ";
                     break;
-                case Monate.April:
+                case Monate.Apr:
                     s = "April ";
                     break;
                 case Monate.Mai:
                     s = "Mai ";
                     break;
-                case Monate.Juni:
+                case Monate.Jun:
                     s = "Juni ";
                     break;
-                case Monate.Juli:
+                case Monate.Jul:
                     s = "Juli ";
                     break;
-                case Monate.August:
+                case Monate.Aug:
                     s = "August ";
                     break;
-                case Monate.September:
+                case Monate.Sep:
                     s = "September ";
                     break;
-                case Monate.Oktober:
+                case Monate.Okt:
                     s = "Oktober ";
                     break;
-                case Monate.November:
+                case Monate.Nov:
                     s = "November ";
                     break;
-                case Monate.Dezember:
+                case Monate.Dez:
                     s = "Dezember ";
                     break;
                 default:

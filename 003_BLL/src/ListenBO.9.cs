@@ -14,7 +14,7 @@ namespace BLL
 	using DAL.ViewKlassen;
 	using BLL.Events;
 
-	using DraleRia.Fixwerte;
+	using static DraleRia.Fixwerte;
 	using System.Drawing.Printing;
 	using System.Printing;
 

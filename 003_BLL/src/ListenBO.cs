@@ -148,7 +148,7 @@ namespace BLL
                     DateTime datStichtag = Stichtag;
                     DateTime? datStichtag2 = Stichtag2;
 
-                    CreateRezeptkontrolle(WaWiConnectionType.AIT2Connection, bCtrlShift);
+                    CreateRezeptkontrolle(WaWiConnectionType.DALTATRO2Connection, bCtrlShift);
                 }
                 finally
                 {
@@ -231,7 +231,7 @@ namespace BLL
 
                 try
                 {
-                    if (typ == WaWiConnectionType.AIT2Connection)
+                    if (typ == WaWiConnectionType.DALTATRO2Connection)
                     {
                         using (AIT2Connection conn = new AIT2Connection())
                         {

@@ -52,8 +52,8 @@ namespace BLL
                 {
                     switch (WaWiConnectionManager.GetMode())
                     {
-                        case WaWiConnectionType.AIT2Connection:
-                        case WaWiConnectionType.AITConnection:
+                        case WaWiConnectionType.DALTATRO2Connection:
+                        case WaWiConnectionType.DALTATROConnection:
                         case WaWiConnectionType.ApoConnection:
                         case WaWiConnectionType.ApoConnectionMitB:
                             using (IAnyConnection WaWiCon = WaWiConnectionManager.GetCurrentWaWiConnection())

@@ -57,17 +57,17 @@ namespace BLL
                     // LastChanged holds a big-endian row version; reversing the bytes lets
                     // BitConverter read it as a little-endian Int64, so larger values mean later
                     // changes.
-                    item.LLastChanged = BitConverter.ToInt64(item.LastChanged.ToArray().Reverse().ToArray(), 0);
+                    item.LLastChanged = BitConverter.ToInt64(item.LastChanged.AsEnumerable().Reverse().ToArray(), 0);
                     maxLastChanged = Math.Max(item.LLastChanged, maxLastChanged);
                 }
                 foreach (var item in en.StaerkeStueck.ToList())
                 {
-                    item.LLastChanged = BitConverter.ToInt64(item.LastChanged.ToArray().Reverse().ToArray(), 0);
+                    item.LLastChanged = BitConverter.ToInt64(item.LastChanged.AsEnumerable().Reverse().ToArray(), 0);
                     maxLastChanged = Math.Max(item.LLastChanged, maxLastChanged);
                 }
                 foreach (var item in en.SubstanzUmrechnung.ToList())
                 {
-                    item.LLastChanged = BitConverter.ToInt64(item.LastChanged.ToArray().Reverse().ToArray(), 0);
+                    item.LLastChanged = BitConverter.ToInt64(item.LastChanged.AsEnumerable().Reverse().ToArray(), 0);
                     maxLastChanged = Math.Max(item.LLastChanged, maxLastChanged);
                 }
 

@@ -52,6 +52,11 @@ namespace DAL
         }
 
         public static object AIT2_lck = new object();
+        /// <summary>
+        /// Serialises the WaWi query of the customer Beleg with the booking and customer creation
+        /// that follow it.
+        /// </summary>
+        public static object JALVORA_lck = new object();
         private static Boolean Tested = false;
         private static Boolean TestResult = false;
         /// <summary>

@@ -113,4 +113,15 @@ namespace DAL
         }
         #endregion
     }
+
+    public static class BelegArtExtensions
+    {
+        /// <summary>
+        /// The stored value of a BelegArt, for splicing into SQL text.
+        /// </summary>
+        public static int AsInt(this BelegArt ba)
+        {
+            return (int)ba;
+        }
+    }
 }

@@ -35,6 +35,16 @@ namespace DAL
         public static Boolean UebungsModus { get; set; }
 
         /// <summary>
+        /// Values of Parameter.Anbruch: how opened packs are booked.
+        /// </summary>
+        public enum Anbruch
+        {
+            Keine = 0,
+            EntsorgungStueck = 1,
+            Verbrauch = 2,
+        }
+
+        /// <summary>
         /// Command timeouts in seconds, as SqlCommand.CommandTimeout expects.
         /// </summary>
         public static readonly int VERY_LONG_SQLCOMMANDTIMEOUT = 18000;

@@ -62,7 +62,7 @@ namespace DAL
         /// <param name="a1"></param>
         /// <param name="a2"></param>
         /// <returns></returns>
-        public static bool ByteArrayEquals(byte[] a1, byte[] a2)
+        public static bool ByteArrayEquals(this byte[] a1, byte[] a2)
         {
             // Same reference, including both null, counts as equal.
             if (a1 == a2)
@@ -88,7 +88,7 @@ namespace DAL
             return true;
         }
 
-        public static T GetValue<T>(DbDataReader dr, string key)
+        public static T GetValue<T>(this DbDataReader dr, string key)
         {
             // DBNull becomes default(T); any other value is cast directly, so T must match the
             // column type exactly, for example an Int32 column cannot be read as long.
@@ -103,7 +103,7 @@ namespace DAL
             }
         }
 
-        public static T GetValue<T>(DbDataReader dr, int nColumnID)
+        public static T GetValue<T>(this DbDataReader dr, int nColumnID)
         {
             object value = dr[nColumnID];
             if (value == DBNull.Value)
@@ -120,7 +120,7 @@ namespace DAL
         /// Like GetValue, but a DBNull string column becomes "" instead of null; other types still
         /// get default(T).
         /// </summary>
-        public static T GetValueLeerstring<T>(DbDataReader dr, int nColumnID)
+        public static T GetValueLeerstring<T>(this DbDataReader dr, int nColumnID)
         {
             object value = dr[nColumnID];
             if ((value == DBNull.Value) && (typeof(T) == typeof(string)))
@@ -137,7 +137,7 @@ namespace DAL
             }
         }
 
-        public static T GetValueLeerstring<T>(DbDataReader dr, string key)
+        public static T GetValueLeerstring<T>(this DbDataReader dr, string key)
         {
             object value = dr[key];
             if ((value == DBNull.Value) && (typeof(T) == typeof(string)))
@@ -157,7 +157,7 @@ namespace DAL
         /// <summary>
         /// Same as above, with the caller choosing the text that stands in for a DBNull string.
         /// </summary>
-        public static T GetValueLeerstring<T>(DbDataReader dr, string key, string strLeerString)
+        public static T GetValueLeerstring<T>(this DbDataReader dr, string key, string strLeerString)
         {
             object value = dr[key];
             if ((value == DBNull.Value) && (typeof(T) == typeof(string)))
@@ -222,7 +222,7 @@ namespace DAL
         /// Left-pads with zeros to seven digits, so "12345" becomes "0012345"; longer codes stay as
         /// they are and null or empty gives "".
         /// </summary>
-        public static string PadPZN(string PZN)
+        public static string PadPZN(this string PZN)
         {
             if (string.IsNullOrEmpty(PZN))
             {

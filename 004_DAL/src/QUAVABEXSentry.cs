@@ -227,7 +227,7 @@ namespace DAL
 
                         }
                     );
-                    // Ended by DeInitSentryV1 with status Ok.
+                    // Ended by DeInitSentryV1 with status Exited.
                     SentrySdk.StartSession();
                     sbLog.AppendLine("Sentry StartSession Done!");
                     LogInfoAndSB(sbLog, "Sentry Initialisierung ohne besondere Vorkommnisse abgeschlossen!");
@@ -265,7 +265,7 @@ namespace DAL
 
         public static string DeInitSentryV1()
         {
-            SentrySdk.EndSession(SessionEndStatus.Ok);
+            SentrySdk.EndSession(SessionEndStatus.Exited);
             return "OK";
         }
 

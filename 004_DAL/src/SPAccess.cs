@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using static DAL.ViewKlassen;
+using DAL.ViewKlassen;
 
 using DB = System.Data.SqlClient;
 

@@ -12,7 +12,7 @@ namespace DAL
         public const bool CAN_CONTINUE = true;
         public const bool NO_CONTINUE = false;
 
-        public SignResult(Benutzer signator, bool signed, bool canContinue)
+        public SignResult(Benutzer signator, bool signed = UNSIGNED, bool canContinue = CAN_CONTINUE)
         {
             this.Signator = signator;
             this.Signed = signed;

@@ -29,18 +29,18 @@ namespace DAL
         /// The filter fragments are spliced straight into SQL. The equality fragments end with a
         /// space, and JA_INV_EXCLUDE starts with AND, so it can only follow an existing condition.
         /// </summary>
-        public static readonly string ANBRUCH = "BelegArt = " + (int)BelegArtValue.KundenbelegAnbruch + " ";
-        public static readonly string KORR_ANBRUCH = "BelegArt = " + (int)BelegArtValue.KundenbelegKorrAnbruch + " ";
-        public static readonly string KUNDENBELEG = "BelegArt = " + (int)BelegArtValue.Kundenbeleg + " ";
-        public static readonly string KUNDENBELEG_KORR = "BelegArt = " + (int)BelegArtValue.KundenbelegKorr + " ";
-        public static readonly string LIEFERANTENBELEG = "BelegArt = " + (int)BelegArtValue.Lieferantenbeleg + " ";
-        public static readonly string LIEFERANTENBELEG_KORR = "BelegArt = " + (int)BelegArtValue.LieferantenbelegKorr + " ";
-        public static readonly string JA_INV_EXCLUDE = "AND BelegArt <> " + BelegArtValue.InventurStart.AsInt() + " AND BelegArt <> " + BelegArtValue.JahressollStart.AsInt();
-        public static readonly string INV_EXCLUDE = "BelegArt <> " + BelegArtValue.InventurStart.AsInt();
-        public static readonly string JA_EXCLUDE = "BelegArt <> " + BelegArtValue.JahressollStart.AsInt();
-        public static readonly string JA_EXCLUDE_EXT = "BelegArt <> " + BelegArtValue.JahressollEnde.AsInt();
-        public static readonly string INV_INCLUDE = "BelegArt = " + BelegArtValue.InventurEnde.AsInt();
-        public static readonly string JA_INCLUDE = "BelegArt = " + BelegArtValue.JahressollEnde.AsInt();
+        public static readonly string ANBRUCH = "BelegArt = " + (int)BelegArt.Anbruch + " ";
+        public static readonly string KORR_ANBRUCH = "BelegArt = " + (int)BelegArt.KorrekturAnbruch + " ";
+        public static readonly string KUNDENBELEG = "BelegArt = " + (int)BelegArt.KundenBeleg + " ";
+        public static readonly string KUNDENBELEG_KORR = "BelegArt = " + (int)BelegArt.KorrekturKundenBeleg + " ";
+        public static readonly string LIEFERANTENBELEG = "BelegArt = " + (int)BelegArt.LieferantenBeleg + " ";
+        public static readonly string LIEFERANTENBELEG_KORR = "BelegArt = " + (int)BelegArt.KorrekturLieferantenBeleg + " ";
+        public static readonly string JA_INV_EXCLUDE = "AND BelegArt <> " + BelegArt.Inventur.AsInt() + " AND BelegArt <> " + BelegArt.Jahresabschluss.AsInt();
+        public static readonly string INV_EXCLUDE = "BelegArt <> " + BelegArt.Inventur.AsInt();
+        public static readonly string JA_EXCLUDE = "BelegArt <> " + BelegArt.Jahresabschluss.AsInt();
+        public static readonly string JA_EXCLUDE_EXT = "BelegArt <> " + BelegArt.Jahresabschluss_EXT.AsInt();
+        public static readonly string INV_INCLUDE = "BelegArt = " + BelegArt.Inventur_EXT.AsInt();
+        public static readonly string JA_INCLUDE = "BelegArt = " + BelegArt.Jahresabschluss_EXT.AsInt();
 
         public static List<VWJournal> GetJournal(int Jahr, int KundeNr = -1, int LieferantNr = -1, int Monat = 0, int? iSpecific = null)
         {
@@ -181,10 +181,10 @@ namespace DAL
             // Start and end rows of the yearly target and the inventory are left out, so a
             // correction reference can never resolve to one of them. The list must stay ordered by
             // BelegNr, because FindFirstSorted relies on a binary search.
-            var sortList = ret.Where(n => n.BelegArt != (int)BelegArtValue.JahressollStart &&
-                n.BelegArt != (int)BelegArtValue.JahressollEnde &&
-                n.BelegArt != (int)BelegArtValue.InventurStart &&
-                n.BelegArt != (int)BelegArtValue.InventurEnde)
+            var sortList = ret.Where(n => n.BelegArt != (int)BelegArt.Jahresabschluss &&
+                n.BelegArt != (int)BelegArt.Jahresabschluss_EXT &&
+                n.BelegArt != (int)BelegArt.Inventur &&
+                n.BelegArt != (int)BelegArt.Inventur_EXT)
                 .OrderBy(n => n.BelegNr).ToList();
 
 
@@ -210,9 +210,9 @@ namespace DAL
                 // A partial-pack line takes its document flag from the customer Beleg with the
                 // same BelegNummer. This happens only when that Beleg is in the same result set,
                 // otherwise the line keeps its own flag.
-                if (curLine.BelegArt == (int)BelegArtValue.KundenbelegAnbruch)
+                if (curLine.BelegArt == (int)BelegArt.Anbruch)
                 {
-                    var parentLine = ret.FirstOrDefault(n => n.BelegArt == (int)BelegArtValue.Kundenbeleg && n.BelegNummer == curLine.BelegNummer);
+                    var parentLine = ret.FirstOrDefault(n => n.BelegArt == (int)BelegArt.KundenBeleg && n.BelegNummer == curLine.BelegNummer);
                     if (parentLine != null)
                     {
                         curLine.HatDokument = parentLine.HatDokument;
@@ -221,9 +221,9 @@ namespace DAL
                 }
                 // Same rule for corrected partial-pack lines, whose parent is the customer
                 // correction Beleg.
-                if (curLine.BelegArt == (int)BelegArtValue.KundenbelegKorrAnbruch)
+                if (curLine.BelegArt == (int)BelegArt.KorrekturAnbruch)
                 {
-                    var parentLine = ret.FirstOrDefault(n => n.BelegArt == (int)BelegArtValue.KundenbelegKorr && n.BelegNummer == curLine.BelegNummer);
+                    var parentLine = ret.FirstOrDefault(n => n.BelegArt == (int)BelegArt.KorrekturKundenBeleg && n.BelegNummer == curLine.BelegNummer);
                     if (parentLine != null)
                     {
                         curLine.HatDokument = parentLine.HatDokument;
@@ -514,7 +514,7 @@ namespace DAL
         }
 
 
-        public static List<VWLagerstand> GetLagerstand(DateTime stichtag, int StaerkeStueckNr, int BelegNummerExclude, bool bWithFullDetails)
+        public static List<VWLagerstand> GetLagerstand(DateTime stichtag, int StaerkeStueckNr = -1, int BelegNummerExclude = -2, bool bWithFullDetails = false)
         {
             List<VWLagerstand> ret = new List<VWLagerstand>();
             using (SqlConnection conn = new SqlConnection(ViewAccess.GetConn()))

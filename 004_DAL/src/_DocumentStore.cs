@@ -1,4 +1,3 @@
-using TORVANORConnect;
 using System;
 using System.Data;
 using System.Data.Objects;

@@ -39,6 +39,49 @@ namespace ScanWIA
 
         #endregion
 
+        #region Scan
+
+        /// <summary>Brightness step of the dark and the bright scan (WIA range -1000..1000).</summary>
+        private const int BRIGHTNESS_STEP = 250;
+        private const int WIA_IPS_BRIGHTNESS = 6154;
+
+        /// <summary>
+        /// Scans one page in the given format. iDark picks normal, dark or bright, moved by
+        /// iHelligkeitsOffset; a device without a brightness setting leaves iDark to the
+        /// post-processing. HasFeeder tells whether more paper waits in the feeder.
+        /// </summary>
+        public WiaScanResult ScanImage(ImageFormat imageFormat, int iDark, int iIteration, int iHelligkeitsOffset)
+        {
+            try
+            {
+                Item item = device.Items[1];
+                int postProcessing = iDark;
+                foreach (Property prop in item.Properties)
+                {
+                    if (prop.PropertyID == WIA_IPS_BRIGHTNESS)
+                    {
+                        int brightness = iDark == SCAN_DUNKEL ? -BRIGHTNESS_STEP : iDark == SCAN_HELL ? BRIGHTNESS_STEP : 0;
+                        prop.Value = Math.Max(-1000, Math.Min(1000, brightness + iHelligkeitsOffset));
+                        postProcessing = SCAN_NORMAL;
+                    }
+                }
+
+                ImageFile file = (ImageFile)item.Transfer(imageFormat.Guid.ToString("B").ToUpper());
+                return new WiaScanResult
+                {
+                    Image = (byte[])file.FileData.BinaryData,
+                    HasFeeder = Utils.FeedReady(device),
+                    PostProcessing_iDark = postProcessing
+                };
+            }
+            catch (System.Runtime.InteropServices.COMException ex)
+            {
+                throw new WiaOperationException("Fehler bei Scan aufgetreten.", ex);
+            }
+        }
+
+        #endregion
+
         #region Deconstructors
 
         /// <summary>

@@ -245,6 +245,31 @@ namespace DraleRia
         }
         private static List<DMonat> _monate;
 
+        /// <summary>
+        /// Order of journal lists; 1 to 3 are the keys of ListenBO.Sortierungen
+        /// (Erfassungsreihenfolge, Datum, Beleg).
+        /// </summary>
+        public enum JournalSortierung
+        {
+            JournalNummer = 1,
+            Datum = 2,
+            Beleg = 3,
+            Suchtmittel = 4,
+            Lieferant = 5
+        }
+
+        /// <summary>-1: stock of all items (ViewAccess.GetLagerstand's StaerkeStueckNr).</summary>
+        public enum Lagerorte
+        {
+            Alle = -1
+        }
+
+        /// <summary>-1: no document left out (ViewAccess.GetLagerstand's BelegNummerExclude).</summary>
+        public enum Lagerarten
+        {
+            Alle = -1
+        }
+
         public const string ALTDATENSHAREDMEMORYGUID = "7535FAF6-1136-4707-860A-8B2FE1E40E26_";
         public const string UEBSHAREDMEMORYGUID = "D9DFFB01-B3BB-40E9-81BB-FA9F751F9EB8_";
         public const string AIT1TNS = "ait";

@@ -121,6 +121,11 @@ namespace DraleRia
 
         public int Pages { get; set; }
 
+        /// <summary>Short forms of MetadataText, taken over from the stored document.</summary>
+        public string MetadataTextShort { get; set; }
+
+        public string MetadataTextShort2 { get; set; }
+
         public String TemporaryBelegId { get; set; }
 
         /// <summary>

@@ -181,6 +181,59 @@ namespace DraleRia
             }
             return 0;
         }
+
+        /// <summary>
+        /// Applies View.TSortDescriptions in order, as PositionsEintragFGS does: a later one only
+        /// decides when every earlier one gave 0, and descending direction flips the sign.
+        /// </summary>
+        protected int CompareBySortDescriptions(T x, T y, Func<T, T, string, int> compareProperty)
+        {
+            int result = 0;
+            foreach (TSortDescription desc in View.TSortDescriptions)
+            {
+                result = compareProperty(x, y, desc.PropertyName) * (desc.Direction == ListSortDirection.Ascending ? 1 : -1);
+                if (result != 0) break;
+            }
+            return result;
+        }
+
+        /// <summary>Compares two property values; strings in natural order, nulls first.</summary>
+        protected static int CompareValues(object a, object b)
+        {
+            if (a == null || b == null)
+                return a == null ? (b == null ? 0 : -1) : 1;
+            if (a is string && b is string)
+                return NaturalComparer.Compare((string)a, (string)b);
+            if (a is IComparable && a.GetType() == b.GetType())
+                return ((IComparable)a).CompareTo(b);
+            return 0;
+        }
+
+        protected static int CompareProperty(T x, T y, string propertyName)
+        {
+            return CompareValues(GetPropertyValue(x, propertyName), GetPropertyValue(y, propertyName));
+        }
+
+        protected static object GetPropertyValue(object item, string propertyName)
+        {
+            var prop = item == null || propertyName == null ? null : item.GetType().GetProperty(propertyName);
+            return prop == null ? null : prop.GetValue(item, null);
+        }
+
+        /// <summary>One group holder per group description, on the value of its property.</summary>
+        protected Queue<ObjectGroupHolder> GroupByDescriptions(T item)
+        {
+            Queue<ObjectGroupHolder> hilfsQ = new Queue<ObjectGroupHolder>();
+            foreach (TGroupDescription desc in View.GroupDescriptions)
+                hilfsQ.Enqueue(new ObjectGroupHolder(GetPropertyValue(item, desc.PropertyName), desc));
+            return hilfsQ;
+        }
+
+        /// <summary>The search rules of DataHelper.ContainsAll over the given fields.</summary>
+        protected bool MatchesFilterString(params string[] fields)
+        {
+            return DataHelper.ContainsAll(FilterStringAccess, fields.Select(n => n.ContainsI(FilterString)).ToArray());
+        }
     }
 
     public abstract class FilterGroupSortBase : IComparer, IGrouper, IFilter
@@ -359,6 +412,28 @@ namespace DraleRia
     }
 
     #endregion
+
+    namespace Sorter
+    {
+        /// <summary>
+        /// NaturalComparer as an IComparer for sorting, ascending or descending.
+        /// </summary>
+        public class NaturalSortComparer<T> : IComparer<T>
+        {
+            private readonly bool _ascending;
+
+            public NaturalSortComparer(bool ascending)
+            {
+                _ascending = ascending;
+            }
+
+            public int Compare(T x, T y)
+            {
+                int result = NaturalComparer.Compare(x == null ? null : x.ToString(), y == null ? null : y.ToString());
+                return _ascending ? result : -result;
+            }
+        }
+    }
 
     #region Weitere Helper
 

@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Data;
 using ICSharpCode.SharpZipLib.Zip;
+using BLL.XPSOpt;
 
 namespace SuchtmittelnachweisService
 {
@@ -72,7 +73,7 @@ namespace SuchtmittelnachweisService
                     cn.Open();
 
                     // ++ Parameter-Switch beachten bevor irgendetwas getan wird ++ //
-                    if (DB.GetDisableSGSchein(cn)) return new ServiceMain.ServiceActionResult() { BeSilent = false, ActionResult = false, MarkAsCompleted = true, Status = "SG-Schein Import ist per Parameter deaktiviert" };
+                    if (DB.GetDisableSGSchein(cn, null)) return new ServiceMain.ServiceActionResult() { BeSilent = false, ActionResult = false, MarkAsCompleted = true, Status = "SG-Schein Import ist per Parameter deaktiviert" };
 
 
 
@@ -114,7 +115,7 @@ namespace SuchtmittelnachweisService
                     }
 
                     SAPBO webBO = new SAPBO();
-                    var webcreds = DB.GetOblezaData();
+                    var webcreds = DB.GetHerbaData();
                     
                     WebDAL.SAPConnection.dlgTestPZN dlg = (string pzn) =>
                     {
@@ -395,7 +396,7 @@ namespace SuchtmittelnachweisService
                     cn.Open();
 
                     // ++ Parameter-Switch beachten bevor irgendetwas getan wird ++ //
-                    if (DB.GetDisableSGERez(cn)) return new ServiceMain.ServiceActionResult() { BeSilent = false, ActionResult = false, MarkAsCompleted = true, Status = "e-Rezept Import ist per Parameter deaktiviert" };
+                    if (DB.GetDisableSGERez(cn, null)) return new ServiceMain.ServiceActionResult() { BeSilent = false, ActionResult = false, MarkAsCompleted = true, Status = "e-Rezept Import ist per Parameter deaktiviert" };
 
                     using (SqlTransaction tn = cn.BeginTransaction(IsolationLevel.ReadCommitted))
                     {

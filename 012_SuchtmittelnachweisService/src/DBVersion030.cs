@@ -10,7 +10,7 @@ namespace SuchtmittelnachweisService
         /// Schema definition for database version 30. It holds no state of its own and only appends
         /// DBDefinition entries to lstCreates, which it takes from DBVersionBase.
         /// </summary>
-        public class DBVersion030 : DBVersionBase, IDBVersionInit
+        public partial class DBVersion030 : DBVersionBase, IDBVersionInit
         {
             /// <summary>
             /// Fills lstCreates with the full version-30 layout. Each entry sets one of

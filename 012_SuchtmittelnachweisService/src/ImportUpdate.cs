@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using BLL.XPSOpt;
 
 namespace SuchtmittelnachweisService
 {

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using DAL;
 using SuchtmittelnachweisService.DAL;
 using Microsoft.Win32;
+using BLL.XPSOpt;
 
 namespace SuchtmittelnachweisService
 {

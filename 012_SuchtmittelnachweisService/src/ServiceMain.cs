@@ -61,7 +61,7 @@ namespace SuchtmittelnachweisService
         {
             if (DoOutput != null)
                 DoOutput(output);
-            DAL.Logging.WriteMessage("DoOutput", output);
+            Logging.WriteMessage("DoOutput", output);
         }
         #endregion
 
@@ -361,7 +361,7 @@ namespace SuchtmittelnachweisService
                 {
                     if (ServiceController.GetServices().Where(n => n.ServiceName == "MSSQL$TORVANOR").FirstOrDefault() == null)
                     {
-                        QUAVABEX.QUAVABEXEventlog.WriteInfo(1400, "SQL-Server MSSQL$TORVANOR (noch) nicht vorhanden, Dienst wird beendet");
+                        QUAVABEXEventlog.WriteInfo(1400, "SQL-Server MSSQL$TORVANOR (noch) nicht vorhanden, Dienst wird beendet");
                         if (bRunAsService)
                         {
                             this.ShutdownEvent.WaitOne(2500);
@@ -373,7 +373,7 @@ namespace SuchtmittelnachweisService
                     }
                 }
 
-                DAL.Logging.TryWriteMessage("StartServiceInitThread","FindDBAndSetConnStrFromFile");
+                Logging.TryWriteMessage("StartServiceInitThread","FindDBAndSetConnStrFromFile");
                 // Konfigurationsdatei setzen
                 string strBestFittingServer = SuchtmittelnachweisService.ConfigMgmt.FindDBAndSetConnStrFromFile();
 
@@ -405,7 +405,7 @@ namespace SuchtmittelnachweisService
                     if (eventwritelog != null ||
                         evid != 0)
                     {
-                        QUAVABEX.QUAVABEXEventlog.WriteError(evid, eventwritelog);
+                        QUAVABEXEventlog.WriteError(evid, eventwritelog);
                         if (bRunAsService)
                         {
                             this.ShutdownEvent.WaitOne(2500);
@@ -420,28 +420,28 @@ namespace SuchtmittelnachweisService
                 // TASK ANLEGEN
                 if (!_bShutdown)
                 {
-                    DAL.Logging.TryWriteMessage("StartServiceInitThread", "CreateTasks");
+                    Logging.TryWriteMessage("StartServiceInitThread", "CreateTasks");
                     Helper.CreateTask(false, ShutdownEvent);
                 }
 
                 // Subincals anlegen
                 if (!_bShutdown)
                 {
-                    DAL.Logging.TryWriteMessage("StartServiceInitThread", "SetSubincal");
+                    Logging.TryWriteMessage("StartServiceInitThread", "SetSubincal");
                     Helper.SetSubincal();
                 }
 
                 // Logfile-Pfad mit entsprechenden Berechtiungen für alle Benutzer
                 if (!_bShutdown)
                 {
-                    DAL.Logging.TryWriteMessage("StartServiceInitThread", "SetLogFolderPermissions");
+                    Logging.TryWriteMessage("StartServiceInitThread", "SetLogFolderPermissions");
                     Helper.SetLogFolderPermissions();
                 }
 
                 // ggf. alte Prozessnummern löschen
                 if (!_bShutdown)
                 {
-                    DAL.Logging.TryWriteMessage("StartServiceInitThread", "MSIExecPId");
+                    Logging.TryWriteMessage("StartServiceInitThread", "MSIExecPId");
                     try
                     {
                         if (Fixwerte.MSIExecPId != -1)
@@ -451,13 +451,13 @@ namespace SuchtmittelnachweisService
                     }
                     catch (Exception ex)
                     {
-                        DAL.Logging.TryWriteError(ex);
+                        Logging.TryWriteError(ex);
                     }
                 }
 
                 if (!_bShutdown)
                 {
-                     DAL.Logging.TryWriteMessage("StartServiceInitThread", "Update-Verzeichnis löschen");
+                     Logging.TryWriteMessage("StartServiceInitThread", "Update-Verzeichnis löschen");
                     try
                     {
                         var updir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\upd";
@@ -466,12 +466,12 @@ namespace SuchtmittelnachweisService
                     }
                     catch (Exception ex)
                     {
-                        DAL.Logging.TryWriteError(ex);
+                        Logging.TryWriteError(ex);
                     }
                 }
                 if (!_bShutdown)
                 {
-                    DAL.Logging.TryWriteMessage("StartServiceInitThread", "XPSAllowedTypes setzen");
+                    Logging.TryWriteMessage("StartServiceInitThread", "XPSAllowedTypes setzen");
                     try
                     {
                         RegistryKey rk = null;
@@ -486,14 +486,14 @@ namespace SuchtmittelnachweisService
                         }
                         if (rk == null)
                         {
-                            DAL.Logging.TryWriteMessage("StartServiceInitThread", "Fehler beim Auslesen des XPSAllowedTypes-Pfades!");
+                            Logging.TryWriteMessage("StartServiceInitThread", "Fehler beim Auslesen des XPSAllowedTypes-Pfades!");
                         }
                         else
                         {
                             RegistryKey rkk = rk.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework\Windows Presentation Foundation\XPSAllowedTypes");
                             if (rkk == null)
                             {
-                                DAL.Logging.TryWriteMessage("StartServiceInitThread", "Fehler #2 beim Auslesen des XPSAllowedTypes-Pfades!");
+                                Logging.TryWriteMessage("StartServiceInitThread", "Fehler #2 beim Auslesen des XPSAllowedTypes-Pfades!");
                             }
                             else
                             {
@@ -503,7 +503,7 @@ namespace SuchtmittelnachweisService
                     }
                     catch (Exception ex)
                     {
-                        DAL.Logging.TryWriteError(ex);
+                        Logging.TryWriteError(ex);
                     }
                 }
 
@@ -516,7 +516,7 @@ namespace SuchtmittelnachweisService
 
                     while (!_bShutdown)
                     {
-                        DAL.Logging.TryWriteMessage("StartServiceInitThread", "Datenbanken prüfen");
+                        Logging.TryWriteMessage("StartServiceInitThread", "Datenbanken prüfen");
                         if (CheckDBExists_CreateDBUpgradeDB(false) != SuchtmittelnachweisService.DAL.DBUpgradeMgmt.DBUpgradeResult.TooHighVersion)
                             break;
 
@@ -526,16 +526,16 @@ namespace SuchtmittelnachweisService
                         }
                         catch (Exception ex)
                         {
-                            QUAVABEX.QUAVABEXEventlog.WriteError(1532, "Fehler beim Suchen einer neueren Programmversion: \r\n\r\n" + ex.ToString());
+                            QUAVABEXEventlog.WriteError(1532, "Fehler beim Suchen einer neueren Programmversion: \r\n\r\n" + ex.ToString());
                         }
 
-                        QUAVABEX.QUAVABEXEventlog.WriteInfo(1801, "Versuche Programmupdate ...");
+                        QUAVABEXEventlog.WriteInfo(1801, "Versuche Programmupdate ...");
                         var lastres = DoCheckForUpdate_InLocalDB(true);
                         if (lastres != null &&
                             lastres.MarkAsCompleted &&
                              lastres.BeSilent)
                         {
-                            QUAVABEX.QUAVABEXEventlog.WriteInfo(1802, "Programmupdate gestartet. " + (bRunAsService ? "Dienst" : "Programm") + " wird beendet.");
+                            QUAVABEXEventlog.WriteInfo(1802, "Programmupdate gestartet. " + (bRunAsService ? "Dienst" : "Programm") + " wird beendet.");
                             return;
                         }
 
@@ -546,7 +546,7 @@ namespace SuchtmittelnachweisService
                         iWaitCount++;
                         if (iWaitCount >= iTryToDownloadUpdate)
                         {
-                            QUAVABEX.QUAVABEXEventlog.WriteInfo(1803, "Warte wegen Programmaktivität auf Programmupdate ..." + lastres_is_null.ToString() + " " + lastres_is_ac.ToString() + " " + lastres_is_sil.ToString() + ( lastres != null ? lastres.Status : ""));
+                            QUAVABEXEventlog.WriteInfo(1803, "Warte wegen Programmaktivität auf Programmupdate ..." + lastres_is_null.ToString() + " " + lastres_is_ac.ToString() + " " + lastres_is_sil.ToString() + ( lastres != null ? lastres.Status : ""));
                             iTryToDownloadUpdate++;
                             iWaitCount = 1;
                         }
@@ -562,27 +562,27 @@ namespace SuchtmittelnachweisService
                 catch (Exception ex)
                 {
                     eCreateWriteDb = ex;
-                    QUAVABEX.QUAVABEXEventlog.WriteError(1531, "Fehler beim Aktualisieren der Datenbank: \r\n\r\n" + ex.ToString());
+                    QUAVABEXEventlog.WriteError(1531, "Fehler beim Aktualisieren der Datenbank: \r\n\r\n" + ex.ToString());
                 }
 
                 try
                 {
                     if (!_bShutdown)
                     {
-                        DAL.Logging.TryWriteMessage("StartServiceInitThread", "Upgrade Datenbank prüfen");
+                        Logging.TryWriteMessage("StartServiceInitThread", "Upgrade Datenbank prüfen");
                         CheckDBExists_CreateDBUpgradeDBUpd();
                     }
                 }
                 catch (Exception ex)
                 {
                     eCreateWriteDb = ex;
-                    QUAVABEX.QUAVABEXEventlog.WriteError(1533, "Fehler beim Aktualisieren der Update-Datenbank: \r\n\r\n" + ex.ToString());
+                    QUAVABEXEventlog.WriteError(1533, "Fehler beim Aktualisieren der Update-Datenbank: \r\n\r\n" + ex.ToString());
                 }
 
                 // ist eine der Datenbankoperationen fehlgeschlagen, breche ab
                 if (eCreateWriteDb != null)
                 {
-                    DAL.Logging.TryWriteError("Service wird abgewürgt, damit Windows dieses neu startet");
+                    Logging.TryWriteError("Service wird abgewürgt, damit Windows dieses neu startet");
                     // forciere Windows-Win32-Exitcode des Programms, Windows versucht nach Programmende
                     // entsprechend den Serviceoptionen neu zu starten
                     Program.QuitProgram(1531, false);
@@ -592,7 +592,7 @@ namespace SuchtmittelnachweisService
 
                 if (!_bShutdown)
                 {
-                    DAL.Logging.TryWriteMessage("StartServiceInitThread", "Update-Kennzeichen zurücksetzen");
+                    Logging.TryWriteMessage("StartServiceInitThread", "Update-Kennzeichen zurücksetzen");
                     SuchtmittelnachweisService.DAL.DB.ClearOwnUpdateTransaction(false);
                 }
                 if (!_bShutdown)
@@ -602,7 +602,7 @@ namespace SuchtmittelnachweisService
 
                 if (!_bShutdown)
                 {
-                    DAL.Logging.TryWriteMessage("StartServiceInitThread", "Initialisierung abschließen");
+                    Logging.TryWriteMessage("StartServiceInitThread", "Initialisierung abschließen");
                     InitServiceActions();
                     _timer = new System.Timers.Timer();
                     _timer.AutoReset = true;
@@ -613,7 +613,7 @@ namespace SuchtmittelnachweisService
                 if (!_bShutdown)
                 {
                     _bInitialized = true;
-                    QUAVABEX.QUAVABEXEventlog.WriteInfo(3000, "Dienst erfolgreich initialisiert...");
+                    QUAVABEXEventlog.WriteInfo(3000, "Dienst erfolgreich initialisiert...");
                 }
 
                 try
@@ -638,7 +638,7 @@ namespace SuchtmittelnachweisService
             {
                 try
                 {
-                    QUAVABEX.QUAVABEXEventlog.WriteError(1550, "Fehler beim Initialisieren des Dienstes: \r\n\r\n" + ex.ToString());
+                    QUAVABEXEventlog.WriteError(1550, "Fehler beim Initialisieren des Dienstes: \r\n\r\n" + ex.ToString());
                 }
                 catch { }
                 Program.QuitProgram(1550, false);
@@ -646,7 +646,7 @@ namespace SuchtmittelnachweisService
             }
 
             if (_bShutdown)
-                QUAVABEX.QUAVABEXEventlog.WriteWarning(2999, "Während der Initialisierung wurde ein Dienst-Shutdown angefordert");
+                QUAVABEXEventlog.WriteWarning(2999, "Während der Initialisierung wurde ein Dienst-Shutdown angefordert");
         }
 
         #region EXEC
@@ -667,7 +667,7 @@ namespace SuchtmittelnachweisService
                 File.Copy(execurec, updateexe);
             }
             catch { }
-                var procid = StartProcAsUser.CreateUIProcessForServiceRunningAsLocalSystem(updateexe, "/test /showupdateui", UserSessionId:UserSessionId);
+                var procid = global::DAL.StartProcAsUser.CreateUIProcessForServiceRunningAsLocalSystem(updateexe, "/test /showupdateui", null, UserSessionId);
         }
 
         #endregion
@@ -679,7 +679,7 @@ namespace SuchtmittelnachweisService
         private static SuchtmittelnachweisService.DAL.DBUpgradeMgmt.DBUpgradeResult CheckDBExists_CreateDBUpgradeDB(bool bUebungsmodus)
         {
             var iver = bUebungsmodus ? 2 : 1;
-            using (SqlConnection cnn = new SqlConnection(DAL.Fixwerte.GetConnString(iver, true)))
+            using (SqlConnection cnn = new SqlConnection(Fixwerte.GetConnString(iver, true)))
             {
                 cnn.Open();
                 using (SqlTransaction trans = cnn.BeginTransaction())
@@ -692,7 +692,7 @@ namespace SuchtmittelnachweisService
                         if ((int)cmd.ExecuteScalar() == 0) // keine Tabellen
                         {
                             // Hier die Datanbank anlegen
-                            SuchtmittelnachweisService.DAL.DBUpgradeMgmt.CreateDB(new DAL.DBVersion015(), cnn, trans, DAL.Fixwerte.GetDBName(iver));
+                            SuchtmittelnachweisService.DAL.DBUpgradeMgmt.CreateDB(new DAL.DBVersion015(), cnn, trans, Fixwerte.GetDBName(iver));
                             trans.Commit();
                         }
                     }
@@ -706,19 +706,19 @@ namespace SuchtmittelnachweisService
                         {
                             cmd.CommandText = "ALTER DATABASE TORVANOR SET AUTO_CLOSE OFF WITH NO_WAIT";
                             cmd.ExecuteNonQuery();
-                            DAL.Logging.TryWriteMessage("DisabledAutoclose", "for TORVANOR");
+                            Logging.TryWriteMessage("DisabledAutoclose", "for TORVANOR");
                         }
                     }
 
                 }
             }
-            return SuchtmittelnachweisService.DAL.DBUpgradeMgmt.CheckDBAndUpgrade(DAL.Fixwerte.GetConnString(iver, true), iver);
+            return SuchtmittelnachweisService.DAL.DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(iver, true), iver);
 
         }
 
         private static SuchtmittelnachweisService.DAL.DBUpgradeMgmt.DBUpgradeResult CheckDBExists_CreateDBUpgradeDBUpd()
         {
-            using (SqlConnection cnn = new SqlConnection(DAL.Fixwerte.GetConnString(3, true)))
+            using (SqlConnection cnn = new SqlConnection(Fixwerte.GetConnString(3, true)))
             {
                 cnn.Open();
                 using (SqlTransaction trans = cnn.BeginTransaction())
@@ -731,13 +731,13 @@ namespace SuchtmittelnachweisService
                         if ((int)cmd.ExecuteScalar() <= 0) // keine Tabellen
                         {
                             // Hier die Datanbank anlegen
-                            SuchtmittelnachweisService.DAL.DBUpgradeMgmt.CreateDB(new DAL.UPDDBVersion001(), cnn, trans, DAL.Fixwerte.GetDBName(3));
+                            SuchtmittelnachweisService.DAL.DBUpgradeMgmt.CreateDB(new DAL.UPDDBVersion001(), cnn, trans, Fixwerte.GetDBName(3));
                         }
                     }
                     trans.Commit();
                 }
             }
-            return SuchtmittelnachweisService.DAL.DBUpgradeMgmt.CheckDBAndUpgrade(DAL.Fixwerte.GetConnString(3, true),
+            return SuchtmittelnachweisService.DAL.DBUpgradeMgmt.CheckDBAndUpgrade(Fixwerte.GetConnString(3, true),
                 3);
 
         }

@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Security.Permissions;
 using System.Web.Services.Configuration;
 using System.Web.Services.Protocols;
-using WebDAL.GET;
 using WebDAL.SAPDeliveryDetail;
 using WebDAL.SAPDeliveryOverview;
 using DraleRia;
@@ -52,10 +51,10 @@ namespace WebDAL
             {
                 // TrimEnd keeps a trailing slash in the base URL from producing a double slash
                 // before the service path.
-                _DelListServiceURL = Parameter.WebserviceURL.TrimEnd('/') + "/info/global/query/deliverylist";
-                _DelDetailServiceURL = Parameter.WebserviceURL.TrimEnd('/') + "/info/global/query/deliverydetail";
-                _ConfUploadURL = Parameter.WebserviceURL.TrimEnd('/') + "/info/global/upload/narcotic_conf";
-                _SAPDokDownloadURL = Parameter.WebserviceURL.TrimEnd('/') + "/info/global/download/archive";
+                _DelListServiceURL = Fixwerte.Parameter.WebserviceURL.TrimEnd('/') + "/info/global/query/deliverylist";
+                _DelDetailServiceURL = Fixwerte.Parameter.WebserviceURL.TrimEnd('/') + "/info/global/query/deliverydetail";
+                _ConfUploadURL = Fixwerte.Parameter.WebserviceURL.TrimEnd('/') + "/info/global/upload/narcotic_conf";
+                _SAPDokDownloadURL = Fixwerte.Parameter.WebserviceURL.TrimEnd('/') + "/info/global/download/archive";
             }
             else
             {

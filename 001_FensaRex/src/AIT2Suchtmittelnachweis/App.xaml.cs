@@ -93,7 +93,7 @@ namespace AIT2Suchtmittelnachweis
         }
 
         RegisterGlobalExceptionHandler();
-        ExceptionLog.Start();
+        DAL.Logging.Start();
 
 
         if (InitConnectionStrings())
@@ -117,12 +117,12 @@ namespace AIT2Suchtmittelnachweis
           if (!bElevated)
           {
             Fixwerte.Parameter = BusinessObjectFactory.CreateParameterBO().GetParameter(
-               new AnyConnectionHelper.dlgSchreibeLog((string sMessage) => ExceptionLog.SchreibeMessage("LoadParameter", sMessage)));
+               new AnyConnectionHelper.dlgSchreibeLog((string sMessage) => DAL.Logging.WriteMessage("LoadParameter", sMessage)));
             // Elevation is attempted only in WaWi mode IAL_AIT1. Failures in this block are shown
             // but do not stop the check.
-            if (WaWiConnectionManager.GetMode(true, true) == WaWiConnectionType.IAL_AIT1)
+            if (WaWiConnectionManager.GetMode(true, true) == WaWiConnectionType.DALTATROConnection)
             {
-              BarcodeComm.Elevate(ExceptionLog.SchreibeMessage, ExceptionLog.SchreibeFehler);
+              BarcodeComm.Elevate(DAL.Logging.WriteMessage, DAL.Logging.WriteError);
             }
           }
         }
@@ -314,7 +314,7 @@ namespace AIT2Suchtmittelnachweis
 
                   // Only suppliers that are missing from the database or differ from it are
                   // written. Equal ones are skipped.
-                  lstComparedLF = lstComparedLF.Where(n => n.SyncStatus == SyncState.NotFoundInDatabase || n.SyncStatus == SyncState.Different).ToList();
+                  lstComparedLF = lstComparedLF.Where(n => n.SyncStatus == SyncState.Neu || n.SyncStatus == SyncState.Geandert).ToList();
 
                   if (lstComparedLF.Count > 0)
                   {
@@ -330,11 +330,11 @@ namespace AIT2Suchtmittelnachweis
 
                     if (bLastUpdateSuccessful)
                     {
-                      Utils.LogWithEntities((lw.ResultString ?? "").TrimEnd('\n', '\r'), (int)Events.eventId.ImportOkInfo, -1, -1, en);
+                      Utils.LogWithEntities((lw.ResultString ?? "").TrimEnd('\n', '\r'), (int)Utils.LogEintragTyp.ImportOkInfo, -1, -1, en);
                     }
                     else
                     {
-                      Utils.LogWithEntities((lw.ResultString ?? "").TrimEnd('\n', '\r'), (int)Events.eventId.ImportFailed, -1, -1, en);
+                      Utils.LogWithEntities((lw.ResultString ?? "").TrimEnd('\n', '\r'), (int)Utils.LogEintragTyp.ImportFailed, -1, -1, en);
                     }
 
 
@@ -382,7 +382,7 @@ namespace AIT2Suchtmittelnachweis
               // Errors while logging are swallowed, so the process always ends with 6004.
               try
               {
-                Utils.LogWithNewEntities("Fehler beim Einspielen des Datendienstes!" + "\r\n" + ex.ToString() + "\r\n" + ex.StackTrace, (int)Events.eventId.ImportFailed);
+                Utils.LogWithNewEntities("Fehler beim Einspielen des Datendienstes!" + "\r\n" + ex.ToString() + "\r\n" + ex.StackTrace, (int)Utils.LogEintragTyp.ImportFailed);
               }
               catch { }
 
@@ -398,7 +398,7 @@ namespace AIT2Suchtmittelnachweis
                 if (e.Args.Length != 2)
                   Environment.Exit(6001);
 
-                FensaRex.ExceptionLog.Start();
+                DAL.Logging.Start();
                 if (InitConnectionStrings())
                 {
                 }
@@ -410,7 +410,7 @@ namespace AIT2Suchtmittelnachweis
                   return;
 
                 Fixwerte.Parameter = BusinessObjectFactory.CreateParameterBO().GetParameter(
-                   new AnyConnectionHelper.dlgSchreibeLog((string sMessage) => ExceptionLog.SchreibeMessage("LoadParameter", sMessage)));
+                   new AnyConnectionHelper.dlgSchreibeLog((string sMessage) => DAL.Logging.WriteMessage("LoadParameter", sMessage)));
 
 
                 string sPath = e.Args[1];
@@ -432,7 +432,7 @@ namespace AIT2Suchtmittelnachweis
                   if (en.DatendienstInfo.Any(n => n.Datum == dirGestohlen.DateiDatum_Date && n.Success && (n.Typ == 5)))
                     Environment.Exit(6002);
 
-                  DatendienstManager.GestohlenMgmt.InsertGestohlen(dirGestohlen, new AnyConnectionHelper.dlgSchreibeLog((string sMessage) => ExceptionLog.SchreibeMessage("AIT2.GsVig", sMessage)));
+                  DatendienstManager.GestohlenMgmt.InsertGestohlen(dirGestohlen, new AnyConnectionHelper.dlgSchreibeLog((string sMessage) => DAL.Logging.WriteMessage("AIT2.GsVig", sMessage)));
 
                   if (bAllSuccessful)
                     Environment.Exit(0);
@@ -444,7 +444,7 @@ namespace AIT2Suchtmittelnachweis
               {
                 try
                 {
-                  Utils.LogWithNewEntities("Fehler beim Einspielen des Datendienstes!" + "\r\n" + ex.ToString() + "\r\n" + ex.StackTrace, (int)Events.eventId.ImportFailed);
+                  Utils.LogWithNewEntities("Fehler beim Einspielen des Datendienstes!" + "\r\n" + ex.ToString() + "\r\n" + ex.StackTrace, (int)Utils.LogEintragTyp.ImportFailed);
                 }
                 catch { }
 
@@ -666,7 +666,7 @@ namespace AIT2Suchtmittelnachweis
               // Optionen /altdaten /ueb /norm /nosplash
               if (e.Args.Contains("/altdaten"))
             {
-              ExceptionLog.Start();
+              DAL.Logging.Start();
               RegisterGlobalExceptionHandler();
 
               SetConfigFileToExe();
@@ -711,16 +711,16 @@ namespace AIT2Suchtmittelnachweis
               }
               catch (Exception ex)
               {
-                TMessageBox.ShowError("Fehler (2) bei der Datenübergabe!" + "\r\n" + "\r\n" + ex.ToString());
-                ExceptionLog.SchliesseLogNoError();
+                TMessageBox.ShowError("Fehler (2) bei der Datenübergabe!" + "\r\n" + "\r\n" + ex.ToString(), "AIT2 Suchtmittelnachweis");
+                DAL.Logging.Close();
                 Process.GetCurrentProcess().Kill();
               }
 
               string[] asDat = oUserPass as string[];
               if (null == asDat || 2 != asDat.Length)
               {
-                TMessageBox.ShowError("Fehler (3) bei der Datenübergabe!");
-                ExceptionLog.SchliesseLogNoError();
+                TMessageBox.ShowError("Fehler (3) bei der Datenübergabe!", "AIT2 Suchtmittelnachweis");
+                DAL.Logging.Close();
                 Process.GetCurrentProcess().Kill();
               }
 
@@ -730,15 +730,15 @@ namespace AIT2Suchtmittelnachweis
 
               if (!result.Item1)
               {
-                TMessageBox.ShowError("Der Benutzername und/oder das Kennwort ist falsch!");
-                ExceptionLog.SchliesseLogNoError();
+                TMessageBox.ShowError("Der Benutzername und/oder das Kennwort ist falsch!", "AIT2 Suchtmittelnachweis");
+                DAL.Logging.Close();
                 Process.GetCurrentProcess().Kill();
               }
               else
               if (result.Item2)
               {
-                TMessageBox.ShowError("Der Benutzer ist deaktiviert!");
-                ExceptionLog.SchliesseLogNoError();
+                TMessageBox.ShowError("Der Benutzer ist deaktiviert!", "AIT2 Suchtmittelnachweis");
+                DAL.Logging.Close();
                 Process.GetCurrentProcess().Kill();
               }
 
@@ -757,14 +757,14 @@ namespace AIT2Suchtmittelnachweis
               // nothing after OnStartup runs.
               dlg.ShowDialog();
 
-              ExceptionLog.SchliesseLogNoError();
+              DAL.Logging.Close();
               Process.GetCurrentProcess().Kill();
               return;
             }
             else
                 if (e.Args.Contains("/ueb") || e.Args.Contains("/norm") || e.Args.Contains("/nosplash"))
             {
-              ExceptionLog.Start();
+              DAL.Logging.Start();
               RegisterGlobalExceptionHandler();
 
               CheckUebungsmodus(e);
@@ -806,16 +806,16 @@ namespace AIT2Suchtmittelnachweis
                 }
                 catch (Exception ex)
                 {
-                  TMessageBox.ShowError("Fehler (2) bei der Datenübergabe!" + "\r\n" + "\r\n" + ex.ToString());
-                  ExceptionLog.SchliesseLogNoError();
+                  TMessageBox.ShowError("Fehler (2) bei der Datenübergabe!" + "\r\n" + "\r\n" + ex.ToString(), "AIT2 Suchtmittelnachweis");
+                  DAL.Logging.Close();
                   Process.GetCurrentProcess().Kill();
                 }
 
                 string[] asDat = oUserPass as string[];
                 if (null == asDat || 2 != asDat.Length)
                 {
-                  TMessageBox.ShowError("Fehler (3) bei der Datenübergabe!");
-                  ExceptionLog.SchliesseLogNoError();
+                  TMessageBox.ShowError("Fehler (3) bei der Datenübergabe!", "AIT2 Suchtmittelnachweis");
+                  DAL.Logging.Close();
                   Process.GetCurrentProcess().Kill();
                 }
 
@@ -827,14 +827,14 @@ namespace AIT2Suchtmittelnachweis
                 // of ending the process.
                 if (!result.Item1)
                 {
-                  TMessageBox.ShowError("Der Benutzername und/oder das Kennwort ist falsch!");
+                  TMessageBox.ShowError("Der Benutzername und/oder das Kennwort ist falsch!", "AIT2 Suchtmittelnachweis");
                   bLoggedIn = false;
                   dlg.LoadedWithCredentials = false;
                 }
                 else
                 if (result.Item2)
                 {
-                  TMessageBox.ShowError("Der Benutzer ist deaktiviert!");
+                  TMessageBox.ShowError("Der Benutzer ist deaktiviert!", "AIT2 Suchtmittelnachweis");
                   bLoggedIn = false;
                   dlg.LoadedWithCredentials = false;
                 }
@@ -861,12 +861,12 @@ namespace AIT2Suchtmittelnachweis
 
               dlg.ShowDialog();
 
-              ExceptionLog.SchliesseLogNoError();
+              DAL.Logging.Close();
               Process.GetCurrentProcess().Kill();
             }
             else
             {
-              ExceptionLog.Start();
+              DAL.Logging.Start();
               RegisterGlobalExceptionHandler();
 
               string sMainProcessEXE = System.Diagnostics.Process.GetCurrentProcess().ProcessName + ".exe";
@@ -875,7 +875,7 @@ namespace AIT2Suchtmittelnachweis
               if (sMainProcessEXE == DALFixwerte.MAIN_EXE_32) // is32bit
               {
                 StartVigCheck(8001);
-                ExceptionLog.SchliesseLogNoError();
+                DAL.Logging.Close();
                 Process.GetCurrentProcess().Kill();
               }
               else
@@ -1056,7 +1056,7 @@ namespace AIT2Suchtmittelnachweis
       catch (Exception ex)
       {
         MessageBox.Show("Fehler beim Initialisieren der Datenbankverbindung! Bitte wenden Sie sich an den Kundendienst.", "AIT2 Suchtmittelnachweis", MessageBoxButton.OK, MessageBoxImage.Hand);
-        FensaRex.ExceptionLog.SchreibeFehler(ex);
+        DAL.Logging.WriteError(ex);
         return false;
       }
     }
@@ -1081,7 +1081,7 @@ namespace AIT2Suchtmittelnachweis
     private static void StartVigCheck(int INVALID_DBVERSION)
     {
 
-      FensaRex.ExceptionLog.Start();
+      DAL.Logging.Start();
 
 
 
@@ -1104,7 +1104,7 @@ namespace AIT2Suchtmittelnachweis
 
 
       Fixwerte.Parameter = BLL.BusinessObjectFactory.CreateParameterBO().GetParameter(
-         new AnyConnectionHelper.dlgSchreibeLog((string sMessage) => ExceptionLog.SchreibeMessage("LoadParameter", sMessage)));
+         new AnyConnectionHelper.dlgSchreibeLog((string sMessage) => DAL.Logging.WriteMessage("LoadParameter", sMessage)));
 
       WindowsTaskbar.SetAppUserModelID("AIT2SGVigCheck{CF876DBF-9E35-4961-BF36-E24F4442B359}");
 
@@ -1124,9 +1124,9 @@ namespace AIT2Suchtmittelnachweis
 
       // An entry counts as changed if the main data, the strength/piece data or the substance
       // conversions differ. Only those entries are written.
-      lstComparedSM = lstComparedSM.Where(n => n.SyncStatus != SyncState.Equal
-                                            || n.SyncStatusStaerkeStueck != SyncState.Equal
-                                            || n.SyncStatusSubstanzUmrechnungen != SyncState.Equal).ToList();
+      lstComparedSM = lstComparedSM.Where(n => n.SyncStatus != SyncState.Ident
+                                            || n.SyncStatusStaerkeStueck != SyncState.Ident
+                                            || n.SyncStatusSubstanzUmrechnungen != SyncState.Ident).ToList();
 
       if (lstComparedSM.Count > 0)
       {
@@ -1140,11 +1140,11 @@ namespace AIT2Suchtmittelnachweis
 
         if (bLastUpdateSuccessful)
         {
-          Utils.LogWithEntities((lw.ResultString ?? "").TrimEnd('\n', '\r'), (int)Events.eventId.ImportOkInfo, -1, -1, en);
+          Utils.LogWithEntities((lw.ResultString ?? "").TrimEnd('\n', '\r'), (int)Utils.LogEintragTyp.ImportOkInfo, -1, -1, en);
         }
         else
         {
-          Utils.LogWithEntities((lw.ResultString ?? "").TrimEnd('\n', '\r'), (int)Events.eventId.ImportFailed, -1, -1, en);
+          Utils.LogWithEntities((lw.ResultString ?? "").TrimEnd('\n', '\r'), (int)Utils.LogEintragTyp.ImportFailed, -1, -1, en);
         }
 
 
@@ -1334,9 +1334,9 @@ namespace AIT2Suchtmittelnachweis
             cmd.CommandText = "SELECT COUNT(*) FROM ClientAliveSystem WHERE Node LIKE '%_UPD_%'";
             if ((Int32)cmd.ExecuteScalar() > 0)
             {
-              FensaRex.ExceptionLog.SchreibeFehler("Die Datenbank wird gerade aktualisiert. Bitte warten Sie einige Minuten, bevor Sie das Programm erneut starten! Sollte dieser Zustand länger andauern, wenden Sie sich bitte an den Kundendienst!");
+              DAL.Logging.WriteError("Die Datenbank wird gerade aktualisiert. Bitte warten Sie einige Minuten, bevor Sie das Programm erneut starten! Sollte dieser Zustand länger andauern, wenden Sie sich bitte an den Kundendienst!");
               MessageBox.Show("Die Datenbank wird gerade aktualisiert. Bitte warten Sie einige Minuten, bevor Sie das Programm erneut starten! Sollte dieser Zustand länger andauern, wenden Sie sich bitte an den Kundendienst!", "AIT2 Suchtmittelnachweis", MessageBoxButton.OK, MessageBoxImage.Hand);
-              FensaRex.ExceptionLog.SchliesseLogNoError();
+              DAL.Logging.Close();
               Process.GetCurrentProcess().Kill();
             }
           }
@@ -1346,11 +1346,11 @@ namespace AIT2Suchtmittelnachweis
       {
         // Any failure here, including an unreachable server, ends the process after the message.
         // The start never continues without this check.
-        FensaRex.ExceptionLog.SchreibeFehler("CheckIfDBUpgradeActive",
-          "Fehler beim Verbinden mit der Datenbank! Stellen Sie sicher, dass die Verbindung zum Datenbankserver möglich ist, oder wenden Sie sich an den Kundendienst!", ex);
+        DAL.Logging.WriteMessage("CheckIfDBUpgradeActive",
+          "Fehler beim Verbinden mit der Datenbank! Stellen Sie sicher, dass die Verbindung zum Datenbankserver möglich ist, oder wenden Sie sich an den Kundendienst!" + "\r\n" + DAL.Logging.GetExceptionText(ex));
         MessageBox.Show("Fehler beim Verbinden mit der Datenbank! Stellen Sie sicher, dass die Verbindung zum Datenbankserver möglich ist, oder wenden Sie sich an den Kundendienst!",
         "AIT2 Suchtmittelnachweis", MessageBoxButton.OK, MessageBoxImage.Hand);
-        FensaRex.ExceptionLog.SchliesseLogNoError();
+        DAL.Logging.Close();
         Process.GetCurrentProcess().Kill();
 
       }
@@ -1437,8 +1437,8 @@ namespace AIT2Suchtmittelnachweis
         ShowException(e.ExceptionObject as Exception, "CurrentDomain");
       else
       {
-        FensaRex.ExceptionLog.SchreibeFehler("Unbekannter CurrentDomain-Fehler von Objekt [" + (null == sender ? "null" : sender.GetType().ToString()) + "] aufgetreten (Fehlerobjekt [" + (null == e || null == e.ExceptionObject ? "null" : e.ExceptionObject.GetType().ToString()) + "])!");
-        FensaRex.ExceptionLog.SchliesseLogNoError();
+        DAL.Logging.WriteError("Unbekannter CurrentDomain-Fehler von Objekt [" + (null == sender ? "null" : sender.GetType().ToString()) + "] aufgetreten (Fehlerobjekt [" + (null == e || null == e.ExceptionObject ? "null" : e.ExceptionObject.GetType().ToString()) + "])!");
+        DAL.Logging.Close();
         Process.GetCurrentProcess().Kill();
       }
     }
@@ -1463,8 +1463,8 @@ namespace AIT2Suchtmittelnachweis
         ShowException(e.Exception, "Dispatcher");
       else
       {
-        FensaRex.ExceptionLog.SchreibeFehler("Unbekannter Dispatcher-Fehler von Objekt [" + (null == sender ? "null" : sender.GetType().ToString()) + "] aufgetreten!");
-        FensaRex.ExceptionLog.SchliesseLogNoError();
+        DAL.Logging.WriteError("Unbekannter Dispatcher-Fehler von Objekt [" + (null == sender ? "null" : sender.GetType().ToString()) + "] aufgetreten!");
+        DAL.Logging.Close();
         Process.GetCurrentProcess().Kill();
       }
       // Marking the exception handled keeps the dispatcher running. The process ends only if the
@@ -1478,7 +1478,7 @@ namespace AIT2Suchtmittelnachweis
     static bool bInShowDBException = false;
     private static void ShowException(Exception e, string quelle)
     {
-      FensaRex.ExceptionLog.SchreibeFehler(e);
+      DAL.Logging.WriteError(e);
 
       var s = "Eine unbehandelte Ausnahme ist aufgetreten (Quelle: " + quelle + "), wollen Sie das Programm beenden?" + "\r\n" + "\r\n" + "Ausnahme-Text: " + e.ToString();
 
@@ -1505,7 +1505,7 @@ namespace AIT2Suchtmittelnachweis
 
                                                    bInShowDBException = true;
                                                    BelveDex.TMessageBox.Show("Es ist ein Datenbankproblem aufgetreten. Das Programm muss beendet werden!", System.Windows.MessageBoxImage.Hand, true);
-                                                   FensaRex.ExceptionLog.SchliesseLogNoError();
+                                                   DAL.Logging.Close();
                                                    Environment.Exit(15000);
                                                    return;
                                                  }
@@ -1513,7 +1513,7 @@ namespace AIT2Suchtmittelnachweis
                                                  if (BelveDex.TMessageBox.Show(s, "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Hand, true)
                                                                                                         == MessageBoxResult.Yes)
                                                  {
-                                                   FensaRex.ExceptionLog.SchliesseLogNoError();
+                                                   DAL.Logging.Close();
                                                    Process.GetCurrentProcess().Kill();
                                                  }
                                                }));
@@ -1528,7 +1528,7 @@ namespace AIT2Suchtmittelnachweis
                                                  if (e is SqlException)
                                                  {
                                                    MessageBox.Show("Es ist ein Datenbankproblem aufgetreten. Das Programm muss beendet werden!", "AIT2 Suchtmittelnachweis", MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
-                                                   FensaRex.ExceptionLog.SchliesseLogNoError();
+                                                   DAL.Logging.Close();
                                                    Environment.Exit(15001);
                                                    return;
                                                  }
@@ -1536,7 +1536,7 @@ namespace AIT2Suchtmittelnachweis
 
                                                  if (MessageBox.Show(s, "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Hand, MessageBoxResult.Yes) == MessageBoxResult.Yes)
                                                  {
-                                                   FensaRex.ExceptionLog.SchliesseLogNoError();
+                                                   DAL.Logging.Close();
                                                    Process.GetCurrentProcess().Kill();
                                                  }
                                                }));

@@ -1,6 +1,6 @@
 using BelveDex;
 using DraleRia;
-using FensaRex.Ribbon;
+using Ribbon;
 using System;
 using System.IO;
 using System.Windows;

@@ -202,21 +202,21 @@ namespace FensaRex.Dialoge
                     string sPZNEANDB = DatendienstManager.BuildPZNHash(DatendienstManager.GetPZNEANListe());
 
                     // Formulieren
-                    int smidentical = list.Count(n => n.SyncStatus == SyncState.Identical);
-                    int smnew = list.Count(n => n.SyncStatus == SyncState.New);
-                    int smchanged = list.Count(n => n.SyncStatus == SyncState.Modified);
+                    int smidentical = list.Count(n => n.SyncStatus == SyncState.Ident);
+                    int smnew = list.Count(n => n.SyncStatus == SyncState.Neu);
+                    int smchanged = list.Count(n => n.SyncStatus == SyncState.Geandert);
 
-                    int psidentical = list.Sum(n => n.StaerkenListe.Count(sl => sl.SyncStatus == SyncState.Identical));
-                    int psnew = list.Sum(n => n.StaerkenListe.Count(sl => sl.SyncStatus == SyncState.New));
-                    int pschanged = list.Sum(n => n.StaerkenListe.Count(sl => sl.SyncStatus == SyncState.Modified));
+                    int psidentical = list.Sum(n => n.StaerkenListe.Count(sl => sl.SyncStatus == SyncState.Ident));
+                    int psnew = list.Sum(n => n.StaerkenListe.Count(sl => sl.SyncStatus == SyncState.Neu));
+                    int pschanged = list.Sum(n => n.StaerkenListe.Count(sl => sl.SyncStatus == SyncState.Geandert));
 
-                    int supidentical = list.Sum(n => n.SubstanzUmrechnungListe.Count(su => su.SyncStatus == SyncState.Identical));
-                    int supnew = list.Sum(n => n.SubstanzUmrechnungListe.Count(su => su.SyncStatus == SyncState.New));
-                    int supchanged = list.Sum(n => n.SubstanzUmrechnungListe.Count(su => su.SyncStatus == SyncState.Modified));
+                    int supidentical = list.Sum(n => n.SubstanzUmrechnungListe.Count(su => su.SyncStatus == SyncState.Ident));
+                    int supnew = list.Sum(n => n.SubstanzUmrechnungListe.Count(su => su.SyncStatus == SyncState.Neu));
+                    int supchanged = list.Sum(n => n.SubstanzUmrechnungListe.Count(su => su.SyncStatus == SyncState.Geandert));
 
-                    int lfidentical = listLief.Count(n => n.SyncStatus == SyncState.Identical);
-                    int lfnew = listLief.Count(n => n.SyncStatus == SyncState.New);
-                    int lfchanged = listLief.Count(n => n.SyncStatus == SyncState.Modified);
+                    int lfidentical = listLief.Count(n => n.SyncStatus == SyncState.Ident);
+                    int lfnew = listLief.Count(n => n.SyncStatus == SyncState.Neu);
+                    int lfchanged = listLief.Count(n => n.SyncStatus == SyncState.Geandert);
 
                     // The EAN list is compared only by hash, so the summary cannot say how many
                     // EAN entries differ. It can only say whether the list must be replaced.
@@ -397,7 +397,7 @@ namespace FensaRex.Dialoge
                             // Suppliers are merged after the drugs. Their import is recorded
                             // separately as type 3, and only when at least one supplier is new or
                             // modified.
-                            List<DDLieferant> res = _lstLiefCompared.Where(n => n.SyncStatus == SyncState.Modified || n.SyncStatus == SyncState.New).ToList();
+                            List<DDLieferant> res = _lstLiefCompared.Where(n => n.SyncStatus == SyncState.Geandert || n.SyncStatus == SyncState.Neu).ToList();
                             if (res.Count > 0)
                             {
                                 SuchtmittelUpdateStatus sus = new SuchtmittelUpdateStatus();
@@ -435,7 +435,7 @@ namespace FensaRex.Dialoge
                         {
                             // Stolen-label imports write no DatendienstInfo entry here. Messages
                             // from the insert go to the exception log under "JALVORA.GsVig".
-                            DatendienstManager.GestohlenMgmt.InsertGestohlen(_dirGestohlen, (string sMessage) => { ExceptionLog.SchreibeMessage("JALVORA.GsVig", sMessage); });
+                            DatendienstManager.GestohlenMgmt.InsertGestohlen(_dirGestohlen, (string sMessage) => { DAL.Logging.WriteMessage("JALVORA.GsVig", sMessage); });
                         }
                     }
 
@@ -458,7 +458,7 @@ namespace FensaRex.Dialoge
         void DoSMUpdates()
         {
             // hier haben wir die SMs, die zu aktualisieren sind
-            List<DDSuchtmittel> res = _lstSMCompared.Where(n => n.SyncStatus != SyncState.Identical || n.SyncStatusStaerkeStueck != SyncState.Identical || n.SyncStatusSubstanzUmrechnungen != SyncState.Identical).ToList();
+            List<DDSuchtmittel> res = _lstSMCompared.Where(n => n.SyncStatus != SyncState.Ident || n.SyncStatusStaerkeStueck != SyncState.Ident || n.SyncStatusSubstanzUmrechnungen != SyncState.Ident).ToList();
             if (res.Count > 0)
             {
                 SuchtmittelUpdateStatus sus = new SuchtmittelUpdateStatus();

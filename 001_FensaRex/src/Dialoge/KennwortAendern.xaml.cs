@@ -107,7 +107,7 @@ namespace FensaRex.Dialoge
                 _User.GetContext().Refresh(System.Data.Objects.RefreshMode.StoreWins, _User);
                 // The log entry is written only after SaveChanges succeeded; any exception above
                 // skips both logging and closing.
-                Utils.LogWithNewEntities("Das Kennwort des Benutzers '" + _User.BenutzerName + "' wurde geändert.", LOG_EVENT_TYPE.SystemSettings, -1, -1);
+                Utils.LogWithNewEntities("Das Kennwort des Benutzers '" + _User.BenutzerName + "' wurde geändert.", Utils.LogEintragTyp.SystemSettings, -1, -1);
 
                 TMessageBox.Show("Ihre Anmeldedaten wurden geändert!", "JALVORA Suchtmittelnachweis");
                 DialogResult = true;

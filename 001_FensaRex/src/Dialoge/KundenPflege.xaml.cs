@@ -146,7 +146,7 @@ namespace FensaRex.Dialoge
 
                         this.gpbo.InsertKunde( _k );
                         NewCreated = _k;
-                        Utils.LogWithNewEntities( "Kunden-Neuanlage: " + _k.NameDisplay + "\r\n" + log, LOG_EVENT_TYPE.Mitarbeiter, -1, -1 );
+                        Utils.LogWithNewEntities( "Kunden-Neuanlage: " + _k.NameDisplay + "\r\n" + log, Utils.LogEintragTyp.Mitarbeiter, -1, -1 );
                         this.Close();
                         en.Dispose();
                     }
@@ -176,7 +176,7 @@ namespace FensaRex.Dialoge
                         this.gpbo.UpdateKunde( this._k );
                         // Update and insert log under different event types (Kunde here,
                         // Mitarbeiter for new customers).
-                        Utils.LogWithNewEntities( "Kunden-Aktualisierung: " + _k.NameDisplay + "\r\n" + log, LOG_EVENT_TYPE.Kunde, -1, -1 );
+                        Utils.LogWithNewEntities( "Kunden-Aktualisierung: " + _k.NameDisplay + "\r\n" + log, Utils.LogEintragTyp.Kunde, -1, -1 );
                         this.Close();
                         en.Dispose();
                     }

@@ -108,7 +108,7 @@ namespace FensaRex.Dialoge
         }
 
 
-        public static void InitializeFields(Lieferant l, PflegeControls.LieferantenPflegeControl p)
+        public static void InitializeFields(Lieferant l, BelveDex.PflegeControls.LieferantenPflegeControl p)
         {
             if (l != null)
             {
@@ -157,7 +157,7 @@ namespace FensaRex.Dialoge
         /// Self-maintenance takes precedence over the export flag: with both checked the tag still
         /// reads as locally maintained.
         /// </summary>
-        static void SetDDColor(DAL.Lieferant _l, PflegeControls.LieferantenPflegeControl p) 
+        static void SetDDColor(DAL.Lieferant _l, BelveDex.PflegeControls.LieferantenPflegeControl p) 
         {
             if (p.chkEigenpflege.IsChecked == true)
             {
@@ -279,7 +279,7 @@ namespace FensaRex.Dialoge
        
 
         /// <returns>log-string / empty string im return value</returns>
-        public static string UpdateLieferantFromFields(Lieferant l, PflegeControls.LieferantenPflegeControl p)
+        public static string UpdateLieferantFromFields(Lieferant l, BelveDex.PflegeControls.LieferantenPflegeControl p)
         {
             var log = "";
             if (l != null)

@@ -115,7 +115,7 @@ namespace FensaRex.Dialoge
             }
             catch (Exception ex)
             {
-                ExceptionLog.SchreibeFehler("Parameteraktualisierung", ex);
+                DAL.Logging.WriteMessage("Parameteraktualisierung", DAL.Logging.GetExceptionText(ex));
             }
             DisplayData();
 
@@ -170,7 +170,7 @@ namespace FensaRex.Dialoge
                 }
                 catch (Exception ex)
                 {
-                    ExceptionLog.SchreibeFehler(ex);
+                    DAL.Logging.WriteError(ex);
                     TMessageBox.Show("Fehler beim Anlegen des Backupverzeichnisses. Stellen Sie sicher, dass Sie ausreichende Berechtigungen zum Zugriff auf den angegeben Ordner besitzen und dass das Laufwerk vorhanden ist!", "JALVORA Suchtmittelnachweis", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
@@ -221,7 +221,7 @@ namespace FensaRex.Dialoge
                 try
                 {
                     var mode = BLL.WaWiConnectionManager.GetMode(true, false);
-                    if (mode == BLL.WaWiConnectionType.SAPConnection || mode == BLL.WaWiConnectionType.SAPSOAPConnection)
+                    if (mode == BLL.WaWiConnectionType.DALTATRO2Connection)
                     {
                         using (var con = BLL.WaWiConnectionManager.GetCurrentWaWiConnection(true))
                         {
@@ -293,7 +293,8 @@ namespace FensaRex.Dialoge
 
         private void cmdStandardscanner_Click(object sender, RoutedEventArgs e)
         {
-            txtStandardscanner.Text = UIHelper.QueryScannerId();
+            using (var cn = new System.Data.SqlClient.SqlConnection(ViewAccess.GetConn()))
+                txtStandardscanner.Text = ScanDAL.ScanDataAccess.GetScannerId(cn);
         }
 
         private void cmdSuchtmittelstammTesten_Click(object sender, RoutedEventArgs e)

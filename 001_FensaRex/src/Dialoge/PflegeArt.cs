@@ -1,6 +1,5 @@
 using DraleRia;
 using DAL;
-using System.Data.Entity.Validation;
 using System.Windows;
 
 namespace FensaRex.Dialoge

@@ -1,6 +1,6 @@
 using BelveDex;
 using DraleRia;
-using FensaRex.Ribbon;
+using Ribbon;
 using BLL;
 using System.Windows.Input;
 

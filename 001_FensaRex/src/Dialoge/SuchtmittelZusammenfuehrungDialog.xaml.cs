@@ -123,7 +123,7 @@ namespace FensaRex.Dialoge
                             zus.FromResteListe = new List<DDStaerkeStueck>();
                             // For substances, all local conversions are marked for deletion,
                             // because the data service conversions replace them.
-                            if(sm.Typ == (int)DDSuchtmittel.TYP.Substanz)
+                            if(sm.Typ == (int)SuchtmittelTyp.Substanz)
                             {
                                 zus.FromResteListeSubstanzDelete = new List<DDSubstanzUmrechnung>();
                                 zus.FromResteListeSubstanzDelete.AddRange(sm.SubstanzUmrechnungListe);
@@ -208,7 +208,7 @@ namespace FensaRex.Dialoge
             DDSuchtmittel ssDatendienst = lbDatendienst.SelectedItem as DDSuchtmittel;
             DDSuchtmittel ssLokal = lbLokal.SelectedItem as DDSuchtmittel;
             if (ssDatendienst != null && ssLokal != null && ssDatendienst.Typ == ssLokal.Typ && 
-                (ssDatendienst.Typ != (int)DDSuchtmittel.TYP.Substanz || string.Compare(ssLokal.Einheit, ssDatendienst.Einheit, true) == 0) && 
+                (ssDatendienst.Typ != (int)SuchtmittelTyp.Substanz || string.Compare(ssLokal.Einheit, ssDatendienst.Einheit, true) == 0) && 
                 TMessageBox.ShowCustomButtons("Ein eigengepflegtes und ein datendienstgepflegtes Suchtmittel sind selektiert, jedoch nicht in die Liste der zusammenzuführenden Suchtmittel übernommen:\r\n\r\n" +
                     ssLokal.Bezeichnung + "\r\n" + ssDatendienst.Bezeichnung + "\r\n\r\nWollen Sie diese beiden Suchtmittel noch zusammenführen, oder ohne diese beiden Suchtmittel fortfahren?",
                     "JALVORA Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No, "Zusammenführen", "Fortfahren") == MessageBoxResult.Yes)
@@ -253,7 +253,7 @@ namespace FensaRex.Dialoge
             {
                 if(ssDatendienst.Typ != ssLokal.Typ)
                 {
-                    if(ssDatendienst.Typ == (int)DDSuchtmittel.TYP.Substanz)
+                    if(ssDatendienst.Typ == (int)SuchtmittelTyp.Substanz)
                     {
                         TMessageBox.Show("Spezialitäten können nicht mit Substanzen zusammengeführt werden!", MessageBoxImage.Error);
                     }
@@ -265,7 +265,7 @@ namespace FensaRex.Dialoge
                     return;
                 }
 
-                if (ssDatendienst.Typ == (int)DDSuchtmittel.TYP.Spezialitaet)
+                if (ssDatendienst.Typ == (int)SuchtmittelTyp.FertigArzneiMittel)
                 {
                     DDZusammenfuehrung zus = new DDZusammenfuehrung();
                     zus.From = ssLokal.Clone();
@@ -310,13 +310,13 @@ namespace FensaRex.Dialoge
                     // single pair is built from index 0.
                     if (ssLokal.StaerkenListe.Count != 1 || ssDatendienst.StaerkenListe.Count != 1)
                     {
-                        TMessageBox.ShowError("Interner Fehler beim Zusammenführen! Bitte wenden Sie sich an Ihren Kundenbetreuer!");
+                        TMessageBox.ShowError("Interner Fehler beim Zusammenführen! Bitte wenden Sie sich an Ihren Kundenbetreuer!", "AIT2 Suchtmittelnachweis");
                         return;
                     }
 
                     if(string.Compare(ssLokal.Einheit, ssDatendienst.Einheit, true) != 0)
                     {
-                        TMessageBox.ShowError("Es können nur Substanzen mit der gleichen Einheit zusammengeführt werden. Die Einheiten der von Ihnen gewählten Suchtmittel sind jedoch unterschiedlich: " + ssLokal.Einheit + " <> " + ssDatendienst.Einheit + ".\r\n\r\nWenn Sie die Zusammenführung dennoch durchführen möchten, buchen Sie bitte die Endbestände des eingepflegten Suchtmittels mit einem Korrekturbeleg korrekt umgerechnet auf das datendienstgepflegte Suchtmittel um. Im Anschluss können Sie das eigengepflegte Suchtmittel deaktivieren.");
+                        TMessageBox.ShowError("Es können nur Substanzen mit der gleichen Einheit zusammengeführt werden. Die Einheiten der von Ihnen gewählten Suchtmittel sind jedoch unterschiedlich: " + ssLokal.Einheit + " <> " + ssDatendienst.Einheit + ".\r\n\r\nWenn Sie die Zusammenführung dennoch durchführen möchten, buchen Sie bitte die Endbestände des eingepflegten Suchtmittels mit einem Korrekturbeleg korrekt umgerechnet auf das datendienstgepflegte Suchtmittel um. Im Anschluss können Sie das eigengepflegte Suchtmittel deaktivieren.", "AIT2 Suchtmittelnachweis");
                         return;
                     }
 
@@ -516,12 +516,12 @@ namespace FensaRex.Dialoge
                     lbDatendienst.Items.Filter = delegate (object n)
                     {
                         DDSuchtmittel sm = n as DDSuchtmittel;
-                        return sm.Typ == (int)DDSuchtmittel.TYP.Spezialitaet;
+                        return sm.Typ == (int)SuchtmittelTyp.FertigArzneiMittel;
                     };
                     lbLokal.Items.Filter = delegate (object n)
                     {
                         DDSuchtmittel sm = n as DDSuchtmittel;
-                        return sm.Typ == (int)DDSuchtmittel.TYP.Spezialitaet;
+                        return sm.Typ == (int)SuchtmittelTyp.FertigArzneiMittel;
                     };
                 }
                 else if (chkNurSubst != null && chkNurSubst.IsChecked == true)
@@ -529,12 +529,12 @@ namespace FensaRex.Dialoge
                     lbDatendienst.Items.Filter = delegate (object n)
                     {
                         DDSuchtmittel sm = n as DDSuchtmittel;
-                        return sm.Typ == (int)DDSuchtmittel.TYP.Substanz;
+                        return sm.Typ == (int)SuchtmittelTyp.Substanz;
                     };
                     lbLokal.Items.Filter = delegate (object n)
                     {
                         DDSuchtmittel sm = n as DDSuchtmittel;
-                        return sm.Typ == (int)DDSuchtmittel.TYP.Substanz;
+                        return sm.Typ == (int)SuchtmittelTyp.Substanz;
                     };
                 }
                 else if (chkAlle != null)
@@ -631,7 +631,7 @@ namespace FensaRex.Dialoge
             bool bSelectedDatendienst = lbDatendienst != null && lbDatendienst.SelectedItem is DDSuchtmittel;
             bool bSelectedLokal = lbLokal != null && lbLokal.SelectedItem is DDSuchtmittel;
             bool bSelectedDD = lbZusammengefuehrt != null && zus != null;
-            bool bSelectedDummy = bSelectedDD && zus.From.Typ == (int)DDSuchtmittel.TYP.Spezialitaet && !(zus.To is TheDummyDDSuchtmittel);
+            bool bSelectedDummy = bSelectedDD && zus.From.Typ == (int)SuchtmittelTyp.FertigArzneiMittel && !(zus.To is TheDummyDDSuchtmittel);
 
             if (cmdZusammenfuehren != null) cmdZusammenfuehren.IsEnabled = bSelectedDatendienst && bSelectedLokal;
             if (cmdDeaktivieren != null) cmdDeaktivieren.IsEnabled = bSelectedLokal;
@@ -668,7 +668,7 @@ namespace FensaRex.Dialoge
                 return;
             }
 
-            if (ssLokal.Typ == (int)DDSuchtmittel.TYP.Substanz)
+            if (ssLokal.Typ == (int)SuchtmittelTyp.Substanz)
             {
                 TMessageBox.Show("Diese Zusammenführung bezieht sich auf Substanzen, für die es keine Beziehungen zwischen Stärken und Packungsgrößen zu pflegen gilt. Falls die gegenständliche Zusammenführung von Substanzen falsch ist, heben Sie diese bitte mit dem Pfeilsymbol (Pfeil links) wieder auf.");
                 return;
@@ -744,7 +744,7 @@ namespace FensaRex.Dialoge
             {
                 if (!ssLokal.StaerkenListe.Any(n => n.LagerstandNumber == 0))
                 {
-                    if (ssLokal.Typ == (int)DDSuchtmittel.TYP.Spezialitaet)
+                    if (ssLokal.Typ == (int)SuchtmittelTyp.FertigArzneiMittel)
                     {
                         TMessageBox.Show("Sämtliche Packungsgrößen des gewählten Suchtmittels weisen einen Bestand auf. Die Deaktivierung des Suchtmittels oder einzelner Packungsgrößen des Suchtmittels ist daher nicht möglich.");
                     }

@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using Ribbon;
 using Ribbon.Ribbon;
 
 namespace BelveDex.PflegeControls

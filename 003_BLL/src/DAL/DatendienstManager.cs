@@ -1016,7 +1016,7 @@ namespace DAL
                 }
 
                 bool boolAIT2Error = false;
-                if (BLL.WaWiConnectionManager.GetMode(true, true) == WaWiConnectionType.AIT2Connection)
+                if (BLL.WaWiConnectionManager.GetMode(true, true) == WaWiConnectionType.DALTATRO2Connection)
                 {
                     using (var con = new AIT2Connection())
                     {

@@ -1,3 +1,4 @@
+using DAL;
 using DebenuPDFLibraryDLL1115;
 using ScanDAL;
 using System;

@@ -56,6 +56,8 @@ namespace AIT2SuchtmittelnachweisScan
                         RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Obleza Telnovia Apotheker-AG\AIT2 Suchtmittelnachweis");
                         key.SetValue("DefaultScanner", scannerSelection.Item1);
                         key.SetValue("DefaultScannerName", scannerSelection.Item2);
+                        // Closing writes the values out before the process is killed.
+                        key.Close();
                     }
                     Process.GetCurrentProcess().Kill();
                 }
@@ -83,7 +85,7 @@ namespace AIT2SuchtmittelnachweisScan
                         Conn.Open();
                         // This opens the database before any mode runs, so a bad connection string
                         // stops every mode with "Fehler 2" before the mode is checked.
-                        bSGScheinSharp = D.GetDisableSGScheinSharp(Conn);
+                        bSGScheinSharp = ScanDataAccess.GetDisableSGScheinSharp(Conn);
                     }
                 }
                 catch (Exception ex)

@@ -85,14 +85,14 @@ namespace AIT2SuchtmittelnachweisScan
             foreach (Barcode b in lstBarcodes.Where(b => !b.Erode))
             {
 
-                if ((b.Typ == BarcodeTyp.AufgedrückteRezeptNummer) && Barcode.IsAufgedruckteRezeptNummer(b.Code))
+                if ((b.Typ == BarcodeTyp.RezeptId) && Barcode.IsAufgedruckteRezeptNummer(b.Code))
                     Angle = b.Angle;
-                if (b.Typ == BarcodeTyp.ER_ID)
+                if (b.Typ == BarcodeTyp.eRezId)
                 {
                     Angle = b.Angle;
                     sd.eRezId = b.Code;
                 }
-                if (b.Typ == BarcodeTyp.SGNummer && Barcode.IsSGNummer(b.Code))
+                if (b.Typ == BarcodeTyp.SGVignette && Barcode.IsSGNummer(b.Code))
                     sd.SgNr = b.Code;
                 if ((b.Typ == BarcodeTyp.SVNr && Barcode.IsSvnr(b.Code)))
                 {

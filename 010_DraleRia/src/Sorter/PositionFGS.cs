@@ -1,5 +1,7 @@
 using DAL;
 using System;
+using System.Collections.Generic;
+using static DraleRia.Fixwerte;
 
 namespace DraleRia.Sorter
 {
@@ -20,7 +22,7 @@ namespace DraleRia.Sorter
             int ci = 0;
             switch (CurrentJournalSortierung)
             {
-                case JournalSortierung.DatumBeleg:
+                case JournalSortierung.Datum:
                     ci = CompareDatumBeleg(x, y);
                     break;
                 case JournalSortierung.Suchtmittel:
@@ -75,7 +77,7 @@ namespace DraleRia.Sorter
         private int GetBelegArtDatumBelegPosition(BelegArt ba)
         {
             int i = 0;
-            if (ba == BelegArt.Zugang || ba == BelegArt.ZugangOhneBeleg)
+            if (ba == BelegArt.LieferantenBeleg || ba == BelegArt.ErsterfassungsBeleg)
             {
                 i = 2;
             }
@@ -83,16 +85,16 @@ namespace DraleRia.Sorter
             {
                 i = 4;
             }
-            else if (ba == BelegArt.RetoureZugang || ba == BelegArt.RetoureAbgang)
+            else if (ba == BelegArt.KorrekturLieferantenBeleg || ba == BelegArt.KorrekturKundenBeleg)
             {
                 i = 1;
             }
-            else if (ba == BelegArt.Abgang)
+            else if (ba == BelegArt.KundenBeleg)
             {
                 i = 3;
             }
             else
-                if (ba == BelegArt.Nachweis)
+                if (ba == BelegArt.EntsorgungsBeleg)
             {
                 i = 5;
             }
@@ -108,7 +110,7 @@ namespace DraleRia.Sorter
         private int GetBelegArtLieferantKundePosition(BelegArt ba)
         {
             int i = 0;
-            if (ba == BelegArt.Zugang || ba == BelegArt.ZugangOhneBeleg)
+            if (ba == BelegArt.LieferantenBeleg || ba == BelegArt.ErsterfassungsBeleg)
             {
                 i = 4;
             }
@@ -116,16 +118,16 @@ namespace DraleRia.Sorter
             {
                 i = 2;
             }
-            else if (ba == BelegArt.Abgang)
+            else if (ba == BelegArt.KundenBeleg)
             {
                 i = 1;
             }
-            else if (ba == BelegArt.RetoureZugang || ba == BelegArt.RetoureAbgang)
+            else if (ba == BelegArt.KorrekturLieferantenBeleg || ba == BelegArt.KorrekturKundenBeleg)
             {
                 i = 3;
             }
             else
-                if (ba == BelegArt.Nachweis)
+                if (ba == BelegArt.EntsorgungsBeleg)
             {
                 i = 5;
             }
@@ -136,6 +138,11 @@ namespace DraleRia.Sorter
         public override bool FilterItem(Position item)
         {
             return true;
+        }
+
+        public override Queue<ObjectGroupHolder> GroupItem(Position item)
+        {
+            return GroupByDescriptions(item);
         }
     }
 }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using ralnotor.db;
 using System.Data.SqlClient;
-using SuchtmittelnachweisService.Properties;
 
 namespace SuchtmittelnachweisService.DAL
 {

@@ -5,7 +5,7 @@ namespace SuchtmittelnachweisService.DAL
     /// order they are added, so a table named in a REFERENCES clause must be added before any table
     /// that points to it.
     /// </summary>
-    public class DBVersion015:DBVersionBase, IDBVersionInit
+    public partial class DBVersion015:DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Adds the whole version 15 schema to lstCreates. Moving an entry above the table it

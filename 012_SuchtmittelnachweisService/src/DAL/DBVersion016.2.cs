@@ -1,7 +1,5 @@
 using System;
 using BLL;
-using BLL.SqlServer;
-using SqlServerHelperProvider;
 
 namespace SuchtmittelnachweisService.DAL
 {

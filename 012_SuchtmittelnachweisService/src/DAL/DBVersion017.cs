@@ -4,7 +4,7 @@ namespace SuchtmittelnachweisService.DAL
   /// Holds the complete layout for schema version 17. Each DBDefinition in lstCreates carries a
   /// create, update or index statement, and nothing runs against the database in this class.
   /// </summary>
-  public class DBVersion017 : DBVersionBase, IDBVersionInit
+  public partial class DBVersion017 : DBVersionBase, IDBVersionInit
   {
 
     /// <summary>

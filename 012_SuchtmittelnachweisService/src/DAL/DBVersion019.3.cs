@@ -1,4 +1,3 @@
-using SuchtmittelnachweisService.BLL.Database;
 namespace SuchtmittelnachweisService.DAL
 {
     public partial class DBVersion019 : DBVersionBase, IDBVersionInit

@@ -5,7 +5,7 @@ namespace SuchtmittelnachweisService.DAL
     /// method runs no SQL itself. Entries are added in the order their SQL has to run, so keep any
     /// new entry behind every table it references.
     /// </summary>
-    public class DBVersion019 : DBVersionBase ,IDBVersionInit 
+    public partial class DBVersion019 : DBVersionBase ,IDBVersionInit 
     {
 
         #region IDBVersionInit Member

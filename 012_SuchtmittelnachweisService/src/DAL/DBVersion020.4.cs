@@ -7,7 +7,7 @@ namespace SuchtmittelnachweisService.DAL
   /// This is the upgrade step to database version 20. It supplies the schema changes through
   /// InitUpgrade and the redefined views through InitViews.
   /// </summary>
-  public class DBVersion020 : DBVersionBase, IDBVersionInit
+  public partial class DBVersion020 : DBVersionBase, IDBVersionInit
   {
     /// <summary>
     /// Each step is added to lstUpgrade in the order it should run. The version number update is

@@ -5,7 +5,7 @@ namespace SuchtmittelnachweisService.DAL
     /// <summary>
     /// Zusammenfassungsbeschreibung für DBVersion
     /// </summary>
-    public class DBVersion021 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion021 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Registers every stored procedure of this schema step as a DBDefinition with a create

@@ -4,7 +4,7 @@ namespace SuchtmittelnachweisService.DAL
   /// Schema step 21. It contributes one upgrade statement to lstUpgrade and the create/drop pairs
   /// for five views to lstViews.
   /// </summary>
-  public class DBVersion021 : DBVersionBase, IDBVersionInit
+  public partial class DBVersion021 : DBVersionBase, IDBVersionInit
   {
     #region IDBVersionInit Member
 

@@ -5,7 +5,7 @@ namespace SuchtmittelnachweisService.DAL
     /// index or data step to lstCreates, and the order of that list is the order in which they are
     /// queued, so referenced tables must be added before the tables that reference them.
     /// </summary>
-    public class DBVersion021 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion021 : DBVersionBase, IDBVersionInit
     {
 
         /// <summary>

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using Brameno.Common;
 
 namespace SuchtmittelnachweisService.DAL
 {
-    public class DBVersion023 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion023 : DBVersionBase, IDBVersionInit
     {
 
         /// <summary>

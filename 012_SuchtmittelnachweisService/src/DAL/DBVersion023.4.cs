@@ -1,8 +1,7 @@
 using BLL;
-using SuchtmittelnachweisService.DAL.SqlServer;
 
 namespace SuchtmittelnachweisService.DAL {
-  public class DBVersion023 : DBVersionBase, IDBVersionInit {
+  public partial class DBVersion023 : DBVersionBase, IDBVersionInit {
     /// <summary>
     /// Collects the schema changes for version 23: column additions go to lstUpgrade, and data
     /// updates go to lstPostUpgrade.

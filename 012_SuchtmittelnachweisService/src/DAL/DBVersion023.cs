@@ -7,7 +7,7 @@ namespace SuchtmittelnachweisService.DAL
     /// a CREATE TABLE in CommandCreate with a Name, a CREATE INDEX in CommandIndex, or a data
     /// statement in CommandUpdate.
     /// </summary>
-    public class DBVersion023 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion023 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// This appends table, index and update definitions to lstCreates. Each REFERENCES clause

@@ -1,4 +1,3 @@
-using SuchtmittelnachweisService.DAL.Model;
 namespace SuchtmittelnachweisService.DAL
 {
     /// <summary>

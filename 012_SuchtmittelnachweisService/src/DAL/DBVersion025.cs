@@ -6,7 +6,7 @@ namespace SuchtmittelnachweisService.DAL
     /// CREATE TABLE runs, so Suchtmittel comes before StaerkeStueck, Benutzer before Abschluss,
     /// Kunde and Lieferant before Beleg, and so on down the list.
     /// </summary>
-    public class DBVersion025 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion025 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Only builds DBDefinition entries; nothing is executed here. Each block creates a fresh

@@ -4,7 +4,7 @@ namespace SuchtmittelnachweisService.DAL
   /// Upgrade to schema version 26. Schema steps go to lstUpgrade, the version update goes to
   /// lstPostUpgrade, and the views are rebuilt through lstViews.
   /// </summary>
-  public class DBVersion026 : DBVersionBase, IDBVersionInit
+  public partial class DBVersion026 : DBVersionBase, IDBVersionInit
   {
     public void InitUpgrade()
     {

@@ -1,4 +1,3 @@
-using SuchtmittelnachweisService.BLL;
 
 namespace SuchtmittelnachweisService.DAL
 {

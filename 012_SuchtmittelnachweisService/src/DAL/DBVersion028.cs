@@ -1,5 +1,3 @@
-using VersionsInfo;
-using DatabaseAccessLayer;
 
 namespace SuchtmittelnachweisService.DAL
 {
@@ -8,7 +6,7 @@ namespace SuchtmittelnachweisService.DAL
 	/// appended to lstCreates in turn. A table that another one REFERENCES is always added earlier
 	/// in this method, so keep that order when moving or inserting entries.
 	/// </summary>
-	public class DBVersion028 : DBVersionBase, IDBVersionInit
+	public partial class DBVersion028 : DBVersionBase, IDBVersionInit
 	{
 		#region IInitTab Members
 

@@ -1,7 +1,4 @@
-using CommonGeneric.Objects;
 using DAL;
-using DAL.DBInfrastructure;
-using Definitions;
 
 namespace SuchtmittelnachweisService.DAL
 {
@@ -9,7 +6,7 @@ namespace SuchtmittelnachweisService.DAL
     /// Schema definition for database version 29. It only collects create, update and index
     /// statements into lstCreates, and the base class decides when they run.
     /// </summary>
-    public class DBVersion029 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion029 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Each DBDefinition is appended to lstCreates in the order it should apply. Tables that

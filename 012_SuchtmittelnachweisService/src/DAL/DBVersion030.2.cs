@@ -7,7 +7,7 @@ namespace SuchtmittelnachweisService.DAL
     /// Schema step 30: adds the new columns, then sets the stored version to 30 and redefines the
     /// reporting views. The columns go in lstUpgrade and the version stamp in lstPostUpgrade.
     /// </summary>
-    public class DBVersion030 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion030 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Queues the column additions for step 30. The version number is queued separately in the

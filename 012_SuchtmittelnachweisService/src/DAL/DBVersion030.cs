@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using DAL;
-using BLL.DBUpdate;
 
 namespace SuchtmittelnachweisService.DAL
 {

@@ -7,7 +7,7 @@ namespace SuchtmittelnachweisService.DAL
     /// script with a drop script that checks sys.triggers first, so the drop can run whether or not
     /// the trigger already exists.
     /// </summary>
-    public class DBVersion031 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion031 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Fills lstTriggers in a fixed order, with one DBDefinition per trigger. The single local

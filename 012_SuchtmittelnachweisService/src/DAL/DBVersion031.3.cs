@@ -4,7 +4,7 @@ namespace SuchtmittelnachweisService.DAL
     /// Schema step for version 31: InitUpgrade queues new indexes and the version stamp, InitViews
     /// queues the view definitions that are dropped and recreated.
     /// </summary>
-    public class DBVersion031 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion031 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Each index is its own DBDefinition, so every CREATE INDEX runs as a separate command

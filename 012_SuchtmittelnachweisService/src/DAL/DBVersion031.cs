@@ -6,7 +6,7 @@ namespace SuchtmittelnachweisService.DAL
     /// index command. Tables that other tables REFERENCE are added before them, so keep that order
     /// when moving or inserting regions.
     /// </summary>
-    public class DBVersion031 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion031 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Only fills lstCreates and runs no SQL itself. Every statement is built from string

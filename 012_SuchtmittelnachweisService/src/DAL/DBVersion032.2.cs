@@ -1,4 +1,3 @@
-using BLL.DataImport;
 using DAL;
 using ICSharpCode.SharpZipLib.Zip;
 using System;

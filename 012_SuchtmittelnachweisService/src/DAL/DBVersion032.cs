@@ -1,7 +1,4 @@
-using BLL.DatendienstBLL;
 using DAL;
-using DAL.DBAccess;
-using DAL.Models;
 
 namespace SuchtmittelnachweisService.DAL
 {
@@ -9,7 +6,7 @@ namespace SuchtmittelnachweisService.DAL
     /// Schema definition for version 32. It only adds DBDefinition entries to the inherited list;
     /// the base class and its caller decide when each command runs.
     /// </summary>
-    public class DBVersion032 : DBVersionBase, IDBVersionInit
+    public partial class DBVersion032 : DBVersionBase, IDBVersionInit
     {
         /// <summary>
         /// Queues every table and index definition of schema version 32 into lstCreates, which is

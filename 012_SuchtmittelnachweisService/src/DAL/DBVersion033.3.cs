@@ -4,7 +4,7 @@ namespace SuchtmittelnachweisService.DAL
   /// Schema step to version 33. The upgrade adds one settings column, and the views are recreated
   /// from their full definitions, so each view text must stay complete.
   /// </summary>
-  public class DBVersion033 : DBVersionBase, IDBVersionInit
+  public partial class DBVersion033 : DBVersionBase, IDBVersionInit
   {
     /// <summary>
     /// The column change goes into the upgrade list and the version stamp into the post-upgrade

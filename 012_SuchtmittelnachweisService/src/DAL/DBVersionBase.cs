@@ -16,6 +16,30 @@ namespace SuchtmittelnachweisService.DAL
         internal List<DBDefinition> lstUpgrade = new List<DBDefinition>();
         internal List<DBDefinition> lstPostUpgrade = new List<DBDefinition>();
 
+        /// <summary>
+        /// Takes over every procedure of the previous version, so a version only adds or replaces
+        /// what its own tables need.
+        /// </summary>
+        internal void AddProcsOf(DBVersionBase previous)
+        {
+            ((IDBVersionInit)previous).InitProcs();
+            lstProcs.AddRange(previous.lstProcs);
+        }
+
+        /// <summary>
+        /// Adds a procedure, or replaces the one of the same name; the drop runs before the create.
+        /// </summary>
+        internal void AddProc(string name, string create)
+        {
+            lstProcs.RemoveAll(n => n.Name == name);
+            lstProcs.Add(new DBDefinition
+            {
+                Name = name,
+                CommandCreate = create,
+                CommandDrop = "IF EXISTS(SELECT * FROM sys.procedures WHERE name = '" + name + "')\r\n  DROP PROCEDURE " + name + "\r\n"
+            });
+        }
+
         public void ClearLists()
         {
             lstTriggers.Clear();

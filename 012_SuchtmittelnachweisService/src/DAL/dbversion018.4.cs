@@ -4,7 +4,7 @@ namespace SuchtmittelnachweisService.DAL
   /// Schema step for version 18: the version update and the set of view definitions, each with its
   /// create and drop command, are collected into the base class lists.
   /// </summary>
-  public class DBVersion018 : DBVersionBase, IDBVersionInit
+  public partial class DBVersion018 : DBVersionBase, IDBVersionInit
   {
     /// <summary>
     /// Registers the statement that stamps the database as version 18.

@@ -420,6 +420,9 @@ namespace SuchtmittelnachweisService.IPC
                     {
                         return "Fehler\r\nbye";
                     }
+                case "ForceBackupTest":
+                    // /forcebackuptest: the backup-path test, answered like ForceBackup.
+                    return (Aufgaben.TestSicherungsstrecke().Item1 ? "OK" : "Fehler") + "\r\nbye";
                 case "TestSicherungsstrecke":
                     var tup = Aufgaben.TestSicherungsstrecke();
                     Logging.TryWriteMessage("Console", tup.Item1.ToString(), null);

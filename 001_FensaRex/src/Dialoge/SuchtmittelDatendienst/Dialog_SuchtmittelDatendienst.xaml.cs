@@ -3,8 +3,6 @@ using DAL;
 using System.Data.Entity;
 using System.Text;
 using System.Windows;
-using TaskDialogInterop;
-using DraleRia.DatendienstData;
 
 namespace FensaRex.Dialoge.SuchtmittelDatendienst
 {

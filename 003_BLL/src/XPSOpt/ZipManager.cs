@@ -2,7 +2,7 @@ using System.IO;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 
-namespace SuchtmittelnachweisService
+namespace BLL.XPSOpt
 {
 	/// <summary>
 	/// One zip output stream per instance. Writes are serialised by locking on it, so entries never

@@ -1,0 +1,40 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace Ribbon.Ribbon
+{
+  /// <summary>
+  /// The ribbon: a tab control whose items are RibbonTabs.
+  /// </summary>
+  public class Ribbon : TabControl
+  {
+    static Ribbon()
+    {
+      DefaultStyleKeyProperty.OverrideMetadata(typeof(Ribbon), new FrameworkPropertyMetadata(typeof(Ribbon)));
+    }
+
+    /// <summary>
+    /// Handles a key that another control passes on (Ctrl+Tab from the content tab control) as if
+    /// the ribbon had received it, so the ribbon moves to the next or previous tab.
+    /// </summary>
+    public void OnKeyDownEx(KeyEventArgs e)
+    {
+      OnKeyDown(e);
+    }
+
+    /// <summary>
+    /// Nearest visual ancestor of type T, or null.
+    /// </summary>
+    public static T FindVisualParent<T>(DependencyObject sender) where T : class
+    {
+      DependencyObject parent = VisualTreeHelper.GetParent(sender);
+      if (parent is T)
+      {
+        return parent as T;
+      }
+      return parent == null ? null : FindVisualParent<T>(parent);
+    }
+  }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using BelveDex;
+using Xunit;
+
+namespace Tests.BelveDex
+{
+    public class BelveDexTests
+    {
+        [Fact]
+        public void DocumentShare_SavedForAnotherViewer_LoadsBack()
+        {
+            var doc = new DocumentShare { Data1 = new byte[] { 1, 2, 3 }, IsPDF = true, JobName = "Beleg 4711", Rotation = 90, Zoom = 1.25, MaxPagesAcross = 2 };
+
+            string path = DocumentShareMgr.Save(doc);
+            try
+            {
+                DocumentShare loaded = DocumentShareMgr.Load(path);
+                Assert.Equal(new byte[] { 1, 2, 3 }, loaded.Data1);
+                Assert.True(loaded.IsPDF);
+                Assert.Equal("Beleg 4711", loaded.JobName);
+                Assert.Equal(90, loaded.Rotation);
+                Assert.Equal(1.25, loaded.Zoom);
+                Assert.Equal(2, loaded.MaxPagesAcross);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        /// <summary>
+        /// Of several queued "only last" requests of one operation only the newest runs.
+        /// </summary>
+        [Fact]
+        public void ThreadManager_OfQueuedOnlyLastRequests_RunsTheNewest()
+        {
+            TThreadManager mgr = TThreadManager.Current;
+            try
+            {
+                var ran = new ConcurrentQueue<int>();
+                for (int i = 1; i <= 3; i++)
+                {
+                    int n = i;
+                    mgr.StartThread(() => ran.Enqueue(n), TThreadOperation.Reports, true);
+                }
+                Assert.True(SpinWait.SpinUntil(() => !mgr.IsQueuedOrAlive(TThreadOperation.Reports), 5000));
+                Assert.Equal(new[] { 3 }, ran.ToArray());
+
+            }
+            finally
+            {
+                mgr.Shutdown();
+            }
+        }
+    }
+}
