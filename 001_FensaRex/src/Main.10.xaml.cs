@@ -158,7 +158,7 @@ namespace FensaRex
                 sqlconn.Open();
                 // This flag is read once per call on its own connection, which is closed before
                 // any document is loaded.
-                bSGSchein = D.GetDisableSGScheinSharp(sqlconn);
+                bSGSchein = ScanDAL.ScanDataAccess.GetDisableSGScheinSharp(sqlconn);
             }
 
             bool bOk = true;

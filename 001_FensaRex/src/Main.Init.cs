@@ -86,7 +86,24 @@ namespace FensaRex
             PermissionManagerUI.UpdateAllPermissions();
             PermissionManagerUI.ShowLogin();
 
+            UIBindingHelper.Current.PropertyChanged += UIBindingHelper_PropertyChanged;
             Loaded += Main_Loaded;
+        }
+
+        /// <summary>A year chosen in one of the year boxes: all boxes show it and the journal follows.</summary>
+        private void UIBindingHelper_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != nameof(UIBindingHelper.Jahr) || UIBindingHelper.Current.Jahr == null)
+                return;
+            int iJahr = UIBindingHelper.Current.Jahr.Jahr;
+            if (iJahr == _Jahr_PropertyChanged_Temp)
+                return;
+            _Jahr_PropertyChanged_Temp = iJahr;
+
+            foreach (StyledCombo2 cmb in new[] { cmbJahrJournal, cmbJahrListen, cmbJahrBuchen, cmbJahrSonderbuchungen })
+                cmb.UpdateOverlay();
+            if (_Loaded && PermissionManager.GetIsLoggedIn())
+                LoadJournalWithThread(false);
         }
 
         private void Main_Loaded(object sender, RoutedEventArgs e)

@@ -398,11 +398,7 @@ namespace FensaRex
         /// <summary>Choosing a list page directly (tab header) switches the ribbon's radio button too.</summary>
         private void tcListenMain_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (e.OriginalSource != tcListenMain)
-                return;
-            TabZuordnung tz = lstRibbonRadioButtonTabItemZuordnung.FirstOrDefault(n => n.TI == tcListenMain.SelectedItem);
-            if (tz != null && tz.RRB.IsChecked != true)
-                tz.RRB.IsChecked = true;
+            tcSubTabControl_SelectionChanged(sender, e);
         }
     }
 }

@@ -343,7 +343,7 @@ namespace FensaRex
             // replaced, which clears it.
             vorhandeneStaerkeStueck = ControlHelper.GetObject<StaerkeStueck>(boxSS.SelectedItem);
 
-            result.Sort(Sorter.StaerkeStueckFGS.CompareStaerkenAndStueck);
+            result.Sort(DraleRia.Sorter.StaerkeStueckFGS.CompareStaerkenAndStueck);
             // Deactivated packs stay in the list but are marked through the last predicate.
             List<PflegeListBoxItem> PflegeList = ControlHelper.ToPflegeList(result, "BezeichnungUI", null, x => ((StaerkeStueck)x).IstAktiv == false, null, null, null);
 

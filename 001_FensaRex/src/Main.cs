@@ -569,7 +569,7 @@ namespace FensaRex
             ItemContainerGenerator icg = sender as ItemContainerGenerator;
             if (icg != null)
             {
-                if (icg.Status == GeneratorStatus.ContainersGenerated)
+                if (icg.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                 {
                     icg.StatusChanged -= lvJournal_ItemContainerGenerator_StatusChanged;
                     if (lstSelectedJournal != null)

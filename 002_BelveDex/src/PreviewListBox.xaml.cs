@@ -96,7 +96,6 @@ namespace BelveDex
 
         private void List_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            e.Handled = true;
             SelectionChanged?.Invoke(sender, e);
         }
 

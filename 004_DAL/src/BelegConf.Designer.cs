@@ -397,6 +397,14 @@ namespace DAL
                 OnPropertyChanged("ConfStatus");
             }
 
+            /// <summary>
+            /// Tells bound views that AllPositionsOk has changed, e.g. after the saldo check.
+            /// </summary>
+            public void AllPositionsOkChanged()
+            {
+                OnPropertyChanged("AllPositionsOk");
+            }
+
         }
         /// <summary>
         /// No Metadata Documentation available.

@@ -498,10 +498,5 @@ namespace DAL
                 }
             }
 
-            public override string ToString()
-            {
-                return this.Bezeichnung;
-            }
-
         }
 }

@@ -56,6 +56,14 @@ namespace Ribbon
             public POINT ptMinPosition;
             public POINT ptMaxPosition;
             public RECT rcNormalPosition;
+
+            /// <summary>
+            /// Windows expects length to hold the size of the structure.
+            /// </summary>
+            public WINDOWPLACEMENT()
+            {
+                length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
+            }
         }
 
         public enum ShowWindowCommands : uint

@@ -38,6 +38,9 @@ namespace Tests.BelveDex
         public void ThreadManager_OfQueuedOnlyLastRequests_RunsTheNewest()
         {
             TThreadManager mgr = TThreadManager.Current;
+            // The manager's loop cleans up once at start and then every 200 ms; the requests are
+            // queued between two rounds.
+            Thread.Sleep(50);
             try
             {
                 var ran = new ConcurrentQueue<int>();
@@ -48,7 +51,6 @@ namespace Tests.BelveDex
                 }
                 Assert.True(SpinWait.SpinUntil(() => !mgr.IsQueuedOrAlive(TThreadOperation.Reports), 5000));
                 Assert.Equal(new[] { 3 }, ran.ToArray());
-
             }
             finally
             {

@@ -156,6 +156,7 @@ namespace Tests.DAL
 		[Fact]
 		public void ModelTranslatesQueries()
 		{
+			// res://* searches the loaded assemblies: DAL.dll must be loaded first.
 			typeof(TORVANOREntities).ToString();
 			using (var conn = new System.Data.Entity.Core.EntityClient.EntityConnection(CONN))
 			{
@@ -274,6 +275,21 @@ namespace Tests.DAL
 			Assert.Equal(100, dk.Nachname.Length);
 			Assert.Equal(10, dk.PLZ.Length);
 			Assert.Equal("1234010180", dk.SVNr);
+		}
+	}
+
+	public class LagerstandInfoTests
+	{
+		// The stock list shows a substance in its own unit, a single piece that cannot be ordered
+		// (an opened pack) in the pack's unit, no unit for zero pieces and packs otherwise.
+		[Fact]
+		public void StockUnits()
+		{
+			Assert.Equal("g", LagerstandInfo.GetEinheit("g", 10, true, true, false));
+			Assert.Equal("Stk", LagerstandInfo.GetEinheit("Stk", 1, false, false, true));
+			Assert.Equal("PKG", LagerstandInfo.GetEinheit("Stk", 1, true, false, true));
+			Assert.Equal("", LagerstandInfo.GetEinheit("Stk", 0, true, false, false));
+			Assert.Equal("PKG", LagerstandInfo.GetEinheit("Stk", null, false, false, false));
 		}
 	}
 

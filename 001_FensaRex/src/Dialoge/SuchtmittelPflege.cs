@@ -36,6 +36,20 @@ namespace FensaRex.Dialoge
             p.OriginChanged = false;
         }
 
+        /// <summary>Takes the edited fields back into the narcotic; returns the changes for the log.</summary>
+        public static string UpdateSuchtmittelFromFields(SuchtmittelPflegeControl p, Suchtmittel sm)
+        {
+            string log = "";
+            sm.Bezeichnung = Utils.GetChanges("Bezeichnung", p.txtBezeichnung.Text.Trim(), sm.Bezeichnung, ref log);
+            sm.EinheitStaerke = Utils.GetChanges("Einheit Stärke", p.txtEinheitStaerke.Text.Trim(), sm.EinheitStaerke, ref log);
+            sm.Einheit = Utils.GetChanges("Einheit", p.txtEinheit.Text.Trim(), sm.Einheit, ref log);
+            sm.Flunitrazepam = Utils.GetChanges("Flunitrazepam", p.chkFlunitrazepam.IsChecked == true, sm.Flunitrazepam, ref log);
+            sm.IstAnbruchZulaessig = Utils.GetChanges("Anbruch zulässig", p.chkAnbruchZulaessig.IsChecked == true, sm.IstAnbruchZulaessig, ref log);
+            sm.DD_Eigenpflege = Utils.GetChanges("Eigenpflege", p.chkEigenpflege.IsChecked == true, sm.DD_Eigenpflege, ref log);
+            sm.DD_Exportiert = Utils.GetChanges("Exportiert", p.chkExportiert.IsChecked == true, sm.DD_Exportiert, ref log);
+            return log;
+        }
+
         /// <summary>Same precedence as the narcotics list: reactivation, own care, exported, new.</summary>
         static void SetDDColor(Suchtmittel sm, SuchtmittelPflegeControl p)
         {
