@@ -80,6 +80,8 @@ namespace FensaRex
 
             TDialogWindow.Main = this;
             TDialogWindow.SyncZoom = SyncZoom;
+            TDialogWindow.StartHilfe = StartHilfe;
+            TMessageBox.LogError = DAL.Logging.WriteError;
 
             // The plain start shows the login; App switches to the handed-over login afterwards.
             PermissionManagerUI.MainWindow = this;
