@@ -7,7 +7,8 @@ namespace FensaRex
 {
     public static class ConfigStore
     {
-        const string REGPATH = @"Software\Obleza Telnovia Apotheker-AG\JALVORA Suchtmittelnachweis";
+        // The scan program and ScanWIA read and write the scanner settings under this key too.
+        const string REGPATH = DAL.Consts.REGPATH;
 
         private static bool _ReadOnly = false;
         static List<ConfigValue> lstConfigValues = new List<ConfigValue>();

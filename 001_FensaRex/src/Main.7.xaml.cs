@@ -29,7 +29,7 @@ public partial class Main : RibbonWindow
 
 
 
-    internal BuchungsstatusInfo _BuchungsstatusInfo = new();
+    internal BuchungsstatusInfo _BuchungsstatusInfo;
 
     /// <summary>
     /// Checks the prescription and vignette numbers against bookings from the last three months,

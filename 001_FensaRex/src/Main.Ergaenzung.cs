@@ -29,8 +29,8 @@ namespace FensaRex
         #region Fenster
 
         /// <summary>
-        /// Closing: unsaved vouchers are asked for first; then window and zoom are kept and this
-        /// client leaves the client-alive system.
+        /// Closing: unsaved vouchers are asked for first; then window and zoom are kept, this
+        /// client leaves the client-alive system and the upload of delivery confirmations stops.
         /// </summary>
         private void themainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -40,7 +40,8 @@ namespace FensaRex
                 return;
             }
             SaveWindowAndZoom();
-            DocumentManager.ClientAliveSystem_Die();
+            DocumentManager.ClientAliveSystem_Shutdown();
+            UploadManager.CurrentManager?.Shutdown();
         }
 
         private void winMain_StateChanged(object sender, EventArgs e)
@@ -128,7 +129,7 @@ namespace FensaRex
             e.Handled = true;
         }
 
-        /// <summary>Ctrl+P in a document view prints it on the default printer.</summary>
+        /// <summary>Ctrl+P in a document view runs its print command.</summary>
         private void CheckDocViewerCtrlP(KeyEventArgs e, TDocumentViewer dv)
         {
             if (dv == null || !dv.IsDisplayingDocument())
@@ -227,7 +228,7 @@ namespace FensaRex
         {
             if (!PermissionManager.GetPermissionSignieren())
                 return;
-            int iUnsigniert = ViewAccess.GetJournal(UIBindingHelper.Current.GetJahrOrNowInt()).Where(n => string.IsNullOrEmpty(n.Signator)).Select(n => n.BelegNr).Distinct().Count();
+            int iUnsigniert = ViewAccess.GetJournal(UIBindingHelper.Current.GetJahrOrNowInt()).Where(n => !n.Status).Select(n => n.BelegNr).Distinct().Count();
             if (iUnsigniert > 0
                 && MessageBoxResult.Yes == TMessageBox.Show("Im Jahr " + UIBindingHelper.Current.GetJahrOrNowInt() + " gibt es " + iUnsigniert + " nicht signierte Belege. Möchten Sie diese im Journal anzeigen?", "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes))
             {
@@ -598,26 +599,19 @@ namespace FensaRex
             mcb.Stammdaten_LoadSuchtmittelListe();
         }
 
-        /// <summary>Reads a PZN/EAN file (one "PZN;EAN" pair a line) into the PZN-EAN table.</summary>
+        /// <summary>Reads a PZN/barcode list (a header line, then "PZN;EAN" a line) into the PZN-EAN table.</summary>
         private void rbSuchtmittelEANImportieren_Click(object sender, RoutedEventArgs e)
         {
             var ofd = new Microsoft.Win32.OpenFileDialog { Filter = "PZN/EAN-Dateien (*.csv;*.txt)|*.csv;*.txt|Alle Dateien (*.*)|*.*" };
             if (ofd.ShowDialog(this) != true)
                 return;
-            try
-            {
-                var lst = File.ReadAllLines(ofd.FileName)
-                    .Select(l => l.Split(';', '\t', ','))
-                    .Where(a => a.Length >= 2 && a[0].Trim() != "" && a[1].Trim() != "")
-                    .Select(a => new DPZNEAN { PZN = a[0].Trim(), EAN = a[1].Trim() }).ToList();
-                using (new CursorManager(this, true))
-                    DatendienstManager.ClearAndInsertPZNEAN(lst);
-                TMessageBox.Show(lst.Count + " PZN/EAN-Zuordnungen wurden eingelesen.", MessageBoxImage.Asterisk);
-            }
-            catch (Exception ex)
-            {
-                ExceptionManager.ShowErrorWithExceptionAndOK(ex, "Fehler beim Einlesen der PZN/EAN-Datei!");
-            }
+            string sResult;
+            using (new CursorManager(this, true))
+                sResult = DatendienstManager.ImportPZN_Strichcode(ofd.FileName);
+            if (sResult == "OK")
+                TMessageBox.Show("Die PZN/EAN-Zuordnungen wurden eingelesen.", MessageBoxImage.Asterisk);
+            else
+                TMessageBox.ShowError(sResult, "AIT2 Suchtmittelnachweis");
         }
 
         /// <summary>Exports the locally kept narcotics in the data-service format.</summary>
@@ -627,26 +621,33 @@ namespace FensaRex
             dlg.ShowDialog();
         }
 
-        /// <summary>Deletes every narcotic that no booking uses (after confirmation).</summary>
+        /// <summary>
+        /// Deletes the whole narcotics and supplier master data (after confirmation); the database
+        /// allows it only while no booking exists.
+        /// </summary>
         private void rbSuchtmittelAlleLoeschen_Click(object sender, RoutedEventArgs e)
         {
-            if (MessageBoxResult.Yes != TMessageBox.Show("Wollen Sie alle Suchtmittel löschen, die in keiner Buchung verwendet werden?", "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No))
-                return;
-            int iGeloescht = 0;
-            using (new CursorManager(this, true))
+            if (!SPAccess.CanDeleteAllSuchtmittelandLieferanten())
             {
-                foreach (Suchtmittel sm in sbo.GetSuchtmittel().ToList())
-                {
-                    if (!SPAccess.CanDeleteSuchtmittel(sm.SuchtmittelNr))
-                        continue;
-                    sbo.en.DeleteObject(sm);
-                    iGeloescht++;
-                }
-                sbo.en.SaveChanges();
+                TMessageBox.ShowError("Der Suchtmittel- / Lieferantenstamm kann nicht gelöscht werden, da bereits Buchungen vorhanden sind!", "AIT2 Suchtmittelnachweis");
+                return;
             }
-            Utils.LogWithNewEntities(iGeloescht + " unbenutzte Suchtmittel wurden gelöscht.", Utils.LogEintragTyp.Benutzeraktion);
+            if (MessageBoxResult.Yes != TMessageBox.Show("Wollen Sie den gesamten Suchtmittel- und Lieferantenstamm löschen?", "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No))
+                return;
+            try
+            {
+                using (new CursorManager(this, true))
+                    SPAccess.DeleteAllSuchtmittelandLieferanten();
+                Utils.LogWithNewEntities("Der Suchtmittel- und Lieferantenstamm wurde gelöscht.", Utils.LogEintragTyp.Benutzeraktion);
+            }
+            catch (Exception ex)
+            {
+                ExceptionManager.ShowErrorWithExceptionAndOK(ex, "Fehler beim Löschen des Suchtmittel- und Lieferantenstamms!");
+            }
             mcb.Stammdaten_LoadSuchtmittelListe();
+            mcb.Stammdaten_LoadLieferantenListe();
             ReloadListenSuchtmittel();
+            ReloadListenLieferant();
         }
 
         #endregion

@@ -48,13 +48,12 @@ namespace FensaRex
             // Parameters and licence first: the business objects and the pages read them.
             LoadParameter();
 
-            bboDefault = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "Default");
-            bboLB = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "LB");
-            bboKB = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "KB");
-            bboEB = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "EB");
-            bboEE = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "EE");
-            bboKorrB = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "KorrB");
-            bboAll = new BelegBO[] { bboDefault, bboLB, bboKB, bboEB, bboEE, bboKorrB };
+            bboAll[0] = bboDefault = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "Default");
+            bboAll[1] = bboLB = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "LB");
+            bboAll[2] = bboKB = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "KB");
+            bboAll[3] = bboEB = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "EB");
+            bboAll[4] = bboEE = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "EE");
+            bboAll[5] = bboKorrB = BusinessObjectFactory.CreateBelegBO(DT.GetNewEntities(), "KorrB");
             sbo = BusinessObjectFactory.CreateSuchtmittelBO(DT.GetNewEntities());
             gpbo = BusinessObjectFactory.CreateGeschaeftsPartnerBO(DT.GetNewEntities());
             bzbo = BusinessObjectFactory.CreateBenutzerBO(DT.GetNewEntities());
@@ -68,6 +67,7 @@ namespace FensaRex
 
             InitializeComponent();
 
+            LoadWindowAndZoom();
             InitTabZuordnung();
             mcb.InitBuchungsstatussystem();
             mcb.DokumentQueues_Init();
@@ -87,6 +87,11 @@ namespace FensaRex
             PermissionManagerUI.MainWindow = this;
             PermissionManagerUI.UpdateAllPermissions();
             PermissionManagerUI.ShowLogin();
+
+            // The background work of the client: its heartbeat (which keeps its claimed scans) and
+            // the upload of delivery confirmations; both end when the window closes.
+            DocumentManager.ClientAliveSystem_StartThread();
+            UploadManager.StartThread();
 
             UIBindingHelper.Current.PropertyChanged += UIBindingHelper_PropertyChanged;
             Loaded += Main_Loaded;
@@ -361,6 +366,29 @@ namespace FensaRex
             if (cboZoom.SelectedIndex >= 0)
                 ConfigStore.Zoom = UIConsts.ZoomLevels[cboZoom.SelectedIndex];
             SaveZoomInfo(null);
+        }
+
+        /// <summary>The window and the document views come back as SaveWindowAndZoom kept them.</summary>
+        private void LoadWindowAndZoom()
+        {
+            WindowStartupLocation = WindowStartupLocation.Manual;
+            Left = ConfigStore.Left;
+            Top = ConfigStore.Top;
+            Width = ConfigStore.Width;
+            Height = ConfigStore.Height;
+            if (ConfigStore.IsMaximized)
+                WindowState = WindowState.Maximized;
+
+            Action<TDocumentViewer, int, int, int> set = (dv, iZoom, iLeft, iTop) => { dv.Zoom = iZoom; dv.Left = iLeft; dv.Top = iTop; };
+            set(dvLieferantenBeleg, ConfigStore.LBZoom, ConfigStore.LBLeft, ConfigStore.LBTop);
+            set(dvKundenBeleg, ConfigStore.KBZoom, ConfigStore.KBLeft, ConfigStore.KBTop);
+            set(dvEntsorgungsBeleg, ConfigStore.EBZoom, ConfigStore.EBLeft, ConfigStore.EBTop);
+            set(docViewerBestandsliste, ConfigStore.ListenZoomBestandsliste, ConfigStore.ListenLeftBestandsliste, ConfigStore.ListenTopBestandsliste);
+            set(docViewerJournal, ConfigStore.ListenZoomJournal, ConfigStore.ListenLeftJournal, ConfigStore.ListenTopJournal);
+            set(docViewerLieferantenkonto, ConfigStore.ListenZoomLieferantenkonto, ConfigStore.ListenLeftLieferantenkonto, ConfigStore.ListenTopLieferantenkonto);
+            set(docViewerKundenkonto, ConfigStore.ListenZoomKundenkonto, ConfigStore.ListenLeftKundenkonto, ConfigStore.ListenTopKundenkonto);
+            set(docViewerSuchtmittelkonto, ConfigStore.ListenZoomSuchtmittelkonto, ConfigStore.ListenLeftSuchtmittelkonto, ConfigStore.ListenTopSuchtmittelkonto);
+            set(docViewerDeckblatt, ConfigStore.ListenZoomDeckblatt, ConfigStore.ListenLeftDeckblatt, ConfigStore.ListenTopDeckblatt);
         }
 
         /// <summary>

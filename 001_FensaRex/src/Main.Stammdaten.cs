@@ -479,7 +479,7 @@ namespace FensaRex
 
         /// <summary>
         /// Asks whether changed documents of the chosen user are to be saved. Returns true when
-        /// the caller may go on (saved, discarded or nothing changed).
+        /// the caller may go on (saved, discarded or nothing changed), false on cancel.
         /// </summary>
         private bool CheckUnchangedBenutzerDokumente(object o = null)
         {
@@ -489,17 +489,18 @@ namespace FensaRex
             IsIn_CheckUnchangedBenutzerDokumente++;
             try
             {
-                MessageBoxResult res = TMessageBox.Show("Die Dokumente des Benutzers wurden geändert. Wollen Sie die Änderungen speichern?", "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
+                MessageBoxResult res = TMessageBox.Show("Die Dokumente des Benutzers wurden geändert. Wollen Sie die Änderungen speichern?", "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.Yes);
                 if (res == MessageBoxResult.Yes)
                     SaveBenutzerDokumente();
-                else
+                else if (res == MessageBoxResult.No)
                     SetBenutzerDokument_Changed(false);
             }
             finally
             {
                 IsIn_CheckUnchangedBenutzerDokumente--;
             }
-            return true;
+            // Cancel, or a save that failed, keeps the changes: the caller stops.
+            return !_bBenutzerDokumenteGeaendert;
         }
 
         #endregion

@@ -83,6 +83,10 @@ namespace FensaRex
                     {
                         tiJournal_Selected(null, null);
                     }
+                    else if (rt == tabDruckvorschau)
+                    {
+                        tiDruckvorschau.IsSelected = true;
+                    }
                 }
             }
 

@@ -10,7 +10,7 @@ namespace FensaRex
     /// </summary>
     public static class PermissionManagerUI
     {
-        /// <summary>The main window whose controls are switched. Set by App before the first call.</summary>
+        /// <summary>The main window whose controls are switched. Set by its constructor before the first call.</summary>
         public static Main MainWindow { get; set; }
 
         public static Visibility GetVB(bool bVisible)
@@ -22,9 +22,6 @@ namespace FensaRex
         public static void ShowLogin()
         {
             Main m = MainWindow;
-            if (m == null)
-                return;
-
             m.tiStart.Visibility = Visibility.Visible;
             m.tiStart.IsSelected = true;
             m.rtStart.Visibility = Visibility.Visible;
@@ -37,9 +34,6 @@ namespace FensaRex
         public static void HideLogin()
         {
             Main m = MainWindow;
-            if (m == null)
-                return;
-
             m.rtStart.Visibility = Visibility.Collapsed;
             m.tiStart.Visibility = Visibility.Collapsed;
             m.txtPasswort.Password = "";
@@ -49,9 +43,6 @@ namespace FensaRex
         public static void UpdateAllPermissions()
         {
             Main m = MainWindow;
-            if (m == null)
-                return;
-
             bool bLoggedIn = PermissionManager.GetIsLoggedIn();
             bool bSuperuser = bLoggedIn && PermissionManager.GetPermissionSuperuser();
             bool bBuchen = bLoggedIn && PermissionManager.GetPermissionBuchen();
@@ -101,9 +92,6 @@ namespace FensaRex
         public static void SubUpdateSuchtmittelReadOnly()
         {
             Main m = MainWindow;
-            if (m == null)
-                return;
-
             bool bEdit = PermissionManager.GetPermissionSuchtmittel();
             m.detailsSuchtmittel.IsReadOnly = !bEdit;
             m.cmiSuchtmittelNeu.IsEnabled = bEdit;
@@ -118,9 +106,6 @@ namespace FensaRex
         public static void SubUpdateLieferantenReadOnly()
         {
             Main m = MainWindow;
-            if (m == null)
-                return;
-
             bool bEdit = PermissionManager.GetPermissionGeschaeftspartner();
             m.detailsLieferant.IsReadOnly = !bEdit;
             m.cmiLieferantNeu.IsEnabled = bEdit;
@@ -133,9 +118,6 @@ namespace FensaRex
         public static void SubUpdateKundenReadOnly()
         {
             Main m = MainWindow;
-            if (m == null)
-                return;
-
             bool bEdit = PermissionManager.GetPermissionGeschaeftspartner();
             m.detailsKunde.IsReadOnly = !bEdit;
             m.cmiKundeNeu.IsEnabled = bEdit;
@@ -148,9 +130,6 @@ namespace FensaRex
         public static void SubUpdateBenutzerReadOnly()
         {
             Main m = MainWindow;
-            if (m == null)
-                return;
-
             bool bEdit = PermissionManager.GetPermissionSuperuser();
             m.detailsBenutzer.IsReadOnly = !bEdit;
             m.cmiBenutzerNeu.IsEnabled = bEdit;
@@ -166,9 +145,6 @@ namespace FensaRex
         public static void SubUpdateListen()
         {
             Main m = MainWindow;
-            if (m == null)
-                return;
-
             m.rrbRezeptkontrolle.Visibility = GetVB(PermissionManager.GetPermissionSignieren());
         }
     }

@@ -58,7 +58,8 @@ namespace BelveDex
 
     /// <summary>
     /// Kinds of background work of TThreadManager; threads of one kind run one at a time.
-    /// CalcLagerstand1..6 are contiguous, one per booking mask.
+    /// CalcLagerstand1..6 are contiguous, one per booking mask; they start at 21, since callers
+    /// take the slots above 20 as the masks' own and 20 as the shared one.
     /// </summary>
     public enum TThreadOperation
     {
@@ -66,7 +67,7 @@ namespace BelveDex
         DocumentSelect,
         Reports,
         LoadingSaldoConfUpload,
-        CalcLagerstand1,
+        CalcLagerstand1 = 21,
         CalcLagerstand2,
         CalcLagerstand3,
         CalcLagerstand4,

@@ -26,9 +26,10 @@ namespace BelveDex
         private const string DragFormat = "BelveDex.PreviewListBox.Item";
 
         /// <summary>
-        /// Every loaded preview list, so that queue entries can be moved to the queue of another one.
+        /// Every preview list created, so that queue entries can be moved to the queue of another
+        /// one, also of a page that is not shown.
         /// </summary>
-        private static readonly List<PreviewListBox> _AllLoaded = new List<PreviewListBox>();
+        private static readonly List<PreviewListBox> _All = new List<PreviewListBox>();
 
         private Point _DragStart;
         private TListBox _DragSource;
@@ -88,8 +89,7 @@ namespace BelveDex
             DokumenteQueue.IsQueue = true;
             DokumenteTrash.IsTrash = true;
             DokumenteQueueTrash.IsTrash = true;
-            Loaded += (s, e) => { lock (_AllLoaded) { if (!_AllLoaded.Contains(this)) _AllLoaded.Add(this); } };
-            Unloaded += (s, e) => { lock (_AllLoaded) { _AllLoaded.Remove(this); } };
+            _All.Add(this);
         }
 
         #region Selection
@@ -282,14 +282,9 @@ namespace BelveDex
             cmiQueueVerschieben.Items.Clear();
             if (!MoveQueueDisabled && QueueId >= 0 && item is ScanDataAttached)
             {
-                List<PreviewListBox> others;
-                lock (_AllLoaded)
+                foreach (PreviewListBox other in _All.Where(n => n != this && n.QueueId >= 0 && !n.MoveQueueDisabled).OrderBy(n => n.QueueId))
                 {
-                    others = _AllLoaded.Where(n => n != this && n.QueueId >= 0 && !n.MoveQueueDisabled).OrderBy(n => n.QueueId).ToList();
-                }
-                foreach (PreviewListBox other in others)
-                {
-                    MenuItem mi = new MenuItem() { Header = other.txtBelegLabel.Text, Tag = other.QueueId };
+                    MenuItem mi = new MenuItem() { Header = other.PageName, Tag = other.QueueId };
                     mi.Click += cmiQueueVerschiebenZiel_Click;
                     cmiQueueVerschieben.Items.Add(mi);
                 }
@@ -300,6 +295,20 @@ namespace BelveDex
         private void ContextMenuQueue_Closed(object sender, RoutedEventArgs e)
         {
             IsContextMenuQueueOpen = false;
+        }
+
+        /// <summary>
+        /// Header of the page (tab) that holds this list, which names its queue in the menu.
+        /// </summary>
+        private string PageName
+        {
+            get
+            {
+                DependencyObject d = this;
+                while (d != null && !(d is TabItem))
+                    d = LogicalTreeHelper.GetParent(d);
+                return d == null ? txtBelegLabel.Text : ((TabItem)d).Header.ToString();
+            }
         }
 
         private bool CanRotate(object item)
@@ -330,7 +339,7 @@ namespace BelveDex
 
         private void cmiDrehen_Click(object sender, RoutedEventArgs e)
         {
-            DocViewer.Rotate(90);
+            DocViewer.RotateImpl(90);
         }
 
         private void cmiLoeschen_Click(object sender, RoutedEventArgs e)

@@ -1419,19 +1419,11 @@ namespace BelveDex
         }
 
         /// <summary>
-        /// Rotates the shown image clockwise by angle degrees (90, 180 or 270), as the rotate buttons do.
-        /// </summary>
-        public void Rotate(int angle)
-        {
-            RotateImpl(angle);
-        }
-
-        /// <summary>
         /// Rotation applies only to images. The angle builds up in CurrentDocument.Rotation modulo
         /// 360; for example 270 + 180 gives 90. OnRotateDone fires before the redraw so listeners
         /// can save the new angle. This requires CurrentDocument to be set.
         /// </summary>
-        private void RotateImpl(int angle)
+        internal void RotateImpl(int angle)
         {
             if (!_IsImage_CanRotate)
                 return;

@@ -15,7 +15,6 @@ namespace BelveDex
     [Flags]
     internal enum NotificationTarget
     {
-        None = 0x00,
         Cells = 0x01,
         CellPresenter = 0x02,
         Columns = 0x04,
@@ -47,11 +46,6 @@ namespace BelveDex
         internal ContainerTracking<T> Next
         {
             get { return _next; }
-        }
-
-        internal ContainerTracking<T> Previous
-        {
-            get { return _previous; }
         }
 
         /// <summary>
@@ -154,7 +148,8 @@ namespace BelveDex
                     Move(e.OldStartingIndex, e.NewStartingIndex);
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                    // The columns were cleared.
+                    Clear();
                     break;
             }
         }

@@ -44,13 +44,13 @@ namespace BLL
 namespace BLL.Sonstige
 {
     /// <summary>
-    /// Upload state of a delivery confirmation (BelegConf.ConfStatus), as the service's
-    /// procedures number it: 1 added, 2 upload error, 3 upload ok, 5 uploading, 6 upload
-    /// cancelled, 7 handled by hand; 3, 4 and 7 are final.
+    /// Upload state of a delivery confirmation (BelegConf.ConfStatus), numbered as the service's
+    /// procedures, SAPBO and ViewAccess.GetHCStatus number it: 1 ready to send, 2 upload error,
+    /// 3 confirmed, 4 confirmed with differences, 5 uploading, 6 upload cancelled, 7 handled by
+    /// hand, 10 processing error answered by the server; 3, 4 and 7 are final.
     /// </summary>
     public enum BelConfStatus
     {
-        Neu = 0,
         ZuBuchen = 1,
         Fehler = 2,
         Gebucht = 3,
@@ -58,6 +58,6 @@ namespace BLL.Sonstige
         ComAbgebrochen = 5,
         ComAbgebrochenBekannt = 6,
         ManuellBehandelt = 7,
-        Rueckgemeldet = 8
+        Rueckgemeldet = 10
     }
 }

@@ -11,8 +11,9 @@ namespace BLL
     public static class Utils
     {
         /// <summary>
-        /// Event ids of protocol entries (Protokoll.Typ). The values that callers also pass as
-        /// plain numbers (20, 30, 40, 41, 10001, 20001) keep their numbers.
+        /// Event ids of protocol entries (Protokoll.Typ). The numbers that callers pass as plain
+        /// numbers (20, 21, 30, 40, 41, 50, 51, 5000, 5001, 20001; 10001 from the reorganisation
+        /// procedure) are kept free for what those callers write.
         /// </summary>
         public enum LogEintragTyp
         {
@@ -22,24 +23,21 @@ namespace BLL
             NeueDatenGelöscht = 12,
             AltDatenGelöscht = 13,
             Benutzer = 20,
-            Benutzerloeschung = 21,
-            Benutzerdeaktivierung = 22,
-            Benutzerreaktivierung = 23,
-            Mitarbeiter = 24,
+            Benutzerloeschung = 22,
+            Benutzerdeaktivierung = 23,
+            Benutzerreaktivierung = 24,
+            Mitarbeiter = 25,
             SystemSettings = 30,
             Kunde = 31,
-            Lieferantenpflege_Deaktivierung = 32,
-            Lieferantenpflege_Reaktivierung = 33,
-            Suchtmittelpflege = 40,
-            Suchtmittelpflege_Stamm = 41,
             Suchtmittelpflege_Loeschung = 42,
-            BelegGebucht = 50,
-            BelegGeaendert = 51,
+            Lieferantenpflege_Deaktivierung = 52,
+            Lieferantenpflege_Reaktivierung = 53,
             Inventur_Aufhebung = 60,
             Inventur_AufhebungFehler = 61,
             Jahresabschluss_Aufhebung = 62,
             Jahresabschluss_AufhebungFehler = 63,
-            Reorganisation = 10001,
+            BelegGebucht = 70,
+            BelegGeaendert = 71,
             Fehler = 20000,
             FehlerSAP = 20001
         }
@@ -47,10 +45,11 @@ namespace BLL
         private static readonly Dictionary<int, string> typTexte = new Dictionary<int, string>()
         {
             { 1, "Benutzeraktion" }, { 10, "Import" }, { 11, "Importfehler" }, { 12, "Daten gelöscht" }, { 13, "Altdaten gelöscht" },
-            { 20, "Benutzer" }, { 21, "Benutzerlöschung" }, { 22, "Benutzerdeaktivierung" }, { 23, "Benutzerreaktivierung" }, { 24, "Mitarbeiter" },
-            { 30, "Einstellungen" }, { 31, "Kunde" }, { 32, "Lieferantendeaktivierung" }, { 33, "Lieferantenreaktivierung" },
-            { 40, "Suchtmittel" }, { 41, "Suchtmittel" }, { 42, "Suchtmittellöschung" }, { 50, "Buchung" }, { 51, "Buchungsänderung" },
+            { 20, "Benutzer" }, { 21, "Benutzeränderung" }, { 22, "Benutzerlöschung" }, { 23, "Benutzerdeaktivierung" }, { 24, "Benutzerreaktivierung" }, { 25, "Mitarbeiter" },
+            { 30, "Einstellungen" }, { 31, "Kunde" }, { 40, "Suchtmittel" }, { 41, "Suchtmittel" }, { 42, "Suchtmittellöschung" },
+            { 50, "Lieferant" }, { 51, "Lieferantenänderung" }, { 52, "Lieferantendeaktivierung" }, { 53, "Lieferantenreaktivierung" },
             { 60, "Inventur aufgehoben" }, { 61, "Inventur aufheben fehlgeschlagen" }, { 62, "Jahresabschluss aufgehoben" }, { 63, "Jahresabschluss aufheben fehlgeschlagen" },
+            { 70, "Buchung" }, { 71, "Buchungsänderung" }, { 5000, "Datendienst" }, { 5001, "Datendienst" },
             { 10001, "Reorganisation" }, { 20000, "Fehler" }, { 20001, "SAP-Fehler" }
         };
 

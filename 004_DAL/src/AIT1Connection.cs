@@ -201,25 +201,7 @@ namespace DAL
                                 data.OUT_Data = new List<AnyLineData>();
                             if (rez.m_strMessage != "Keine Daten gefunden!")
                             {
-                                AIT1LineData line = new AIT1LineData()
-                                {
-                                    Datum = rez.m_dtDatum,
-                                    Menge = rez.Menge,
-                                    PZN = DALH.PadPZN(rez.PZN),
-                                    MagistralTypSet = rez.MagistralTyp,
-                                    IsMagistralSet = rez.IsMagistral,
-                                    KundeNr = rez.KundeNr,
-                                    Titel = (rez.Titel ?? "").Trim(),
-                                    Vorname = (rez.Vorname ?? "").Trim(),
-                                    Nachname = (rez.Nachname ?? "").Trim(),
-                                    Strasse = (rez.Strasse ?? "").Trim(),
-                                    PLZ = (rez.PLZ ?? "").Trim(),
-                                    Ort = (rez.Ort ?? "").Trim(),
-                                    EMail = (rez.EMail ?? "").Trim(),
-                                    Telefon = (rez.Telefon ?? "").Trim(),
-                                    SVNr = (rez.SVNr ?? "").Trim()
-                                };
-                                data.OUT_Data.Add(line);
+                                data.OUT_Data.Add(DRAMEVANConnection.ToLineData<AIT1LineData>(rez));
                             }
                             // Clearing the slot tells the helper it may write the next line.
                             SharedMemConnectHelper.Cleanup(request, mem);

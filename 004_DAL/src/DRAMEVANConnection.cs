@@ -137,6 +137,30 @@ namespace DAL
             return new AnyStammData();
         }
 
+        /// <summary>One answer record of the connect helper as a WaWi line (also AIT1Connection's).</summary>
+        internal static T ToLineData<T>(CInterOpDataRezept rez) where T : AnyLineData, new()
+        {
+            return new T()
+            {
+                Datum = rez.m_dtDatum,
+                Menge = rez.Menge,
+                PZN = DALH.PadPZN(rez.PZN),
+                MagistralTypSet = rez.MagistralTyp,
+                IsMagistralSet = rez.IsMagistral,
+
+                KundeNr = rez.KundeNr,
+                Titel = (rez.Titel ?? "").Trim(),
+                Vorname = (rez.Vorname ?? "").Trim(),
+                Nachname = (rez.Nachname ?? "").Trim(),
+                Strasse = (rez.Strasse ?? "").Trim(),
+                PLZ = (rez.PLZ ?? "").Trim(),
+                Ort = (rez.Ort ?? "").Trim(),
+                EMail = (rez.EMail ?? "").Trim(),
+                Telefon = (rez.Telefon ?? "").Trim(),
+                SVNr = (rez.SVNr ?? "").Trim()
+            };
+        }
+
         private OleDbConnection _conn = new OleDbConnection();
 
         /// <summary>
@@ -211,25 +235,7 @@ namespace DAL
                                 // added for it.
                                 if (rez.m_strMessage != "Keine Daten gefunden!")
                                 {
-                                    data.OUT_Data.Add(new DRAMEVANLineData()
-                                    {
-                                        Datum = rez.m_dtDatum,
-                                        Menge = rez.Menge,
-                                        PZN = DALH.PadPZN(rez.PZN),
-                                        MagistralTypSet = rez.MagistralTyp,
-                                        IsMagistralSet = rez.IsMagistral,
-
-                                        KundeNr = rez.KundeNr,
-                                        Titel = (rez.Titel ?? "").Trim(),
-                                        Vorname = (rez.Vorname ?? "").Trim(),
-                                        Nachname = (rez.Nachname ?? "").Trim(),
-                                        Strasse = (rez.Strasse ?? "").Trim(),
-                                        PLZ = (rez.PLZ ?? "").Trim(),
-                                        Ort = (rez.Ort ?? "").Trim(),
-                                        EMail = (rez.EMail ?? "").Trim(),
-                                        Telefon = (rez.Telefon ?? "").Trim(),
-                                        SVNr = (rez.SVNr ?? "").Trim()
-                                    });
+                                    data.OUT_Data.Add(ToLineData<DRAMEVANLineData>(rez));
                                 }
 
                                 // Clearing the slot tells the helper it may write the next line.

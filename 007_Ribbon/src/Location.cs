@@ -1,13 +1,10 @@
 namespace Ribbon
 {
     /// <summary>
-    /// Position of a ribbon button inside its group; the theme rounds the outer corners accordingly.
+    /// Position of a ribbon button inside its group (type of ButtonLocation; nothing sets it yet, so it stays None).
     /// </summary>
     public enum Location
     {
-        None,
-        Left,
-        Middle,
-        Right
+        None
     }
 }

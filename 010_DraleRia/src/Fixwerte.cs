@@ -365,7 +365,7 @@ namespace DraleRia
         {
             return (string)RegistryKey
                            .OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)
-                           .OpenSubKey("Software\\BralaVik Apotheker-AG\\AIT2 Suchtmittelnachweis")
+                           .OpenSubKey(DAL.Consts.REGPATH)
                            .GetValue("InstallationFolder");
         }
 
@@ -374,7 +374,7 @@ namespace DraleRia
         {
             object value = RegistryKey
                          .OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)
-                         ?.OpenSubKey("Software\\BralaVik Apotheker-AG\\AIT2 Suchtmittelnachweis")
+                         ?.OpenSubKey(DAL.Consts.REGPATH)
                          ?.GetValue("SetupTypeSingle", "0");
 
             return value != null && value.ToString() == "1";
@@ -384,7 +384,7 @@ namespace DraleRia
         {
             object value = RegistryKey
                          .OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)
-                         ?.OpenSubKey("Software\\BralaVik Apotheker-AG\\AIT2 Suchtmittelnachweis")
+                         ?.OpenSubKey(DAL.Consts.REGPATH)
                          ?.GetValue("SetupTypeServer", "0");
 
             return value != null && value.ToString() == "1";
@@ -393,7 +393,7 @@ namespace DraleRia
         {
             object value = RegistryKey
                          .OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)
-                         ?.OpenSubKey("Software\\BralaVik Apotheker-AG\\AIT2 Suchtmittelnachweis")
+                         ?.OpenSubKey(DAL.Consts.REGPATH)
                          ?.GetValue("SetupTypeClient", "0");
 
             return value != null && value.ToString() == "1";

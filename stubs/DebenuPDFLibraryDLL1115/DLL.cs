@@ -18,29 +18,21 @@ namespace DebenuPDFLibraryDLL1115
         private class Instance
         {
             public bool Unlocked;
-            public bool UnsafeContentStreams;
             public byte[] Document;
         }
 
         private readonly Dictionary<int, Instance> _instances = new Dictionary<int, Instance>();
 
+        /// <summary>The path names the library file; the stand-in needs none.</summary>
         public DLL(string dllFileName)
         {
-            FileName = dllFileName;
         }
-
-        public string FileName { get; }
 
         public int DebenuPDFLibraryCreateLibrary()
         {
             int id = _instances.Count + 1;
             _instances[id] = new Instance();
             return id;
-        }
-
-        public int DebenuPDFLibraryReleaseLibrary(int instanceID)
-        {
-            return _instances.Remove(instanceID) ? 1 : 0;
         }
 
         /// <summary>Returns 1 when the library is unlocked by the key, else 0.</summary>
@@ -53,13 +45,10 @@ namespace DebenuPDFLibraryDLL1115
             return 1;
         }
 
+        /// <summary>PDFium reads every content stream, so the safety level changes nothing here.</summary>
         public int DebenuPDFLibraryUseUnsafeContentStreams(int instanceID, int safetyLevel)
         {
-            Instance inst;
-            if (!_instances.TryGetValue(instanceID, out inst))
-                return 0;
-            inst.UnsafeContentStreams = safetyLevel != 0;
-            return 1;
+            return _instances.ContainsKey(instanceID) ? 1 : 0;
         }
 
         /// <summary>Takes the PDF from memory; returns 1 when it can be read, else 0.</summary>

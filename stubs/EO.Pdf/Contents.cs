@@ -21,7 +21,7 @@ namespace EO.Pdf.Contents
     /// </summary>
     public class PdfImageContent : PdfContent
     {
-        public PdfImage Image { get; }
+        internal PdfImage Image { get; }
 
         public PdfMatrix GfxMatrix { get; } = new PdfMatrix();
 
@@ -48,12 +48,12 @@ namespace EO.Pdf.Contents
     /// </summary>
     public class PdfMatrix
     {
-        public float M11 { get; private set; } = 1;
-        public float M12 { get; private set; }
-        public float M21 { get; private set; }
-        public float M22 { get; private set; } = 1;
-        public float OffsetX { get; private set; }
-        public float OffsetY { get; private set; }
+        internal float M11 { get; private set; } = 1;
+        internal float M12 { get; private set; }
+        internal float M21 { get; private set; }
+        internal float M22 { get; private set; } = 1;
+        internal float OffsetX { get; private set; }
+        internal float OffsetY { get; private set; }
 
         public void Translate(float x, float y)
         {

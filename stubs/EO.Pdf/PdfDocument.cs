@@ -14,7 +14,7 @@ namespace EO.Pdf
     /// </summary>
     public static class Runtime
     {
-        public static string LicenseKey { get; private set; }
+        internal static string LicenseKey { get; private set; }
 
         public static void AddLicense(string key)
         {

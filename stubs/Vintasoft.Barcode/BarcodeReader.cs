@@ -23,10 +23,6 @@ namespace Vintasoft.Barcode
 
     public enum ScanDirection
     {
-        LeftToRight = 1,
-        RightToLeft = 2,
-        TopToBottom = 4,
-        BottomToTop = 8,
         All = 15
     }
 

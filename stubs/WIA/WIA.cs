@@ -15,28 +15,18 @@ namespace WIA
     public enum WiaDeviceType
     {
         UnspecifiedDeviceType = 0,
-        ScannerDeviceType = 1,
-        CameraDeviceType = 2,
-        VideoDeviceType = 3
-    }
-
-    internal static class WiaErrors
-    {
-        public const int NoDeviceAvailable = unchecked((int)0x80210015);
-        public const int InvalidProperty = unchecked((int)0x80070057);
+        ScannerDeviceType = 1
     }
 
     public class Property
     {
-        internal Property(int id, string name, object value)
+        internal Property(int id, object value)
         {
             PropertyID = id;
-            Name = name;
             Value = value;
         }
 
         public int PropertyID { get; }
-        public string Name { get; }
         public object Value { get; set; }
     }
 
@@ -49,24 +39,7 @@ namespace WIA
             _props = props.ToList();
         }
 
-        public int Count => _props.Count;
-
-        /// <summary>Looks a property up by its id (int) or name (string).</summary>
-        public Property this[object index]
-        {
-            get
-            {
-                var p = _props.FirstOrDefault(x => index is string s ? x.Name == s : x.PropertyID == Convert.ToInt32(index));
-                if (p == null)
-                    throw new COMException("Property not found", WiaErrors.InvalidProperty);
-                return p;
-            }
-        }
-
-        public bool Exists(object index)
-        {
-            return _props.Any(x => index is string s ? x.Name == s : x.PropertyID == Convert.ToInt32(index));
-        }
+        internal object ValueOf(int id) => _props.First(x => x.PropertyID == id).Value;
 
         public IEnumerator GetEnumerator() => _props.GetEnumerator();
     }
@@ -83,25 +56,20 @@ namespace WIA
 
     public class ImageFile
     {
-        internal ImageFile(byte[] data, string formatID)
+        internal ImageFile(byte[] data)
         {
             FileData = new Vector(data);
-            FormatID = formatID;
         }
 
         public Vector FileData { get; }
-        public string FormatID { get; }
     }
 
     public class Item
     {
         internal Item()
         {
-            Properties = new Properties(
-                new Property(6147, "Horizontal Resolution", 300),
-                new Property(6148, "Vertical Resolution", 300),
-                new Property(6154, "Brightness", 0),
-                new Property(6155, "Contrast", 0));
+            // Horizontal resolution and brightness.
+            Properties = new Properties(new Property(6147, 300), new Property(6154, 0));
         }
 
         public Properties Properties { get; }
@@ -110,9 +78,9 @@ namespace WIA
         /// Scans one A4 page at the set resolution: a blank white page, encoded in the format whose
         /// GUID is given (BMP when none).
         /// </summary>
-        public object Transfer(string FormatID = "{B96B3CAB-0728-11D3-9D7B-0000F81EF32E}")
+        public object Transfer(string FormatID)
         {
-            int dpi = Convert.ToInt32(Properties[6147].Value);
+            int dpi = Convert.ToInt32(Properties.ValueOf(6147));
             Guid guid = new Guid(FormatID);
             ImageFormat format = new[] { ImageFormat.Bmp, ImageFormat.Png, ImageFormat.Gif, ImageFormat.Jpeg, ImageFormat.Tiff }
                 .FirstOrDefault(f => f.Guid == guid) ?? ImageFormat.Bmp;
@@ -123,12 +91,12 @@ namespace WIA
                 using (var g = Graphics.FromImage(bmp))
                     g.Clear(Color.White);
                 bmp.Save(ms, format);
-                return new ImageFile(ms.ToArray(), FormatID);
+                return new ImageFile(ms.ToArray());
             }
         }
     }
 
-    public class Items : IEnumerable
+    public class Items
     {
         private readonly List<Item> _items;
 
@@ -137,12 +105,8 @@ namespace WIA
             _items = items.ToList();
         }
 
-        public int Count => _items.Count;
-
         /// <summary>1-based, as in WIA.</summary>
         public Item this[int index] => _items[index - 1];
-
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public class Device
@@ -150,35 +114,31 @@ namespace WIA
         internal Device(string id, string name)
         {
             DeviceID = id;
-            Properties = new Properties(
-                new Property(2, "Unique Device ID", id),
-                new Property(7, "Name", name),
-                new Property(3087, "Document Handling Status", 0),
-                new Property(3088, "Document Handling Select", 2));
+            // Name, document handling status (feeder empty) and select (flatbed).
+            Properties = new Properties(new Property(7, name), new Property(3087, 0), new Property(3088, 2));
             Items = new Items(new Item());
         }
 
         public string DeviceID { get; }
-        public WiaDeviceType Type => WiaDeviceType.ScannerDeviceType;
         public Properties Properties { get; }
         public Items Items { get; }
     }
 
     public class DeviceInfo
     {
+        private readonly string _name;
+
         internal DeviceInfo(string id, string name)
         {
             DeviceID = id;
-            Properties = new Properties(new Property(2, "Unique Device ID", id), new Property(7, "Name", name));
+            _name = name;
         }
 
         public string DeviceID { get; }
-        public WiaDeviceType Type => WiaDeviceType.ScannerDeviceType;
-        public Properties Properties { get; }
 
         public Device Connect()
         {
-            return new Device(DeviceID, Convert.ToString(Properties[7].Value));
+            return new Device(DeviceID, _name);
         }
     }
 
@@ -190,8 +150,6 @@ namespace WIA
         {
             _infos = infos.ToList();
         }
-
-        public int Count => _infos.Count;
 
         public IEnumerator GetEnumerator() => _infos.GetEnumerator();
     }
@@ -210,10 +168,10 @@ namespace WIA
         /// With one device of the type it is taken without asking. No device of that type throws
         /// WIA_S_NO_DEVICE_AVAILABLE.
         /// </summary>
-        public Device ShowSelectDevice(WiaDeviceType DeviceType = WiaDeviceType.UnspecifiedDeviceType, bool AlwaysSelectDevice = false, bool CancelError = false)
+        public Device ShowSelectDevice(WiaDeviceType DeviceType, bool AlwaysSelectDevice, bool CancelError)
         {
-            if (DeviceType != WiaDeviceType.UnspecifiedDeviceType && DeviceType != DeviceManager.Scanner.Type)
-                throw new COMException("No WIA device of the selected type is available.", WiaErrors.NoDeviceAvailable);
+            if (DeviceType != WiaDeviceType.UnspecifiedDeviceType && DeviceType != WiaDeviceType.ScannerDeviceType)
+                throw new COMException("No WIA device of the selected type is available.", unchecked((int)0x80210015));
             return DeviceManager.Scanner.Connect();
         }
     }

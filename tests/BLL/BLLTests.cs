@@ -171,9 +171,10 @@ namespace Tests.BLL
 			using (var msOut = new MemoryStream())
 			{
 				var zipOut = new ZipManager(msOut);
-				foreach (var part in new[] { Part(2), Part(1) })
-					using (var zipIn = new ZipInManager(new MemoryStream(part)))
-						XPSOptimization.MergeXPS(msOut, zipIn, zipOut, ref seite, ref first, " von 3", "Druck vom 01.02.2026, 03:04:05", false);
+				var parts = new[] { Part(2), Part(1) };
+				for (int p = 0; p < parts.Length; p++)
+					using (var zipIn = new ZipInManager(new MemoryStream(parts[p])))
+						XPSOptimization.MergeXPS(msOut, zipIn, zipOut, ref seite, ref first, " von 3", "Druck vom 01.02.2026, 03:04:05", p == 1);
 				zipOut.Close();
 				merged = msOut.ToArray();
 			}
@@ -186,6 +187,9 @@ namespace Tests.BLL
 			Assert.Contains("UnicodeString=\"Druck vom 01.02.2026, 03:04:05. Parameter: x\"", page3);
 			Assert.DoesNotContain("Indices", page3);
 			Assert.Contains("UnicodeString=\"Seite 1 von 3\"", files["Documents/1/Pages/1.fpage"]);
+			// Only the pages of the demo document (the second part) carry the demo band.
+			Assert.Contains("<Path ", page3);
+			Assert.DoesNotContain("<Path ", files["Documents/1/Pages/1.fpage"]);
 
 			// The second part's image has the name of the first one's: it gets a name of its own.
 			Assert.Equal("image 2", files["Documents/1/Resources/Images/1.png"]);

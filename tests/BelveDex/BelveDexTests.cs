@@ -32,28 +32,36 @@ namespace Tests.BelveDex
         }
 
         /// <summary>
-        /// Of several queued "only last" requests of one operation only the newest runs.
+        /// Of several "only last" requests queued while one of the operation runs, only the newest
+        /// runs afterwards.
         /// </summary>
         [Fact]
         public void ThreadManager_OfQueuedOnlyLastRequests_RunsTheNewest()
         {
             TThreadManager mgr = TThreadManager.Current;
-            // The manager's loop cleans up once at start and then every 200 ms; the requests are
-            // queued between two rounds.
-            Thread.Sleep(50);
+            var running = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
             try
             {
+                // While this thread spins it is Running, so the manager starts no other of the
+                // operation and the three requests below stay queued together.
+                mgr.StartThread(() => { running.Set(); while (!release.IsSet) { } }, TThreadOperation.Reports);
+                Assert.True(running.Wait(5000));
+
                 var ran = new ConcurrentQueue<int>();
                 for (int i = 1; i <= 3; i++)
                 {
                     int n = i;
                     mgr.StartThread(() => ran.Enqueue(n), TThreadOperation.Reports, true);
                 }
+                release.Set();
+
                 Assert.True(SpinWait.SpinUntil(() => !mgr.IsQueuedOrAlive(TThreadOperation.Reports), 5000));
                 Assert.Equal(new[] { 3 }, ran.ToArray());
             }
             finally
             {
+                release.Set();
                 mgr.Shutdown();
             }
         }

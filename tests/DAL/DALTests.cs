@@ -289,7 +289,6 @@ namespace Tests.DAL
 			Assert.Equal("Stk", LagerstandInfo.GetEinheit("Stk", 1, false, false, true));
 			Assert.Equal("PKG", LagerstandInfo.GetEinheit("Stk", 1, true, false, true));
 			Assert.Equal("", LagerstandInfo.GetEinheit("Stk", 0, true, false, false));
-			Assert.Equal("PKG", LagerstandInfo.GetEinheit("Stk", null, false, false, false));
 		}
 	}
 

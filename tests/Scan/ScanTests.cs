@@ -26,7 +26,8 @@ namespace Tests.Scan
             {
                 g.Clear(Color.White);
                 g.FillRectangle(Brushes.Black, 40, 40, 60, 60);
-                var writer = new BarcodeWriter { Format = BarcodeFormat.CODE_128, Options = new EncodingOptions { Width = 500, Height = 120, Margin = 20 } };
+                // Codes without text below: libgdiplus' text drawing crashes when test classes draw at once.
+                var writer = new BarcodeWriter { Format = BarcodeFormat.CODE_128, Options = new EncodingOptions { Width = 500, Height = 120, Margin = 20, PureBarcode = true } };
                 g.DrawImage(writer.Write(REZEPT), 200, 300);
                 g.DrawImage(writer.Write(SG), 200, 900);
             }
@@ -53,7 +54,7 @@ namespace Tests.Scan
             using (var g = Graphics.FromImage(page))
             {
                 g.Clear(Color.White);
-                var writer = new BarcodeWriter { Format = BarcodeFormat.CODE_128, Options = new EncodingOptions { Width = 500, Height = 120, Margin = 20 } };
+                var writer = new BarcodeWriter { Format = BarcodeFormat.CODE_128, Options = new EncodingOptions { Width = 500, Height = 120, Margin = 20, PureBarcode = true } };
                 g.DrawImage(writer.Write(REZEPT), 200, 200);
             }
 
@@ -88,6 +89,7 @@ namespace Tests.Scan
 
             double angle = ScanLogic.GetRotation(sd.lstBarcodes, sd, 0);
             Assert.InRange(angle, 160, 200);
+            Assert.Equal(BarcodeTests.SG, sd.SgNr);
 
             sd.docScan.Thumb1_BMP = new Bitmap(new MemoryStream(sd.BitmapLowRes));
             sd.docScan.Thumb2_BMP = new Bitmap(new MemoryStream(sd.BitmapHighRes));

@@ -18,9 +18,6 @@ namespace FensaRex.Dialoge
     /// </summary>
     public partial class UebungsDialog : TDialogWindow
     {
-        /// <summary>Shared-memory prefix under which App reads the login for /ueb and /norm.</summary>
-        public const string SHM_LOGIN = "D9DFFB01-B3BB-40E9-81BB-FA9F751F9EB8_";
-
         private readonly CursorManager _cm;
         private DUebungsModusCreate _create;
 
@@ -102,7 +99,7 @@ namespace FensaRex.Dialoge
         {
             cm?.ShowWait();
             string sPid = Process.GetCurrentProcess().Id.ToString();
-            using (new SharedMemory(SHM_LOGIN + sPid, new string[] { sUser, sPassword }))
+            using (new SharedMemory(Fixwerte.UEBSHAREDMEMORYGUID + sPid, new string[] { sUser, sPassword }))
             {
                 Process proc = Process.Start(DocumentManager.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE, (bUebungsmodus ? "/ueb " : "/norm ") + sPid);
                 proc.WaitForExit();

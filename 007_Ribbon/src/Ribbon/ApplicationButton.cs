@@ -25,23 +25,17 @@ namespace Ribbon.Ribbon
       AppButtonPopup = GetTemplateChild("PART_Popup") as Popup;
     }
 
-    /// <summary>
-    /// Closes the menu with its closing animation.
-    /// </summary>
     public void ClosePopup()
     {
       AppButtonPopup.IsOpen = false;
     }
 
     /// <summary>
-    /// Closes the menu at once, without animation.
+    /// Closes the menu at once; the plain theme has no closing animation to skip, so this is ClosePopup.
     /// </summary>
     public void ClosePopupQuick()
     {
-      PopupAnimation animation = AppButtonPopup.PopupAnimation;
-      AppButtonPopup.PopupAnimation = PopupAnimation.None;
-      AppButtonPopup.IsOpen = false;
-      AppButtonPopup.PopupAnimation = animation;
+      ClosePopup();
     }
   }
 

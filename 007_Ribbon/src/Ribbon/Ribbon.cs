@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 
 namespace Ribbon.Ribbon
 {
@@ -27,14 +26,9 @@ namespace Ribbon.Ribbon
     /// <summary>
     /// Nearest visual ancestor of type T, or null.
     /// </summary>
-    public static T FindVisualParent<T>(DependencyObject sender) where T : class
+    public static T FindVisualParent<T>(DependencyObject sender) where T : DependencyObject
     {
-      DependencyObject parent = VisualTreeHelper.GetParent(sender);
-      if (parent is T)
-      {
-        return parent as T;
-      }
-      return parent == null ? null : FindVisualParent<T>(parent);
+      return RibbonHelper.FindInParents<T>(sender) as T;
     }
   }
 }

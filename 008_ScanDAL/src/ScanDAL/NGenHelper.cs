@@ -21,10 +21,7 @@ namespace ScanDAL
             string ngen = Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "ngen.exe");
             foreach (string assembly in assemblies)
             {
-                string file = Path.Combine(dir, assembly);
-                if (!File.Exists(file))
-                    continue;
-                ProcessStartInfo psi = new ProcessStartInfo(ngen, (bInstall ? "install" : "uninstall") + " \"" + file + "\"")
+                ProcessStartInfo psi = new ProcessStartInfo(ngen, (bInstall ? "install" : "uninstall") + " \"" + Path.Combine(dir, assembly) + "\"")
                 {
                     UseShellExecute = false,
                     CreateNoWindow = !bShowUI,

@@ -7,10 +7,32 @@ using DAL.ViewKlassen;
 namespace DraleRia.Sorter
 {
     /// <summary>
+    /// Sorts by the view's TSortDescriptions and groups by its TGroupDescriptions, each on the
+    /// value of the named property.
+    /// </summary>
+    public abstract class PropertyFGS<T> : FilterGroupSortBase<T>
+    {
+        protected PropertyFGS(TCollectionView view)
+            : base(view)
+        {
+        }
+
+        public override int CompareItem(T x, T y)
+        {
+            return CompareBySortDescriptions(x, y, CompareProperty);
+        }
+
+        public override Queue<ObjectGroupHolder> GroupItem(T item)
+        {
+            return GroupByDescriptions(item);
+        }
+    }
+
+    /// <summary>
     /// Sorter of the strength/pack lists. Its static comparers order by strength numerically (see
     /// StaerkeStueckSorter), then by pack size.
     /// </summary>
-    public class StaerkeStueckFGS : FilterGroupSortBase<StaerkeStueck>
+    public class StaerkeStueckFGS : PropertyFGS<StaerkeStueck>
     {
         public StaerkeStueckFGS(TCollectionView view)
             : base(view)
@@ -46,32 +68,17 @@ namespace DraleRia.Sorter
             return CompareBySortDescriptions(x, y, (a, b, prop) => prop == "Staerke" ? CompareStaerken(a, b) : CompareProperty(a, b, prop));
         }
 
-        public override Queue<ObjectGroupHolder> GroupItem(StaerkeStueck item)
-        {
-            return GroupByDescriptions(item);
-        }
-
         public override bool FilterItem(StaerkeStueck item)
         {
             return MatchesFilterString(item.GesamtBezeichnung, item.StaerkeDisplay, item.PZN);
         }
     }
 
-    public class SubstanzUmrechnungFGS : FilterGroupSortBase<SubstanzUmrechnung>
+    public class SubstanzUmrechnungFGS : PropertyFGS<SubstanzUmrechnung>
     {
         public SubstanzUmrechnungFGS(TCollectionView view)
             : base(view)
         {
-        }
-
-        public override int CompareItem(SubstanzUmrechnung x, SubstanzUmrechnung y)
-        {
-            return CompareBySortDescriptions(x, y, CompareProperty);
-        }
-
-        public override Queue<ObjectGroupHolder> GroupItem(SubstanzUmrechnung item)
-        {
-            return GroupByDescriptions(item);
         }
 
         public override bool FilterItem(SubstanzUmrechnung item)
@@ -84,7 +91,7 @@ namespace DraleRia.Sorter
     /// Sorter of the journal. Its invisible filter is a list of "Name=True/False" pairs separated
     /// by ';' (Fixwerte.DOKUMENT_FALSE, SIGNIERTE_FALSE, REGISTRIERTE_TRUE).
     /// </summary>
-    public class VWJournalFGS : FilterGroupSortBase<VWJournal>
+    public class VWJournalFGS : PropertyFGS<VWJournal>
     {
         public VWJournalFGS(TCollectionView view)
             : base(view)
@@ -94,11 +101,6 @@ namespace DraleRia.Sorter
         public override int CompareItem(VWJournal x, VWJournal y)
         {
             return CompareBySortDescriptions(x, y, (a, b, prop) => prop == "Staerke" ? StaerkeStueckSorter.CompareStaerken(a.Staerke, b.Staerke) : CompareProperty(a, b, prop));
-        }
-
-        public override Queue<ObjectGroupHolder> GroupItem(VWJournal item)
-        {
-            return GroupByDescriptions(item);
         }
 
         public override bool FilterItem(VWJournal item)
@@ -121,21 +123,11 @@ namespace DraleRia.Sorter
         }
     }
 
-    public class ProtokollFGS : FilterGroupSortBase<Protokoll>
+    public class ProtokollFGS : PropertyFGS<Protokoll>
     {
         public ProtokollFGS(TCollectionView view)
             : base(view)
         {
-        }
-
-        public override int CompareItem(Protokoll x, Protokoll y)
-        {
-            return CompareBySortDescriptions(x, y, CompareProperty);
-        }
-
-        public override Queue<ObjectGroupHolder> GroupItem(Protokoll item)
-        {
-            return GroupByDescriptions(item);
         }
 
         public override bool FilterItem(Protokoll item)
@@ -144,21 +136,11 @@ namespace DraleRia.Sorter
         }
     }
 
-    public class BelegConfFGS : FilterGroupSortBase<BelegConf>
+    public class BelegConfFGS : PropertyFGS<BelegConf>
     {
         public BelegConfFGS(TCollectionView view)
             : base(view)
         {
-        }
-
-        public override int CompareItem(BelegConf x, BelegConf y)
-        {
-            return CompareBySortDescriptions(x, y, CompareProperty);
-        }
-
-        public override Queue<ObjectGroupHolder> GroupItem(BelegConf item)
-        {
-            return GroupByDescriptions(item);
         }
 
         public override bool FilterItem(BelegConf item)

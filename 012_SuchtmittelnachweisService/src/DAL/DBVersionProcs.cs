@@ -102,12 +102,13 @@ namespace SuchtmittelnachweisService.DAL
                 "  SELECT FromNr, ToNr, CAST(LastChanged AS bigint) AS LastChanged FROM GestohlenInfo ORDER BY FromNr\r\n" +
                 "END\r\n");
 
-            // NULL while the table is empty.
+            // The newest LastChanged, which BelegnummerManager compares with the highest one of
+            // the list it holds; NULL while the table is empty.
             AddProc("spGestohlen_CS",
                 "CREATE PROCEDURE spGestohlen_CS\r\n" +
                 "AS\r\n" +
                 "BEGIN\r\n" +
-                "  SELECT CAST(MAX(LastChanged) AS bigint) + COUNT_BIG(*) AS CS FROM GestohlenInfo\r\n" +
+                "  SELECT CAST(MAX(LastChanged) AS bigint) AS CS FROM GestohlenInfo\r\n" +
                 "END\r\n");
 
             AddProc("spGestohlen_Clear",
@@ -212,25 +213,6 @@ namespace SuchtmittelnachweisService.DAL
         public void InitProcs()
         {
             AddProcsOf(new DBVersion031());
-
-            // LieferscheinInfo, with the parameters of DALieferscheinInfo's insert and update.
-            AddProc("spInsLieferscheinInfo",
-                "CREATE PROCEDURE spInsLieferscheinInfo(@HatSG bit, @HatSGSchein bit, @BelegDatum datetime, @DDVers datetime, @BelegNummer nvarchar(20), @HUID nvarchar(20), @ArchiveDocumentId nvarchar(50), @ArchiveDocumentTyp nvarchar(5), @ArchiveId nvarchar(5), @LieferscheinInfoNr int OUTPUT)\r\n" +
-                "AS\r\n" +
-                "BEGIN\r\n" +
-                "  INSERT INTO LieferscheinInfo(HatSG, HatSGSchein, BelegDatum, DDVers, BelegNummer, HUID, ArchiveDocumentId, ArchiveDocumentTyp, ArchiveId)\r\n" +
-                "    VALUES(@HatSG, @HatSGSchein, @BelegDatum, @DDVers, @BelegNummer, @HUID, @ArchiveDocumentId, @ArchiveDocumentTyp, @ArchiveId)\r\n" +
-                "  SET @LieferscheinInfoNr = SCOPE_IDENTITY()\r\n" +
-                "END\r\n");
-
-            AddProc("spUpdLieferscheinInfo",
-                "CREATE PROCEDURE spUpdLieferscheinInfo(@LieferscheinInfoNr int, @HatSG bit, @HatSGSchein bit, @BelegDatum datetime, @DDVers datetime, @BelegNummer nvarchar(20), @HUID nvarchar(20), @ArchiveDocumentId nvarchar(50), @ArchiveDocumentTyp nvarchar(5), @ArchiveId nvarchar(5))\r\n" +
-                "AS\r\n" +
-                "BEGIN\r\n" +
-                "  UPDATE LieferscheinInfo SET HatSG = @HatSG, HatSGSchein = @HatSGSchein, BelegDatum = @BelegDatum, DDVers = @DDVers, BelegNummer = @BelegNummer,\r\n" +
-                "         HUID = @HUID, ArchiveDocumentId = @ArchiveDocumentId, ArchiveDocumentTyp = @ArchiveDocumentTyp, ArchiveId = @ArchiveId\r\n" +
-                "    WHERE LieferscheinInfoNr = @LieferscheinInfoNr\r\n" +
-                "END\r\n");
         }
     }
 
