@@ -40,11 +40,11 @@ namespace FensaRex
             else if (tiJahresAbschluss.IsSelected) CheckCanDoJahresabschluss();
         }
 
-        /// <summary>The year the next year-end closing is for: the earliest year not closed yet before the current one.</summary>
+        /// <summary>The year the next year-end closing is for: the earliest year not closed yet (the current one can be closed on 31 December).</summary>
         private int GetJahresabschlussJahr()
         {
             int iMinOpen = UIBindingHelper.Current.GetMinOpenJahr();
-            return iMinOpen != -1 && iMinOpen < DateTime.Now.Year ? iMinOpen : DateTime.Now.Year - 1;
+            return iMinOpen != -1 ? iMinOpen : DateTime.Now.Year - 1;
         }
 
         /// <summary>Whether a stocktaking is possible now, with status and recommendation.</summary>
@@ -112,6 +112,10 @@ namespace FensaRex
         /// <summary>Records the stocktaking of today, signed, with its documents.</summary>
         private void SaveInventur()
         {
+            // Shift+Return saves without the OK button: the check of the business object decides here too.
+            CheckCanDoInventur();
+            if (!cmdIOK.IsEnabled)
+                return;
             if (chkIBestandslisteGeprueft.IsChecked != true)
             {
                 TMessageBox.ShowError("Bitte bestätigen Sie, dass die Bestandsliste geprüft wurde!", "AIT2 Suchtmittelnachweis");
@@ -167,6 +171,9 @@ namespace FensaRex
         /// <summary>Records the year-end closing of the open year, signed, with its documents.</summary>
         private void SaveAbschluss()
         {
+            CheckCanDoJahresabschluss();
+            if (!cmdJAOK.IsEnabled)
+                return;
             foreach (var chk in new[] { chkJASM2, chkJABestandslisteGeprueft, chkJADeckblatt, chkJASuchtmittelKonten, chkJABestandsliste, chkJALieferantenkonten, chkJAJournal, chkJAKundenkonten })
             {
                 if (chk.IsChecked != true)
@@ -219,10 +226,6 @@ namespace FensaRex
             Abschluss a = lstAbschluesse.SelectedItem as Abschluss;
             txtAA_AbschlussBemerkung.Text = a?.Bemerkung ?? "";
             txtAA_AufhebenBemerkung.Text = a?.BemerkungAufgehoben ?? "";
-            btnAAOK.IsEnabled = a != null && a.Status == (byte)AbschlussStatus.Abgeschlossen
-                                && (PermissionManager.GetPermissionSuperuser()
-                                    || (a.Typ == (byte)AbschlussTyp.Inventur && PermissionManager.GetPermissionInventur())
-                                    || (a.Typ == (byte)AbschlussTyp.JahresAbschluss && PermissionManager.GetPermissionJahresabschluss()));
 
             var lst = pvLBAA.Dokumente.ItemsSource as TObservableCollection<ScanDataAttached>;
             if (lst == null)

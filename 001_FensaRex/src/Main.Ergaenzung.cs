@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 using BelveDex;
 using BelveDex.PflegeControls;
 using BLL;
@@ -177,15 +176,12 @@ namespace FensaRex
             }
         }
 
-        /// <summary>Starts the remote-maintenance program shipped beside the program.</summary>
+        /// <summary>Starts the remote-maintenance program shipped in the program's tools folder.</summary>
         private void ambFernwartung_Click(object sender, RoutedEventArgs e)
         {
-            string sExe = Path.Combine(DocumentManager.GetAssemblyPath(), Fixwerte.BRIDALIN_FERNWARTUNG);
             try
             {
-                if (!File.Exists(sExe))
-                    throw new FileNotFoundException("Das Fernwartungsprogramm wurde nicht gefunden.", sExe);
-                Process.Start(sExe);
+                Process.Start(Path.Combine(DocumentManager.GetAssemblyPath(), Fixwerte.FERNWARTPFAD, Fixwerte.BRIDALIN_FERNWARTUNG));
             }
             catch (Exception ex)
             {
@@ -239,40 +235,45 @@ namespace FensaRex
         }
 
         /// <summary>
-        /// After the login of a superuser: a database backup older than two days is offered to be
-        /// run now through the service (/forcebackup: 0 done, 51 service not reachable, 52 failed).
+        /// After the login of a superuser: when a database missed the service's last daily backup
+        /// (at the backup time of the parameters), a backup is offered to be run now through the
+        /// service (/forcebackup).
         /// </summary>
         private void CheckSicherung()
         {
             if (!PermissionManager.GetPermissionSuperuser() || DALFixwerte.UebungsModus)
                 return;
 
-            DateTime? dtLetzte;
+            DateTime dtFaellig = DateTime.Today.Add((Fixwerte.Parameter?.BackupTime ?? Fixwerte.DEFAULT_BACKUPTIME).TimeOfDay);
+            if (dtFaellig > DateTime.Now)
+                dtFaellig = dtFaellig.AddDays(-1);
+            DateTime dtLetzte;
             try
             {
-                dtLetzte = SPAccess.GetBackupHistory().Where(n => n.LastBackup.HasValue).Select(n => n.LastBackup).DefaultIfEmpty(null).Max();
+                // The oldest backup of the databases counts; one never backed up is the oldest.
+                dtLetzte = SPAccess.GetBackupHistory().Select(n => n.LastBackup ?? DateTime.MinValue).DefaultIfEmpty(DateTime.MaxValue).Min();
             }
             catch (Exception ex)
             {
                 DAL.Logging.WriteError(ex);
                 return;
             }
-            if (dtLetzte.HasValue && dtLetzte.Value > DateTime.Now.AddDays(-2))
+            if (dtLetzte >= dtFaellig)
                 return;
 
-            if (MessageBoxResult.Yes != TMessageBox.Show("Die letzte Datensicherung " + (dtLetzte.HasValue ? "ist vom " + dtLetzte.Value.ToString("dd.MM.yyyy HH:mm") : "wurde noch nie durchgeführt") + ". Möchten Sie jetzt eine Datensicherung durchführen?", "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes))
+            if (MessageBoxResult.Yes != TMessageBox.Show("Die letzte Datensicherung " + (dtLetzte > DateTime.MinValue ? "ist vom " + dtLetzte.ToString(DAL.Consts.DATEFORMAT_SHORTTIME) : "wurde noch nie durchgeführt") + ". Möchten Sie jetzt eine Datensicherung durchführen?", "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes))
                 return;
 
-            string sService = Fixwerte.GetInstallDirectory() + "\\" + "SuchtmittelnachweisService.exe";
+            string sService = Path.Combine(Fixwerte.GetInstallDirectory(), DAL.Consts.SERVICE_EXE);
             try
             {
                 using (new CursorManager(this, true))
                 using (Process p = Process.Start(new ProcessStartInfo(sService, DAL.Consts.SERVICE_ARG_FORCEBACKUP) { CreateNoWindow = true, UseShellExecute = false }))
                 {
                     p.WaitForExit();
-                    if (p.ExitCode == 0)
+                    if (p.ExitCode == DAL.Consts.EXITCODE_DBBACKUP_SUCCESS)
                         TMessageBox.Show("Die Datensicherung wurde erfolgreich durchgeführt.", MessageBoxImage.Asterisk);
-                    else if (p.ExitCode == 51)
+                    else if (p.ExitCode == DAL.Consts.EXITCODE_DBBACKUP_ERROR_SERVICENOTREACHABLE)
                         TMessageBox.ShowError("Der Dienst des Suchtmittelnachweises ist nicht erreichbar. Die Datensicherung konnte nicht durchgeführt werden!", "AIT2 Suchtmittelnachweis");
                     else
                         TMessageBox.ShowError("Bei der Datensicherung ist ein Fehler aufgetreten (Code " + p.ExitCode + ")!", "AIT2 Suchtmittelnachweis");
@@ -458,15 +459,13 @@ namespace FensaRex
         }
 
         /// <summary>
-        /// Marks the prescription number (e-prescription form) and the vignette number: red when
-        /// the vignette is reported stolen.
+        /// Colours the prescription number and the vignette number by their validity (the stolen
+        /// vignettes are checked when the voucher is saved).
         /// </summary>
         internal void CheckKBSG_RezeptNummerValid()
         {
             BelegnummerManager.CheckKBRezeptNummerValid(null, txtKBRezeptNummer);
-            bool? bGestohlen = BelegnummerManager.IsGestohlen(txtKBSGVignette.Text);
-            txtKBSGVignette.Foreground = bGestohlen == true ? Brushes.Red : Brushes.Black;
-            txtKBSGVignette.ToolTip = bGestohlen == true ? "Diese Vignette ist als gestohlen gemeldet!" : null;
+            BelegnummerManager.CheckKBSGVignetteValid(null, txtKBSGVignette);
         }
 
         private void txtKBZaehlMengeSG2_LostFocus(object sender, RoutedEventArgs e)
@@ -583,20 +582,19 @@ namespace FensaRex
 
         #region Stammdaten-Ribbon: Datendienst und Schnittstelle
 
-        /// <summary>Imports a narcotics data-service file.</summary>
+        /// <summary>Imports a data-service file (narcotics and suppliers).</summary>
         private void rbSuchtmittelImportieren_Click(object sender, RoutedEventArgs e)
         {
             var dlg = new DatendienstUpdateInfoDialog(false) { Owner = this, WindowStartupLocation = WindowStartupLocation.CenterOwner };
             dlg.ShowDialog();
             mcb.Stammdaten_LoadSuchtmittelListe();
-            ReloadListenSuchtmittel();
+            mcb.Stammdaten_LoadLieferantenListe();
         }
 
         /// <summary>Merges locally kept narcotics into those of the data service.</summary>
         private void rbSuchtmittelUeberfuehren_Click(object sender, RoutedEventArgs e)
         {
             ShowSuchtmittelZusammenFuehrung(true);
-            mcb.Stammdaten_LoadSuchtmittelListe();
         }
 
         /// <summary>Reads a PZN/barcode list (a header line, then "PZN;EAN" a line) into the PZN-EAN table.</summary>
@@ -646,8 +644,6 @@ namespace FensaRex
             }
             mcb.Stammdaten_LoadSuchtmittelListe();
             mcb.Stammdaten_LoadLieferantenListe();
-            ReloadListenSuchtmittel();
-            ReloadListenLieferant();
         }
 
         #endregion
@@ -746,21 +742,10 @@ namespace FensaRex
 
         #region Druckvorschau
 
-        /// <summary>Prints the document of the print preview on the default printer.</summary>
+        /// <summary>Prints the document of the print preview on the default printer of the parameters.</summary>
         private void btnPrintDefaultPrinter_Click(object sender, RoutedEventArgs e)
         {
-            if (viewer.XpsDocument == null)
-                return;
-            try
-            {
-                var pd = new PrintDialog();
-                pd.PrintQueue = new System.Printing.LocalPrintServer().GetPrintQueue(MainCodeBehind.GetDefaultPrinterName());
-                XpsPrinter.PrintDocument(viewer.XpsDocument, pd, viewer.JobName);
-            }
-            catch (Exception ex)
-            {
-                ExceptionManager.ShowErrorWithExceptionAndOK(ex, "Fehler beim Drucken!");
-            }
+            viewer.PrintOnDefaultPrinter();
         }
 
         #endregion

@@ -64,6 +64,7 @@ namespace FensaRex
             logbo = BusinessObjectFactory.CreateLoginBO();
 
             mcb = new MainCodeBehind(this);
+            mcb.Init();
 
             InitializeComponent();
 
@@ -97,7 +98,7 @@ namespace FensaRex
             Loaded += Main_Loaded;
         }
 
-        /// <summary>A year chosen in one of the year boxes: all boxes show it and the journal follows.</summary>
+        /// <summary>A year chosen in one of the year boxes: all boxes show it and the journal and the list shown follow.</summary>
         private void UIBindingHelper_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName != nameof(UIBindingHelper.Jahr) || UIBindingHelper.Current.Jahr == null)
@@ -111,6 +112,8 @@ namespace FensaRex
                 cmb.UpdateOverlay();
             if (_Loaded && PermissionManager.GetIsLoggedIn())
                 LoadJournalWithThread(false);
+            if (_Loaded && rtListen.IsSelected)
+                UpdateListenMembers();
         }
 
         private void Main_Loaded(object sender, RoutedEventArgs e)
@@ -208,8 +211,9 @@ namespace FensaRex
                 rrb.IsChecked = true;
 
             SelectTabZuordnung(tz);
-            _BuchungsstatusInfo.Select(tz.RT, rrb);
-            DoOnlyLoadData(rrb);
+            // The list pages' own Checked handlers create their list after this call.
+            if (tz.RT != rtListen)
+                DoOnlyLoadData(rrb);
             FocusTabZuordnung(tz);
         }
 
@@ -220,6 +224,7 @@ namespace FensaRex
                 tiOuter.IsSelected = true;
             if (!tz.TI.IsSelected)
                 tz.TI.IsSelected = true;
+            _BuchungsstatusInfo.Select(tz.RT, tz.RRB);
         }
 
         /// <summary>Loads what the page of a radio button shows, without changing the selection.</summary>

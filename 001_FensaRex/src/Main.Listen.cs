@@ -64,7 +64,7 @@ namespace FensaRex
                 case ListenArt.Deckblatt: return cpbListenDeckblatt;
                 case ListenArt.Rezeptkontrolle:
                 case ListenArt.Kontrollliste: return cpbListenRezeptkontrolle;
-                default: return cpbJournal;
+                default: return null;
             }
         }
 
@@ -127,9 +127,6 @@ namespace FensaRex
                 case ListenArt.Bestand:
                 case ListenArt.Rezeptkontrolle:
                     return txtLStichtag.SelectedDate.HasValue;
-                case ListenArt.Journal:
-                    int iJahr;
-                    return int.TryParse(txtLJahr.Text, out iJahr) && iJahr > 1900;
                 case ListenArt.Suchtmittelkonto:
                     return acbLSuchtmittel.SelectedItem != null;
                 case ListenArt.Deckblatt:
@@ -169,8 +166,7 @@ namespace FensaRex
                         lb.CreateLiefKtoORKundenKtoORJournal();
                         break;
                     case ListenArt.Deckblatt:
-                        if (lb.Abschluss != null)
-                            lb.CreateDeckblatt();
+                        lb.CreateDeckblatt();
                         break;
                     case ListenArt.Rezeptkontrolle:
                         if (bAbfrage)
@@ -230,59 +226,41 @@ namespace FensaRex
             }), TThreadOperation.Reports);
         }
 
-        private void ReloadListenSuchtmittel()
+        /// <summary>Fills a filter box without the fill counting as the user's choice.</summary>
+        private void SetListenItems(Action fill)
         {
             _updatingListenMembers = true;
             try
             {
-                acbLSuchtmittel.ItemsSource = sbo.GetSuchtmittel().OrderBy(n => n.Bezeichnung).ToList().ToPflegeList("Bezeichnung", n => ((Suchtmittel)n).IstDeaktiviert);
+                fill();
             }
             finally
             {
                 _updatingListenMembers = false;
             }
+        }
+
+        private void ReloadListenSuchtmittel()
+        {
+            SetListenItems(() => acbLSuchtmittel.ItemsSource = sbo.GetSuchtmittel().OrderBy(n => n.Bezeichnung).ToList().ToPflegeList("Bezeichnung", n => ((Suchtmittel)n).IstDeaktiviert));
         }
 
         private void ReloadListenKunden()
         {
-            _updatingListenMembers = true;
-            try
-            {
-                acbListenKunde.ItemsSource = gpbo.Kunden.ToPflegeList("NameDisplay SVNrOderKundenNummer", n => ((Kunde)n).istDeaktiviert);
-            }
-            finally
-            {
-                _updatingListenMembers = false;
-            }
+            SetListenItems(() => acbListenKunde.ItemsSource = gpbo.Kunden.ToPflegeList("NameDisplay SVNrOderKundenNummer", n => ((Kunde)n).istDeaktiviert));
         }
 
         private void ReloadListenLieferant()
         {
-            _updatingListenMembers = true;
-            try
-            {
-                acbListenLieferant.ItemsSource = gpbo.Lieferanten.ToPflegeList("Name", n => ((Lieferant)n).istDeaktiviert);
-            }
-            finally
-            {
-                _updatingListenMembers = false;
-            }
+            SetListenItems(() => acbListenLieferant.ItemsSource = gpbo.Lieferanten.ToPflegeList("Name", n => ((Lieferant)n).istDeaktiviert));
         }
 
         /// <summary>The year-end closings for the cover sheet, latest first.</summary>
         private void ReloadListenJahresabschlussListe()
         {
-            _updatingListenMembers = true;
-            try
-            {
-                cboLAbschlussJahr.ItemsSource = abo.GetAbschluesse()
-                    .Where(n => n.Typ == (int)AbschlussTyp.JahresAbschluss && n.Status == (int)AbschlussStatus.Abgeschlossen)
-                    .OrderByDescending(n => n.Jahr).ToList().ToPflegeList("Jahr");
-            }
-            finally
-            {
-                _updatingListenMembers = false;
-            }
+            SetListenItems(() => cboLAbschlussJahr.ItemsSource = abo.GetAbschluesse()
+                .Where(n => n.Typ == (int)AbschlussTyp.JahresAbschluss && n.Status == (int)AbschlussStatus.Abgeschlossen)
+                .OrderByDescending(n => n.Jahr).ToList().ToPflegeList("Jahr"));
         }
 
         /// <summary>The strengths of the narcotic chosen for the narcotic account.</summary>
@@ -292,15 +270,7 @@ namespace FensaRex
                 return false;
 
             Suchtmittel sm = acbLSuchtmittel.SelectedItem.GetObject<Suchtmittel>();
-            _updatingListenMembers = true;
-            try
-            {
-                acbLStaerke.ItemsSource = sm == null ? null : sm.StaerkeStueck.Where(n => n.IstAktiv).OrderBy(n => n.Staerke).ThenBy(n => n.StueckZahl).ToList().ToPflegeList("GesamtBezeichnung");
-            }
-            finally
-            {
-                _updatingListenMembers = false;
-            }
+            SetListenItems(() => acbLStaerke.ItemsSource = sm == null ? null : sm.StaerkeStueck.Where(n => n.IstAktiv).OrderBy(n => n.Staerke).ThenBy(n => n.StueckZahl).ToList().ToPflegeList("GesamtBezeichnung"));
             UpdateListenMembers();
             return false;
         }
@@ -367,11 +337,13 @@ namespace FensaRex
 
         private void txtLStichtag_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Enter takes a typed date over at once.
+            // Enter takes a typed date over at once (its change creates the list); in the
+            // prescription check it starts the query as its button does.
             if (e.Key == Key.Enter)
             {
                 TakeOverTypedStichtag();
-                UpdateListenMembers(lbo != null && lbo.AktuelleListe == ListenArt.Rezeptkontrolle);
+                if (lbo == rezeptkontrolle)
+                    btnLAbfragen_Click(btnLAbfragen, e);
                 e.Handled = true;
             }
         }

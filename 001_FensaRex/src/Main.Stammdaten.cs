@@ -93,11 +93,15 @@ namespace FensaRex
                 EditBenutzer();
         }
 
-        private void ShowPflegeDialog(Window dlg, Action reload)
+        /// <summary>A new entry created by the dialog is selected and scrolled to by the reload.</summary>
+        private void ShowPflegeDialog(TDialogWindow dlg, Action reload)
         {
             dlg.Owner = this;
             dlg.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             dlg.ShowDialog();
+            mcb.Stammdaten_Lieferant_Created = dlg.NewCreated as Lieferant ?? mcb.Stammdaten_Lieferant_Created;
+            mcb.Stammdaten_Kunde_Created = dlg.NewCreated as Kunde ?? mcb.Stammdaten_Kunde_Created;
+            mcb.Stammdaten_Benutzer_Created = dlg.NewCreated as Benutzer ?? mcb.Stammdaten_Benutzer_Created;
             reload();
             PermissionManagerUI.SubUpdateStammdaten();
         }
@@ -151,7 +155,7 @@ namespace FensaRex
                 return;
             }
 
-            string sLog = SuchtmittelPflege.UpdateSuchtmittelFromFields(detailsSuchtmittel, sm);
+            SuchtmittelPflege.UpdateSuchtmittelFromFields(detailsSuchtmittel, sm);
             if (string.IsNullOrWhiteSpace(sm.Bezeichnung))
             {
                 TMessageBox.ShowError("Bitte geben Sie eine Bezeichnung ein!", "AIT2 Suchtmittelnachweis");
@@ -159,19 +163,16 @@ namespace FensaRex
                 return;
             }
 
+            // Insert and update write the changes to the protocol themselves.
             try
             {
                 if (_neuesSuchtmittel != null)
                 {
                     sbo.InsertSuchtmittel(sm);
-                    Utils.LogWithNewEntities("Das Suchtmittel '" + sm.Bezeichnung + "' wurde angelegt.", Utils.LogEintragTyp.Benutzeraktion);
+                    mcb.Stammdaten_Suchtmittel_Created = sm;
                 }
                 else
-                {
                     sbo.UpdateSuchtmittel(sm);
-                    if (sLog != "")
-                        Utils.LogWithNewEntities("Das Suchtmittel '" + sm.Bezeichnung + "' wurde geändert: " + sLog, Utils.LogEintragTyp.Benutzeraktion);
-                }
             }
             catch (Exception ex)
             {
@@ -192,8 +193,10 @@ namespace FensaRex
             if (MessageBoxResult.Yes != TMessageBox.Show("Wollen Sie das Suchtmittel '" + sm.Bezeichnung + "' " + (bDeaktivieren ? "deaktivieren" : "reaktivieren") + "?", "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Asterisk, MessageBoxResult.Yes))
                 return;
             sm.IstDeaktiviert = bDeaktivieren;
+            // The update writes the change to the protocol; the next data-service export carries a reactivation.
             sbo.UpdateSuchtmittel(sm);
-            Utils.LogWithNewEntities("Das Suchtmittel '" + sm.Bezeichnung + "' wurde " + (bDeaktivieren ? "deaktiviert." : "reaktiviert."), Utils.LogEintragTyp.Benutzeraktion);
+            if (bDeaktivieren) DatendienstManager.lstReaktivierungSuchtmittel.Remove(sm.SuchtmittelNr);
+            else DatendienstManager.lstReaktivierungSuchtmittel.Add(sm.SuchtmittelNr);
             mcb.Stammdaten_LoadSuchtmittelListe();
         }
 
@@ -210,18 +213,25 @@ namespace FensaRex
             mcb.Stammdaten_LoadKundenListe();
         }
 
+        /// <summary>Whether the user may change the entries of the page shown (the rights set the pages' IsNotReadOnly).</summary>
+        private bool StammdatenSeiteAenderbar
+        {
+            get { return new[] { tiSuchtmittel, tiLieferanten, tiKunden, tiBenutzer }.Any(n => n.IsSelected && n.IsNotReadOnly); }
+        }
+
         private void rbGeschaeftsPartnerNeu_Click(object sender, RoutedEventArgs e)
         {
-            NewGeschaeftspartner();
+            if (StammdatenSeiteAenderbar) NewGeschaeftspartner();
         }
 
         private void rbGeschaeftsPartnerAendern_Click(object sender, RoutedEventArgs e)
         {
-            EditGeschaeftspartner();
+            if (StammdatenSeiteAenderbar) EditGeschaeftspartner();
         }
 
         private void rbGeschaeftsPartnerLoeschen_Click(object sender, RoutedEventArgs e)
         {
+            if (!StammdatenSeiteAenderbar) return;
             if (tiSuchtmittel.IsSelected) DeleteSuchtmittel();
             else if (tiLieferanten.IsSelected) DeleteLieferant();
             else if (tiKunden.IsSelected) DeleteKunde();
@@ -417,11 +427,9 @@ namespace FensaRex
 
         #region Dokumente der Benutzer
 
-        private bool _bBenutzerDokumenteGeaendert = false;
-
+        /// <summary>Changed documents of a user show as an enabled save button (adding documents enables it directly).</summary>
         internal void SetBenutzerDokument_Changed(bool bChanged)
         {
-            _bBenutzerDokumenteGeaendert = bChanged;
             SetBenutzerDokument_SpeichernEnabled(bChanged);
             SetBenutzerDokument_VerwerfenEnabled(bChanged);
         }
@@ -483,7 +491,7 @@ namespace FensaRex
         /// </summary>
         private bool CheckUnchangedBenutzerDokumente(object o = null)
         {
-            if (!_bBenutzerDokumenteGeaendert || IsIn_CheckUnchangedBenutzerDokumente > 0)
+            if (!cmdBenutzerDokumenteSpeichern.IsEnabled || IsIn_CheckUnchangedBenutzerDokumente > 0)
                 return true;
 
             IsIn_CheckUnchangedBenutzerDokumente++;
@@ -500,7 +508,7 @@ namespace FensaRex
                 IsIn_CheckUnchangedBenutzerDokumente--;
             }
             // Cancel, or a save that failed, keeps the changes: the caller stops.
-            return !_bBenutzerDokumenteGeaendert;
+            return !cmdBenutzerDokumenteSpeichern.IsEnabled;
         }
 
         #endregion
@@ -513,7 +521,9 @@ namespace FensaRex
             if (ss == null)
                 return;
             ss.IstAktiv = true;
-            DatendienstManager.lstReaktivierungStaerkeStueck.Remove(ss.StaerkeStueckNr);
+            // Marked for the next data-service export, which hands the reactivation on.
+            if (!DatendienstManager.lstReaktivierungStaerkeStueck.Contains(ss.StaerkeStueckNr))
+                DatendienstManager.lstReaktivierungStaerkeStueck.Add(ss.StaerkeStueckNr);
             sbo.en.SaveChanges();
             Utils.LogWithNewEntities("Die Packung '" + ss.GesamtBezeichnung + "' wurde reaktiviert.", Utils.LogEintragTyp.Benutzeraktion);
             mcb.Stammdaten_LoadSuchtmittelListe();
@@ -525,7 +535,8 @@ namespace FensaRex
             if (su == null)
                 return;
             su.IstAktiv = true;
-            DatendienstManager.lstReaktivierungSubstanzUmrechnung.Remove(su.SubstanzUmrechnungNr);
+            if (!DatendienstManager.lstReaktivierungSubstanzUmrechnung.Contains(su.SubstanzUmrechnungNr))
+                DatendienstManager.lstReaktivierungSubstanzUmrechnung.Add(su.SubstanzUmrechnungNr);
             sbo.en.SaveChanges();
             Utils.LogWithNewEntities("Die Substanzgröße Nr. " + su.SubstanzUmrechnungNr + " wurde reaktiviert.", Utils.LogEintragTyp.Benutzeraktion);
             mcb.Stammdaten_LoadSuchtmittelListe();

@@ -94,6 +94,7 @@ namespace FensaRex
             Main m = MainWindow;
             bool bEdit = PermissionManager.GetPermissionSuchtmittel();
             m.detailsSuchtmittel.IsReadOnly = !bEdit;
+            m.tiSuchtmittel.IsNotReadOnly = bEdit;
             m.cmiSuchtmittelNeu.IsEnabled = bEdit;
             m.cmiSuchtmittelBearbeiten.IsEnabled = bEdit;
             m.cmiSuchtmittelLoeschen.IsEnabled = bEdit;
@@ -108,6 +109,7 @@ namespace FensaRex
             Main m = MainWindow;
             bool bEdit = PermissionManager.GetPermissionGeschaeftspartner();
             m.detailsLieferant.IsReadOnly = !bEdit;
+            m.tiLieferanten.IsNotReadOnly = bEdit;
             m.cmiLieferantNeu.IsEnabled = bEdit;
             m.cmiLieferantBearbeiten.IsEnabled = bEdit;
             m.cmiLieferantLoeschen.IsEnabled = bEdit;
@@ -120,6 +122,7 @@ namespace FensaRex
             Main m = MainWindow;
             bool bEdit = PermissionManager.GetPermissionGeschaeftspartner();
             m.detailsKunde.IsReadOnly = !bEdit;
+            m.tiKunden.IsNotReadOnly = bEdit;
             m.cmiKundeNeu.IsEnabled = bEdit;
             m.cmiKundeBearbeiten.IsEnabled = bEdit;
             m.cmiKundeLoeschen.IsEnabled = bEdit;
@@ -132,6 +135,7 @@ namespace FensaRex
             Main m = MainWindow;
             bool bEdit = PermissionManager.GetPermissionSuperuser();
             m.detailsBenutzer.IsReadOnly = !bEdit;
+            m.tiBenutzer.IsNotReadOnly = bEdit;
             m.cmiBenutzerNeu.IsEnabled = bEdit;
             m.cmiBenutzerBearbeiten.IsEnabled = bEdit;
             m.cmiBenutzerLoeschen.IsEnabled = bEdit;

@@ -376,8 +376,7 @@ namespace DraleRia
             var lenX = x.Length;
             var lenY = y.Length;
             // Both indexes move together on plain characters. After a digit run, each index
-            // already points past its number, and the loop's own step then skips one more
-            // character, so the character right after a number is never compared.
+            // points past its number, and the character there is compared at once.
             for (int idxX = 0, idxY = 0; idxX < lenX && idxY < lenY; idxX++, idxY++)
             {
                 if (Char.IsDigit(x[idxX]) && Char.IsDigit(y[idxY]))

@@ -25,32 +25,22 @@ namespace DraleRia
         private readonly Dictionary<string, bool> _expandedState = new Dictionary<string, bool>();
         private List<TCollectionViewGroup> _groups = new List<TCollectionViewGroup>();
         private List<object> _ungrouped = new List<object>();
-        private FilterGroupSortBase _customFilterGroupSort;
-        private bool _needsRefresh;
+        private readonly FilterGroupSortBase _customFilterGroupSort;
+        private string _builtShape;
         private bool _flattenOnly;
         private int _maxGroupLevel;
         private int _itemCount;
         private int _allItemCount;
 
-        public TCollectionView(IEnumerable source, Func<TCollectionView, FilterGroupSortBase> createFilterGroupSort = null)
-            : this(source, createFilterGroupSort, new ArrayList())
+        public TCollectionView(IEnumerable source, Func<TCollectionView, FilterGroupSortBase> createFilterGroupSort)
+            : base(new ArrayList())
         {
-        }
-
-        private TCollectionView(IEnumerable source, Func<TCollectionView, FilterGroupSortBase> createFilterGroupSort, ArrayList flattened)
-            : base(flattened)
-        {
-            FlattenedList = flattened;
+            FlattenedList = (ArrayList)SourceCollection;
             _source = source;
             TSortDescriptions = new ObservableCollection<TSortDescription>();
-            // Changed sorting or grouping takes effect with the next Refresh, as callers refresh
-            // explicitly after their changes.
-            TSortDescriptions.CollectionChanged += (s, e) => _needsRefresh = true;
-            _groupDescriptions.CollectionChanged += (s, e) => _needsRefresh = true;
             if (source is INotifyCollectionChanged)
                 ((INotifyCollectionChanged)source).CollectionChanged += OnSourceCollectionChanged;
-            if (createFilterGroupSort != null)
-                _customFilterGroupSort = createFilterGroupSort(this);
+            _customFilterGroupSort = createFilterGroupSort(this);
             Refresh();
         }
 
@@ -66,11 +56,6 @@ namespace DraleRia
         public FilterGroupSortBase CustomFilterGroupSort
         {
             get { return _customFilterGroupSort; }
-            set
-            {
-                _customFilterGroupSort = value;
-                _needsRefresh = true;
-            }
         }
 
         public IGrouper CustomGroup
@@ -93,9 +78,19 @@ namespace DraleRia
             get { return _allItemCount; }
         }
 
+        /// <summary>
+        /// True when sorting, grouping (directions included) or a filter string changed since the
+        /// last rebuild. Changes take effect with the next Refresh, as callers refresh explicitly
+        /// after their changes; ItemCollection (Items.NeedsRefresh, Items.Refresh) asks this too.
+        /// </summary>
+        public override bool NeedsRefresh
+        {
+            get { return _builtShape != Shape() || base.NeedsRefresh; }
+        }
+
         public bool NeedsReferesh
         {
-            get { return _needsRefresh || NeedsRefresh; }
+            get { return NeedsRefresh; }
         }
 
         public dlgSyncViewPos SyncViewPosition { get; set; }
@@ -165,7 +160,7 @@ namespace DraleRia
         /// <summary>The innermost groups, those without subgroups.</summary>
         public List<TCollectionViewGroup.LevelGroup> GetAllGroupsLeaves()
         {
-            return GetAllGroups().Where(n => n.SubGroups.Count == 0).Select(n => new TCollectionViewGroup.LevelGroup(n.Level, n)).ToList();
+            return GetAllGroups().Where(n => n.SubGroups.Count == 0).Select(n => new TCollectionViewGroup.LevelGroup(n)).ToList();
         }
 
         public List<TCollectionViewGroup> GetExpandedGroups()
@@ -218,8 +213,15 @@ namespace DraleRia
                 BuildGroups();
             _flattenOnly = false;
             Flatten();
-            _needsRefresh = false;
             base.RefreshOverride();
+        }
+
+        private string Shape()
+        {
+            FilterGroupSortBase fgs = _customFilterGroupSort;
+            return string.Join("|", TSortDescriptions.Select(n => "s" + n.PropertyName + n.Direction)
+                .Concat(_groupDescriptions.OfType<TGroupDescription>().Select(n => "g" + n.PropertyName + n.Direction))
+                .Concat(fgs == null ? new string[0] : new[] { fgs.FilterStringAccess, fgs.InvisibleFilterStringAccess }));
         }
 
         private void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -230,6 +232,7 @@ namespace DraleRia
         /// <summary>Filters and sorts the source items and puts them into their groups.</summary>
         private void BuildGroups()
         {
+            _builtShape = Shape();
             foreach (TCollectionViewGroup group in GetAllGroups())
                 _expandedState[group.Key] = group.IsExpandedNoEvent;
 
@@ -325,13 +328,11 @@ namespace DraleRia
     {
         public class LevelGroup
         {
-            public LevelGroup(int level, TCollectionViewGroup group)
+            public LevelGroup(TCollectionViewGroup group)
             {
-                Level = level;
                 Group = group;
             }
 
-            public int Level { get; private set; }
             public TCollectionViewGroup Group { get; private set; }
         }
 
@@ -423,11 +424,6 @@ namespace DraleRia
                 sub.CollectRecursive(result);
         }
 
-        public override string ToString()
-        {
-            return Name == null ? "" : Name.ToString();
-        }
-
         public event PropertyChangedEventHandler PropertyChanged;
 
         private void RaisePropertyChanged(string propertyName)
@@ -480,11 +476,6 @@ namespace DraleRia
         public object Clone()
         {
             return new TGroupDescription(PropertyName, Direction, UIName);
-        }
-
-        public override string ToString()
-        {
-            return UIName;
         }
     }
 
