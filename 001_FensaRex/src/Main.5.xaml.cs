@@ -143,7 +143,7 @@ namespace FensaRex
                                 ListenBO blo = new ListenBO(UIBindingHelper.Current.Jahr.Jahr
                                                                 , this.Dispatcher);
 
-                                blo.AktuelleListe = ListenArt.SelektiverJournalDruck;
+                                blo.AktuelleListe = ListenArt.Kontrollliste;
 
                                 List<object> journalpositionen = new List<object>();
                                 // Journals are loaded once per distinct year of the affected

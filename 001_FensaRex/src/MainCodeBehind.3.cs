@@ -43,9 +43,10 @@ namespace FensaRex
             _m.pvLBLB.Dokumente.RemoveItem = new TListBox.RemoveOneItem(DokumentQueues_RemoveOneItem);
             _m.pvLBLB.Dokumente.AddOneItem = new TListBox.RemoveOneItem(DokumentQueues_AddOneItem);
             _m.pvLBLB.DokumenteQueue.RemoveItem = new TListBox.RemoveOneItem(DokumentQueues_RemoveOneItem);
-            // Items entering the queue go through AddOneItemCleanDBReferences, not
-            // DokumentQueues_AddOneItem as the document list does. The two add paths differ by
-            // design; do not merge them.
+            // A list's AddOneItem puts the entries that leave it into the target list: the queue's
+            // (AddOneItemCleanDBReferences) moves queue entries, the document list's
+            // (DokumentQueues_AddOneItem) gives them back to the queue or offers a copy. The two
+            // add paths differ by design; do not merge them.
             _m.pvLBLB.DokumenteQueue.AddOneItem = new TListBox.RemoveOneItem(AddOneItemCleanDBReferences);
             _m.pvLBLB.DokumenteQueue.SetBackground(br);
             // IsBeleg marks the document list and IsQueue marks the queue beside it. Every list
@@ -149,7 +150,7 @@ namespace FensaRex
             _m.pvLBBenutzer.FilesDropped += new PreviewListBox.FilesDroppedEventHandler(pvLB_FilesDropped);
             _m.pvLBBenutzer.MoveQueueDisabled = true;
 
-            // Both trash bins of each list add items through AddOneItemCleanDBReferencesAndDrop,
+            // Entries leaving either trash bin of a list go through AddOneItemCleanDBReferencesAndDrop,
             // while removal uses the same handler as the document lists and queues.
             _m.pvLBLB.DokumenteTrash.IsTrash = true;
             _m.pvLBLB.DokumenteQueueTrash.IsTrash = true;

@@ -545,10 +545,9 @@ namespace FensaRex
         /// </summary>
         private static void InsertAt(object item, object listBox, DraleRia.TObservableCollection<DraleRia.ScanDataAttached> lst)
         {
-            lock (lst)
+            if (lst != null)
             {
-                // The lock is taken on lst before it is checked for null.
-                if (lst != null)
+                lock (lst)
                 {
                     lst.Insert(GetInsertPos(item, listBox, lst), item as DraleRia.ScanDataAttached);
                 }

@@ -18,7 +18,7 @@ namespace FensaRex
             return bVisible ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        /// <summary>Shows the login page and hides every tab that needs a logged-in user.</summary>
+        /// <summary>Shows and selects the login page; UpdateAllPermissions hides what needs a logged-in user.</summary>
         public static void ShowLogin()
         {
             Main m = MainWindow;

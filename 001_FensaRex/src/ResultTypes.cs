@@ -105,8 +105,8 @@ namespace FensaRex
     /// <summary>Where an entry of the merge dialogs comes from (stored in the item's Tag).</summary>
     public enum TAG
     {
-        Lokal = 1,
-        Datendienst = 2
+        Datendienst = 1,
+        Lokal = 2
     }
 
     public enum TaskBarLocation

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
@@ -21,7 +22,7 @@ namespace FensaRex
         public static readonly Brush BrushDDReaktivierung = Freeze(new SolidColorBrush(Color.FromRgb(0xFF, 0xF5, 0xA0)));
 
         /// <summary>Zoom percentages in the order of the items of the zoom box (Fixwerte.ZoomFactors).</summary>
-        public static readonly int[] ZoomLevels = new int[] { 70, 80, 90, 100, 110, 120, 130, 140, 150 };
+        public static readonly int[] ZoomLevels = DraleRia.Fixwerte.ZoomFactors.Select(n => (int)n).ToArray();
 
         public static readonly GridLength NOGRIDLENGTH = new GridLength(0);
         public static readonly GridLength ANBRUCHSPACE = new GridLength(10);

@@ -85,10 +85,6 @@ namespace BelveDex
         public PreviewListBox()
         {
             InitializeComponent();
-            Dokumente.IsBeleg = true;
-            DokumenteQueue.IsQueue = true;
-            DokumenteTrash.IsTrash = true;
-            DokumenteQueueTrash.IsTrash = true;
             _All.Add(this);
         }
 
@@ -159,7 +155,7 @@ namespace BelveDex
             // Lists of the receipt (documents and their trash) change only while it can be edited.
             if (!IsEnabledForEdit && (source == Dokumente || source == DokumenteTrash || target == Dokumente || target == DokumenteTrash))
                 return false;
-            return source.RemoveItem != null && target.AddOneItem != null;
+            return source.RemoveItem != null && source.AddOneItem != null;
         }
 
         /// <summary>
@@ -235,19 +231,19 @@ namespace BelveDex
             target.OrigPos = source == target ? source.Items.IndexOf(item) : -1;
             try
             {
-                // The source decides first whether the entry may leave it; only then the target takes it.
+                // Both callbacks are the source list's: RemoveItem decides whether the entry may leave
+                // it, AddOneItem then puts it into the target list (as the program's callbacks expect).
                 if (source.RemoveItem(source.ItemsSource, item, source, this, target, Dispatcher))
                 {
-                    target.AddOneItem(target.ItemsSource, item, target, this, source, Dispatcher);
+                    source.AddOneItem(target.ItemsSource, item, target, this, source, Dispatcher);
+                    if (source == Dokumente || target == Dokumente)
+                        DocumentChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
             finally
             {
                 target.OrigPos = -1;
             }
-
-            if (source == Dokumente || target == Dokumente || target == DokumenteTrash)
-                DocumentChanged?.Invoke(this, EventArgs.Empty);
         }
 
         #endregion

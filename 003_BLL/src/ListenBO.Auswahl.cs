@@ -41,8 +41,9 @@ namespace BLL
 
         /// <summary>
         /// Starts a page of the control list. Every OPTIMIZATION_PAGECOUNT pages the finished ones
-        /// go into a part package (xpsResult), so long lists keep few open visuals. iPosY ends 26
-        /// units below the title, where the caller's column header goes.
+        /// go into a part package (xpsResult), so long lists keep few open visuals. The title names
+        /// the documents checked (BelegnummernText); iPosY ends 26 units below it, and the caller
+        /// draws its column header 26 units higher.
         /// </summary>
         private void DoKontrolllistePagebreak(List<TDrawingVisual> tempVisuals, List<TDrawingContext> tempDCs, string sEinschraenkung, string sDruckdatum, List<XPSResult> xpsResult,
             ref int iPosY, ref string aktuellerBelegDruck, ref TDrawingVisual v, ref TDrawingContext cx, JournalEintrag je)
@@ -55,15 +56,15 @@ namespace BLL
             }
             if (je != null)
                 aktuellerBelegDruck = GetGroupingValue(je);
-            DoJournalPageBreak(tempVisuals, tempDCs, null, ref iPosY, ref v, ref cx);
+            DoJournalPageBreak(tempVisuals, tempDCs, GetDokumentUeberschrift() + " (" + BelegnummernText + ")", ref iPosY, ref v, ref cx);
             iPosY += 26;
         }
 
         /// <summary>
         /// Draws journal lines as the receipt printout does, with the column positions given
         /// (quantity, unit, start of the substance column, receipt column). bFirstPage starts a
-        /// new page before the first line; otherwise the lines continue at iPosY. A page break
-        /// repeats the column header and the group headers. Returns the height of the last line.
+        /// new page before the first line; otherwise the lines continue at iPosY. A new page gets
+        /// the control list's title and the column header. Returns the height of the last line.
         /// </summary>
         private int DoBelegdruck(bool bFirstPage, List<JournalEintrag> JournalZeilen, string Wasserzeichen, List<TDrawingVisual> tempVisuals, List<TDrawingContext> tempDCs,
             SolidColorBrush b, ref string aktuellerBeleg, ref List<string> currentGroupHeaders, Pen pLine, Pen pDoubleLine, ref int iPosY, int iTotalRows, ref int CountRows,
@@ -73,12 +74,12 @@ namespace BLL
             foreach (JournalEintrag je in JournalZeilen)
             {
                 string sIndikator = je.GetGroupHeaders();
-                bool bNewPage = CalcJournalzeilenPageBreak(iPosY, aktuellerBelegDruck, je, sIndikator != aktuellerBeleg, out estimatedHeight) || bFirstPage || cx == null;
+                bool bNewPage = CalcJournalzeilenPageBreak(iPosY, aktuellerBelegDruck, je, sIndikator != aktuellerBeleg, out estimatedHeight) || bFirstPage;
                 if (bNewPage)
                 {
                     bFirstPage = false;
                     aktuellerBelegDruck = GetGroupingValue(je);
-                    DoJournalPageBreak(tempVisuals, tempDCs, null, ref iPosY, ref v, ref cx);
+                    DoJournalPageBreak(tempVisuals, tempDCs, GetDokumentUeberschrift() + " (" + BelegnummernText + ")", ref iPosY, ref v, ref cx);
 
                     cx.DrawText(R.GetText("#", false, false, 12), new Point(40, iPosY));
                     cx.DrawText(R.GetText("Datum", false, false, 12), new Point(40 + addX, iPosY));
@@ -89,9 +90,6 @@ namespace BLL
                     iPosY += JOURNAL_HEADER_HEIGHT;
                     cx.DrawLine(pDoubleLine, new Point(40, iPosY), new Point(720, iPosY));
                     iPosY += 2;
-                    // The group headers of the first line are drawn again on the new page.
-                    currentGroupHeaders = new List<string>();
-                    aktuellerBeleg = null;
                 }
 
                 if (sIndikator != aktuellerBeleg)

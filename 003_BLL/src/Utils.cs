@@ -60,9 +60,10 @@ namespace BLL
 
         /// <summary>
         /// Writes the entry through a context of its own, so changes pending in the caller's
-        /// context are neither saved nor lost with it.
+        /// context are neither saved nor lost with it. Without a type the entry is an error (its
+        /// one caller of that form, SAPBO, logs a failed reload).
         /// </summary>
-        public static void LogWithNewEntities(string text, int typ = (int)LogEintragTyp.Benutzeraktion, int jahr = -1, int minOpenJahr = -1)
+        public static void LogWithNewEntities(string text, int typ = (int)LogEintragTyp.Fehler, int jahr = -1, int minOpenJahr = -1)
         {
             using (TORVANOREntities en = DT.GetNewEntities())
             {

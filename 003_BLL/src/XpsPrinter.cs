@@ -1,4 +1,3 @@
-using System.Printing;
 using System.Windows.Controls;
 using System.Windows.Xps.Packaging;
 
@@ -12,15 +11,7 @@ namespace BLL
     {
         public static void PrintDocument(XpsDocument document, PrintDialog dialog, string jobName)
         {
-            var sequence = document.GetFixedDocumentSequence();
-            if (dialog != null)
-            {
-                dialog.PrintDocument(sequence.DocumentPaginator, jobName);
-                return;
-            }
-            PrintQueue queue = LocalPrintServer.GetDefaultPrintQueue();
-            queue.CurrentJobSettings.Description = jobName;
-            PrintQueue.CreateXpsDocumentWriter(queue).Write(sequence);
+            (dialog ?? new PrintDialog()).PrintDocument(document.GetFixedDocumentSequence().DocumentPaginator, jobName);
         }
     }
 }

@@ -2135,7 +2135,7 @@ namespace SuchtmittelnachweisService
                         // ^^ polymorphismus ^^ //
 
                         nStep = 1; File.Create(System.IO.Path.Combine(settings.Path, strTestFN)).Close();
-                        nStep = 3; nd.MapDrive(settings.SicherungsstreckeBenutzer, settings.SicherungsstreckeKennwort);
+                        nStep = 3; nd?.MapDrive(settings.SicherungsstreckeBenutzer, settings.SicherungsstreckeKennwort);
                         nStep = 2; File.Copy(System.IO.Path.Combine(settings.Path, strTestFN), System.IO.Path.Combine(settings.SicherungsstreckePfad, strTestFN), true);
                         nStep = 5; File.Delete(System.IO.Path.Combine(settings.SicherungsstreckePfad, strTestFN));
                         nStep = 4; File.Delete(System.IO.Path.Combine(settings.Path, strTestFN));

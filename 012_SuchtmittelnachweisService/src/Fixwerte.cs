@@ -13,7 +13,8 @@ namespace SuchtmittelnachweisService
     {
         /// <summary>
         /// The three databases: 1 = store (TORVANOR), 2 = practice (TORVANOR_Ueb), 3 = update store
-        /// (TORVANOR_Upd), the numbers that GetConnString, GetDBName and DBUpgradeMgmt take.
+        /// (TORVANOR_Upd), the numbers that GetConnString, GetDBName and DBUpgradeMgmt take; DB's
+        /// server-level operations use 4 (master).
         /// </summary>
         public enum EDBModus
         {
@@ -25,29 +26,28 @@ namespace SuchtmittelnachweisService
         public const string SQL_INSTANCE = Consts.DB_NAME_TORVANOR;
 
         public static string MAIN_EXE = Consts.MAIN_EXE;
-        public static string MAIN_EXE_32 = "AIT2 Suchtmittelnachweis32.exe";
+        public static string MAIN_EXE_32 = global::DAL.DALFixwerte.MAIN_EXE_32;
 
         // Process names (without ".exe") that block an update while they run.
         public const string MAIN = "AIT2 Suchtmittelnachweis";
         public const string MAIN_32 = "AIT2 Suchtmittelnachweis32";
         public const string SCAN = "AIT2 SuchtmittelnachweisScan";
         public const string AIT2HILFE = "AIT2 SuchtmittelnachweisHilfe";
-        public const string CONNECT = "AIT2 SuchtmittelnachweisConnect";
+        public const string CONNECT = global::DAL.DALFixwerte.CONNECT;
         public const string SETUP = "msiexec";
 
         // Files of the program update ZIP (see ImportUpdate) and the files handed to the main
-        // program with /ddxml and /ddxmlgestohlen.
+        // program with /ddxml and /ddxmlgestohlen; the data service is SM.zip (holding SM.xml), as
+        // the main program's own import dialog names it.
         public const string SETUP_MSI = "AIT2Suchtmittelnachweis.msi";
         public const string SETUP_CAB = "SMWN1.cab";
-        public const string DATENDIENST_ZIP = "Datendienst.zip";
+        public const string DATENDIENST_ZIP = "SM.zip";
         public const string GESTOHLEN_ZIP = "Gestohlen.zip";
-        public const string GESTOHLEN_XML = "Gestohlen.xml";
+        public static string GESTOHLEN_XML = global::DAL.DatendienstManager.DATENDIENST_GESTOHLEN_XML;
         public const string GESTOHLEN_OUTPUTFOLDER = @"C:\DALTATROUpdate\Gestohlen";
 
         // Names of the downloads below the Stamm-URL of the Parameter table.
         public const string DOWNLOAD_PROG = "Update.zip";
-        public const string DOWNLOAD_DATENDIENST = DATENDIENST_ZIP;
-        public const string DOWNLOAD_GESTOHLEN = GESTOHLEN_ZIP;
 
         private static string _connStr;
 
@@ -65,6 +65,7 @@ namespace SuchtmittelnachweisService
             {
                 case 2: return Consts.DB_NAME_TORVANOR_Ueb;
                 case 3: return Consts.DB_NAME_TORVANOR_Upd;
+                case 4: return "master";
                 default: return Consts.DB_NAME_TORVANOR;
             }
         }
@@ -75,17 +76,15 @@ namespace SuchtmittelnachweisService
         }
 
         /// <summary>
-        /// The base connection string pointed at database iDB; bAdmin connects as ProgAdmin.
+        /// The base connection string pointed at database iDB; bAdmin connects as ProgAdmin. Null
+        /// while no connection string has been read (the service then stops).
         /// </summary>
         public static string GetConnString(int iDB, bool bAdmin = false)
         {
-            var csb = new SqlConnectionStringBuilder(_connStr ?? "") { InitialCatalog = GetDBName(iDB) };
-            if (bAdmin)
-            {
-                csb.UserID = "ProgAdmin";
-                csb.Password = MiniCrypt.DecodeString("ENCODED_ADMIN_PASSWORD_PLACEHOLDER");
-            }
-            return csb.ToString();
+            if (_connStr == null)
+                return null;
+            var csb = new SqlConnectionStringBuilder(_connStr) { InitialCatalog = GetDBName(iDB) };
+            return bAdmin ? DAL.DBUpgradeMgmt.PrepareConnectionstring(csb.ToString()).ToString() : csb.ToString();
         }
 
         public static string GetConnString(EDBModus modus, bool bAdmin = false)
@@ -105,12 +104,12 @@ namespace SuchtmittelnachweisService
 
         public static string GetDownloadURLXML()
         {
-            return SuchtmittelnachweisService.DAL.DB.GetDownloadURL() + DOWNLOAD_DATENDIENST;
+            return SuchtmittelnachweisService.DAL.DB.GetDownloadURL() + DATENDIENST_ZIP;
         }
 
         public static string GetDownloadURLXMLGestohlen()
         {
-            return SuchtmittelnachweisService.DAL.DB.GetDownloadURL() + DOWNLOAD_GESTOHLEN;
+            return SuchtmittelnachweisService.DAL.DB.GetDownloadURL() + GESTOHLEN_ZIP;
         }
 
         public static bool IsServerInstallation()

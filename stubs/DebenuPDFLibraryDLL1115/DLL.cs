@@ -73,24 +73,14 @@ namespace DebenuPDFLibraryDLL1115
 
         /// <summary>
         /// Renders the pages startPage..stopPage at dpi into files named like fileName with the page
-        /// number before the extension ("x.png" gives "x1.png"). Options: 0 BMP, 1 JPEG, 5 PNG,
-        /// 6 GIF, 7 TIFF. Returns 1 on success, 0 when locked, without document or on error.
+        /// number before the extension ("x.png" gives "x1.png"), as PNG: the one kind the program asks
+        /// for (options 5). Returns 1 on success, 0 when locked, without document or on error.
         /// </summary>
         public int DebenuPDFLibraryRenderDocumentToFile(int instanceID, double dpi, int startPage, int stopPage, int options, string fileName)
         {
             Instance inst;
             if (!_instances.TryGetValue(instanceID, out inst) || !inst.Unlocked || inst.Document == null)
                 return 0;
-            ImageFormat format;
-            switch (options)
-            {
-                case 0: format = ImageFormat.Bmp; break;
-                case 1: format = ImageFormat.Jpeg; break;
-                case 5: format = ImageFormat.Png; break;
-                case 6: format = ImageFormat.Gif; break;
-                case 7: format = ImageFormat.Tiff; break;
-                default: return 0;
-            }
             try
             {
                 using (var reader = DocLib.Instance.GetDocReader(inst.Document, new PageDimensions(dpi / 72.0)))
@@ -101,7 +91,7 @@ namespace DebenuPDFLibraryDLL1115
                     for (int page = startPage; page <= stopPage; page++)
                         using (var pageReader = reader.GetPageReader(page - 1))
                         using (var bmp = ToBitmap(pageReader.GetImage(), pageReader.GetPageWidth(), pageReader.GetPageHeight(), dpi))
-                            bmp.Save(name + page + Path.GetExtension(fileName), format);
+                            bmp.Save(name + page + Path.GetExtension(fileName), ImageFormat.Png);
                 }
             }
             catch (Exception)

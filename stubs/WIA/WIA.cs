@@ -39,8 +39,6 @@ namespace WIA
             _props = props.ToList();
         }
 
-        internal object ValueOf(int id) => _props.First(x => x.PropertyID == id).Value;
-
         public IEnumerator GetEnumerator() => _props.GetEnumerator();
     }
 
@@ -68,19 +66,19 @@ namespace WIA
     {
         internal Item()
         {
-            // Horizontal resolution and brightness.
-            Properties = new Properties(new Property(6147, 300), new Property(6154, 0));
+            // Brightness.
+            Properties = new Properties(new Property(6154, 0));
         }
 
         public Properties Properties { get; }
 
         /// <summary>
-        /// Scans one A4 page at the set resolution: a blank white page, encoded in the format whose
-        /// GUID is given (BMP when none).
+        /// Scans one A4 page at 300 dpi: a blank white page, encoded in the format whose GUID is
+        /// given (BMP when none).
         /// </summary>
         public object Transfer(string FormatID)
         {
-            int dpi = Convert.ToInt32(Properties.ValueOf(6147));
+            const int dpi = 300;
             Guid guid = new Guid(FormatID);
             ImageFormat format = new[] { ImageFormat.Bmp, ImageFormat.Png, ImageFormat.Gif, ImageFormat.Jpeg, ImageFormat.Tiff }
                 .FirstOrDefault(f => f.Guid == guid) ?? ImageFormat.Bmp;

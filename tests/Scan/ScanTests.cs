@@ -78,14 +78,13 @@ namespace Tests.Scan
     public class RotationTests
     {
         [Fact]
-        public void UpsideDownPageIsTurnedAndItsCodesCopied()
+        public void UpsideDownFileIsTurnedAndItsCodesCopied()
         {
-            var sd = new ScanData { ImageBytes = Gif(BarcodeTests.Page(true)), docScan = new DocumentScan() };
-            byte[] low = null, high = null;
-            DocumentScan.Scale(sd.ImageBytes, ref low, ref high);
-            sd.BitmapLowRes = low;
-            sd.BitmapHighRes = high;
-            sd.lstBarcodes = Barcode.GetBarcodes(new Bitmap(new MemoryStream(sd.ImageBytes)));
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".gif");
+            BarcodeTests.Page(true).Save(file, ImageFormat.Gif);
+            ScanData sd = DocumentScan.DoLoadDokumentFromFile(file, 0, ScanLogic.PDF2Image).Single();
+            File.Delete(file);
+            Assert.Equal(BarcodeTests.REZEPT, sd.RezeptNr);
 
             double angle = ScanLogic.GetRotation(sd.lstBarcodes, sd, 0);
             Assert.InRange(angle, 160, 200);

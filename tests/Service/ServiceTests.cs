@@ -180,6 +180,8 @@ namespace Tests.Service
                 Assert.Equal("Prog", cs.UserID);
                 Assert.Equal("TORVANOR_Upd", new System.Data.SqlClient.SqlConnectionStringBuilder(Fixwerte.GetConnString(3)).InitialCatalog);
                 Assert.Equal("TORVANOR", new System.Data.SqlClient.SqlConnectionStringBuilder(Fixwerte.GetConnString(TransPortStatics.DBType.DB_NORMAL)).InitialCatalog);
+                // DB's server-level operations (attach, detach, restore, drop) run from master.
+                Assert.Equal("master", new System.Data.SqlClient.SqlConnectionStringBuilder(Fixwerte.GetConnString(4)).InitialCatalog);
 
                 // The 32-bit program gets the same config.
                 Assert.True(ConfigMgmt.FilesContentsAreEqual(config, config32));

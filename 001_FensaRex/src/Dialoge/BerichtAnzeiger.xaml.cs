@@ -10,8 +10,7 @@ namespace FensaRex.Dialoge
         {
             InitializeComponent();
             gridRoot.LayoutTransform = LayoutTransform;
-            if (dokument != null)
-                docViewer.Document = dokument.GetFixedDocumentSequence();
+            docViewer.Document = dokument.GetFixedDocumentSequence();
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Media;
-using BelveDex;
 using Ribbon;
 
 namespace FensaRex.Dialoge
@@ -11,14 +10,11 @@ namespace FensaRex.Dialoge
     /// </summary>
     public partial class InputBox : TDialogWindow
     {
-        private readonly ValueType _valueType;
-
         public InputBox(string sTitle, string sText, ValueType valueType, string sDefault, string sImageKey, string sLabel)
         {
             InitializeComponent();
             gridRoot.LayoutTransform = LayoutTransform;
 
-            _valueType = valueType;
             Title = sTitle;
             topTitle.Text = sTitle;
             topDescription.Text = sText;
@@ -37,18 +33,6 @@ namespace FensaRex.Dialoge
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            if (_valueType == ValueType.IntGroesser1)
-            {
-                int iWert;
-                if (!int.TryParse(txtEingabe.Text.Trim(), out iWert) || iWert <= 1)
-                {
-                    TMessageBox.Show("Bitte geben Sie eine ganze Zahl größer als 1 ein!", "AIT2 Suchtmittelnachweis");
-                    txtEingabe.Focus();
-                    txtEingabe.SelectAll();
-                    return;
-                }
-            }
-
             Result = txtEingabe.Text;
             DialogResult = true;
         }

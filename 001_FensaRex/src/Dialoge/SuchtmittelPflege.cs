@@ -16,9 +16,6 @@ namespace FensaRex.Dialoge
     {
         public static void FillSuchtmittelFields(SuchtmittelPflegeControl p, Suchtmittel sm)
         {
-            if (sm == null)
-                return;
-
             p.txtBezeichnung.Text = sm.Bezeichnung ?? "";
             p.chkSubstanz.IsChecked = sm.IsSubstanz;
             p.txtEinheitStaerke.Text = sm.EinheitStaerke ?? "";
@@ -36,18 +33,17 @@ namespace FensaRex.Dialoge
             p.OriginChanged = false;
         }
 
-        /// <summary>Takes the edited fields back into the narcotic; returns the changes for the log.</summary>
-        public static string UpdateSuchtmittelFromFields(SuchtmittelPflegeControl p, Suchtmittel sm)
+        /// <summary>Takes the edited fields back into the narcotic (insert and update log the changes themselves).</summary>
+        public static void UpdateSuchtmittelFromFields(SuchtmittelPflegeControl p, Suchtmittel sm)
         {
-            string log = "";
-            sm.Bezeichnung = Utils.GetChanges("Bezeichnung", p.txtBezeichnung.Text.Trim(), sm.Bezeichnung, ref log);
-            sm.EinheitStaerke = Utils.GetChanges("Einheit Stärke", p.txtEinheitStaerke.Text.Trim(), sm.EinheitStaerke, ref log);
-            sm.Einheit = Utils.GetChanges("Einheit", p.txtEinheit.Text.Trim(), sm.Einheit, ref log);
-            sm.Flunitrazepam = Utils.GetChanges("Flunitrazepam", p.chkFlunitrazepam.IsChecked == true, sm.Flunitrazepam, ref log);
-            sm.IstAnbruchZulaessig = Utils.GetChanges("Anbruch zulässig", p.chkAnbruchZulaessig.IsChecked == true, sm.IstAnbruchZulaessig, ref log);
-            sm.DD_Eigenpflege = Utils.GetChanges("Eigenpflege", p.chkEigenpflege.IsChecked == true, sm.DD_Eigenpflege, ref log);
-            sm.DD_Exportiert = Utils.GetChanges("Exportiert", p.chkExportiert.IsChecked == true, sm.DD_Exportiert, ref log);
-            return log;
+            sm.Bezeichnung = p.txtBezeichnung.Text.Trim();
+            sm.Typ = (byte)(p.chkSubstanz.IsChecked == true ? SuchtmittelTyp.Substanz : SuchtmittelTyp.FertigArzneiMittel);
+            sm.EinheitStaerke = p.txtEinheitStaerke.Text.Trim();
+            sm.Einheit = p.txtEinheit.Text.Trim();
+            sm.Flunitrazepam = p.chkFlunitrazepam.IsChecked == true;
+            sm.IstAnbruchZulaessig = p.chkAnbruchZulaessig.IsChecked == true;
+            sm.DD_Eigenpflege = p.chkEigenpflege.IsChecked == true;
+            sm.DD_Exportiert = p.chkExportiert.IsChecked == true;
         }
 
         /// <summary>Same precedence as the narcotics list: reactivation, own care, exported, new.</summary>

@@ -26,7 +26,7 @@ namespace FensaRex.Dialoge
             InitializeComponent();
             gridRoot.LayoutTransform = LayoutTransform;
             _cm = cm;
-            _cm?.ShowDefault();
+            _cm.ShowDefault();
         }
 
         public string Username { get; set; }
@@ -97,7 +97,7 @@ namespace FensaRex.Dialoge
         /// </summary>
         public static void StartModus(bool bUebungsmodus, string sUser, string sPassword, CursorManager cm)
         {
-            cm?.ShowWait();
+            cm.ShowWait();
             string sPid = Process.GetCurrentProcess().Id.ToString();
             using (new SharedMemory(Fixwerte.UEBSHAREDMEMORYGUID + sPid, new string[] { sUser, sPassword }))
             {

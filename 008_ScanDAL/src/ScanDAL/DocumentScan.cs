@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Windows.Threading;
 
 namespace ScanDAL
@@ -114,8 +115,8 @@ namespace ScanDAL
 
         /// <summary>
         /// Loads a file as pages: a PDF is rendered through pdfConverter, an image file gives one
-        /// page per frame (multi-page TIFF). Each page is stored as GIF with its thumbnails and the
-        /// barcodes read from it.
+        /// page per frame (multi-page TIFF). Each page is stored as GIF with its thumbnails, the
+        /// barcodes read from it and its prescription number.
         /// </summary>
         public static List<ScanData> DoLoadDokumentFromFile(string file, int queue, Func<byte[], Dispatcher, byte[]> pdfConverter)
         {
@@ -134,6 +135,7 @@ namespace ScanDAL
                     byte[] page = ToGif(bmp);
                     byte[] low = null, high = null;
                     Scale(page, ref low, ref high);
+                    List<Barcode> codes = Barcode.GetBarcodes(new Bitmap(bmp));
                     lst.Add(new ScanData
                     {
                         Typ = "GIF",
@@ -142,7 +144,8 @@ namespace ScanDAL
                         BitmapLowRes = low,
                         BitmapHighRes = high,
                         ScanId = i,
-                        lstBarcodes = Barcode.GetBarcodes(new Bitmap(bmp)),
+                        lstBarcodes = codes,
+                        RezeptNr = codes.FirstOrDefault(b => b.Typ == BarcodeTyp.RezeptId && Barcode.IsRezeptNummer(b.Code))?.Code,
                         docScan = new DocumentScan()
                     });
                 }

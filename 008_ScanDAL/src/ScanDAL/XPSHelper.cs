@@ -41,18 +41,17 @@ namespace ScanDAL
         }
 
         /// <summary>
-        /// Renders every page on the given dispatcher's thread and returns them as GIF.
+        /// Renders every page on the calling thread, which must be STA, and returns them as GIF.
+        /// Nothing is handed to disp: DocumentManager.GetPDFFromScanData passes the dispatcher of a
+        /// thread that waits in Join for its worker, so an Invoke there would never return.
         /// </summary>
         public static List<byte[]> GetAllPagesAsGIFFromXPS(XpsDocument doc, Dispatcher disp)
         {
-            return disp.Invoke(() =>
-            {
-                List<byte[]> pages = new List<byte[]>();
-                DocumentPaginator paginator = doc.GetFixedDocumentSequence().DocumentPaginator;
-                for (int i = 0; i < paginator.PageCount; i++)
-                    pages.Add(Encode(RenderPage(paginator, i, PAGE_DPI), new GifBitmapEncoder()));
-                return pages;
-            });
+            List<byte[]> pages = new List<byte[]>();
+            DocumentPaginator paginator = doc.GetFixedDocumentSequence().DocumentPaginator;
+            for (int i = 0; i < paginator.PageCount; i++)
+                pages.Add(Encode(RenderPage(paginator, i, PAGE_DPI), new GifBitmapEncoder()));
+            return pages;
         }
 
         /// <summary>

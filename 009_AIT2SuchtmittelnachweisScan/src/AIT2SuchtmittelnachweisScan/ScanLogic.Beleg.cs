@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using ScanDAL;
 using ScanWIA;
 
@@ -15,8 +16,8 @@ namespace AIT2SuchtmittelnachweisScan
 
         /// <summary>
         /// Scans pages as long as the feeder holds paper (one page on the flatbed). Each page is
-        /// deskewed, its barcodes are read into the page data, and with iRotate 1 a page lying upside
-        /// down is turned. ScanId is the page's running number.
+        /// deskewed, its barcodes and prescription number are read into the page data, and with
+        /// iRotate 1 a page lying upside down is turned. ScanId is the page's running number.
         /// </summary>
         internal List<ScanData> DoBelegScan(int iDark, int iRotate, int iHelligkeitsOffset, bool bDuplex)
         {
@@ -51,6 +52,7 @@ namespace AIT2SuchtmittelnachweisScan
             sd.BitmapLowRes = low;
             sd.BitmapHighRes = high;
             sd.lstBarcodes = Barcode.GetBarcodes(new Bitmap(new MemoryStream(sd.ImageBytes)));
+            sd.RezeptNr = sd.lstBarcodes.FirstOrDefault(b => b.Typ == BarcodeTyp.RezeptId && Barcode.IsRezeptNummer(b.Code))?.Code;
 
             double Angle = GetRotation(sd.lstBarcodes, sd, 0);
             if (iRotate == 1)

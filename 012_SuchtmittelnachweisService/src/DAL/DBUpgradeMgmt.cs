@@ -244,7 +244,7 @@ namespace SuchtmittelnachweisService.DAL
             return dbversion.UpgradeDB(cn, st);
         }
 
-        private static SqlConnectionStringBuilder PrepareConnectionstring(string connectionstring)
+        internal static SqlConnectionStringBuilder PrepareConnectionstring(string connectionstring)
         {
             return new SqlConnectionStringBuilder(connectionstring) { UserID = "ProgAdmin", Password = MiniCrypt.DecodeString("ENCODED_ADMIN_PASSWORD_PLACEHOLDER") };
         }
