@@ -25,7 +25,7 @@ namespace DAL
         /// <summary>
         /// TNS name of the AIT database, as the callers pass it.
         /// </summary>
-        public const string TNS = "ait";
+        private const string TNS = "ait";
 
         public static object AIT1_lck = new object();
         public static int CommProc_PId = -1;
@@ -181,7 +181,7 @@ namespace DAL
                     request.m_strRezeptNummer = data.IN_Rezeptnummer;
                     request.m_strSGVignetteNummer = data.IN_VignetteNummer;
                     request.m_strSVNummer = data.IN_SVNr;
-                    request.m_TNS = data.IN_TNS ?? TNS;
+                    request.m_TNS = data.IN_TNS;
 
                     if (!mem.Write(request))
                     {

@@ -33,10 +33,13 @@ namespace DAL
             // list is reloaded only when the value from GetPZNEANCS differs from LastChanged.
             if (LastCheck < DateTime.Now.AddSeconds(-15))
             {
-                if (SPAccess.GetPZNEANCS() != LastChanged)
+                string cs = SPAccess.GetPZNEANCS();
+                if (cs != LastChanged)
                 {
                     lstBelegNummern = SPAccess.GetPZNEAN();
+                    LastChanged = cs;
                 }
+                LastCheck = DateTime.Now;
             }
         }
 

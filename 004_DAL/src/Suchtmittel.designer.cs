@@ -406,7 +406,7 @@ namespace DAL
                 {
                     if (_AllAbpackungsBezeichnungen == null)
                         TryGetAbpackungsBezeichnungen();
-                    return _AllAbpackungsBezeichnungen ?? "";
+                    return _AllAbpackungsBezeichnungen;
                 }
             }
 
@@ -419,7 +419,7 @@ namespace DAL
                 {
                     if (_AllPZNs == null)
                         TryGetAbpackungsBezeichnungen();
-                    return _AllPZNs ?? "";
+                    return _AllPZNs;
                 }
             }
 
@@ -433,7 +433,7 @@ namespace DAL
                 {
                     if (_EANs == null)
                         GetEANs();
-                    return _EANs ?? "";
+                    return _EANs;
                 }
             }
 
@@ -467,8 +467,9 @@ namespace DAL
             public List<string> GetEANs()
             {
                 List<string> result = new List<string>();
+                EANPZNManager.Refresh();
                 foreach (string pzn in this.AllPZNs.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
-                    result.AddRange(EANPZNManager.GetEANs(pzn));
+                    result.AddRange(EANPZNManager.GetEANs(pzn.PadPZN()));
                 _EANs = String.Concat(result.Distinct().Select(n => "[" + n + "]"));
                 return result;
             }

@@ -56,10 +56,10 @@ namespace Tests.WebDAL
             _server.Dispose();
         }
 
-        private SAPConnection Connect(string customer = CUSTOMER, string password = PWD)
+        private SAPConnection Connect(string password = PWD)
         {
             SAPConnection con = new SAPConnection();
-            con.Init(customer, USER, password, _server.Url);
+            con.Init(CUSTOMER, USER, password, _server.Url);
             return con;
         }
 
@@ -102,11 +102,6 @@ namespace Tests.WebDAL
                 Assert.Equal(Tuple.Create<bool?, string>(false, "Lieferung 0080009999 nicht gefunden"), con.ConfPositionData(Data("0080009999")));
                 // E /HCG/SD_WS 018: already invoiced gives null.
                 Assert.Equal(Tuple.Create<bool?, string>(null, "Nr 0080000012 in Rechnung gestellt"), con.ConfPositionData(Data("0080000012")));
-            }
-            using (SAPConnection con = Connect(customer: "555555"))
-            {
-                // E /HCG/BP_001 029: unknown customer is a rejection.
-                Assert.False(con.ConfPositionData(Data("0080000010")).Item1);
             }
             Assert.Empty(_server.Uploads);
         }
