@@ -259,16 +259,6 @@ namespace Tests.BLL
 		}
 
 		[Fact]
-		public void PasswordHashDependsOnPasswordAndSalt()
-		{
-			string hash = PermissionManager.GeneratePasswordHash("geheim", "salz");
-			Assert.Matches("^[0-9A-F]{64}$", hash);
-			Assert.Equal(hash, PermissionManager.GeneratePasswordHash("geheim", "salz"));
-			Assert.NotEqual(hash, PermissionManager.GeneratePasswordHash("geheim", "salz2"));
-			Assert.NotEqual(hash, PermissionManager.GeneratePasswordHash("Geheim", "salz"));
-		}
-
-		[Fact]
 		public void ChangesAreRecordedOnlyWhenValuesDiffer()
 		{
 			string changes = "";

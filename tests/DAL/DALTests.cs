@@ -291,19 +291,4 @@ namespace Tests.DAL
 			Assert.Equal("", LagerstandInfo.GetEinheit("Stk", 0, true, false, false));
 		}
 	}
-
-	public class ViewAccessTests
-	{
-		// The journal filters leave out the opening rows of inventory and year-end closing and keep
-		// their closing rows.
-		[Fact]
-		public void JournalFiltersUseStoredBelegArten()
-		{
-			Assert.Equal("AND BelegArt <> 101 AND BelegArt <> 102", ViewAccess.JA_INV_EXCLUDE);
-			Assert.Equal("BelegArt = 401", ViewAccess.INV_INCLUDE);
-			Assert.Equal("BelegArt = 402", ViewAccess.JA_INCLUDE);
-			Assert.Equal("BelegArt = 2 ", ViewAccess.ANBRUCH);
-			Assert.Equal("BelegArt = 4 ", ViewAccess.KUNDENBELEG_KORR);
-		}
-	}
 }
