@@ -1249,7 +1249,10 @@ namespace SuchtmittelnachweisService
                 _bUpdateStarted = true;
 
                 if (Fixwerte.DisableDoUpdate)
+                {
+                    _bUpdateStarted = false;
                     return new ServiceMain.ServiceActionResult() { BeSilent = false, ActionResult = false, MarkAsCompleted = true, Status = "Update ist deaktiviert" };
+                }
 
 
                 // With bForce, running program processes are killed. Otherwise their presence

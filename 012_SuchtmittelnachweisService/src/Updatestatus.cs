@@ -48,6 +48,11 @@ namespace SuchtmittelnachweisService
             {
                 return false;
             }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // The installer runs as SYSTEM, so this user may not open it: it exists, so it runs.
+                return true;
+            }
         }
     }
 }

@@ -98,8 +98,12 @@ namespace Tests.Service
             var missing = executed.Where(n => !defined.Contains(n) && !definedUpd.Contains(n)).ToList();
             Assert.Empty(missing);
 
-            // spInsTemporaryScan is executed with @MetadataText since version 30.
-            Assert.Contains("@MetadataText", Init(new DBVersion033(), false).Single(p => p.Name == "spInsTemporaryScan").CommandCreate);
+            // spInsTemporaryScan is executed with @MetadataText since version 30; the backup history
+            // gives the copy columns SPAccess reads; the stolen-list mark is never NULL.
+            var final = Init(new DBVersion033(), false);
+            Assert.Contains("@MetadataText", final.Single(p => p.Name == "spInsTemporaryScan").CommandCreate);
+            Assert.Matches(@"SELECT .*CopyWhen, .*CopyStatus FROM @tmpBackup", final.Single(p => p.Name == "spBackup_GetBackupHistory").CommandCreate);
+            Assert.Matches(@"(?i)Coalesce\(.*MAX\(LastChanged\).*, 0\)", final.Single(p => p.Name == "spGestohlen_CS").CommandCreate);
         }
 
         private static byte[] DatendienstXml(string datum, bool tamper)

@@ -35,6 +35,39 @@ namespace SuchtmittelnachweisService.DAL
                 "    WHERE SicherungsstreckeHistoryNr = @SicherungsstreckeHistoryNr\r\n" +
                 "END\r\n");
 
+            // As in version 24, plus CopyWhen and CopyStatus of each database's newest
+            // SicherungsstreckeHistory row (NULL while it has none).
+            AddProc("spBackup_GetBackupHistory",
+                "CREATE PROCEDURE spBackup_GetBackupHistory\r\n" +
+                "AS\r\n" +
+                "BEGIN\r\n" +
+                "  DECLARE @tmpBackup TABLE(DBName nvarchar(255), LastBackup datetime, DBCreateDate datetime)\r\n" +
+                "  INSERT INTO @tmpBackup(DBName, LastBackup, DBCreateDate)\r\n" +
+                "  SELECT  \r\n" +
+                "     msdb.dbo.backupset.database_name,  \r\n" +
+                "     MAX(msdb.dbo.backupset.backup_finish_date) AS last_db_backup_date,\r\n" +
+                "     MAX(msdb.dbo.backupset.database_creation_date) AS DBCreateDate\r\n" +
+                "  FROM   msdb.dbo.backupmediafamily  \r\n" +
+                "     INNER JOIN msdb.dbo.backupset ON msdb.dbo.backupmediafamily.media_set_id = msdb.dbo.backupset.media_set_id  \r\n" +
+                "     INNER JOIN sys.databases ON msdb.dbo.backupset.database_name = sys.databases.name -- Bereits gelöschte Datenbank hier ausfiltern, da diese sonst immer zum Sichern vorgeschlagen werden\r\n" +
+                "  WHERE  msdb..backupset.type = 'D' \r\n" +
+                "  GROUP BY \r\n" +
+                "     msdb.dbo.backupset.database_name  \r\n" +
+                "  ORDER BY  \r\n" +
+                "     msdb.dbo.backupset.database_name \r\n" +
+                "     \r\n" +
+                "  INSERT INTO @tmpBackup\r\n" +
+                "  SELECT name, NULL, create_date FROM sys.databases WHERE name NOT IN (SELECT DBName FROM @tmpBackup)\r\n" +
+                "  \r\n" +
+                "  DELETE FROM @tmpBackup WHERE DBName LIKE '%_Upd'\r\n" +
+                "  DELETE FROM @tmpBackup WHERE DBName IN ('master', 'model', 'msdb', 'tempdb')\r\n" +
+                "  \r\n" +
+                "  SELECT tmp.DBName, tmp.LastBackup, tmp.DBCreateDate, SSH.CopyWhen, SSH.CopyStatus FROM @tmpBackup tmp\r\n" +
+                "    LEFT JOIN SicherungsstreckeHistory SSH ON SSH.SicherungsstreckeHistoryNr =\r\n" +
+                "      (SELECT MAX(SicherungsstreckeHistoryNr) FROM SicherungsstreckeHistory WHERE DBName = tmp.DBName)\r\n" +
+                "  ORDER BY tmp.DBName\r\n" +
+                "END\r\n");
+
             // The backup settings now carry the Sicherungsstrecke columns of Parameter.
             AddProc("spBackup_GetSettings",
                 "CREATE PROCEDURE spBackup_GetSettings\r\n" +
@@ -103,12 +136,12 @@ namespace SuchtmittelnachweisService.DAL
                 "END\r\n");
 
             // The newest LastChanged, which BelegnummerManager compares with the highest one of
-            // the list it holds; NULL while the table is empty.
+            // the list it holds; 0, its starting value, while the table is empty.
             AddProc("spGestohlen_CS",
                 "CREATE PROCEDURE spGestohlen_CS\r\n" +
                 "AS\r\n" +
                 "BEGIN\r\n" +
-                "  SELECT CAST(MAX(LastChanged) AS bigint) AS CS FROM GestohlenInfo\r\n" +
+                "  SELECT Coalesce(CAST(MAX(LastChanged) AS bigint), 0) AS CS FROM GestohlenInfo\r\n" +
                 "END\r\n");
 
             AddProc("spGestohlen_Clear",
