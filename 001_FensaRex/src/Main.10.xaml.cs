@@ -300,7 +300,7 @@ namespace FensaRex
             currState.txtBelegMenge.IsEnabled = bEdit;
 
             if (currState.BelegArtEcht == BelegArt.KundenBeleg ||
-                currState.BelegArtEcht == BelegArt.LieferantenBeleg)
+                currState.BelegArtEcht == BelegArt.KorrekturKundenBeleg)
             {
                 currState.txtTablettenZahl.IsEnabled = bEdit;
                 if (currState.BelegArtEcht == BelegArt.KundenBeleg)

@@ -306,6 +306,7 @@ namespace FensaRex
 					break;
 				case DAL.BelegArt.PSEUDO_Benutzer:
 					break;
+				case DAL.BelegArt.Inventur:
 				case DAL.BelegArt.Jahresabschluss:
 				case DAL.BelegArt.PSEUDO_AbschlussAufheben:
 					rtAbschluss.IsSelected = true;
@@ -416,6 +417,7 @@ namespace FensaRex
 			dtSuchtmittelStamm.Stop();
 			DAL.Suchtmittel sechs = listBoxSuchtmittel.SelectedItem.GetObject<DAL.Suchtmittel>() ?? new DAL.Suchtmittel {IsEmpty = true};
 			_currentSM = sechs;
+			_neuesSuchtmittel = null; // another narcotic chosen: the one begun with "Neu" is dropped
 			rbGeschaeftsPartnerDeAktivieren.IsEnabled = !sechs.IstDeaktiviert && BLL.PermissionManager.GetPermissionSuchtmittelDeaktivieren();
 			rbGeschaeftsPartnerReAktivieren.IsEnabled = sechs.IstDeaktiviert && BLL.PermissionManager.GetPermissionSuchtmittelReaktivieren();
 

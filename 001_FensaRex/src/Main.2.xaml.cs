@@ -519,7 +519,7 @@ namespace FensaRex
             if (art == BelegArt.KorrekturBeleg ||
                 art == BelegArt.PSEUDO_KorrekturBelegMitReferenz ||
                 art == BelegArt.KorrekturKundenBeleg ||
-                art == BelegArt.KorrekturBeleg ||
+                art == BelegArt.KorrekturErsterfassungsBeleg ||
                 art == BelegArt.KorrekturAnbruch ||
                 art == BelegArt.KorrekturLieferantenBeleg ||
                 art == BelegArt.KorrekturEntsorgungsBeleg)

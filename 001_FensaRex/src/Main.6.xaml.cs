@@ -421,7 +421,7 @@ namespace FensaRex
                         // KorrigiertVon is mirrored on that document and on its opening document,
                         // when it has one.
                         if (ukb.BelegArtEcht == BelegArt.KorrekturLieferantenBeleg || ukb.BelegArtEcht == BelegArt.Anbruch ||
-                            ukb.BelegArtEcht == BelegArt.KorrekturAnbruch || ukb.BelegArtEcht == BelegArt.KorrekturKundenBeleg || ukb.BelegArtEcht == BelegArt.PSEUDO_KorrekturBelegMitReferenz)
+                            ukb.BelegArtEcht == BelegArt.KorrekturAnbruch || ukb.BelegArtEcht == BelegArt.KorrekturKundenBeleg || ukb.BelegArtEcht == BelegArt.KorrekturEntsorgungsBeleg || ukb.BelegArtEcht == BelegArt.KorrekturErsterfassungsBeleg)
                         {
                             k.Korrigiert = ukb.cboBelegReferenz.SelectedItem.GetObject<Beleg>();
 

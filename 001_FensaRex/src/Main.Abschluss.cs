@@ -81,9 +81,9 @@ namespace FensaRex
         }
 
         private void cmdIOK_Click(object sender, RoutedEventArgs e) { SaveInventur(); }
-        private void cmdIAbbrechen_Click(object sender, RoutedEventArgs e) { CleanUpInventur(); }
+        private void cmdIAbbrechen_Click(object sender, RoutedEventArgs e) { CancelBeleg(_BuchungsstatusInv); }
         private void cmdJAOK_Click(object sender, RoutedEventArgs e) { SaveAbschluss(); }
-        private void cmdJAAbbrechen_Click(object sender, RoutedEventArgs e) { CleanUpJahresabschluss(); }
+        private void cmdJAAbbrechen_Click(object sender, RoutedEventArgs e) { CancelBeleg(_BuchungsstatusJA); }
 
         /// <summary>The stock list of today, to check it before the stocktaking.</summary>
         private void cmdIBestandslisteDrucken_Click(object sender, RoutedEventArgs e)
@@ -159,7 +159,7 @@ namespace FensaRex
                 TMessageBox.Show("Die Inventur wurde erfolgreich durchgeführt.", MessageBoxImage.Asterisk);
                 FillJournalComboBox(false);
                 ReloadAbschlussListe();
-                CleanUpInventur();
+                CleanUpBeleg(_BuchungsstatusInv);
             }
             catch (Exception ex)
             {
@@ -205,7 +205,7 @@ namespace FensaRex
                 FillJournalComboBox(true);
                 ReloadListenJahresabschlussListe();
                 ReloadAbschlussListe();
-                CleanUpJahresabschluss();
+                CleanUpBeleg(_BuchungsstatusJA);
             }
             catch (Exception ex)
             {

@@ -232,9 +232,9 @@ namespace FensaRex
             bool StateIsViewing = currState.StateIsViewing;
             // With an escape count of 2, an empty state does not switch to the journal tab.
             bool StateIsEmpty = currState.StateIsEmpty && currState.Escape_EscapeCount != 2;
-            // BelegArt 501 is compared as an int here; a correction voucher being created only
-            // returns to the journal when it was opened from the context menu.
-            bool CreatingKorrB = currState.StateIsCreating && (int)currState.BelegArt == 501;
+            // A correction voucher being created only returns to the journal when it was opened
+            // from the context menu.
+            bool CreatingKorrB = currState.StateIsCreating && currState.BelegArt == BelegArt.KorrekturBeleg;
             bool Mit_Kontextmenue = currState.KorrekturMitKontextMenue;
             // The flags are read before CleanUpBeleg, which may reset the state they come from.
             CleanUpBeleg(currState);

@@ -128,13 +128,13 @@ namespace FensaRex
             e.Handled = true;
         }
 
-        /// <summary>Ctrl+P in a document view runs its print command.</summary>
+        /// <summary>Ctrl+P in a document view prints through the viewer's own Print.</summary>
         private void CheckDocViewerCtrlP(KeyEventArgs e, TDocumentViewer dv)
         {
             if (dv == null || !dv.IsDisplayingDocument())
                 return;
             e.Handled = true;
-            ApplicationCommands.Print.Execute(null, dv);
+            dv.Print();
         }
 
         /// <summary>Ctrl+P prints, Ctrl+Plus/Minus zooms the document view that has the keyboard focus.</summary>
@@ -224,7 +224,7 @@ namespace FensaRex
         {
             if (!PermissionManager.GetPermissionSignieren())
                 return;
-            int iUnsigniert = ViewAccess.GetJournal(UIBindingHelper.Current.GetJahrOrNowInt()).Where(n => !n.Status).Select(n => n.BelegNr).Distinct().Count();
+            int iUnsigniert = ViewAccess.GetJournal(UIBindingHelper.Current.GetJahrOrNowInt()).Where(n => string.IsNullOrWhiteSpace(n.Signator)).Select(n => n.BelegNr).Distinct().Count();
             if (iUnsigniert > 0
                 && MessageBoxResult.Yes == TMessageBox.Show("Im Jahr " + UIBindingHelper.Current.GetJahrOrNowInt() + " gibt es " + iUnsigniert + " nicht signierte Belege. Möchten Sie diese im Journal anzeigen?", "AIT2 Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes))
             {
@@ -488,6 +488,8 @@ namespace FensaRex
 
             int exceptBelegNr = currState.StateIsEditing && currState.CurrentBeleg != null ? currState.CurrentBeleg.BelegNr : 0;
             var lagerstand = lbbo.GetLagerstand(ss, currState.txtBelegDatum.Text, exceptBelegNr);
+            if (lagerstand == null)
+                return;
             decimal menge = LagerstandUmrechnung.GetSG3Positionsmenge(currState.txtZaehlMengeSG2.Text, currState.BelegArtEcht, lagerstand.Item2);
             currState.txtBelegMenge.Text = LagerstandUmrechnung.DecodeMenge(menge, currState.BelegArtEcht).ToString();
             currState.txtBelegMenge.ValidateAndFormat();

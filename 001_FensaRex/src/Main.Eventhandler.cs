@@ -204,9 +204,9 @@ namespace FensaRex
             if (vw != null)
             {
                 var position = jbo.GetPositionFromJournal(vw, GetBelegBO((BelegArt)vw.BelegArt, true).en);
-                // For transfers and UN destructions the correction applies to the matching main
-                // position, not to the selected row.
-                if (position != null && (position.Beleg.BelegArt == (int)BelegArt.EntsorgungsBeleg || position.Beleg.BelegArt == (int)BelegArt.KorrekturBeleg)) //Bei Umbuchungen und Vernichtung UN MGU bzw HGU korrigieren.
+                // For part-pack rows the correction applies to the matching main position, not
+                // to the selected row.
+                if (position != null && (position.Beleg.BelegArt == (int)BelegArt.Anbruch || position.Beleg.BelegArt == (int)BelegArt.KorrekturAnbruch))
                 {
                     position = GetBelegBO((BelegArt)vw.BelegArt, true).GetCorrelatingHauptPosition(position);
                 }
@@ -243,7 +243,7 @@ namespace FensaRex
                 {
                     // Year-end markers select closings of type 2 and inventory markers closings of
                     // type 1, matched by number; no match leaves the selection null.
-                    if (vw.BelegArt == (int)BelegArt.Jahresabschluss)
+                    if (vw.BelegArt == (int)BelegArt.Jahresabschluss_EXT)
                     {
                         if (!CheckAbschlussPermission())
                             return;
@@ -253,7 +253,7 @@ namespace FensaRex
                         Abschluss abschluss = lstAbschluesse.Items.OfType<Abschluss>().FirstOrDefault(n => n.AbschlussNummer == vw.BelegNummer && n.Typ == 2);
                         lstAbschluesse.SelectedItem = abschluss;
                     }
-                    else if (vw.BelegArt == (int)BelegArt.Inventur)
+                    else if (vw.BelegArt == (int)BelegArt.Inventur_EXT)
                     {
                         if (!CheckInventurPermission())
                             return;

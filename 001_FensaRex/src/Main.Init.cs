@@ -76,6 +76,7 @@ namespace FensaRex
             mcb.Init_PositionsLVs();
             mcb.InitStyle();
             InitStammdaten();
+            confUpload.Init();
             CreateListenBOs();
             InitializeListenMembers();
 

@@ -166,6 +166,7 @@ namespace FensaRex
             // Insert and update write the changes to the protocol themselves.
             try
             {
+                SuchtmittelPflege.AddNeueZeilen(detailsSuchtmittel, sm);
                 if (_neuesSuchtmittel != null)
                 {
                     sbo.InsertSuchtmittel(sm);

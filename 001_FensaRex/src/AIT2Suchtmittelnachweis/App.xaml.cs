@@ -178,6 +178,7 @@ namespace AIT2Suchtmittelnachweis
           catch (Exception) { }
 
           ControlHelper.AppTitle = "AIT2 Suchtmittelnachweis";
+          AddTheme();
           TDocumentViewerWindow child = new TDocumentViewerWindow();
           child.docViewer.GetDefaultPrinterName = new TDocumentViewer.dlgGetString(() => MainCodeBehind.GetDefaultPrinterName());
           child.docViewer.JobName = shr.JobName;

@@ -293,8 +293,7 @@ namespace FensaRex.Dialoge
 
         private void cmdStandardscanner_Click(object sender, RoutedEventArgs e)
         {
-            using (var cn = new System.Data.SqlClient.SqlConnection(ViewAccess.GetConn()))
-                txtStandardscanner.Text = ScanDAL.ScanDataAccess.GetScannerId(cn);
+            txtStandardscanner.Text = UIHelper.QueryScannerId();
         }
 
         private void cmdSuchtmittelstammTesten_Click(object sender, RoutedEventArgs e)

@@ -1,9 +1,12 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using BelveDex;
 using BelveDex.PflegeControls;
 using BLL;
 using DAL;
+using DraleRia;
 
 namespace FensaRex.Dialoge
 {
@@ -30,7 +33,33 @@ namespace FensaRex.Dialoge
             // A substance is kept in sizes, a finished medicine in strengths and pieces.
             p.lstStaerkeStueck.Visibility = PermissionManagerUI.GetVB(!sm.IsSubstanz);
             p.lstSubstanzGroesse.Visibility = PermissionManagerUI.GetVB(sm.IsSubstanz);
+            p.txtSpezNeueStaerke.Text = p.txtSpezNeueStueckzahl.Text = p.txtNeueBezeichnung.Text = p.txtSubstNeuePackungsgroesse.Text = "";
             p.OriginChanged = false;
+        }
+
+        /// <summary>
+        /// Adds what the entry rows hold to the narcotic before it is saved: a strength with piece
+        /// count (a known strength keeps its StaerkeNr, a new one gets the next) or a pack size of a
+        /// substance (named after the narcotic when no name is given). The rows are emptied then.
+        /// </summary>
+        public static void AddNeueZeilen(SuchtmittelPflegeControl p, Suchtmittel sm)
+        {
+            int iStueck;
+            decimal dMenge;
+            if (!sm.IsSubstanz && p.txtSpezNeueStaerke.Text.Trim() != "" && int.TryParse(p.txtSpezNeueStueckzahl.Text, out iStueck))
+            {
+                StaerkeStueck neu = new StaerkeStueck { StaerkeSet = p.txtSpezNeueStaerke.Text.Trim() };
+                StaerkeStueck gleich = sm.StaerkeStueck.FirstOrDefault(n => n.Staerke == neu.Staerke);
+                neu.StaerkeNr = gleich != null ? gleich.StaerkeNr : sm.StaerkeStueck.Select(n => n.StaerkeNr).DefaultIfEmpty(0).Max() + 1;
+                foreach (StaerkeStueck ss in SuchtmittelBO.CreateStueckzahl(new TObservableCollection<StaerkeStueck>(sm.StaerkeStueck), iStueck, new List<StaerkeStueck> { neu }, sm.EinheitStaerke))
+                {
+                    ss.IstAktiv = ss.IstBestellbar = true;
+                    sm.StaerkeStueck.Add(ss);
+                }
+            }
+            if (sm.IsSubstanz && decimal.TryParse(p.txtSubstNeuePackungsgroesse.Text, out dMenge))
+                sm.SubstanzUmrechnung.Add(new SubstanzUmrechnung { GesamtBezeichnung = p.txtNeueBezeichnung.Text.Trim() != "" ? p.txtNeueBezeichnung.Text.Trim() : sm.Bezeichnung, Mengeninhalt = dMenge, IstAktiv = true });
+            p.txtSpezNeueStaerke.Text = p.txtSpezNeueStueckzahl.Text = p.txtNeueBezeichnung.Text = p.txtSubstNeuePackungsgroesse.Text = "";
         }
 
         /// <summary>Takes the edited fields back into the narcotic (insert and update log the changes themselves).</summary>

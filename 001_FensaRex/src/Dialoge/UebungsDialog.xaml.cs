@@ -20,6 +20,8 @@ namespace FensaRex.Dialoge
     {
         private readonly CursorManager _cm;
         private DUebungsModusCreate _create;
+        /// <summary>Set by "Abbrechen" during the copy: the half-copied database starts no practice mode.</summary>
+        private bool _bAbgebrochen;
 
         public UebungsDialog(CursorManager cm)
         {
@@ -66,6 +68,8 @@ namespace FensaRex.Dialoge
         private void Kopiert(bool bOk, string sError)
         {
             _create = null;
+            if (_bAbgebrochen)
+                return;
             if (!bOk)
             {
                 txtStatus.Text = "";
@@ -84,6 +88,7 @@ namespace FensaRex.Dialoge
         {
             if (_create != null)
             {
+                _bAbgebrochen = true;
                 _create.Cancel();
                 return;
             }

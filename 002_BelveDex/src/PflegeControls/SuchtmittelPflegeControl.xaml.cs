@@ -264,6 +264,17 @@ namespace BelveDex.PflegeControls
             }
         }
 
+        /// <summary>The undo buttons empty their entry row, so nothing of it is saved.</summary>
+        private void cmdRueckgaengigStaerkeStueck_Click(object sender, RoutedEventArgs e)
+        {
+            this.txtSpezNeueStaerke.Text = this.txtSpezNeueStueckzahl.Text = "";
+        }
+
+        private void cmdRueckgaengigSubstanz_Click(object sender, RoutedEventArgs e)
+        {
+            this.txtNeueBezeichnung.Text = this.txtSubstNeuePackungsgroesse.Text = "";
+        }
+
         private void txtBezeichnung_LostFocus(object sender, System.Windows.RoutedEventArgs e)
         {
             if (this.txtBezeichnung.Text != null && this.txtBezeichnung.Text.Length > 0)

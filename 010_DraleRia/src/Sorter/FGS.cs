@@ -113,7 +113,7 @@ namespace DraleRia.Sorter
                     continue;
                 if (kv[0] == "Dokument" && item.HatDokument != wanted)
                     return false;
-                if (kv[0] == "Signierte" && item.Status != wanted)
+                if (kv[0] == "Signierte" && !string.IsNullOrWhiteSpace(item.Signator) != wanted)
                     return false;
                 if (kv[0] == "Registrierte" && item.IsGestohlen != wanted)
                     return false;
