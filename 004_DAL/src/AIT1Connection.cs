@@ -172,7 +172,7 @@ namespace DAL
             lock (AIT1_lck)
             {
                 string memName = "E54596AE-6690-44F2-B3D1-D8A1E74286C4_" + CommProc_PId.ToString();
-                using (CSharedMem<SharedMemInterop.CInterOpDataRezept> mem = new CSharedMem<SharedMemInterop.CInterOpDataRezept>(SHAREDMEMORYNAME, memName, true))
+                using (CSharedMem<SharedMemInterop.CInterOpDataRezept> mem = CSharedMem<SharedMemInterop.CInterOpDataRezept>.OpenExisting(SHAREDMEMORYNAME, memName, IsCommProcRunning))
                 {
                     SharedMemInterop.CInterOpDataRezept rez = default(SharedMemInterop.CInterOpDataRezept);
                     SharedMemInterop.CInterOpDataRezept request = SharedMemInterop.CreateCInterOpDataRezept();

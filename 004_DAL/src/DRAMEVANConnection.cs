@@ -144,6 +144,7 @@ namespace DAL
             {
                 Datum = rez.m_dtDatum,
                 Menge = rez.Menge,
+                MengeStueck = rez.MengeStueck,
                 PZN = DALH.PadPZN(rez.PZN),
                 MagistralTypSet = rez.MagistralTyp,
                 IsMagistralSet = rez.IsMagistral,
@@ -176,7 +177,7 @@ namespace DAL
                 // started by Init.
                 string SHARED_MEM_NAME = "E54596AE-6690-44F2-B3D1-D8A1E74286C4_" + DRAMEVANConnection.CommProc_PId.ToString();
                 Logging.WriteMessage(LOGACTION + LOGACTIONSUFFIX, "Öffne SharedMemory: " + SHARED_MEM_NAME);
-                using (CSharedMem<CInterOpDataRezept> SharedMemWithHelper = new CSharedMem<CInterOpDataRezept>(SHAREDMEMORYNAME, SHARED_MEM_NAME, true))
+                using (CSharedMem<CInterOpDataRezept> SharedMemWithHelper = CSharedMem<CInterOpDataRezept>.OpenExisting(SHAREDMEMORYNAME, SHARED_MEM_NAME, IsCommProcRunning))
                 {
                     // Waits up to 50 × 150 ms for the slot to become empty. An entry older than 15
                     // seconds is treated as left over and cleared.

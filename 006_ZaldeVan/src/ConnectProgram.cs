@@ -560,6 +560,7 @@ namespace ZaldeVan
                                             iod.Vorname = Row.Vorname;
                                             iod.Strasse = Row.Strasse;
                                             iod.PLZ = Row.PLZ;
+                                            iod.Ort = Row.Ort;
                                             iod.EMail = Row.EMail;
                                             iod.Telefon = Row.Telefon;
                                             iod.SVNr = Row.SVNr;

@@ -42,6 +42,22 @@ namespace ZaldeVan
 			}
 		}
 
+		/// <summary>
+		/// Opens the block of a helper that may still be starting (it creates the block only when
+		/// it is ready): tries every 150 ms for up to a minute while bWait answers true.
+		/// </summary>
+		public static CSharedMem<T> OpenExisting(string baseName, string memName, Func<bool> bWait)
+		{
+			for (int i = 0; ; i++)
+			{
+				CSharedMem<T> mem = new CSharedMem<T>(baseName, memName, true);
+				if (mem._view != null || i == 400 || !bWait())
+					return mem;
+				mem.Dispose();
+				Thread.Sleep(150);
+			}
+		}
+
 		public bool Read(ref T data)
 		{
 			if (_view == null)
