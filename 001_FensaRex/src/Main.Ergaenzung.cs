@@ -149,12 +149,12 @@ namespace FensaRex
                 CheckDocViewerCtrlP(e, dv);
             else if (e.Key == Key.Add || e.Key == Key.OemPlus)
             {
-                dv.Zoom = dv.Zoom * 1.1;
+                dv.CtrlPlus();
                 e.Handled = true;
             }
             else if (e.Key == Key.Subtract || e.Key == Key.OemMinus)
             {
-                dv.Zoom = dv.Zoom / 1.1;
+                dv.CtrlMinus();
                 e.Handled = true;
             }
         }
@@ -291,8 +291,6 @@ namespace FensaRex
         /// </summary>
         private bool CheckUnsavedChanges(bool bAsk)
         {
-            if (_BuchungsstatusInfo == null || _BuchungsstatusInfo.lstBuchungsstatus == null)
-                return false;
             Buchungsstatus bs = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => (n.StateIsCreating || n.StateIsEditing) && !n.IsUIEmptyCheck());
             if (bs == null)
                 return false;
@@ -397,7 +395,7 @@ namespace FensaRex
         /// <summary>Stock as of the voucher date or as of today, for the voucher whose radio button was checked.</summary>
         private void radLagerstandBuchungsdatum_Checked(object sender, RoutedEventArgs e)
         {
-            if (!IsInitialized || _BuchungsstatusInfo == null)
+            if (!IsInitialized)
                 return;
             RadioButton rb = sender as RadioButton;
             Buchungsstatus bs = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => n.Grid != null && n.Grid.IsAncestorOf(rb));

@@ -17,11 +17,7 @@ namespace FensaRex
         {
             InitializeComponent();
             gridRoot.LayoutTransform = LayoutTransform;
-            Loaded += (s, e) =>
-            {
-                BelegnummerManager.Refresh();
-                txtVignette.Focus();
-            };
+            Loaded += (s, e) => txtVignette.Focus();
         }
 
         private void btnPruefen_Click(object sender, RoutedEventArgs e)
@@ -30,6 +26,7 @@ namespace FensaRex
             if (sVignette == "")
                 return;
 
+            BelegnummerManager.CheckKBSGVignetteValid(sVignette, txtVignette, true);
             BelegnummerManager.Refresh();
             bool? bGestohlen = BelegnummerManager.IsGestohlen(sVignette);
             var lstVerwendet = BelegnummerManager.GetWithVignetteNummer(sVignette);

@@ -139,21 +139,19 @@ namespace DAL
             AIT1StammData data = new AIT1StammData();
             string memName = Guid.NewGuid().ToString();
             using (Process p = StartConnectExe("/getait1stammdaten " + memName + " " + TNS))
+            using (CSharedMem<SharedMemInterop.CInterOpDataStammdaten> mem = CSharedMem<SharedMemInterop.CInterOpDataStammdaten>.OpenExisting(SHAREDMEMORYNAME_STAMMDATEN, memName, () => !p.HasExited))
             {
                 SharedMemInterop.CInterOpDataStammdaten sd = new SharedMemInterop.CInterOpDataStammdaten();
                 // The helper creates the block and writes one record, then waits until it is read.
-                for (int i = 0; i < 100 && sd.m_nIsNotEmpty == 0; i++)
+                for (int i = 0; i < 100; i++)
                 {
-                    using (CSharedMem<SharedMemInterop.CInterOpDataStammdaten> mem = new CSharedMem<SharedMemInterop.CInterOpDataStammdaten>(SHAREDMEMORYNAME_STAMMDATEN, memName, true))
+                    if (mem.Read(ref sd) && sd.m_nIsNotEmpty == 1)
                     {
-                        if (mem.Read(ref sd) && sd.m_nIsNotEmpty == 1)
-                        {
-                            data.IDF = sd.m_strIDF;
-                            data.User = sd.m_strUsername;
-                            data.Password = sd.m_strKennwort;
-                            mem.Write(new SharedMemInterop.CInterOpDataStammdaten());
-                            break;
-                        }
+                        data.IDF = sd.m_strIDF;
+                        data.User = sd.m_strUsername;
+                        data.Password = sd.m_strKennwort;
+                        mem.Write(new SharedMemInterop.CInterOpDataStammdaten());
+                        break;
                     }
                     if (p.HasExited)
                         break;

@@ -12,15 +12,13 @@ namespace ScanWIA
         /// </summary>
         public static Tuple<bool, string> GetDeviceProps(Device device, bool bDuplex)
         {
-            bool hasFeeder = false;
+            bool hasFeeder = FeedReady(device);
             string name = DeviceName;
             Property select = null;
             foreach (Property prop in device.Properties)
             {
                 if (prop.PropertyID == 7)
                     name = prop.Value.ToString();
-                else if (prop.PropertyID == WIA_PROPERTIES.WIA_DPS_DOCUMENT_HANDLING_STATUS)
-                    hasFeeder = (Convert.ToUInt32(prop.Value) & WIA_DPS_DOCUMENT_HANDLING_STATUS.FEED_READY) != 0;
                 else if (prop.PropertyID == WIA_PROPERTIES.WIA_DPS_DOCUMENT_HANDLING_SELECT)
                     select = prop;
             }

@@ -1,6 +1,7 @@
 // Stand-in for Vintasoft.Barcode (not served by any registry): only the members that ScanDAL's
 // Barcode class calls. The decoding is handed on to ZXing.Net. ScanInterval and MinConfidence are
-// kept as settings only: ZXing chooses its own scan rows and reports no confidence.
+// kept as settings only: ZXing chooses its own scan rows and reports no confidence; ThresholdMode
+// has the one mode Barcode sets, GlobalOtsu, which the reader always uses.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -15,7 +16,6 @@ namespace Vintasoft.Barcode
     [Flags]
     public enum BarcodeType
     {
-        None = 0,
         Code128 = 1,
         Code39Extended = 2,
         PDF417 = 4
@@ -28,7 +28,6 @@ namespace Vintasoft.Barcode
 
     public enum ThresholdMode
     {
-        Automatic,
         GlobalOtsu
     }
 
@@ -78,8 +77,6 @@ namespace Vintasoft.Barcode
             if ((Settings.ScanBarcodeTypes & BarcodeType.Code128) != 0) formats.Add(BarcodeFormat.CODE_128);
             if ((Settings.ScanBarcodeTypes & BarcodeType.Code39Extended) != 0) formats.Add(BarcodeFormat.CODE_39);
             if ((Settings.ScanBarcodeTypes & BarcodeType.PDF417) != 0) formats.Add(BarcodeFormat.PDF_417);
-            if (formats.Count == 0)
-                return new IBarcodeInfo[0];
 
             byte[] gray;
             int w, h;
@@ -89,7 +86,8 @@ namespace Vintasoft.Barcode
             if (Settings.Erode)
                 gray = ErodeDark(gray, w, h);
 
-            var reader = new BarcodeReaderGeneric
+            // GlobalOtsu is one threshold for the whole page.
+            var reader = new BarcodeReaderGeneric(null, ls => new GlobalHistogramBinarizer(ls), null)
             {
                 AutoRotate = Settings.ScanDirection == ScanDirection.All || Settings.AutomaticRecognition,
                 Options = new DecodingOptions
@@ -100,13 +98,6 @@ namespace Vintasoft.Barcode
                     AssumeGS1 = Settings.TryTransmitGS1Value
                 }
             };
-            // GlobalOtsu is one threshold for the whole page, the hybrid binarizer a local one.
-            if (Settings.ThresholdMode == ThresholdMode.GlobalOtsu)
-                reader = new BarcodeReaderGeneric(null, ls => new GlobalHistogramBinarizer(ls), null)
-                {
-                    AutoRotate = reader.AutoRotate,
-                    Options = reader.Options
-                };
 
             var source = new RGBLuminanceSource(gray, w, h, RGBLuminanceSource.BitmapFormat.Gray8);
             Result[] results = reader.DecodeMultiple(source) ?? new Result[0];

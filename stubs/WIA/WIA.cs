@@ -1,20 +1,17 @@
 // Plain stand-in for the WIA scripting library (COM, wiaaut.dll), which these machines lack.
 // It exposes only the members ScanWIA calls and offers one simulated flatbed scanner whose
-// transfer is a blank white page. Errors are the WIA HRESULTs as COMExceptions.
+// transfer is a blank white page.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 
 namespace WIA
 {
     public enum WiaDeviceType
     {
-        UnspecifiedDeviceType = 0,
         ScannerDeviceType = 1
     }
 
@@ -28,18 +25,6 @@ namespace WIA
 
         public int PropertyID { get; }
         public object Value { get; set; }
-    }
-
-    public class Properties : IEnumerable
-    {
-        private readonly List<Property> _props;
-
-        internal Properties(params Property[] props)
-        {
-            _props = props.ToList();
-        }
-
-        public IEnumerator GetEnumerator() => _props.GetEnumerator();
     }
 
     public class Vector
@@ -67,10 +52,10 @@ namespace WIA
         internal Item()
         {
             // Brightness.
-            Properties = new Properties(new Property(6154, 0));
+            Properties = new[] { new Property(6154, 0) };
         }
 
-        public Properties Properties { get; }
+        public IEnumerable<Property> Properties { get; }
 
         /// <summary>
         /// Scans one A4 page at 300 dpi: a blank white page, encoded in the format whose GUID is
@@ -113,12 +98,12 @@ namespace WIA
         {
             DeviceID = id;
             // Name, document handling status (feeder empty) and select (flatbed).
-            Properties = new Properties(new Property(7, name), new Property(3087, 0), new Property(3088, 2));
+            Properties = new[] { new Property(7, name), new Property(3087, 0), new Property(3088, 2) };
             Items = new Items(new Item());
         }
 
         public string DeviceID { get; }
-        public Properties Properties { get; }
+        public IEnumerable<Property> Properties { get; }
         public Items Items { get; }
     }
 
@@ -140,36 +125,21 @@ namespace WIA
         }
     }
 
-    public class DeviceInfos : IEnumerable
-    {
-        private readonly List<DeviceInfo> _infos;
-
-        internal DeviceInfos(params DeviceInfo[] infos)
-        {
-            _infos = infos.ToList();
-        }
-
-        public IEnumerator GetEnumerator() => _infos.GetEnumerator();
-    }
-
     public class DeviceManager
     {
         internal static readonly DeviceInfo Scanner =
             new DeviceInfo("{6BDD1FC6-810F-11D0-BEC7-08002BE2092F}\\0001", "WIA Stand-in Scanner");
 
-        public DeviceInfos DeviceInfos { get; } = new DeviceInfos(Scanner);
+        public IEnumerable<DeviceInfo> DeviceInfos { get; } = new[] { Scanner };
     }
 
     public class CommonDialog
     {
         /// <summary>
-        /// With one device of the type it is taken without asking. No device of that type throws
-        /// WIA_S_NO_DEVICE_AVAILABLE.
+        /// The one scanner is taken without asking.
         /// </summary>
         public Device ShowSelectDevice(WiaDeviceType DeviceType, bool AlwaysSelectDevice, bool CancelError)
         {
-            if (DeviceType != WiaDeviceType.UnspecifiedDeviceType && DeviceType != WiaDeviceType.ScannerDeviceType)
-                throw new COMException("No WIA device of the selected type is available.", unchecked((int)0x80210015));
             return DeviceManager.Scanner.Connect();
         }
     }

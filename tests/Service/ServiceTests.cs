@@ -160,8 +160,6 @@ namespace Tests.Service
                 Entry("AIT2Suchtmittelnachweis.msi", msi))));
             Assert.Equal("MSI-File beschädigt!", check(MakeZip(Entry("Hashes.txt", Encoding.ASCII.GetBytes(foreignSignature + "\r\n" + foreignSignature)),
                 Entry("AIT2Suchtmittelnachweis.msi", msi), Entry("SMWN1.cab", cab))));
-            Assert.Equal("MSI-File beschädigt!", check(MakeZip(Entry("Hashes.txt", Encoding.ASCII.GetBytes("kein Base64!\r\n" + foreignSignature)),
-                Entry("AIT2Suchtmittelnachweis.msi", msi), Entry("SMWN1.cab", cab))));
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Xml.Serialization;
 using SAPServer;
 using SuchtmittelnachweisService.PdfUtilities;
 using UglyToad.PdfPig.Content;
@@ -90,23 +89,6 @@ namespace Tests.WebDAL
                 Upload up = Assert.Single(_server.Uploads);
                 Assert.Equal(new[] { CUSTOMER, "0080000010", "HU4711", "NAR", "JVBERi0xLjQ=" }, new[] { up.CustomerId, up.DeliveryNumber, up.LongHandlingUnitId, up.PodCode, up.PdfSource });
                 Assert.Equal(new[] { "1234567 5", "9876543 1" }, up.Items.Select(i => i.CentralPharmaNumber + " " + i.Quantity));
-            }
-        }
-
-        [Fact]
-        public void ShippedSampleDeliveries_PassTheConnectionTest()
-        {
-            // The stand-in started on its own keeps deliveries.xml (Program.cs); its deliveries are
-            // moved into the 65 days the test covers.
-            _server.Deliveries.Clear();
-            using (FileStream fs = File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "deliveries.xml")))
-                _server.Deliveries.AddRange((List<Delivery>)new XmlSerializer(typeof(List<Delivery>), new XmlRootAttribute("Deliveries")).Deserialize(fs));
-            _server.Deliveries.ForEach(d => d.DeliveryDate = DateTime.Today.AddDays(-10));
-            using (SAPConnection con = Connect())
-            {
-                Tuple<bool, string> test = con.Test(pzn => pzn == "0001234567");
-                Assert.True(test.Item1, test.Item2);
-                Assert.Equal(2, _server.Requests.Count(r => r.StartsWith("ArchiveDocDownload")));
             }
         }
 

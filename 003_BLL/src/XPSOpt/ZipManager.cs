@@ -14,41 +14,12 @@ namespace BLL.XPSOpt
 
 		private ZipOutputStream zipoutStream;
 
-		public ZipManager(string filename)
-		{
-			outStream = File.Create(filename);
-			zipoutStream = new ZipOutputStream(outStream);
-			// Level 5 is a middle setting between speed and size on the 0–9 scale.
-			zipoutStream.SetLevel(5);
-		}
-
 		public ZipManager(Stream ms)
 		{
 			outStream = ms;
 			zipoutStream = new ZipOutputStream(outStream);
+			// Level 5 is a middle setting between speed and size on the 0–9 scale.
 			zipoutStream.SetLevel(5);
-		}
-
-		public void AddFile(string filename, string fullpath, bool bPreservePath = true)
-		{
-			lock (zipoutStream)
-			{
-				// With bPreservePath set, the entry name holds the full path. Otherwise it holds
-				// only the file name.
-				string text = ((!bPreservePath) ? filename : (fullpath + "\\" + filename));
-				FileInfo fileInfo = new FileInfo(fullpath + "\\" + filename);
-				ZipEntry zipEntry = new ZipEntry(ZipEntry.CleanName(text));
-				zipEntry.DateTime = fileInfo.LastWriteTime;
-				zipEntry.Size = fileInfo.Length;
-				zipoutStream.PutNextEntry(zipEntry);
-				byte[] buffer = new byte[128];
-				using (FileStream source = File.OpenRead(bPreservePath ? text : (fullpath + "\\" + filename)))
-				{
-					ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(source, zipoutStream, buffer);
-				}
-				((Stream)zipoutStream).Flush();
-				zipoutStream.CloseEntry();
-			}
 		}
 
 		public void AddFileFromStream(string filename, string fullpath, MemoryStream ms)

@@ -18,8 +18,6 @@ namespace ScanDAL
     {
         /// <summary>Resolution of the page images in dpi.</summary>
         public const double PAGE_DPI = 150;
-        /// <summary>Longest side of a thumbnail in pixels.</summary>
-        public const int THUMB_SIZE = 200;
 
         /// <summary>
         /// The package stays registered under the returned URI until ReleaseUri is called.
@@ -55,13 +53,13 @@ namespace ScanDAL
         }
 
         /// <summary>
-        /// The first page as a PNG whose longest side is THUMB_SIZE.
+        /// The first page as a PNG whose longest side is DocumentScan.THUMB_SIZE.
         /// </summary>
         public static byte[] GetDocumentBitmapThumbFromXPS(XpsDocument doc)
         {
             DocumentPaginator paginator = doc.GetFixedDocumentSequence().DocumentPaginator;
             DocumentPage page = paginator.GetPage(0);
-            double dpi = 96.0 * THUMB_SIZE / Math.Max(page.Size.Width, page.Size.Height);
+            double dpi = 96.0 * DocumentScan.THUMB_SIZE / Math.Max(page.Size.Width, page.Size.Height);
             return Encode(RenderPage(paginator, 0, dpi), new PngBitmapEncoder());
         }
 
