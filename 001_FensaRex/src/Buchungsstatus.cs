@@ -223,7 +223,7 @@ namespace FensaRex
                 this.IsInDoCheck++;
 
                 //check der Jahressummen beim Verlassen des Datumsfeldes
-                if (this.BelegArtEcht == BelegArt.Inventur || this.BelegArtEcht == BelegArt.LieferantenBeleg || this.BelegArtEcht == BelegArt.KundenBeleg || this.BelegArtEcht == BelegArt.EntsorgungsBeleg || this.BelegArtEcht == BelegArt.KorrekturBeleg)
+                if (this.BelegArtEcht == BelegArt.ErsterfassungsBeleg || this.BelegArtEcht == BelegArt.LieferantenBeleg || this.BelegArtEcht == BelegArt.KundenBeleg || this.BelegArtEcht == BelegArt.EntsorgungsBeleg || this.BelegArtEcht == BelegArt.KorrekturBeleg)
                 {
                     // The year-total check runs first, so that a failed check clears the document
                     // and marks the focus change as handled before the first-booking check below
@@ -236,7 +236,7 @@ namespace FensaRex
                 }
 
                 //check der ersten Buchung
-                if (this.BelegArtEcht == BelegArt.Inventur)
+                if (this.BelegArtEcht == BelegArt.ErsterfassungsBeleg)
                 {
                     // The message only appears when there is no booking at all, judged by both
                     // GetBuchungsCount and GetBuchungsCountAll being zero, and only while a

@@ -597,7 +597,7 @@ namespace FensaRex
 
         private void LoadRueckBestaetitung()
         {
-            confUpload.conf.FocusManager.TrySelectFirstWithDelay(this.Dispatcher);
+            confUpload.conf.FocusManager?.TrySelectFirstWithDelay(this.Dispatcher);
         }
 
         #endregion

@@ -31,8 +31,7 @@ namespace FensaRex.Dialoge
             SetDDColor(sm, p);
 
             // A substance is kept in sizes, a finished medicine in strengths and pieces.
-            p.lstStaerkeStueck.Visibility = PermissionManagerUI.GetVB(!sm.IsSubstanz);
-            p.lstSubstanzGroesse.Visibility = PermissionManagerUI.GetVB(sm.IsSubstanz);
+            p.EnableControlsForSpez(!sm.IsSubstanz);
             p.txtSpezNeueStaerke.Text = p.txtSpezNeueStueckzahl.Text = p.txtNeueBezeichnung.Text = p.txtSubstNeuePackungsgroesse.Text = "";
             p.OriginChanged = false;
         }

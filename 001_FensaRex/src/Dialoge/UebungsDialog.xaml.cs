@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows;
@@ -93,6 +94,14 @@ namespace FensaRex.Dialoge
                 return;
             }
             DialogResult = false;
+        }
+
+        /// <summary>Esc or the window's X during the copy cancel it as "Abbrechen" does.</summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            if (_create != null)
+                btnAbbrechen_Click(this, null);
+            base.OnClosing(e);
         }
 
         /// <summary>
