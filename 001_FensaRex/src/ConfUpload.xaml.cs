@@ -89,6 +89,8 @@ namespace FensaRex
                 {
                     return;
                 }
+                try
+                {
                 foreach (var r in lstLieferungen)
                 {
                     // A short-lived context per delivery, so a failure on one row does not leave
@@ -117,6 +119,14 @@ namespace FensaRex
                         }
                         r.ConfStatusChanged();
                     }
+                }
+                }
+                catch (Exception f)
+                {
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
+                        TMessageBox.ShowError("Fehler beim manuellen Melden der Lieferungen.", f, "JALVORA Suchtmittelnachweis");
+                    }));
                 }
                 this.Dispatcher.Invoke(new Action(() =>
                 {
