@@ -684,7 +684,7 @@ namespace FensaRex.Dialoge
             _Parameter.SignaturNachJederBuchung = BLL.Utils.GetChanges("SignaturManuell", chkSignaturdialogNachJederBuchung.IsChecked == true, _Parameter.SignaturNachJederBuchung, ref changes);
             _Parameter.DokumentenArchiv = BLL.Utils.GetChanges("Dokumentenarchiv", chkDokumentenarchiv.IsChecked == true, _Parameter.DokumentenArchiv, ref changes);
             _Parameter.SentryEnabled = BLL.Utils.GetChanges("Telemetriedaten", chkTelemetriedaten.IsChecked == true, _Parameter.SentryEnabled, ref changes);
-            _Parameter.DisableSGSchein = BLL.Utils.GetChanges("Herba SG-Scheine automatisch laden", chkHerbaSGScheine.IsChecked == false, !_Parameter.DisableSGSchein, ref changes);
+            _Parameter.DisableSGSchein = BLL.Utils.GetChanges("Herba SG-Scheine automatisch laden", chkHerbaSGScheine.IsChecked == false, _Parameter.DisableSGSchein, ref changes);
             _Parameter.DokumentenArchivPflicht = BLL.Utils.GetChanges("DokumentenarchivPflicht", chkDokumentenarchivVerpflichtend.IsChecked == true, _Parameter.DokumentenArchivPflicht, ref changes);
 
             if (radKeinAnbruch.IsChecked == true)
