@@ -57,7 +57,7 @@ namespace FensaRex.Dialoge
 				{
 					// The first data-service size with the same PZN is taken; a second local size
 					// with that PZN can then pair with another match, or stays unpaired.
-					var lDD = zus.ToResteListe.FirstOrDefault(n => n.EqualsToByPZN(ssLeft));
+					var lDD = lbDatendienst.Items.OfType<DDStaerkeStueck>().FirstOrDefault(n => n.EqualsToByPZN(ssLeft));
 					if (lDD != null)
 					{
 						DoZusammenfuehren(ssLeft, lDD);
