@@ -235,16 +235,15 @@ namespace FensaRex.Dialoge
 					p.PriorityClass = ProcessPriorityClass.BelowNormal;
 				});
 				k.Start();
-				if (k.Join(7500))
-					lock (lstFilesProcess)
-						lstFilesProcess.Add(new System.Tuple<int, string>(p.Id, strFileName));
-				else
+				if (!k.Join(7500))
 				{
-					// If the start did not finish in time, the slot is released and the same file
-					// is tried again by repeating the index.
-					RemoveProc();
-					i--;
+					// If the start did not finish in time, the worker keeps waiting for it, so the
+					// same file is started only once.
+					Log("DoStartProcessesAsync Process.Start dauert an");
+					k.Join();
 				}
+				lock (lstFilesProcess)
+					lstFilesProcess.Add(new System.Tuple<int, string>(p.Id, strFileName));
 
 				if (curr_max >= 3)
 					Thread.Sleep(300);
@@ -261,7 +260,7 @@ namespace FensaRex.Dialoge
 				int c = 0;
 				lock (lstFilesProcess)
 				{
-					if (lstFilesProcess != null && lstFilesProcess.Count > 0)
+					if (_bCancel && lstFilesProcess != null && lstFilesProcess.Count > 0)
 					{
 						c = lstFilesProcess.Count;
 
@@ -283,6 +282,9 @@ namespace FensaRex.Dialoge
 						}
 					}
 				}
+
+				if (c == 0 && !_bCancel)
+					c = GetCount();
 
 				if (c == 0)
 					break;
