@@ -140,6 +140,7 @@ namespace FensaRex.Dialoge
             bool bAllSuccessful = true;
             DAL.DatendienstManager.CreateLieferantImpl(bLogOnly, ref bAllSuccessful,
                 ReportStatus, ReportProgress, ReportProgressMax, LogStatus, LogStatusWithNewContext, ClearStatus, this._lstToDoCreateLieferant);
+            this.AllSuccessfulZusammenfuehrung = bAllSuccessful;
 
             if (bAllSuccessful)
             {
@@ -155,6 +156,7 @@ namespace FensaRex.Dialoge
             bool bAllSuccessful = true;
             DAL.DatendienstManager.CreateSuchtmittelImpl(bLogOnly, ref bAllSuccessful,
                 ReportStatus, ReportProgress, ReportProgressMax, LogStatus, LogStatusWithNewContext, ClearStatus, this._lstToDoCreateSuchtmittel);
+            this.AllSuccessfulZusammenfuehrung = bAllSuccessful;
 
             if (bAllSuccessful)
             {
@@ -212,7 +214,7 @@ namespace FensaRex.Dialoge
 
         /// <summary>
         /// Set to true at the start of each merge and cleared by any failed pair or exception. The
-        /// import paths do not set it.
+        /// import paths set it from their own result.
         /// </summary>
         public bool AllSuccessfulZusammenfuehrung { get; set; }
         private void DoWorkZusammenfuehrungLieferant(bool bLogOnly)
@@ -439,7 +441,7 @@ namespace FensaRex.Dialoge
                                                     ClearStatus();
                                                     trans.Rollback();
                                                     AllSuccessfulZusammenfuehrung = false;
-                                                    continue;
+                                                    throw new InvalidOperationException("Eigengepflegte Packungsgröße (ID=" + tup.Item1.EF_Id.ToString() + ") nicht gefunden.");
                                                 }
 
                                                 // The original package data is stored under the
@@ -470,11 +472,11 @@ namespace FensaRex.Dialoge
                                                     ClearStatus();
                                                     trans.Rollback();
                                                     AllSuccessfulZusammenfuehrung = false;
-                                                    continue;
+                                                    throw new InvalidOperationException("Eigengepflegte Abpackung (ID=" + tup.Item1.EF_Id.ToString() + ") nicht gefunden.");
                                                 }
 
                                                 en.ExecuteStoreQuery<object>("exec spInsUmbuchungOrigData {0}, {1}, {2}, {3}, {4}",
-                                                    this.DATATYPE_STAERKESTEUCK, tup.Item1.EF_Id, iTransId, 102, tup.Item1.ToXML(102)).Dispose();
+                                                    this.DATATYPE_SUBSTANZUMRECHNUNG, tup.Item1.EF_Id, iTransId, 102, tup.Item1.ToXML(102)).Dispose();
 
                                                 en.DeleteObject(su);
                                             }
@@ -497,7 +499,7 @@ namespace FensaRex.Dialoge
                                                 ClearStatus();
                                                 trans.Rollback();
                                                 AllSuccessfulZusammenfuehrung = false;
-                                                continue;
+                                                throw new InvalidOperationException("Eigengepflegte Abpackung (ID=" + rest.EF_Id.ToString() + ") nicht gefunden.");
                                             }
 
                                             en.ExecuteStoreQuery<object>("exec spInsUmbuchungOrigData {0}, {1}, {2}, {3}, {4}",
@@ -564,7 +566,7 @@ namespace FensaRex.Dialoge
                                                 ClearStatus();
                                                 trans.Rollback();
                                                 AllSuccessfulZusammenfuehrung = false;
-                                                continue;
+                                                throw new InvalidOperationException("Eigengepflegte Abpackung (ID=" + tup.Item1.EF_Id.ToString() + ") nicht gefunden.");
                                             }
                                             // The package is deactivated instead of deleted. Both
                                             // flags are cleared so the substance check below can
