@@ -698,8 +698,10 @@ namespace FensaRex.Dialoge
             wnd.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             if (wnd.ShowDialog() == true)
             {
-                UpdateSuchtmittelObjectAfterZuordnung(lbLokal, ssLokal, zus, zus.FromResteListe);
-                UpdateSuchtmittelObjectAfterZuordnung(lbDatendienst, ssDatendienst, zus, zus.ToResteListe);
+                DDSuchtmittel smLokalListe = lbLokal.Items.OfType<DDSuchtmittel>().FirstOrDefault(n => n.TempId == ssLokal.TempId);
+                DDSuchtmittel smDatendienstListe = lbDatendienst.Items.OfType<DDSuchtmittel>().FirstOrDefault(n => n.TempId == ssDatendienst.TempId);
+                if (smLokalListe != null) UpdateSuchtmittelObjectAfterZuordnung(lbLokal, smLokalListe, zus, wnd.Zusammengefuehrt.FromResteListe);
+                if (smDatendienstListe != null) UpdateSuchtmittelObjectAfterZuordnung(lbDatendienst, smDatendienstListe, zus, wnd.Zusammengefuehrt.ToResteListe);
 
                 // Pairs present before editing but missing afterwards are compared by Tuple
                 // reference and returned to both source lists.
