@@ -152,7 +152,8 @@ namespace FensaRex
 			// A current position is marked as a multiple booking when its strength number occurs
 			// in more than one position with a strength.
 			foreach (var pe in currState.BelegPositionen)
-				pe.Mehrfachbuchung = posMitSS.Count(n => n.Position.StaerkeStueck.StaerkeStueckNr == pe.Position.StaerkeStueck.StaerkeStueckNr) > 1;
+				pe.Mehrfachbuchung = pe.Position.StaerkeStueck != null &&
+				                     posMitSS.Count(n => n.Position.StaerkeStueck.StaerkeStueckNr == pe.Position.StaerkeStueck.StaerkeStueckNr) > 1;
 
 			foreach (var li in currState.BelegPositionenResultierend)
 			{
