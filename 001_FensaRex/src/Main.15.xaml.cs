@@ -455,10 +455,9 @@ namespace FensaRex
                 };
                 Logging.WriteMessage("AIT2Hilfe", "Aufruf AIT2Hilfe: \"" + p.StartInfo.FileName + "\" " + p.StartInfo.Arguments);
                 ControlHelper.AllowSetForegroundWindow(-1);
-                // Process.Start returns false when no new process is started. That case is treated
-                // as a failure and shown to the user.
-                if (!p.Start())
-                    throw new Exception("Hilfe-Prozess unerwartet beendet {ExitCode: " + p.ExitCode.ToString() + "}!");
+                // Process.Start returns false when an already running process takes the address.
+                // That case still counts as a successful start; real failures throw.
+                p.Start();
 
                 // Old help log files are removed only after the help has been started
                 // successfully.
