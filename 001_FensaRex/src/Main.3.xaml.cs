@@ -395,7 +395,8 @@ namespace FensaRex
             if (lstScanDataToMove[i].TemporaryReference != 0)
               DocumentManager.ClientAliveSystem_MarkTemporaryScanWithThread(lstScanDataToMove[i].TemporaryReference);
           }
-          currState.lstDokumente.Dokumente.SelectedItem = lstScanDataToMove.FirstOrDefault();
+          sdToMove = lstScanDataToMove.FirstOrDefault();
+          currState.lstDokumente.Dokumente.SelectedItem = sdToMove;
         }
         else
         {
