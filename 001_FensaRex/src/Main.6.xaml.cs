@@ -134,7 +134,7 @@ namespace FensaRex
                     // Both stock lists must fail to load before the booking is dropped. Inventory
                     // and first-capture documents still go ahead without them.
                     if (!GetLagerstandFromUI(ref lstLagerstandVorher, ukb.lvBelegPositionenLagerstandVorher)
-                       && !GetLagerstandFromUI(ref lstLagerstandNachher, ukb.lvBelegPositionenLagerstandNachher))
+                       & !GetLagerstandFromUI(ref lstLagerstandNachher, ukb.lvBelegPositionenLagerstandNachher))
                     {
                         if (ukb.BelegArt != BelegArt.Inventur && ukb.BelegArt != BelegArt.ErsterfassungsBeleg)
                             return null;
