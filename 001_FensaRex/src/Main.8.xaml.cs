@@ -270,6 +270,8 @@ namespace FensaRex
 
     private void barcode()
     {
+      try
+      {
       if (_BuchungsstatusInfo.Selected.docBelegViewer.ImageData != null)
       {
         using (var ms = new MemoryStream(_BuchungsstatusInfo.Selected.docBelegViewer.ImageData))
@@ -284,6 +286,11 @@ namespace FensaRex
 
           Dispatcher.Invoke(() => { TMessageBox.Show(sErg); });
         }
+      }
+      }
+      catch (Exception ex)
+      {
+        Dispatcher.Invoke(() => { TMessageBox.ShowError(ex, "JALVORA Suchtmittelnachweis"); });
       }
     }
 
