@@ -151,12 +151,12 @@ namespace FensaRex
 								// Strength items are updated in place only when the old set and
 								// the substance's current set hold the same StaerkeStueckNr
 								// values.
-								if (oldStaerkeStuecks.Count == sm.StaerkeStueck.Count && oldStaerkeStuecks.All(n => sm.StaerkeStueck.Any(m=>m.StaerkeStueckNr == (n.Content as StaerkeStueck).StaerkeStueckNr)))
+								if (oldStaerkeStuecks.Count == newSel.StaerkeStueck.Count && oldStaerkeStuecks.All(n => newSel.StaerkeStueck.Any(m=>m.StaerkeStueckNr == (n.Content as StaerkeStueck).StaerkeStueckNr)))
                                 {
                                     foreach (PflegeListBoxItem pli in oldStaerkeStuecks)
                                     {
                                         StaerkeStueck _ss = pli.Content as StaerkeStueck;
-                                        StaerkeStueck newSS_FL = sm.StaerkeStueck.FirstOrDefault(n => n.StaerkeStueckNr == _ss.StaerkeStueckNr);
+                                        StaerkeStueck newSS_FL = newSel.StaerkeStueck.FirstOrDefault(n => n.StaerkeStueckNr == _ss.StaerkeStueckNr);
                                         if (newSS_FL == null)
                                         {
                                             break;
