@@ -217,13 +217,13 @@ namespace FensaRex
                 pos.Menge = 1;
                 pos.StueckVoll = pos.CalcStueckVoll;
                 // Rounds the pack count up to whole packs: with 30 pieces per pack and MengeStueck
-                // 45, 45/30 = 1.5 becomes 2.5, and the int cast below leaves 2. A whole multiple
-                // such as 60 stays 2, because its fractional part is 0. Math.Abs keeps a negative
-                // pack size from flipping the sign of the count. StueckVoll must be non-zero here
-                // or the division throws.
+                // 45, 45/30 = 1.5 becomes 2.5, and the int cast below leaves 2; -45 gives -2 the
+                // same way. A whole multiple such as 60 stays 2, because its fractional part is 0.
+                // Math.Abs keeps a negative pack size from flipping the sign of the count.
+                // StueckVoll must be non-zero here or the division throws.
                 decimal dblCount = line.MengeStueck / Math.Abs(pos.StueckVoll.Value);
-                if (dblCount % 1 > 0)
-                    dblCount++;
+                if (dblCount % 1 != 0)
+                    dblCount += Math.Sign(dblCount);
 
                 if (Fixwerte.Parameter.Anbruch == 2 || Fixwerte.Parameter.Anbruch == 1) //Anbruch wird berücksichtigt, AbgabeStueck ist also die Zahl drin und Menge ist der aufgerundete Anbruch
                 {
