@@ -526,7 +526,7 @@ namespace FensaRex
                 }
             
             //Kunde anhand der SV-Nummer wählen
-            if (tACBKunde.SelectedItem != null)
+            if (tACBKunde.SelectedItem == null)
                 {
                 if (tACBKunde.IsEnabled && !string.IsNullOrEmpty(sd.SvNr))
                     {
