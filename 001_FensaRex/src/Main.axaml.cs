@@ -403,9 +403,9 @@ namespace FensaRex
 					List<Abschluss> lstAs = lstAbschluesse.Items.OfType<Abschluss>().Where(n => n.Status == (int)AbschlussStatus.Abgeschlossen).ToList();
 					// Abschlüsse that are not in status Abgeschlossen are filtered out, and the
 					// first remaining list entry counts as the latest one. This relies on
-					// GetAbschluesse returning the newest first. If none is closed, First()
-					// throws.
-					if (lstAs.First() != abschluss)
+					// GetAbschluesse returning the newest first. If none is closed, the
+					// selection is rejected.
+					if (lstAs.FirstOrDefault() != abschluss)
 					{
 						TMessageBox.Show("Sie können immer nur den chronologisch letzten Abschluss aufheben. Bitte heben Sie zuerst den letzten Abschluss auf!", "JALVORA Suchtmittelnachweis", MessageBoxButton.OK, MessageBoxImage.Warning);
 						return;
