@@ -357,7 +357,7 @@ namespace FensaRex
                     // A user found only in the live database can only practise after the live data
                     // is copied, which is impossible while someone else uses the practice
                     // database.
-                    if (ValidEchtdatenLogin)
+                    else if (ValidEchtdatenLogin)
                     {
                         if (exists.DBInVerwendung)
                         {
@@ -448,7 +448,10 @@ namespace FensaRex
 
             if (sNewCS == _JournalJahrCS)
             {
-                UpdateBelegConfStatusInJournal();
+                Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate()
+                {
+                    UpdateBelegConfStatusInJournal();
+                });
                 return;
             }
 
