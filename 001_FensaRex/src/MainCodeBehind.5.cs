@@ -408,8 +408,8 @@ namespace FensaRex
                 var t = new System.Threading.Tasks.Task(() =>
                 {
                     // Up to 25 attempts. Any exception starts the next attempt, and the first
-                    // success ends the loop. Enabled state and cursor are restored only on that
-                    // success path.
+                    // success ends the loop. Enabled state and cursor are restored on success, or
+                    // after the last failed attempt, which is also reported.
                     for (int i = 0; i < 25; i++)
                         try
                         {
@@ -428,7 +428,21 @@ namespace FensaRex
                                 }  
                                 ));
                             break;
-                        } catch { }
+                        } catch (Exception ex)
+                        {
+                            if (i == 24)
+                            {
+                                Logging.WriteMessage("DokOrder", "Reihenfolge konnte nicht gespeichert werden: " + ex.Message);
+                                disp.Invoke(new Action(() =>
+                                    {
+                                        (listBox as System.Windows.Controls.ListBox).IsEnabled = bIsEnabled;
+                                        (listBox as System.Windows.Controls.ListBox).ForceCursor = false;
+                                        (listBox as System.Windows.Controls.ListBox).Cursor = System.Windows.Input.Cursors.Arrow;
+                                        TMessageBox.Show("Die neue Reihenfolge konnte nicht gespeichert werden.\r\n\r\n" + ex.Message);
+                                    }
+                                    ));
+                            }
+                        }
                 });
                 t.Start();
             }
