@@ -13,7 +13,7 @@ namespace FensaRex
 			// These handlers are attached before any manager is built and run on
 			// PreviewLostKeyboardFocus, so they see each date field before focus actually moves to
 			// the next control.
-			this._m.txtLBDatum.PreviewLostKeyboardFocus += this._m.txtKBDatum_PreviewLostKeyboardFocus;
+			this._m.txtLBDatum.PreviewLostKeyboardFocus += this._m.txtLBDatum_PreviewLostKeyboardFocus;
 			this._m.txtKBDatum.PreviewLostKeyboardFocus += this._m.txtKBDatum_PreviewLostKeyboardFocus;
 			this._m.txtEBDatum.PreviewLostKeyboardFocus += this._m.txtEBDatum_PreviewLostKeyboardFocus;
 			this._m.txtKorrBDatum.PreviewLostKeyboardFocus += this._m.txtKorrBDatum_PreviewLostKeyboardFocus;
