@@ -147,8 +147,22 @@ namespace FensaRex
                 });
                 // Substances are sorted by Bezeichnung here, and deactivated ones are passed for
                 // both of the flag selectors that ToPflegeList takes.
-                List<PflegeListBoxItem> lst = _m.sbo.GetSuchtmittel().OrderBy(n => n.Bezeichnung).ToList().ToPflegeList("Bezeichnung",
-                    n => ((Suchtmittel)n).IstDeaktiviert, null, n => ((Suchtmittel)n).IstDeaktiviert);
+                List<PflegeListBoxItem> lst;
+                try
+                {
+                    lst = _m.sbo.GetSuchtmittel().OrderBy(n => n.Bezeichnung).ToList().ToPflegeList("Bezeichnung",
+                        n => ((Suchtmittel)n).IstDeaktiviert, null, n => ((Suchtmittel)n).IstDeaktiviert);
+                }
+                catch (Exception ex)
+                {
+                    _m.Dispatcher.Invoke(() =>
+                    {
+                        currentLB.IsEnabled = true;
+                        _bSuchtmittelListeRefreshing = false;
+                        TMessageBox.ShowError(ex, "JALVORA Suchtmittelnachweis");
+                    });
+                    return;
+                }
 
                 // Each item gets the type-specific scorer so that list filtering ranks by the
                 // rules in SearchSuchtmittel.
@@ -264,8 +278,22 @@ namespace FensaRex
                     currentLB.SavePosition();
                     currentLB.IsEnabled = false;
                 });
-                var lst = _m.gpbo.LieferantenNormalSortiert.ToPflegeList("Name",
-                    n => ((Lieferant)n).istDeaktiviert, null, n => ((Lieferant)n).istDeaktiviert);
+                List<PflegeListBoxItem> lst;
+                try
+                {
+                    lst = _m.gpbo.LieferantenNormalSortiert.ToPflegeList("Name",
+                        n => ((Lieferant)n).istDeaktiviert, null, n => ((Lieferant)n).istDeaktiviert);
+                }
+                catch (Exception ex)
+                {
+                    _m.Dispatcher.Invoke(() =>
+                    {
+                        currentLB.IsEnabled = true;
+                        _bLieferantenListeRefreshing = false;
+                        TMessageBox.ShowError(ex, "JALVORA Suchtmittelnachweis");
+                    });
+                    return;
+                }
 
                 lst.ForEach(n => n.SearchFunctionOverride = SearchLieferant);
 
@@ -350,8 +378,22 @@ namespace FensaRex
                 });
                 // The display string is built from the name plus SVNr or customer number, which is
                 // the text the list shows and compares.
-                var lst = _m.gpbo.KundenAlphabetischEinsortiert.ToPflegeList("NameDisplay SVNrOderKundenNummer",
-                    n => ((Kunde)n).istDeaktiviert, null, n => ((Kunde)n).istDeaktiviert);
+                List<PflegeListBoxItem> lst;
+                try
+                {
+                    lst = _m.gpbo.KundenAlphabetischEinsortiert.ToPflegeList("NameDisplay SVNrOderKundenNummer",
+                        n => ((Kunde)n).istDeaktiviert, null, n => ((Kunde)n).istDeaktiviert);
+                }
+                catch (Exception ex)
+                {
+                    _m.Dispatcher.Invoke(() =>
+                    {
+                        currentLB.IsEnabled = true;
+                        _bKundenListeRefreshing = false;
+                        TMessageBox.ShowError(ex, "JALVORA Suchtmittelnachweis");
+                    });
+                    return;
+                }
                 
                 lst.ForEach(n => n.SearchFunctionOverride = SearchKunde);
 
@@ -624,8 +666,22 @@ namespace FensaRex
                 });
                 // The account named superuser, compared case-insensitively, is never shown in the
                 // user list.
-                var lst = _m.bzbo.BenutzerAlphabetischEinsortiert.Where(n => n.BenutzerName.ToLower() != "superuser").ToList().ToPflegeList("Titel Nachname BenutzerName",
-                    n => ((Benutzer)n).istDeaktiviert, null, n => ((Benutzer)n).istDeaktiviert);
+                List<PflegeListBoxItem> lst;
+                try
+                {
+                    lst = _m.bzbo.BenutzerAlphabetischEinsortiert.Where(n => n.BenutzerName.ToLower() != "superuser").ToList().ToPflegeList("Titel Nachname BenutzerName",
+                        n => ((Benutzer)n).istDeaktiviert, null, n => ((Benutzer)n).istDeaktiviert);
+                }
+                catch (Exception ex)
+                {
+                    _m.Dispatcher.Invoke(() =>
+                    {
+                        currentLB.IsEnabled = true;
+                        _bBenutzerListeRefreshing = false;
+                        TMessageBox.ShowError(ex, "JALVORA Suchtmittelnachweis");
+                    });
+                    return;
+                }
                 
                 lst.ForEach(n => n.SearchFunctionOverride = SearchBenutzer);
 
