@@ -131,12 +131,6 @@ namespace BelveDex
                     {
                         lstDescendants.Add((T)child);
                     }
-                    // For a GroupBox holding a T, the subtree is added twice, once here and once
-                    // below, so the result can contain duplicates.
-                    if ((child is GroupBox) && ((GroupBox)child).Content is T)
-                    {
-                        lstDescendants.AddRange(GetDescendants<T>(child));
-                    }
                     lstDescendants.AddRange(GetDescendants<T>(child));
                 }
 
