@@ -183,6 +183,9 @@ namespace BelveDex.PflegeControls
 
                 if (movement < 0)
                 {
+                    // Wraps to the end of the current row if the previous row has no focusable
+                    // element.
+                    movement = allElems.Count - 1;
                     int elementIndex = lstSource.ItemContainerGenerator.IndexFromContainer(lstSource.ItemContainerGenerator.ContainerFromItem((sender as FrameworkElement).DataContext));
                     // Stepping back from the first row leaves the list and returns focus to the
                     // "new entry" input above it, falling back to the unit field when that input
@@ -257,8 +260,8 @@ namespace BelveDex.PflegeControls
 
 
                 // Also reached when the neighbouring row has no candidates: the previous-row case
-                // then indexes -1 and throws, while the next-row case lands on index 0 of the
-                // current row.
+                // then lands on the last element of the current row, while the next-row case lands
+                // on index 0 of the current row.
                 allElems[movement].Focus();
                 e.Handled = true;
             }
