@@ -163,6 +163,7 @@ namespace BelveDex.PflegeControls
 
         public void ResetSelection()
         {
+            this.ResetFilter();
             this.SetSelectedItem(null, SelectedItemChangeType.PublicResetSelection);
             this.SetTextBoxText(null);
             // After clearing, the list is refreshed and scrolled back to the top.
@@ -304,6 +305,7 @@ namespace BelveDex.PflegeControls
             if (info == "HasEmptyElement" || info == "HasCreateElement")
             {
                 AddRemoveSpecialElements();
+                ResetOrderComparer();
                 return;
             }
 
@@ -1432,7 +1434,7 @@ namespace BelveDex.PflegeControls
                     else if (!HasCreateElement && itemList.Contains(_TheCreateElement))
                         itemList.Remove(_TheCreateElement);
 
-                    this.ItemsSource = itemList;
+                    this.SetCurrentValue(ItemsSourceProperty, itemList);
                 }
             }
             finally
