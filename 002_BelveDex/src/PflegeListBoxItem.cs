@@ -52,11 +52,9 @@ namespace BelveDex
                     if(Content != null)
                         if (Content.GetType().GetProperties().Where(n => n.Name == "Order").Any())
                             _getOrder =  Content.GetType().GetProperty("Order").GetAccessors()[0];
-                } else
-                {
-                    if (_getOrder != null)
-                        return (int)_getOrder.Invoke(Content, null);
                 }
+                if (_getOrder != null)
+                    return (int)_getOrder.Invoke(Content, null);
                 return _OrderDefault;
             } }
 
