@@ -20,7 +20,7 @@ namespace BelveDex
             // TickArray is a comma-separated list of labels spread evenly from Minimum to Maximum;
             // with fewer than two labels nothing is drawn.
             string[] values = GetTickArray(this).Split(',');
-            if (values.Length > 1)
+            if (values.Length > 1 && this.Maximum > this.Minimum)
             {
                 Size arrangeSize = new Size(this.ActualWidth, this.ActualHeight);
                 double range = this.Maximum - this.Minimum;
