@@ -34,5 +34,11 @@ namespace BelveDex
 				drawingContext.DrawRectangle( Brushes.Red, null, new System.Windows.Rect( 0, 0, 100, 100 ) );
 			}
 		}
+
+		protected override void OnIsKeyboardFocusWithinChanged( DependencyPropertyChangedEventArgs e )
+		{
+			base.OnIsKeyboardFocusWithinChanged( e );
+			InvalidateVisual( );
+		}
 	}
 }
