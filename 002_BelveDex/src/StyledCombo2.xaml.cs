@@ -270,7 +270,8 @@ namespace BelveDex
             if ( popup != null )
             {
                 // Focus moves to the next control whenever the drop-down closes, by mouse or
-                // keyboard.
+                // keyboard, while the combo still holds focus.
+                popup.Closed -= new EventHandler( p_Closed );
                 popup.Closed += new EventHandler( p_Closed );
             }
 
@@ -278,7 +279,10 @@ namespace BelveDex
 
         void p_Closed( object sender, EventArgs e )
         {
-            ComboBox.MoveFocus( new TraversalRequest( FocusNavigationDirection.Next ) );
+            if ( ComboBox.IsKeyboardFocusWithin )
+            {
+                ComboBox.MoveFocus( new TraversalRequest( FocusNavigationDirection.Next ) );
+            }
         }
 
         private void button_Unchecked( object sender, RoutedEventArgs e )
