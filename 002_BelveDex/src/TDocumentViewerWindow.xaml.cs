@@ -80,6 +80,7 @@ namespace BelveDex
             }
 
             TDocumentViewerWindow docViewer = null;
+            var bFinished = false;
             try
             {
                 // Create window for displaying document
@@ -106,10 +107,10 @@ namespace BelveDex
                     // Take Screenshot asynchronously
                     var tc = new Thread(() =>
                     {
-                        // Reloads the document and retries the screenshot every 250 ms until
-                        // TakeWebScreenshot reports success.
+                        // Reloads the document and takes one screenshot; the rounds below reload
+                        // and retry if no thumbnail appears.
                         var bDone = false;
-                        while (!bDone)
+                        if (!bDone)
                         {
                             Thread.Sleep(250);
                             disp.Invoke(() =>
@@ -164,6 +165,7 @@ namespace BelveDex
                             // Stores the result under the key even when it is null.
                             lstDoks.Add(new Tuple<string, byte[]>(key, docViewer.GetThumb()));
                         }
+                        bFinished = true;
 
                         // Close Window => Screenshot 
                         new Thread(() =>
@@ -171,7 +173,8 @@ namespace BelveDex
                             disp.Invoke(() =>
                             {
                                 docViewer.Close();
-
+                                if (_docWindowScreenshot == docViewer)
+                                    _docWindowScreenshot = null;
                             });
                         }).Start();
                     });
@@ -190,14 +193,14 @@ namespace BelveDex
                             }
                             catch (Exception)
                             {
-
+                                bFinished = true;
                             }
 
                         });
                     }
                     catch (Exception)
                     {
-
+                        bFinished = true;
                     }
                 }).Start2("TDocumentViewerWindow.PDF2PNG.ShowDialog");
             }
@@ -210,13 +213,15 @@ namespace BelveDex
             if (key == null)
             {
                 // With no key this loops, pumping messages, until the worker's capture gives a
-                // thumbnail; it does not time out.
-                while (docViewer?.GetThumb() == null)
+                // thumbnail or the window could not be shown or the worker has finished.
+                while (docViewer != null && !bFinished && docViewer.GetThumb() == null)
                 {
                     System.Windows.Forms.Application.DoEvents();
                 }
 
-                var thumbBytes = docViewer.GetThumb();
+                var thumbBytes = docViewer?.GetThumb();
+                if (thumbBytes == null)
+                    return (null);
                 // Find whitesection and crop document image
                 var iCountUpdated = 0;
                 using (var ms = new MemoryStream(thumbBytes))
