@@ -190,9 +190,10 @@ namespace BelveDex
 		    // column allows.
 		    Size desiredSize = base.MeasureOverride(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
 
-		    // This test runs before the null check on Column, so it dereferences Column and
-		    // ColumnHeader.
-		    if (_bDoAutoWidth == false && Column.ColumnHeader.ShouldFitToLargestText <= 0)
+		    // This test runs before the null check on Column, so it checks Column and
+		    // ColumnHeader itself.
+		    if (_bDoAutoWidth == false && (Column == null || Column.ColumnHeader == null
+				|| Column.ColumnHeader.ShouldFitToLargestText <= 0))
 				return desiredSize;
 
 		    if (Column != null)
