@@ -21,7 +21,7 @@ namespace BelveDex
     #endregion
 
     #region DependencyProperties    
-    public static readonly DependencyProperty DesiredWidthProperty = DependencyProperty.Register("DesiredWidth", typeof(double), typeof(TGridViewColumn), new FrameworkPropertyMetadata((double)0.0));
+    public static readonly DependencyProperty DesiredWidthProperty = DependencyProperty.Register("DesiredWidth", typeof(double), typeof(TGridViewColumn), new FrameworkPropertyMetadata((double)0.0, new PropertyChangedCallback(OnDesiredWidthChanged)));
     public static readonly DependencyProperty CanUserResizeProperty = DependencyProperty.Register("CanUserResize", typeof(bool), typeof(TGridViewColumn), new FrameworkPropertyMetadata(true, new PropertyChangedCallback(OnCanUserResizeChanged)));
     public static readonly DependencyProperty CanUserSortProperty = DependencyProperty.Register("CanUserSort", typeof(bool), typeof(TGridViewColumn), new FrameworkPropertyMetadata(true, new PropertyChangedCallback(OnCanUserSortChanged)));
     public static readonly DependencyProperty CanUserGroupProperty = DependencyProperty.Register("CanUserGroup", typeof(bool), typeof(TGridViewColumn), new FrameworkPropertyMetadata(true, new PropertyChangedCallback(OnCanUserGroupChanged)));
@@ -271,6 +271,13 @@ namespace BelveDex
 
         column.UpdateActualWidth();
       }
+    }
+
+    private static void OnDesiredWidthChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+    {
+      TGridViewColumn column = sender as TGridViewColumn;
+      if (column != null)
+        column.UpdateActualWidth();
     }
 
     protected override void OnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
