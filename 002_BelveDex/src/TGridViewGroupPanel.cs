@@ -688,7 +688,7 @@ namespace BelveDex
                 // When typing starts from the list, the old search text is dropped so the typed
                 // key begins a new filter.
                 if (!PART_SuchboxAccess.IsFocused)
-                    PART_TextBox_Suche.Text = "";
+                    PART_SuchboxAccess.Text = "";
                 PART_SuchboxAccess.Focus();  //Textbox - FOKUS
             }
         }
