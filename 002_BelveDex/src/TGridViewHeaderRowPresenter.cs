@@ -173,7 +173,7 @@ namespace BelveDex
                 // The old width value is NaN so the header always treats the width as changed and
                 // sizes itself to the column on every prepare, including for recycled containers.
                 header.NotifyPropertyChanged(column,
-                    new DependencyPropertyChangedEventArgs(TGridViewColumn.ActualWidthProperty, column.ActualWidth, double.NaN),
+                    new DependencyPropertyChangedEventArgs(TGridViewColumn.ActualWidthProperty, double.NaN, column.ActualWidth),
                     NotificationTarget.ColumnHeaders);
             }
         }
