@@ -249,9 +249,9 @@ namespace BelveDex
         private void TListView_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
             ScrollViewer scrollViewer = GetScrollViewer();
-            // WPF reports 120 per standard wheel notch, so dividing by 100 gives ±1 for one notch;
-            // only the sign is used afterwards.
-            int numEntries = e.Delta / 100;
+            // WPF reports 120 per standard wheel notch; only the sign of the delta is used
+            // afterwards, so smaller steps scroll as well.
+            int numEntries = Math.Sign(e.Delta);
             if (numEntries < 0)
             {
                 scrollViewer.LineDown();
@@ -476,7 +476,7 @@ namespace BelveDex
                 if (string.IsNullOrEmpty(_filterString))
                     _filterString = Filter;
                 else
-                    _filterString = _filterString + " " + tv.GetFilterString();
+                    _filterString = _filterString + " " + Filter;
                 _temp = "";
                 _tempSet = false;
                 tv.SetFilter(_filterString);
