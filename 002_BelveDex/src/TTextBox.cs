@@ -394,6 +394,10 @@ namespace BelveDex
                                   )
                                 { 
 
+                                    // A day that month lacks in BuchungsJahr, such as 29.2, is
+                                    // not a date there and counts as unparseable.
+                                    if (dt.Day > DateTime.DaysInMonth(this.BuchungsJahr, dt.Month))
+                                        break;
                                     dt = new DateTime(this.BuchungsJahr, dt.Month, dt.Day);
                                 }
                             }
@@ -639,7 +643,12 @@ namespace BelveDex
             if (_InDefaultValueChange)
                 return true;
 
-            return GetFormattedDefaultValueWithoutExtension() == this.GetFormattedTextWithoutExtension();
+            string formattedDefault = GetFormattedDefaultValueWithoutExtension();
+            string formattedText = this.GetFormattedTextWithoutExtension();
+            if (formattedDefault == null && formattedText == null)
+                return (this.DefaultValue ?? "") == this.Text;
+
+            return formattedDefault == formattedText;
         }
 
         public void BeginDefaultValueChange()
@@ -719,7 +728,10 @@ namespace BelveDex
             if (_InternalText != null && _InternalText.Length >= iSelectionStart + this.SelectionLength)
                 modifiedText = _InternalText.Remove(iSelectionStart, this.SelectionLength);
             else
+            {
                 modifiedText = "";
+                iSelectionStart = 0;
+            }
 
             modifiedText = modifiedText.Insert(iSelectionStart, sTemp);
 
