@@ -8,7 +8,7 @@ namespace BelveDex
 {
     /// <summary>
     /// Queues threads per TThreadOperation and starts them from a polling loop. A thread of an
-    /// operation is started only while none of that operation is in the Running state.
+    /// operation is started only while no thread of that operation is alive.
     /// </summary>
     public class TThreadManager
     {
@@ -72,7 +72,7 @@ namespace BelveDex
         {
             lock (_threads)
             {
-                Thread t1 = new Thread(start);
+                Thread t1 = new Thread(() => start(parameter));
                 _threads.Add(new TThreadInfo() { Thread = t1, Operation = top, ShouldStartOnlyLast = bShouldStartOnlyLast, CreatedAt = _CreatedAt++ });
                 
 
@@ -106,7 +106,7 @@ namespace BelveDex
 
                 foreach (TThreadOperation op in (from n in _threads select n.Operation).Distinct().ToList())
                 {
-                    if (_threads.FirstOrDefault(n => n.Operation == op && n.Thread.ThreadState == System.Threading.ThreadState.Running) == null)
+                    if (_threads.FirstOrDefault(n => n.Operation == op && n.Thread.IsAlive) == null)
                     {
                         // Of the queued threads of an operation, the newest is started first.
                         TThreadInfo tiStart = _threads.OrderBy(n => n.CreatedAt).LastOrDefault(n => n.Operation == op && n.Thread.ThreadState == System.Threading.ThreadState.Unstarted);
