@@ -208,15 +208,21 @@ namespace BelveDex
                 Task<string> js_res = null;
                 Dispatcher.Invoke(() =>
                 {
+                    if (webView?.CoreWebView2 == null)
+                        return;
                     js_res = webView.CoreWebView2.ExecuteScriptAsync("var v = {\"w\":document.body.scrollWidth, \"w1\":document.documentElement.scrollWidth,\r\n                                                                   \"h\":document.body.scrollHeight, \"h1\":document.documentElement.scrollHeight,                                    \"ih\":window.innerHeight}; v;");
                 });
                 // Blocks only this worker thread. Waiting on the UI thread would deadlock, because
                 // the script result comes back through the dispatcher.
+                if (js_res == null)
+                    return;
                 js_res.Wait();
 
                 Size clipSize;
                 Dispatcher.Invoke(() =>
                 {
+                    if (webView == null)
+                        return;
                     Rootobject_Size size = null;
                     try
                     {
@@ -270,8 +276,12 @@ namespace BelveDex
                 Task<string> devData = null;
                 Dispatcher.Invoke(() =>
                 {
+                    if (webView?.CoreWebView2 == null)
+                        return;
                     devData = webView.CoreWebView2.CallDevToolsProtocolMethodAsync("Page.captureScreenshot", serializedObject);
                 });
+                if (devData == null)
+                    return;
                 devData.Wait();
 
                 Rootobject_screenshot diffomObject = JsonConvert.DeserializeObject<Rootobject_screenshot>(devData.Result);
