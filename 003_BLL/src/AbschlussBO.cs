@@ -709,7 +709,7 @@ namespace BLL
                                        ja.Jahr == CurrentJahr
                                  orderby ja.AbschlussNr descending
                                  select ja)
-                             select ja.Bemerkung + "\r\n" + ja.BemerkungAufgehoben).FirstOrDefault() ?? "";
+                             select (ja.Bemerkung ?? "") + "\r\n" + (ja.BemerkungAufgehoben ?? "")).FirstOrDefault() ?? "";
 
 
             // Doubled line breaks are collapsed and leading and trailing breaks removed, so an
