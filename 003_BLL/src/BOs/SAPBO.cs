@@ -163,11 +163,11 @@ namespace BLL.BOs
                     if (uebersetzt != null)
                     {
                         lstBelegOrig.Where(n => n.PZN == uebersetzt.PZNSAP).ToList().ForEach(n=>n.Status='e');
-                        lstBelegGebucht.Where(n => n.StaerkeStueck.PZNFormatted == uebersetzt.PZNSAP).ToList().ForEach(n => n.Status = 'e');
+                        lstBelegGebucht.Where(n => n.StaerkeStueck != null && n.StaerkeStueck.PZNFormatted == uebersetzt.PZNSAP).ToList().ForEach(n => n.Status = 'e');
                     }
 
                     lstBelegOrig.Where(n=>n.PZN==sPZN).ToList().ForEach(n=>n.Status='e');
-                    lstBelegGebucht.Where(n=>n.StaerkeStueck.PZNFormatted==sPZN).ToList().ForEach(n=>n.Status='e');
+                    lstBelegGebucht.Where(n=>n.StaerkeStueck != null && n.StaerkeStueck.PZNFormatted==sPZN).ToList().ForEach(n=>n.Status='e');
                     bOK = false;
                 }
             }
@@ -614,7 +614,7 @@ namespace BLL.BOs
                     return 0;
                 }
             }
-            return 0;
+            return Done;
         }
 
         /// <summary>
@@ -671,7 +671,7 @@ namespace BLL.BOs
                         VerbucheMitSS(bboLB, _BelegArt, _BelegPositionen, Done, line, ss);
                         return Done + 1;
                     }
-                    return 0;
+                    return Done;
                 }
             }
             else
