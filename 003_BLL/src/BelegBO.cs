@@ -324,9 +324,10 @@ namespace BLL
                 if (p.StaerkeStueck != null)
                 {
                     // An opened-package entry is needed when the handed-out piece count differs
-                    // from whole packages, comparing absolute values. Example: Menge 2 with
+                    // from whole packages, comparing absolute values, and an opened-package variant
+                    // is allowed and available. Example: Menge 2 with
                     // StueckZahl 10 is 20 pieces, so AbgabeStueck 15 triggers one.
-                    if (p.AbgabeStueck.HasValue && (Decimal)Math.Abs(p.AbgabeStueck.Value) != Math.Abs(p.Menge * p.StaerkeStueck.StueckZahl.Value))
+                    if (p.AbgabeStueck.HasValue && (Decimal)Math.Abs(p.AbgabeStueck.Value) != Math.Abs(p.Menge * p.StaerkeStueck.StueckZahl.Value) && GetAnbruch(p) != null)
                     {
                         if (anbruchBeleg == null)
                         {
@@ -527,12 +528,12 @@ namespace BLL
 
         public void UpdateBelegAndSave(Beleg beleg, List<Position> positionen, Benutzer signator)
         {
-            // Unlike GetNextJournalNummer, this start value looks only at positions of this
-            // context. It ignores closings.
-            int nextJournalNumber = 1;
+            // The start value follows both GetNextJournalNummer and the positions of this
+            // context.
+            int nextJournalNumber = GetNextJournalNummer();
             if (en.Position.Any())
             {
-                nextJournalNumber = en.Position.Select(p => p.JournalNummer).Max() + 1;
+                nextJournalNumber = Math.Max(nextJournalNumber, en.Position.Select(p => p.JournalNummer).Max() + 1);
             }
 
             // new ones get created within this list:
@@ -637,8 +638,8 @@ namespace BLL
                 Tuple<StaerkeStueck, decimal> Tuple = GetAnbruch(p);
 
                 // Anbruchposition soll gelöscht bzw. wegen Rücknahme der Anbruchpflicht so abgeändert werden:
-                bool NeedsDeletingAnbruch = (p.AbgabeStueck.Value == Math.Abs(p.Menge * p.StaerkeStueck.StueckZahl.Value) && AnbruchPosition != null);
-                if (NeedsPossibleNewAnbruchPosition)
+                bool NeedsDeletingAnbruch = ((decimal)Math.Abs(p.AbgabeStueck.Value) == Math.Abs(p.Menge * p.StaerkeStueck.StueckZahl.Value) && AnbruchPosition != null);
+                if (NeedsPossibleNewAnbruchPosition && Tuple != null)
                 {
                     // No opened-package voucher yet. Create it together with its first position,
                     // but without a signator.
@@ -679,12 +680,13 @@ namespace BLL
                     {
                         AnbruchPosition.BelegReference.Load();
                     }
-                    AnbruchPosition.Beleg.Position.Remove(AnbruchPosition);
+                    Beleg anbruchPosBeleg = AnbruchPosition.Beleg;
+                    anbruchPosBeleg.Position.Remove(AnbruchPosition);
                     en.DeleteObject(AnbruchPosition);
                     // An opened-package voucher left with no positions is deleted too.
-                    if (AnbruchPosition.Beleg.Position.Count == 0)
+                    if (anbruchPosBeleg.Position.Count == 0)
                     {
-                        en.DeleteObject(AnbruchPosition.Beleg);
+                        en.DeleteObject(anbruchPosBeleg);
                     }
                 }
             }
