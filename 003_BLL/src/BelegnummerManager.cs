@@ -49,8 +49,7 @@ namespace BLL
                 var lstTmp = lstBelegNummern.FirstOrDefault(n => n.BelegNr == beleg.BelegNr);
                 if (lstTmp != null)
                 {
-                    // Updates trim the numbers while newly added records are only upper-cased, so
-                    // a key with surrounding spaces stays untrimmed until that record is updated.
+                    // Updates trim and upper-case the numbers, the same as newly added records.
                     lstTmp.Jahr = beleg.Jahr;
                     lstTmp.Datum = beleg.Datum;
                     lstTmp.LastChanged = beleg.LastChanged;
@@ -64,13 +63,13 @@ namespace BLL
                 else
                 {
                     if (beleg.AuftragsNummer != null)
-                        beleg.AuftragsNummer = beleg.AuftragsNummer.ToUpper();
+                        beleg.AuftragsNummer = beleg.AuftragsNummer.ToUpper().Trim();
 
                     if (beleg.Rezeptnummer != null)
-                        beleg.Rezeptnummer = beleg.Rezeptnummer.ToUpper();
+                        beleg.Rezeptnummer = beleg.Rezeptnummer.ToUpper().Trim();
 
                     if (beleg.Vignettenummer != null)
-                        beleg.Vignettenummer = beleg.Vignettenummer.ToUpper();
+                        beleg.Vignettenummer = beleg.Vignettenummer.ToUpper().Trim();
 
                     lstBelegNummern.Add(beleg);
                 }
