@@ -926,7 +926,8 @@ namespace DAL
                                         ClearStatus();
                                         transaction.Rollback();
                                         AllSuccessful = false;
-                                        continue;
+                                        // Kontext verwerfen, damit keine Teiländerungen gespeichert werden
+                                        break;
                                     }
 
                                     Success = true;
@@ -964,7 +965,8 @@ namespace DAL
                                         ClearStatus();
                                         transaction.Rollback();
                                         AllSuccessful = false;
-                                        continue;
+                                        // Kontext verwerfen, damit keine Teiländerungen gespeichert werden
+                                        break;
                                     }
                                 }
 
