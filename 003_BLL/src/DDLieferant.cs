@@ -99,7 +99,7 @@ namespace BLL
             l.UniqueSearchKey = UniqueSearchKey;
             // A data service GUID marks the supplier as maintained by the service; without one it
             // counts as a manually created, self-maintained entry.
-            if (DatendienstGuid != null)
+            if (!string.IsNullOrEmpty(DatendienstGuid))
             {
                 l.DatendienstGuid = Guid.Parse(DatendienstGuid);
                 l.DD_Eigenpflege = false;
