@@ -220,6 +220,7 @@ namespace BLL
             if (PZN == "") PZN = null;
             if (Staerke == "") Staerke = null;
             if (StaerkeDisplay == "") StaerkeDisplay = null;
+            if (DatendienstGuid == "") DatendienstGuid = null;
         }
 
         /// <summary>
@@ -310,8 +311,8 @@ namespace BLL
                 ForceSync = true;
             }
             // Mirrors the orderability rule in ToEntity: a change is reported at once when the
-            // other side becomes orderable, otherwise only while stock is zero.
-            if (!t.IstBestellbar && o.IstBestellbar)
+            // other side turns orderability off, otherwise only while stock is zero.
+            if (t.IstBestellbar && !o.IstBestellbar)
                 ForceSync |= !(t.IstBestellbar == o.IstBestellbar);
             else
             {
