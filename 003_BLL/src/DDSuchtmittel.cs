@@ -435,6 +435,11 @@ namespace BLL
                 this.Einheit = null;
             }
 
+            if (this.DatendienstGuid == "")
+            {
+                this.DatendienstGuid = null;
+            }
+
             this.StaerkenListe = new List<DDStaerkeStueck>();
             foreach (XmlNode stueckNode in suchtmittelNode.ChildNodes.OfType<XmlNode>().Where(n => n.Name == "StaerkeStueck").ToList())
             {
