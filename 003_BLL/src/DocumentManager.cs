@@ -12,6 +12,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Security.Principal;
 using System.Threading;
 using System.Windows;
@@ -87,8 +88,11 @@ namespace BLL
 
             // The scan pages are rendered on a separate STA thread that is joined at once, so the
             // caller blocks until every scan page has been added.
+            Exception workerError = null;
             Thread t = new Thread(() =>
             {
+                          try
+                          {
                             foreach (var sda in lstSDA)
                             {
                                 if (sda.Typ == DOKUMENTTYP_XPS)
@@ -123,11 +127,18 @@ namespace BLL
                                     AddPage(doc, sda.ImageBytes, sda.Rotation);
                                 }
                             }
+                          }
+                          catch (Exception ex)
+                          {
+                              workerError = ex;
+                          }
             });
             // STA is required because the XPS rendering path uses WPF objects.
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             t.Join();
+            if (workerError != null)
+                ExceptionDispatchInfo.Capture(workerError).Throw();
 
             // Beleg pages are added after the join on the calling thread, so they always follow
             // the scan pages.
@@ -474,6 +485,9 @@ namespace BLL
 
                 ClientAliveSystem_WaitForSeconds(WAITSECONDS);
 
+                if (ClientAliveSystem_bShutdown)
+                    break;
+
                 if (!ClientAliveSystem_Alive())
                     ClientAliveSystem_GetId();
             }
@@ -645,14 +659,14 @@ namespace BLL
         public static List<Tuple<int, bool, DateTime>> lstMarkList = new List<Tuple<int, bool, DateTime>>();
         /// <summary>
         /// Claims a queued scan for this client. A repeated claim for the same scan within 500 ms
-        /// is skipped, but only when the last entry is an unclaimed one for that same id.
+        /// is skipped, but only when the last entry is a claimed one for that same id.
         /// </summary>
         public static void ClientAliveSystem_MarkTemporaryScanWithThread(int TemporaryScanId)
         {
             var last = lstMarkList.LastOrDefault();
             if (last != null)
             {
-                if (last.Item1 == TemporaryScanId && !last.Item2)
+                if (last.Item1 == TemporaryScanId && last.Item2)
                 {
                     if (DateTime.Now.Subtract(last.Item3).TotalMilliseconds < 500)
                         return;
