@@ -168,7 +168,7 @@ namespace BLL
         public Lieferant CheckLieferantDuplicate(string name, int? LieferantNr)
         {
             // Case-insensitive. A null LieferantNr excludes nobody, so it works for new entries.
-            return en.Lieferant.Where(l => l.Name.ToLower() == name.ToLower() && l.LieferantNr != LieferantNr).FirstOrDefault();
+            return en.Lieferant.Where(l => l.Name.ToLower() == name.ToLower() && (!LieferantNr.HasValue || l.LieferantNr != LieferantNr.Value)).FirstOrDefault();
         }
 
         public Kunde CheckKundeDuplicateInactive(string SVNr, int? KundeNr)
