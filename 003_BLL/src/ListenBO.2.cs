@@ -113,7 +113,7 @@ namespace BLL
                 }
 
                 // Wasserzeichen (muss vor Page-Break erzeugt werden, da neues Visual sonst nicht im Drawingcontext landet)
-                if ((iPosY + iEintragHeight) >= MAX_HEIGHT || cx == null)
+                if (iAktuelleAnzahlEintraege < lstEintraege.Count && (iPosY + GetKontrolllistenEintragHeight(lstEintraege[iAktuelleAnzahlEintraege])) >= MAX_HEIGHT)
                 {
                     DrawWasserzeichen(Wasserzeichen, cx, Abschluss == null);
                 }
@@ -138,6 +138,9 @@ namespace BLL
                 // page.
                 if ((iPosYSimuliert + iEintragHeightSigle * 3) >= MAX_HEIGHT || cx == null)
                 {
+                    // The page of the last entry is closed here, so it gets its watermark first.
+                    if (cx != null)
+                        DrawWasserzeichen(Wasserzeichen, cx, Abschluss == null);
                     // Leere Visuals schaffen und die letzte Seite abschliessen
                     CreateNewEmptyVisual(lstVisuals, lstDCs, ref visual, ref cx);
                     // On a fresh page the full page header is drawn as well, because bWithHeader
@@ -491,8 +494,9 @@ namespace BLL
                                 CreatePackage(tempVisuals, tempDCs, sEinschraenkung, bPreview);
                             }
                             
-                            // wird einfach um finallFlag für den aktuellen trigger erweitert um ggv. das Ende der Datenreihen zu signalisieren
-                            return new CreateListeResult(JournalZeilen.Last() == je); //Abort the loop in preview mode after some pages
+                            // The row that triggered the break is not drawn yet, so the result
+                            // always reports further pages.
+                            return new CreateListeResult(false); //Abort the loop in preview mode after some pages
                         }
                     }
 
