@@ -90,14 +90,15 @@ namespace BLL
                     if (bPreview)
                     {
                         // Previews stop once more than PREVIEW_PAGECOUNT page breaks have been
-                        // seen; the result flags whether the stopping entry was the last one.
+                        // seen; the stopping entry is not drawn yet, so the result always reports
+                        // further pages.
                         if (iPreviewCounter++ > PREVIEW_PAGECOUNT)
                         {
                             // A caller that passes a header builds the package itself, so the
                             // package is only created here when no header is given.
                             if (Kopf == null)
                                 CreatePackage(tempVisuals, tempDCs, sEinschraenkung, bPreview);
-                            return new ListenBO.CreateListeResult(JournalZeilen.Last() == je);
+                            return new ListenBO.CreateListeResult(false);
                         }
                     }
 
@@ -525,8 +526,8 @@ namespace BLL
             #region Dokumente
 
             // Attached documents are appended only for a receipt printout, and only from the first
-            // entry; this expects at least one entry.
-            if (this.AktuelleListe == ListenArt.BelegDruck)
+            // entry; with no entries nothing is appended.
+            if (this.AktuelleListe == ListenArt.BelegDruck && JournalZeilen.Count > 0)
             {
                 DokumentZuordnung dzuo = null;
 
