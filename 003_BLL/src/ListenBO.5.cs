@@ -497,10 +497,9 @@ namespace BLL
 
                 if ((bFirstRow) || (sortedList.IndexOf(j) == 0 && tempVisuals.Count > 0))
                 {
-                    // A new page is only started for the very first row or when no visual exists
-                    // yet. Later page breaks reuse the current context and only redraw the column
-                    // header.
-                    if ((bFirstPage) || (tempVisuals.Count == 0))
+                    // A new page is started for the very first row, on every page break, or when
+                    // no visual exists yet.
+                    if ((bFirstRow) || (tempVisuals.Count == 0))
                     {
                         DoKontrolllistePagebreak(tempVisuals, tempDCs, sEinschraenkung, sDruckdatum, xpsResult, ref iPosY, ref aktuellerBelegDruck, ref v, ref cx, j);
                     }
@@ -558,7 +557,7 @@ namespace BLL
                         }
                     }
 
-                    currentGroupHeaders = j.NEU_GroupHeaders;
+                    currentGroupHeaders = j.NEU_GroupHeaders.ToList();
                 }
 
                 // A journal number of 0 is treated as "no number", which applies to the fictitious
