@@ -38,6 +38,8 @@ namespace BLL
                 _bCreatingJournal = true;
             }
 
+            try
+            {
             StatusInit?.Invoke(this, new StatusChangedEventArgs("Datenabruf... ", AktuelleListe, 1));
 
             lock (lck_Listen)
@@ -133,7 +135,7 @@ namespace BLL
 
                 // A preview of the first pages is rendered first. If the preview already holds the
                 // whole list, no full document is built.
-                if (CurrentPageNumber < PREVIEW_PAGECOUNT && CreateSuchtmittelkontoVisuals(posList, lstLagerstand, sEinschraenkung, AbschlussBO.IsAbgeschlossen(Jahr), true).MorePages == false)
+                if (CurrentPageNumber < PREVIEW_PAGECOUNT && CreateSuchtmittelkontoVisuals(posList, lstLagerstand, sEinschraenkung, bJahresabschluss ?? AbschlussBO.IsAbgeschlossen(Jahr), true).MorePages == false)
                 {
                     //do nothing
                 }
@@ -242,6 +244,11 @@ namespace BLL
                 // Clearing this flag releases any call waiting in the loop at the top.
                 _bCreatingJournal = false;
             }
+            }
+            finally
+            {
+                _bCreatingJournal = false;
+            }
         }
 
         private CreateListeResult CreateSuchtmittelkontoVisuals(List<VWJournalMinimal> JournalZeilen, List<VWLagerstand> lstLagerstand, string sEinschraenkung, bool bJahresabschluss, bool bPreview)
@@ -335,9 +342,9 @@ namespace BLL
                             if ((iPageCount++) > PREVIEW_PAGECOUNT)
                             {
                                 CreatePackage(lstVisuals, lstDCs, sEinschraenkung, bPreview);
-                                // The result's flag is taken from whether the row that triggered
-                                // the break is the last row of the list.
-                                return new CreateListeResult(JournalZeilen.Last() == jm);
+                                // The row that triggered the break is not drawn yet, so the
+                                // result always reports further pages.
+                                return new CreateListeResult(false);
                             }
                         }
 
