@@ -216,6 +216,8 @@ namespace BLL
 				_bCreatingJournal = true;
 			}
 
+			try
+			{
 			//Status in XAML setzen! (In DAL.. Monitor-Dialog)
 			if (StatusInit != null)
 				StatusInit(this, new StatusChangedEventArgs("Datenabruf... ", AktuelleListe, 1));
@@ -336,8 +338,11 @@ namespace BLL
 				SaveFilter();
 				#endregion
 			}
-
-			_bCreatingJournal = false;
+			}
+			finally
+			{
+				_bCreatingJournal = false;
+			}
 			sw.Stop();
 		}
 
@@ -345,7 +350,7 @@ namespace BLL
 		{
 			// Quick path: below PREVIEW_PAGECOUNT a single preview render is tried first. If it
 			// reports no more pages the work is done and no grouping or parallel render happens.
-			if (CurrentPageNumber < PREVIEW_PAGECOUNT && !RenderKundenkonto(JournalZeilen, Wasserzeichen, ref tempVisuals, ref tempDCs, sEinschraenkung, sDruckdatum, AbschlussBO.IsAbgeschlossen(this.Jahr), true).MorePages)
+			if (CurrentPageNumber < PREVIEW_PAGECOUNT && !RenderKundenkonto(JournalZeilen, Wasserzeichen, ref tempVisuals, ref tempDCs, sEinschraenkung, sDruckdatum, bJahresabschluss.Value, true).MorePages)
 				return true;
 
 			//Statusänderung setzen (wichtig für komplette DB-Druck-Operation) -> in der DAL!
@@ -394,7 +399,7 @@ namespace BLL
 
 		private bool RootRenderLieferantenkonto(bool? bJahresabschluss, string sEinschraenkung, List<JournalEintrag> JournalZeilen, string Wasserzeichen, string sDruckdatum, ref List<TDrawingVisual> tempVisuals, ref List<TDrawingContext> tempDCs, ref string PrevGroupHeaders, ref string OldValue)
 		{
-			if (CurrentPageNumber < PREVIEW_PAGECOUNT && !RenderLieferantenkonto(JournalZeilen, Wasserzeichen, ref tempVisuals, ref tempDCs, sEinschraenkung, sDruckdatum, AbschlussBO.IsAbgeschlossen(this.Jahr), true).MorePages)
+			if (CurrentPageNumber < PREVIEW_PAGECOUNT && !RenderLieferantenkonto(JournalZeilen, Wasserzeichen, ref tempVisuals, ref tempDCs, sEinschraenkung, sDruckdatum, bJahresabschluss.Value, true).MorePages)
 				return true;
 
 			//Statusänderung setzen (wichtig für komplette DB-Druck-Operation) -> in der DAL!
