@@ -182,8 +182,12 @@ namespace BLL
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
 
+            Exception internalException = null;
+
             Thread t1 = new Thread(() =>
             {
+              try
+              {
                 Stopwatch stopwatchSM = new Stopwatch();
                 stopwatchSM.Start();
 
@@ -216,13 +220,17 @@ namespace BLL
 
                 stopwatchSM2.Stop();
                 iSMNW += stopwatchSM2.ElapsedMilliseconds;
+              }
+              catch (Exception ex)
+              {
+                  // Stored like in t2 and rethrown on the calling thread after both joins.
+                  internalException = ex;
+              }
             });
             t1.Start();
 
             if (StatusChanged != null)
                 StatusChanged(this, new StatusChangedEventArgs("Rezeptkontrolle: Daten aus Suchtmittelnachweis abfragen ...", 20, AktuelleListe));
-
-            Exception internalException = null;
 
             Thread t2 = new Thread(() =>
             {
@@ -492,7 +500,7 @@ namespace BLL
                     {
                         su.SuchtmittelReference.Load();
                         su.Suchtmittel.StaerkeStueck.Load();
-                        StaerkeStueck st = su.Suchtmittel.StaerkeStueck.First();
+                        StaerkeStueck st = su.Suchtmittel.StaerkeStueck.FirstOrDefault();
                         // A magistral preparation that has a substance conversion entry is shown
                         // under the substance name instead of the product name.
                         if (st != null && pos.LineData.IsMagistral == true)
