@@ -106,6 +106,8 @@ namespace BLL
         /// </summary>
         public void SetParameter(Parameter parameter)
         {
+            CheckEntities();
+
             if (!en.Parameter.Select(p => p).Any())
             {
                 en.AddToParameter(parameter);
