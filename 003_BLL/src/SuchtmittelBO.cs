@@ -42,6 +42,7 @@ namespace BLL
             #region Aktualisieren Cache
 
             //  Aktualisieren des Cache wenn sich die SM Version geändert hat
+            lock (en)
             if (_Version != sVersionID)
             {
                 //  Load live stored version of SuchtmittelListe and SubstanzUmrechnung
