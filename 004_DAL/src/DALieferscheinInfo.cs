@@ -88,8 +88,8 @@ namespace DAL
         }
 
         /// <summary>
-        /// Maps the current reader row; ArchiveDocumentId and ArchiveId are not mapped here even
-        /// though the queries select them.
+        /// Maps the current reader row, including ArchiveDocumentId and ArchiveId which the
+        /// queries select.
         /// </summary>
         private static DALieferscheinInfo Get(SqlDataReader dr)
         {
@@ -102,7 +102,9 @@ namespace DAL
                 BelegDatum = DALH.GetValue<DateTime>(dr, "BelegDatum"),
                 BelegNummer = DALH.GetValue<string>(dr, "BelegNummer"),
                 HUID = DALH.GetValue<string>(dr, "HUID"),
-                ArchiveDocumentTyp = DALH.GetValue<string>(dr, "ArchiveDocumentTyp")
+                ArchiveDocumentTyp = DALH.GetValue<string>(dr, "ArchiveDocumentTyp"),
+                ArchiveDocumentId = DALH.GetValue<string>(dr, "ArchiveDocumentId"),
+                ArchiveId = DALH.GetValue<string>(dr, "ArchiveId")
             };
             return output;
         }
