@@ -220,6 +220,7 @@ namespace DAL
 						if (GLOBAL_pfad != GetTempPath())
 						{
 							GLOBAL_pfad = GetTempPath();
+							Directory.CreateDirectory(GLOBAL_pfad);
 							logName = GLOBAL_LogNameToday;
 							instance = 0;
 							continue;
@@ -519,8 +520,8 @@ namespace DAL
 			// logged.
 			if (e.GetType() == typeof(SoapException))
 			{
-				sb.AppendLine(LogZeile(@"Exception][Detail][Text", ((SoapException)e).Detail.InnerText));
-				sb.AppendLine(LogZeile(@"Exception][Detail][XML", ((SoapException)e).Detail.InnerXml));
+				sb.AppendLine(LogZeile(@"Exception][Detail][Text", ((SoapException)e).Detail?.InnerText));
+				sb.AppendLine(LogZeile(@"Exception][Detail][XML", ((SoapException)e).Detail?.InnerXml));
 			}
 
 			sb.AppendLine(LogZeile(@"Exception][StackTrace", "\r\n" + e.StackTrace));
