@@ -66,7 +66,8 @@ namespace DAL
                 cn.Open();
                 // Casts directly, so T must match the returned type exactly, and a null result
                 // only works for reference types.
-                return (T)sqlOleDbCommand.ExecuteScalar();
+                object result = sqlOleDbCommand.ExecuteScalar();
+                return (T)(result == DBNull.Value ? null : result);
             }
         }
 
