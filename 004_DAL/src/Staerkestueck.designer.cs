@@ -716,6 +716,7 @@ namespace DAL
 
         protected void RaisePropertyChanged(string propertyName)
         {
+            OnPropertyChanged(propertyName);
             if (PropertyChanged != null)
                 PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
