@@ -252,7 +252,7 @@ namespace DAL
             ref STARTUPINFO in_oStartupInfo,
             ref PROCESS_INFORMATION in_oProcessInformation);
 
-        [DllImport("wtsapi32.dll", CharSet = CharSet.Auto, SetLastError = true)]
+        [DllImport("wtsapi32.dll", CharSet = CharSet.Ansi, SetLastError = true)]
         private static extern int WTSEnumerateSessions(
             IntPtr hServer,
          [MarshalAs(UnmanagedType.U4)] int Reserved,
@@ -384,9 +384,9 @@ namespace DAL
 
             Int32 l_nDataSize = Marshal.SizeOf(typeof(WTS_SESSION_INFO));
 
-            // Walks the native array with a 32-bit integer offset, so each step adds the size of
+            // Walks the native array with a 64-bit integer offset, so each step adds the size of
             // one record.
-            Int32 l_nCurrentSession = (Int32)l_ptrSessionList;
+            Int64 l_nCurrentSession = (Int64)l_ptrSessionList;
 
             for (Int32 i = 0; i < l_nSessionCount; i++)
             {
@@ -566,7 +566,7 @@ namespace DAL
                 if (!StartProcAsUser.CreateProcessAsUser(
                                       l_ptrUserToken,
                                       in_strTarget,
-                                      in_strArguments,
+                                      "\"" + in_strTarget + "\" " + in_strArguments,
                                       ref l_oSecurityAttributes,
                                       ref l_oSecurityAttributes,
                                       false,
@@ -608,7 +608,7 @@ namespace DAL
 
         #region Profile functions
 
-        [DllImport("userenv.dll", SetLastError = true)]
+        [DllImport("userenv.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern Boolean LoadUserProfile(IntPtr hToken, ref PROFILEINFO lpProfileInfo);
 
         #endregion
