@@ -49,8 +49,8 @@ namespace ZaldeVan
         private static readonly string DRAMEVAN_CONNECTIONSTRING2 = @";Uid=" + ConnectInteropNames.SecondaryUser + @";Pwd=" + ConnectInteropNames.SecondaryProvider + @";";
 
         /// <summary>
-        /// One connection shared by every method; it is opened on first use and never closed or
-        /// replaced here.
+        /// One connection shared by every method; it is opened on first use and replaced when it is
+        /// no longer open.
         /// </summary>
         private static OdbcConnection _conn = null;
 
@@ -60,8 +60,11 @@ namespace ZaldeVan
         /// </summary>
         private static OdbcConnection GetConnection(string TNS)
         {
-            if (_conn != null)
+            if (_conn != null && _conn.State == ConnectionState.Open)
                 return _conn;
+
+            if (_conn != null)
+                _conn.Dispose();
 
             _conn = new OdbcConnection(GetConnectionString(TNS));
             _conn.Open();
@@ -333,7 +336,7 @@ namespace ZaldeVan
                 @"SELECT /*+RULE */ * " +
                 @"       FROM dramevan.dramevan_knd knd, dramevan.dramevan_plz plz, dramevan.dramevan_titel tit" +
                 @"       WHERE knd.csd_mandt_id = ?" +
-                @"        AND plz.csd_mandt_id = ?" +
+                @"        AND plz.csd_mandt_id(+) = ?" +
                 @"        AND knd.dramevan_plz_id = plz.dramevan_plz_id(+)" +
                 @"        AND knd.dramevan_titel_id = tit.dramevan_titel_id(+)" +
                 @"        AND knd.DRAMEVAN_KND_SVNR = ?" +
