@@ -166,6 +166,7 @@ namespace ZaldeVan
                         if (GLOBAL_pfad != GetTempPath())
                         {
                             GLOBAL_pfad = GetTempPath();
+                            Directory.CreateDirectory(GLOBAL_pfad);
                             strLogPath = GLOBAL_LogNameToday;
                             instance = 0;
                             continue;
