@@ -25,6 +25,7 @@ namespace Ribbon
             // tabs on it.
             if (e.Key == Key.Tab && (e.KeyboardDevice.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
             {
+                OnKeyDown(e);
                 e.Handled = true;
             }
         }
