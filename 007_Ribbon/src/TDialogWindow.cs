@@ -193,7 +193,8 @@ namespace Ribbon
             // Uses the monitor that holds this window, so the size limits follow the dialog across
             // screens.
             var screen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle);
-            var m_SizeUsableAreaWithoutBorders = screen.WorkingArea.Size;
+            var toDip = GetDeviceMatrix(false, this);
+            var m_SizeUsableAreaWithoutBorders = new Size(screen.WorkingArea.Width * toDip.M11, screen.WorkingArea.Height * toDip.M22);
 
             // Frame thickness on both sides is removed so only client size is scaled.
             int nBorders = SystemInformation.FrameBorderSize.Width * SystemInformation.BorderMultiplierFactor * 2;
@@ -287,8 +288,8 @@ namespace Ribbon
                 // origin is used instead.
                 if (W.WindowState == WindowState.Maximized)
                 {
-                    pLeft = screen.Bounds.Left;
-                    pTop = screen.Bounds.Top;
+                    pLeft = screen.Bounds.Left * toDip.M11;
+                    pTop = screen.Bounds.Top * toDip.M22;
                 }
                 else
                 {
@@ -305,8 +306,8 @@ namespace Ribbon
                 }
                 else
                 {
-                    Top = screen.Bounds.Y + Math.Max(0, (screen.WorkingArea.Height - this.Height) / 2);
-                    Left = screen.Bounds.X + Math.Max(0, (screen.WorkingArea.Width - this.Width) / 2);
+                    Top = screen.Bounds.Y * toDip.M22 + Math.Max(0, (screen.WorkingArea.Height * toDip.M22 - this.Height) / 2);
+                    Left = screen.Bounds.X * toDip.M11 + Math.Max(0, (screen.WorkingArea.Width * toDip.M11 - this.Width) / 2);
                 }
             }
 
