@@ -75,9 +75,9 @@ namespace ScanDAL
                     // An lAliveId of -1 is stored as NULL.
                     cmd.Parameters.Add("@ClientAliveSystemId", SqlDbType.BigInt).Value = lAliveId == -1 ? DBNull.Value : (object)lAliveId;
                     cmd.Parameters.Add("@Typ", SqlDbType.NVarChar, 10).Value = sd.Typ;
-                    cmd.Parameters.Add("@ImageBytes", SqlDbType.VarBinary).Value = sd.ImageBytes;
-                    cmd.Parameters.Add("@ImageBytesLowRes", SqlDbType.VarBinary).Value = sd.BitmapLowRes;
-                    cmd.Parameters.Add("@ImageBytesHighRes", SqlDbType.VarBinary).Value = sd.BitmapHighRes;
+                    cmd.Parameters.Add("@ImageBytes", SqlDbType.VarBinary).Value = sd.ImageBytes ?? (object)DBNull.Value;
+                    cmd.Parameters.Add("@ImageBytesLowRes", SqlDbType.VarBinary).Value = sd.BitmapLowRes ?? (object)DBNull.Value;
+                    cmd.Parameters.Add("@ImageBytesHighRes", SqlDbType.VarBinary).Value = sd.BitmapHighRes ?? (object)DBNull.Value;
                     cmd.Parameters.Add("@SVNr", SqlDbType.NVarChar, 50).Value = sd.SvNr ?? (object)DBNull.Value;
                     // A non-blank e-prescription id takes the place of RezeptNr in the same
                     // parameter.
