@@ -89,7 +89,7 @@ namespace DraleRia
             {
                 Position.EFPosition.StaerkeStueckReference.Load();
             }
-            if (Position.StaerkeStueck != null && Position.StaerkeStueck.Suchtmittel == null)
+            if (Position.StaerkeStueck != null && Position.StaerkeStueck.Suchtmittel == null && Position.EFPosition != null)
             {
                 Position.EFPosition.StaerkeStueck.SuchtmittelReference.Load();
             }
