@@ -126,13 +126,13 @@ namespace DraleRia.Sorter
             if (s1.IndexOf(',') == -1)
             {
                 anzKomma = maxKomma;
-                anzEins = maxLen - s1.Length - 1;
+                anzEins = maxLen - s1.Length;
                 s1 = s1 + ",";
             }
             else
             {
-                anzKomma = s1.Length - s1.IndexOf(',') - 2;
-                anzEins = maxLen - s1.IndexOf(',') - 1;
+                anzKomma = maxKomma - (s1.Length - s1.IndexOf(',') - 1);
+                anzEins = maxLen - s1.IndexOf(',');
             }
             if (anzEins < 0) anzEins = 0;
             if (anzKomma < 0) anzKomma = 0;
