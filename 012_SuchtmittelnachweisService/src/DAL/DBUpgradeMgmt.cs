@@ -92,7 +92,7 @@ namespace SuchtmittelnachweisService.DAL
                             // database that CreateDB has to build.
                             DbVersion = command.ExecuteScalar() as string;
                         }
-                        catch
+                        catch (SqlException ex) when (ex.Number == 208)
                         {
                             isempty = true;
 
@@ -118,9 +118,8 @@ namespace SuchtmittelnachweisService.DAL
                                     // UpgradeDB macht die eigentliche Änderung der DB
                                     if (UpgradeDBImpl(upg.Upgradeskript, connection, st))
                                     {
-                                        // The new number is only held in memory; the step script
-                                        // itself has to write it into DBVersion, or the next run
-                                        // starts from the old version.
+                                        // The step script itself has to write the new number into
+                                        // DBVersion; it is read back below under the lock.
                                         DbVersion = upg.ToVersion;
 
                                         // Committing per step keeps finished steps even if a later
@@ -131,6 +130,8 @@ namespace SuchtmittelnachweisService.DAL
                                         // The new transaction gets the next step, and also the
                                         // final commit once the target is reached.
                                         st = connection.BeginTransaction();
+                                        command.Transaction = st;
+                                        DbVersion = command.ExecuteScalar() as string;
 
                                         QUAVABEXEventlog.WriteInfo(2002, "Datenbankupdate beendet {" + Fixwerte.GetDBName(iDB) + ", " + upg.Upgradeskript.GetType() + "}");
                                         continue; // nächste Upgradestufe
