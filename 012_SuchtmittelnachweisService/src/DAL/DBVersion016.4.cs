@@ -611,7 +611,7 @@ namespace SuchtmittelnachweisService.DAL
             x.CommandCreate += "\t\t\tSELECT TOP 1 @SortOrderId = SortOrderId \r\n";
             x.CommandCreate += "\t\t\t       FROM inserted \r\n";
             x.CommandCreate += "\t\t\t       WHERE QueueId = @iQueue \r\n";
-            x.CommandCreate += "\t\t\t         AND SortOrderId BETWEEN 0 AND -50000\r\n";
+            x.CommandCreate += "\t\t\t         AND SortOrderId < 0 AND SortOrderId > -50000\r\n";
             x.CommandCreate += "\t\t\t\r\n";
             x.CommandCreate += "\t\t\t--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue\r\n";
             // Worked example: the non-negative rows have 10, 20 and 30. An element with -2 takes
