@@ -287,10 +287,9 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "    SET @bDBLeer = 1\r\n";
             definition.CommandCreate += "  END\r\n";
             definition.CommandCreate += "  --Pr\u00fcft, ob es negativen Bestand gibt\r\n";
-            // Anzahl is declared here as plain decimal, which SQL Server treats as decimal(18,0).
-            // The stock values are rounded to whole numbers on insert, so a value of -0.4 arrives
-            // as 0 and is not reported as negative.
-            definition.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            // Anzahl is declared as decimal(10,3), the same as in spGetLagerstand, so fractional
+            // stock values such as -0.4 keep their sign and are reported as negative.
+            definition.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             definition.CommandCreate += "  \r\n";
             definition.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             // Parameters: all items (-1), no excluded Beleg (-2), no details (0), so the result
@@ -379,9 +378,8 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "  END\r\n";
             definition.CommandCreate += "  \r\n";
             definition.CommandCreate += "  --Pr\u00fcft, ob es negativen Bestand gibt\r\n";
-            // Same rounding as in spCheckCanDoInventur: Anzahl without a scale keeps only whole
-            // numbers.
-            definition.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            // Same column types as in spCheckCanDoInventur: Anzahl keeps three decimal places.
+            definition.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             definition.CommandCreate += "  \r\n";
             definition.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             definition.CommandCreate += "  EXEC spGetLagerstand @Stichtag, -1, -2, 0\r\n";
@@ -1419,10 +1417,9 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "    --Setze Korrigiert auf NULL f\u00fcr alle Belege, f\u00fcr die noch ein Originalbeleg existiert (welcher aufgrund des obigen UPDATEs noch eine Referenz besitzt)\r\n";
             definition.CommandCreate += "    -- Fall Altdaten: Reorg = 2012 KorrekturBeleg: KorrEin = 2012 Beleg: Ein = 2013 ('Spezial'-Fall)\r\n";
             definition.CommandCreate += "    INSERT INTO @tmpTable\r\n";
-            // Originals that are deleted but still referenced by a kept correction Beleg have
-            // their KorrigiertVon cleared. After this step their ReorgFlag is 0, so the DELETE
-            // below no longer removes them.
-            definition.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 1 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE KorrekturBeleg.Korrigiert = Beleg.BelegNr AND KorrekturBeleg.ReorgFlag = 0)\r\n";
+            // Kept originals that still reference a deleted correction Beleg have their
+            // KorrigiertVon cleared. ReorgFlag is toggled around the update in the same way.
+            definition.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 0 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE Beleg.KorrigiertVon = KorrekturBeleg.BelegNr AND KorrekturBeleg.ReorgFlag = 1)\r\n";
             definition.CommandCreate += "    \r\n";
             definition.CommandCreate += "    --SELECT * FROM @tmpTable\r\n";
             definition.CommandCreate += "    \r\n";
@@ -1437,12 +1434,12 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "    DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
             definition.CommandCreate += "    \r\n";
             definition.CommandCreate += "    --R\u00fcckbest\u00e4tigungsinformationen an SAP l\u00f6schen\r\n";
-            definition.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            definition.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            definition.CommandCreate += "    DELETE FROM BelegConf WHERE BuchungsDatum <= @Jahr\r\n";
+            definition.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            definition.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            definition.CommandCreate += "    DELETE FROM BelegConf WHERE YEAR(BuchungsDatum) <= @Jahr\r\n";
             definition.CommandCreate += "    \r\n";
             definition.CommandCreate += "    --Protokolldaten l\u00f6schen\r\n";
-            definition.CommandCreate += "    DELETE FROM Protokoll WHERE Zeitpunkt <= @Jahr\r\n";
+            definition.CommandCreate += "    DELETE FROM Protokoll WHERE YEAR(Zeitpunkt) <= @Jahr\r\n";
             definition.CommandCreate += "    \r\n";
             definition.CommandCreate += "     DECLARE @tmpLagerstandNachher TABLE(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             definition.CommandCreate += "     INSERT INTO @tmpLagerstandNachher\r\n";
@@ -1815,7 +1812,7 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "  DELETE FROM Suchtmittel\r\n";
             definition.CommandCreate += "  WHERE DD_Eigenpflege = 1 \r\n";
             definition.CommandCreate += "    AND NOT EXISTS(SELECT * FROM StaerkeStueck WHERE Suchtmittel.SuchtmittelNr = StaerkeStueck.SuchtmittelNr)\r\n";
-            definition.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 \r\n";
+            definition.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.LieferantNr = Lieferant.LieferantNr)\r\n";
             definition.CommandCreate += "    \r\n";
             definition.CommandCreate += "  DELETE FROM Protokoll WHERE Typ = @ALTDATEN\r\n";
             definition.CommandCreate += "END\r\n";
