@@ -280,9 +280,9 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "    SET @bDBLeer = 1\r\n";
 			tempProc.CommandCreate += "  END\r\n";
 			tempProc.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
-			// Unscaled decimal, as in the year-closing check: fractions are rounded before the
-			// Anzahl < 0 test.
-			tempProc.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+			// Anzahl keeps three decimal places, as in the year-closing check, so fractions keep
+			// their sign for the Anzahl < 0 test.
+			tempProc.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
 			tempProc.CommandCreate += "  \r\n";
 			tempProc.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
 			tempProc.CommandCreate += "  EXEC spGetLagerstand @Stichtag, -1, -2, 0\r\n";
@@ -363,9 +363,8 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "  END\r\n";
 			tempProc.CommandCreate += "  \r\n";
 			tempProc.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
-			// Anzahl is plain decimal here, which has scale 0. Fractional stock is rounded on
-			// insert, so -0.4 becomes 0 and is not reported as negative.
-			tempProc.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+			// Anzahl keeps three decimal places, so -0.4 stays negative and is reported.
+			tempProc.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
 			tempProc.CommandCreate += "  \r\n";
 			tempProc.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
 			// -1 and -2 mean all items and no document exclusion, so this is the plain stock as of
@@ -1331,9 +1330,9 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "    --Setze Korrigiert auf NULL für alle Belege, für die noch ein Originalbeleg existiert (welcher aufgrund des obigen UPDATEs noch eine Referenz besitzt)\r\n";
 			tempProc.CommandCreate += "    -- Fall Altdaten: Reorg = 2012 KorrekturBeleg: KorrEin = 2012 Beleg: Ein = 2013 ('Spezial'-Fall)\r\n";
 			tempProc.CommandCreate += "    INSERT INTO @tmpTable\r\n";
-			// The reverse case: an original being deleted whose correction is kept. Its flag ends
-			// at 0, so this row too is kept rather than deleted.
-			tempProc.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 1 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE KorrekturBeleg.Korrigiert = Beleg.BelegNr AND KorrekturBeleg.ReorgFlag = 0)\r\n";
+			// The reverse case: a kept original whose correction is being deleted loses its
+			// KorrigiertVon link. ReorgFlag is toggled around the update in the same way.
+			tempProc.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 0 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE Beleg.KorrigiertVon = KorrekturBeleg.BelegNr AND KorrekturBeleg.ReorgFlag = 1)\r\n";
 			tempProc.CommandCreate += "    \r\n";
 			tempProc.CommandCreate += "    --SELECT * FROM @tmpTable\r\n";
 			tempProc.CommandCreate += "    \r\n";
@@ -1348,14 +1347,14 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "    DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
 			tempProc.CommandCreate += "    \r\n";
 			tempProc.CommandCreate += "    --Rückbestätigungsinformationen an SAP löschen\r\n";
-			// BuchungsDatum and Zeitpunkt are compared with the integer @Jahr. SQL Server converts
-			// that integer to a date counted in days from 1900-01-01, not to the end of that year.
-			tempProc.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-			tempProc.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-			tempProc.CommandCreate += "    DELETE FROM BelegConf WHERE BuchungsDatum <= @Jahr\r\n";
+			// The year of BuchungsDatum and Zeitpunkt is compared with @Jahr, so every row up to
+			// the end of that year is removed.
+			tempProc.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+			tempProc.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+			tempProc.CommandCreate += "    DELETE FROM BelegConf WHERE YEAR(BuchungsDatum) <= @Jahr\r\n";
 			tempProc.CommandCreate += "    \r\n";
 			tempProc.CommandCreate += "    --Protokolldaten löschen\r\n";
-			tempProc.CommandCreate += "    DELETE FROM Protokoll WHERE Zeitpunkt <= @Jahr\r\n";
+			tempProc.CommandCreate += "    DELETE FROM Protokoll WHERE YEAR(Zeitpunkt) <= @Jahr\r\n";
 			tempProc.CommandCreate += "    \r\n";
 			tempProc.CommandCreate += "     DECLARE @tmpLagerstandNachher TABLE(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
 			tempProc.CommandCreate += "     INSERT INTO @tmpLagerstandNachher\r\n";
@@ -1695,10 +1694,10 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "  DELETE FROM Suchtmittel\r\n";
 			tempProc.CommandCreate += "  WHERE DD_Eigenpflege = 1 \r\n";
 			tempProc.CommandCreate += "    AND NOT EXISTS(SELECT * FROM StaerkeStueck WHERE Suchtmittel.SuchtmittelNr = StaerkeStueck.SuchtmittelNr)\r\n";
-			// Self-maintained suppliers are deleted without checking for remaining documents. A
-			// foreign key from Beleg would make this statement fail.
-			tempProc.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 \r\n";
-			tempProc.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL\r\n";
+			// Self-maintained suppliers and old-data customers are deleted only if no remaining
+			// Beleg references them.
+			tempProc.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.LieferantNr = Lieferant.LieferantNr)\r\n";
+			tempProc.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.KundeNr = Kunde.KundeNr)\r\n";
 			tempProc.CommandCreate += "    \r\n";
 			tempProc.CommandCreate += "  DELETE FROM Protokoll WHERE Typ = @ALTDATEN\r\n";
 			tempProc.CommandCreate += "END\r\n";
