@@ -314,9 +314,9 @@ namespace SuchtmittelnachweisService.DAL
       dbDefinition.CommandCreate += "  END\r\n";
       dbDefinition.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
       // Column order and count must match the result of spGetLagerstand with @AddDetails = 0,
-      // because INSERT ... EXEC maps columns by position. Anzahl is a plain decimal here, which is
-      // decimal(18,0), so fractional stock is rounded. Only the sign is tested afterwards.
-      dbDefinition.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+      // because INSERT ... EXEC maps columns by position. Anzahl keeps three decimal places, so
+      // fractional stock keeps its sign for the test afterwards.
+      dbDefinition.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
       dbDefinition.CommandCreate += "  \r\n";
       dbDefinition.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
       // -1 means all items. -2 excludes no receipt and, unlike 0, keeps the same-day number rule
@@ -400,7 +400,7 @@ namespace SuchtmittelnachweisService.DAL
       dbDefinition.CommandCreate += "  END\r\n";
       dbDefinition.CommandCreate += "  \r\n";
       dbDefinition.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
-      dbDefinition.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+      dbDefinition.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
       dbDefinition.CommandCreate += "  \r\n";
       dbDefinition.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
       dbDefinition.CommandCreate += "  EXEC spGetLagerstand @Stichtag, -1, -2, 0\r\n";
@@ -1374,9 +1374,9 @@ namespace SuchtmittelnachweisService.DAL
       dbDefinition.CommandCreate += "    --Setze Korrigiert auf NULL für alle Belege, für die noch ein Originalbeleg existiert (welcher aufgrund des obigen UPDATEs noch eine Referenz besitzt)\r\n";
       dbDefinition.CommandCreate += "    -- Fall Altdaten: Reorg = 2012 KorrekturBeleg: KorrEin = 2012 Beleg: Ein = 2013 ('Spezial'-Fall)\r\n";
       dbDefinition.CommandCreate += "    INSERT INTO @tmpTable\r\n";
-      // The reverse case: an original that is being deleted is corrected by a receipt that stays.
+      // The reverse case: an original that stays is corrected by a receipt that is being deleted.
       // Its KorrigiertVon link is cleared with the same flag pattern.
-      dbDefinition.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 1 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE KorrekturBeleg.Korrigiert = Beleg.BelegNr AND KorrekturBeleg.ReorgFlag = 0)\r\n";
+      dbDefinition.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 0 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE Beleg.KorrigiertVon = KorrekturBeleg.BelegNr AND KorrekturBeleg.ReorgFlag = 1)\r\n";
       dbDefinition.CommandCreate += "    \r\n";
       dbDefinition.CommandCreate += "    --SELECT * FROM @tmpTable\r\n";
       dbDefinition.CommandCreate += "    \r\n";
@@ -1395,15 +1395,14 @@ namespace SuchtmittelnachweisService.DAL
       dbDefinition.CommandCreate += "    DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
       dbDefinition.CommandCreate += "    \r\n";
       dbDefinition.CommandCreate += "    --Rückbestätigungsinformationen an SAP löschen\r\n";
-      // BuchungsDatum and Protokoll.Zeitpunkt are compared with the integer @Jahr. SQL Server
-      // converts the integer into a datetime, which is not the same as comparing years.
-      dbDefinition.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-      dbDefinition.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-      dbDefinition.CommandCreate += "    DELETE FROM BelegConf WHERE BuchungsDatum <= @Jahr\r\n";
+      // The years of BuchungsDatum and Protokoll.Zeitpunkt are compared with @Jahr.
+      dbDefinition.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+      dbDefinition.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+      dbDefinition.CommandCreate += "    DELETE FROM BelegConf WHERE YEAR(BuchungsDatum) <= @Jahr\r\n";
       dbDefinition.CommandCreate += "    \r\n";
       dbDefinition.CommandCreate += "    --Protokolldaten löschen\r\n";
-      // The integer year is converted to a datetime for this comparison.
-      dbDefinition.CommandCreate += "    DELETE FROM Protokoll WHERE Zeitpunkt <= @Jahr\r\n";
+      // The year of Zeitpunkt is compared with @Jahr.
+      dbDefinition.CommandCreate += "    DELETE FROM Protokoll WHERE YEAR(Zeitpunkt) <= @Jahr\r\n";
       dbDefinition.CommandCreate += "    \r\n";
       dbDefinition.CommandCreate += "     DECLARE @tmpLagerstandNachher TABLE(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
       dbDefinition.CommandCreate += "     INSERT INTO @tmpLagerstandNachher\r\n";
@@ -1765,10 +1764,10 @@ namespace SuchtmittelnachweisService.DAL
       // Substances are deleted only if no strength is left.
       dbDefinition.CommandCreate += "  WHERE DD_Eigenpflege = 1 \r\n";
       dbDefinition.CommandCreate += "    AND NOT EXISTS(SELECT * FROM StaerkeStueck WHERE Suchtmittel.SuchtmittelNr = StaerkeStueck.SuchtmittelNr)\r\n";
-      // Locally maintained suppliers are deleted without checking for remaining receipts.
-      dbDefinition.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 \r\n";
-      // Old-data customers are deleted without checking whether a receipt still uses them.
-      dbDefinition.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL\r\n";
+      // Locally maintained suppliers are deleted only if no remaining receipt uses them.
+      dbDefinition.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.LieferantNr = Lieferant.LieferantNr)\r\n";
+      // Old-data customers are deleted only if no remaining receipt uses them.
+      dbDefinition.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.KundeNr = Kunde.KundeNr)\r\n";
       dbDefinition.CommandCreate += "    \r\n";
       dbDefinition.CommandCreate += "  --DELETE FROM Protokoll WHERE Typ = @ALTDATEN --XYZ, 24.04.2013: nicht löschen\r\n";
       dbDefinition.CommandCreate += "END\r\n";
