@@ -560,7 +560,7 @@ namespace SuchtmittelnachweisService.DAL
             dbDefinition.CommandCreate += "\t\t\tSELECT TOP 1 @SortOrderId = SortOrderId \r\n";
             dbDefinition.CommandCreate += "\t\t\t       FROM inserted \r\n";
             dbDefinition.CommandCreate += "\t\t\t       WHERE QueueId = @iQueue \r\n";
-            dbDefinition.CommandCreate += "\t\t\t         AND SortOrderId BETWEEN 0 AND -50000\r\n";
+            dbDefinition.CommandCreate += "\t\t\t         AND SortOrderId > -50000 AND SortOrderId < 0\r\n";
             dbDefinition.CommandCreate += "\t\t\t\r\n";
             // A negative SortOrderId asks for a position in the queue. With -10 the row takes the
             // SortOrderId of the 10th non-negative row, ordered by SortOrderId and then
@@ -581,8 +581,8 @@ namespace SuchtmittelnachweisService.DAL
             dbDefinition.CommandCreate += "\t\t\t\t\t\r\n";
             dbDefinition.CommandCreate += "\t\t\t\t) x WHERE x.Num = (-1 * @SortOrderId)\r\n";
             dbDefinition.CommandCreate += "\t\t\t)\r\n";
-            // If @SortOrderId was not set by the query above, it stays NULL. The WHERE clause then
-            // matches no row, and the step changes nothing.
+            // If the query above found no row, @SortOrderId is NULL or still holds the previous
+            // queue's value, whose rows were moved already. The WHERE clause then matches no row.
             dbDefinition.CommandCreate += "\t\t\tWHERE SortOrderId = @SortOrderId\r\n";
             dbDefinition.CommandCreate += "\t\t\t--Normale Richtigsortierung der Elemente\r\n";
             dbDefinition.CommandCreate += "\t\t\t-- Zuerst Elemente mit vorhandener SortorderId\r\n";
