@@ -301,10 +301,9 @@ namespace SuchtmittelnachweisService.DAL
             dbDef.CommandCreate += "    SET @bDBLeer = 1\r\n";
             dbDef.CommandCreate += "  END\r\n";
             dbDef.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
-            // Anzahl is declared as plain decimal here, which is decimal(18,0). Fractional
-            // quantities from spGetLagerstand are rounded on insert, so the "< 0" test sees the
-            // rounded value. Example: -0.4 becomes 0 and does not block.
-            dbDef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            // Anzahl is declared as decimal(10,3), so fractional quantities from spGetLagerstand
+            // keep their sign for the "< 0" test. Example: -0.4 stays negative and blocks.
+            dbDef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             dbDef.CommandCreate += "  \r\n";
             dbDef.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             // Arguments: all items (-1), no Beleg excluded (-2), short result shape (0), which
@@ -392,8 +391,8 @@ namespace SuchtmittelnachweisService.DAL
             dbDef.CommandCreate += "  END\r\n";
             dbDef.CommandCreate += "  \r\n";
             dbDef.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
-            // Same decimal(18,0) rounding of Anzahl as in spCheckCanDoInventur.
-            dbDef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            // Same decimal(10,3) Anzahl as in spCheckCanDoInventur.
+            dbDef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             dbDef.CommandCreate += "  \r\n";
             dbDef.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             dbDef.CommandCreate += "  EXEC spGetLagerstand @Stichtag, -1, -2, 0\r\n";
@@ -1351,10 +1350,10 @@ namespace SuchtmittelnachweisService.DAL
             dbDef.CommandCreate += "    \r\n";
             dbDef.CommandCreate += "    --Setze Korrigiert auf NULL für alle Belege, für die noch ein Originalbeleg existiert (welcher aufgrund des obigen UPDATEs noch eine Referenz besitzt)\r\n";
             dbDef.CommandCreate += "    -- Fall Altdaten: Reorg = 2012 KorrekturBeleg: KorrEin = 2012 Beleg: Ein = 2013 ('Spezial'-Fall)\r\n";
-            // This is the reverse case: a deleted original is still referenced by a kept
-            // correction.
+            // This is the reverse case: a kept original still references a deleted correction
+            // via KorrigiertVon.
             dbDef.CommandCreate += "    INSERT INTO @tmpTable\r\n";
-            dbDef.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 1 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE KorrekturBeleg.Korrigiert = Beleg.BelegNr AND KorrekturBeleg.ReorgFlag = 0)\r\n";
+            dbDef.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 0 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE Beleg.KorrigiertVon = KorrekturBeleg.BelegNr AND KorrekturBeleg.ReorgFlag = 1)\r\n";
             dbDef.CommandCreate += "    \r\n";
             dbDef.CommandCreate += "    --SELECT * FROM @tmpTable\r\n";
             dbDef.CommandCreate += "    \r\n";
@@ -1369,15 +1368,13 @@ namespace SuchtmittelnachweisService.DAL
             dbDef.CommandCreate += "    DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
             dbDef.CommandCreate += "    \r\n";
             dbDef.CommandCreate += "    --Rückbestätigungsinformationen an SAP löschen\r\n";
-            // BuchungsDatum and Zeitpunkt are compared with the integer @Jahr. SQL Server converts
-            // @Jahr to a datetime by counting days from 1900-01-01, so the comparison is not
-            // against the year. Example: 2012 becomes a date in mid-1905.
-            dbDef.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            dbDef.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            dbDef.CommandCreate += "    DELETE FROM BelegConf WHERE BuchungsDatum <= @Jahr\r\n";
+            // The years of BuchungsDatum and Zeitpunkt are compared with the integer @Jahr.
+            dbDef.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            dbDef.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            dbDef.CommandCreate += "    DELETE FROM BelegConf WHERE YEAR(BuchungsDatum) <= @Jahr\r\n";
             dbDef.CommandCreate += "    \r\n";
             dbDef.CommandCreate += "    --Protokolldaten löschen\r\n";
-            dbDef.CommandCreate += "    DELETE FROM Protokoll WHERE Zeitpunkt <= @Jahr\r\n";
+            dbDef.CommandCreate += "    DELETE FROM Protokoll WHERE YEAR(Zeitpunkt) <= @Jahr\r\n";
             dbDef.CommandCreate += "    \r\n";
             dbDef.CommandCreate += "     DECLARE @tmpLagerstandNachher TABLE(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             dbDef.CommandCreate += "     INSERT INTO @tmpLagerstandNachher\r\n";
@@ -1722,10 +1719,10 @@ namespace SuchtmittelnachweisService.DAL
             dbDef.CommandCreate += "  DELETE FROM Suchtmittel\r\n";
             dbDef.CommandCreate += "  WHERE DD_Eigenpflege = 1 \r\n";
             dbDef.CommandCreate += "    AND NOT EXISTS(SELECT * FROM StaerkeStueck WHERE Suchtmittel.SuchtmittelNr = StaerkeStueck.SuchtmittelNr)\r\n";
-            // All Lieferant rows with DD_Eigenpflege = 1 are deleted, without checking for
-            // remaining Belege.
-            dbDef.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 \r\n";
-            dbDef.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL\r\n";
+            // Lieferant rows with DD_Eigenpflege = 1 are deleted only if no remaining Beleg
+            // references them.
+            dbDef.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.LieferantNr = Lieferant.LieferantNr)\r\n";
+            dbDef.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.KundeNr = Kunde.KundeNr)\r\n";
             dbDef.CommandCreate += "    \r\n";
             dbDef.CommandCreate += "  --DELETE FROM Protokoll WHERE Typ = @ALTDATEN --ABC, 24.04.2013: nicht löschen\r\n";
             dbDef.CommandCreate += "END\r\n";
