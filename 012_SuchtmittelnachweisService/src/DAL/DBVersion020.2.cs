@@ -329,7 +329,7 @@ namespace SuchtmittelnachweisService.DAL
       d.CommandCreate += "    SET @bDBLeer = 1\r\n";
       d.CommandCreate += "  END\r\n";
       d.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
-      d.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+      d.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
       d.CommandCreate += "  \r\n";
       d.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
       // Arguments: all items (-1), no Beleg left out (-2), no detail columns (0).
@@ -419,7 +419,7 @@ namespace SuchtmittelnachweisService.DAL
       d.CommandCreate += "  \r\n";
       d.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
       // The column list matches the @AddDetails = 0 result of spGetLagerstand.
-      d.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+      d.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
       d.CommandCreate += "  \r\n";
       d.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
       d.CommandCreate += "  EXEC spGetLagerstand @Stichtag, -1, -2, 0\r\n";
@@ -1449,7 +1449,7 @@ namespace SuchtmittelnachweisService.DAL
       d.CommandCreate += "    --Setze Korrigiert auf NULL für alle Belege, für die noch ein Originalbeleg existiert (welcher aufgrund des obigen UPDATEs noch eine Referenz besitzt)\r\n";
       d.CommandCreate += "    -- Fall Altdaten: Reorg = 2012 KorrekturBeleg: KorrEin = 2012 Beleg: Ein = 2013 ('Spezial'-Fall)\r\n";
       d.CommandCreate += "    INSERT INTO @tmpTable\r\n";
-      d.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 1 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE KorrekturBeleg.Korrigiert = Beleg.BelegNr AND KorrekturBeleg.ReorgFlag = 0)\r\n";
+      d.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 0 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE Beleg.KorrigiertVon = KorrekturBeleg.BelegNr AND KorrekturBeleg.ReorgFlag = 1)\r\n";
       d.CommandCreate += "    \r\n";
       d.CommandCreate += "    --SELECT * FROM @tmpTable\r\n";
       d.CommandCreate += "    \r\n";
@@ -1464,12 +1464,12 @@ namespace SuchtmittelnachweisService.DAL
       d.CommandCreate += "    DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
       d.CommandCreate += "    \r\n";
       d.CommandCreate += "    --Rückbestätigungsinformationen an SAP löschen\r\n";
-      d.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-      d.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-      d.CommandCreate += "    DELETE FROM BelegConf WHERE BuchungsDatum <= @Jahr\r\n";
+      d.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+      d.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+      d.CommandCreate += "    DELETE FROM BelegConf WHERE YEAR(BuchungsDatum) <= @Jahr\r\n";
       d.CommandCreate += "    \r\n";
       d.CommandCreate += "    --Protokolldaten löschen\r\n";
-      d.CommandCreate += "    DELETE FROM Protokoll WHERE Zeitpunkt <= @Jahr\r\n";
+      d.CommandCreate += "    DELETE FROM Protokoll WHERE YEAR(Zeitpunkt) <= @Jahr\r\n";
       d.CommandCreate += "    \r\n";
       d.CommandCreate += "     DECLARE @tmpLagerstandNachher TABLE(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
       d.CommandCreate += "     INSERT INTO @tmpLagerstandNachher\r\n";
@@ -1849,8 +1849,8 @@ namespace SuchtmittelnachweisService.DAL
       d.CommandCreate += "  DELETE FROM Suchtmittel\r\n";
       d.CommandCreate += "  WHERE DD_Eigenpflege = 1 \r\n";
       d.CommandCreate += "    AND NOT EXISTS(SELECT * FROM StaerkeStueck WHERE Suchtmittel.SuchtmittelNr = StaerkeStueck.SuchtmittelNr)\r\n";
-      d.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 \r\n";
-      d.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL\r\n";
+      d.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.LieferantNr = Lieferant.LieferantNr)\r\n";
+      d.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.KundeNr = Kunde.KundeNr)\r\n";
       d.CommandCreate += "    \r\n";
       d.CommandCreate += "  --DELETE FROM Protokoll WHERE Typ = @ALTDATEN --XYZ, 24.04.2013: nicht löschen\r\n";
       d.CommandCreate += "END\r\n";
