@@ -570,7 +570,7 @@ BEGIN
 			SELECT TOP 1 @SortOrderId = SortOrderId 
 			       FROM inserted 
 			       WHERE QueueId = @iQueue 
-			         AND SortOrderId BETWEEN 0 AND -50000
+			         AND SortOrderId > -50000 AND SortOrderId < 0
 			
 			--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue
 			-- -> SortOrderId = -10 -> Element soll auf Position 10 kommen -> Element mit Pos 10 hat SortOrderId 100  - 1 = 99 
