@@ -288,9 +288,9 @@ namespace SuchtmittelnachweisService.DAL
             item.CommandCreate += "    SET @bDBLeer = 1\r\n";
             item.CommandCreate += "  END\r\n";
             item.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
-            // Anzahl here is decimal with no scale, so the value from spGetLagerstand is rounded
-            // to a whole number. Example: -0.4 becomes 0 and is not reported as negative stock.
-            item.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            // Anzahl keeps the scale of spGetLagerstand, so the value is not rounded to a whole
+            // number. Example: -0.4 stays -0.4 and is reported as negative stock.
+            item.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             item.CommandCreate += "  \r\n";
             item.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             // Arguments -1, -2, 0 select all items, exclude no voucher and leave out the detail
@@ -371,9 +371,9 @@ namespace SuchtmittelnachweisService.DAL
             item.CommandCreate += "  END\r\n";
             item.CommandCreate += "  \r\n";
             item.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
-            // Anzahl has no scale here, so fractional negative stock above -0.5 rounds to 0 and
-            // passes this check.
-            item.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            // Anzahl keeps the scale of spGetLagerstand, so fractional negative stock is reported
+            // by this check.
+            item.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             item.CommandCreate += "  \r\n";
             item.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             item.CommandCreate += "  EXEC spGetLagerstand @Stichtag, -1, -2, 0\r\n";
@@ -599,8 +599,8 @@ namespace SuchtmittelnachweisService.DAL
             item.CommandCreate += "  END\r\n";
             item.CommandCreate += "  ELSE\r\n";
             item.CommandCreate += "  BEGIN\r\n";
-            // The new voucher id is returned only when the consistency check passes; on a mismatch
-            // only the error is raised.
+            // This ELSE belongs to IF(@InsertSums = 1): the new voucher id is returned only when
+            // no sums are inserted (AltDatenUebernahme reads it).
             item.CommandCreate += "    SELECT @BelegNr\r\n";
             item.CommandCreate += "  END\r\n";
             item.CommandCreate += "  END\r\n";
@@ -1259,10 +1259,10 @@ namespace SuchtmittelnachweisService.DAL
             item.CommandCreate += "    --Setze Korrigiert auf NULL für alle Belege, für die noch ein Originalbeleg existiert (welcher aufgrund des obigen UPDATEs noch eine Referenz besitzt)\r\n";
             item.CommandCreate += "    -- Fall Altdaten: Reorg = 2012 KorrekturBeleg: KorrEin = 2012 Beleg: Ein = 2013 ('Spezial'-Fall)\r\n";
             item.CommandCreate += "    INSERT INTO @tmpTable\r\n";
-            // The opposite case: an original that is being deleted while its correction is kept.
-            // Because KorrigiertVon was already cleared for flagged rows, this selection finds
-            // nothing.
-            item.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 1 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE KorrekturBeleg.Korrigiert = Beleg.BelegNr AND KorrekturBeleg.ReorgFlag = 0)\r\n";
+            // The opposite case: an original that is kept but points at a correction being
+            // deleted. The flag is switched on briefly so KorrigiertVon can be cleared, then
+            // switched back off so the voucher survives.
+            item.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 0 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE Beleg.KorrigiertVon = KorrekturBeleg.BelegNr AND KorrekturBeleg.ReorgFlag = 1)\r\n";
             item.CommandCreate += "    \r\n";
             item.CommandCreate += "    --SELECT * FROM @tmpTable\r\n";
             item.CommandCreate += "    \r\n";
@@ -1277,14 +1277,13 @@ namespace SuchtmittelnachweisService.DAL
             item.CommandCreate += "    DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
             item.CommandCreate += "    \r\n";
             item.CommandCreate += "    --Rückbestätigungsinformationen an SAP löschen\r\n";
-            // BuchungsDatum and Zeitpunkt are compared with the year number as an int. That is not
-            // the same as a year comparison on a datetime.
-            item.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            item.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            item.CommandCreate += "    DELETE FROM BelegConf WHERE BuchungsDatum <= @Jahr\r\n";
+            // The years of BuchungsDatum and Zeitpunkt are compared with the year number.
+            item.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            item.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            item.CommandCreate += "    DELETE FROM BelegConf WHERE YEAR(BuchungsDatum) <= @Jahr\r\n";
             item.CommandCreate += "    \r\n";
             item.CommandCreate += "    --Protokolldaten löschen\r\n";
-            item.CommandCreate += "    DELETE FROM Protokoll WHERE Zeitpunkt <= @Jahr\r\n";
+            item.CommandCreate += "    DELETE FROM Protokoll WHERE YEAR(Zeitpunkt) <= @Jahr\r\n";
             item.CommandCreate += "    \r\n";
             item.CommandCreate += "     DECLARE @tmpLagerstandNachher TABLE(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             item.CommandCreate += "     INSERT INTO @tmpLagerstandNachher\r\n";
@@ -1604,9 +1603,9 @@ namespace SuchtmittelnachweisService.DAL
             item.CommandCreate += "  DELETE FROM Suchtmittel\r\n";
             item.CommandCreate += "  WHERE DD_Eigenpflege = 1 \r\n";
             item.CommandCreate += "    AND NOT EXISTS(SELECT * FROM StaerkeStueck WHERE Suchtmittel.SuchtmittelNr = StaerkeStueck.SuchtmittelNr)\r\n";
-            item.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 \r\n";
-            // All legacy customers are deleted, even when a remaining voucher still uses one.
-            item.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL\r\n";
+            item.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.LieferantNr = Lieferant.LieferantNr)\r\n";
+            // Only legacy customers no longer used by any voucher are deleted.
+            item.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.KundeNr = Kunde.KundeNr)\r\n";
             item.CommandCreate += "    \r\n";
             item.CommandCreate += "  --DELETE FROM Protokoll WHERE Typ = @ALTDATEN --ABC, 24.04.2013: nicht löschen\r\n";
             item.CommandCreate += "END\r\n";
