@@ -617,7 +617,7 @@ namespace SuchtmittelnachweisService.DAL
             DefTrigger.CommandCreate += "\t\t\tSELECT TOP 1 @SortOrderId = SortOrderId \r\n";
             DefTrigger.CommandCreate += "\t\t\t       FROM inserted \r\n";
             DefTrigger.CommandCreate += "\t\t\t       WHERE QueueId = @iQueue \r\n";
-            DefTrigger.CommandCreate += "\t\t\t         AND SortOrderId BETWEEN 0 AND -50000\r\n";
+            DefTrigger.CommandCreate += "\t\t\t         AND SortOrderId < 0 AND SortOrderId > -50000\r\n";
             DefTrigger.CommandCreate += "\t\t\t\r\n";
             DefTrigger.CommandCreate += "\t\t\t--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue\r\n";
             // For SortOrderId -10, the subquery finds the 10th non-negative row of the queue. Say
