@@ -299,10 +299,9 @@ namespace SuchtmittelnachweisService.DAL
             dbdef.CommandCreate += "  END\r\n";
             dbdef.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
             // The columns mirror the spGetLagerstand result so that INSERT ... EXEC matches by
-            // position. Anzahl is plain decimal here, which means decimal(18,0) in SQL Server, so
-            // fractional stock is rounded on insert. Example: -0.4 is stored as 0 and is no longer
-            // seen as negative, while -0.6 becomes -1.
-            dbdef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            // position. Anzahl is decimal(10,3) here, as in spGetLagerstand, so fractional stock
+            // is kept on insert. Example: -0.4 stays -0.4 and is still seen as negative.
+            dbdef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             dbdef.CommandCreate += "  \r\n";
             dbdef.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             // Arguments: all items (-1), no receipt exclusion (-2), no detail columns (0). The
@@ -393,9 +392,9 @@ namespace SuchtmittelnachweisService.DAL
             dbdef.CommandCreate += "  END\r\n";
             dbdef.CommandCreate += "  \r\n";
             dbdef.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
-            // This has the same column layout, and the same decimal(18,0) rounding of Anzahl, as
+            // This has the same column layout, and the same decimal(10,3) type of Anzahl, as
             // the copy in spCheckCanDoInventur.
-            dbdef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            dbdef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             dbdef.CommandCreate += "  \r\n";
             dbdef.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             dbdef.CommandCreate += "  EXEC spGetLagerstand @Stichtag, -1, -2, 0\r\n";
@@ -1383,15 +1382,14 @@ namespace SuchtmittelnachweisService.DAL
             dbdef.CommandCreate += "    DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
             dbdef.CommandCreate += "    \r\n";
             dbdef.CommandCreate += "    --Rückbestätigungsinformationen an SAP löschen\r\n";
-            // BuchungsDatum and Protokoll.Zeitpunkt are compared with the year number itself. SQL
-            // Server converts the int to datetime as a day count from 1900-01-01, so the cut-off
-            // lands in the early 1900s rather than at the end of @Jahr.
-            dbdef.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            dbdef.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            dbdef.CommandCreate += "    DELETE FROM BelegConf WHERE BuchungsDatum <= @Jahr\r\n";
+            // BuchungsDatum and Protokoll.Zeitpunkt are compared by their year with @Jahr, so the
+            // cut-off lies at the end of @Jahr.
+            dbdef.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            dbdef.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            dbdef.CommandCreate += "    DELETE FROM BelegConf WHERE YEAR(BuchungsDatum) <= @Jahr\r\n";
             dbdef.CommandCreate += "    \r\n";
             dbdef.CommandCreate += "    --Protokolldaten löschen\r\n";
-            dbdef.CommandCreate += "    DELETE FROM Protokoll WHERE Zeitpunkt <= @Jahr\r\n";
+            dbdef.CommandCreate += "    DELETE FROM Protokoll WHERE YEAR(Zeitpunkt) <= @Jahr\r\n";
             dbdef.CommandCreate += "    \r\n";
             dbdef.CommandCreate += "     DECLARE @tmpLagerstandNachher TABLE(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             dbdef.CommandCreate += "     INSERT INTO @tmpLagerstandNachher\r\n";
@@ -1716,7 +1714,7 @@ namespace SuchtmittelnachweisService.DAL
             dbdef.CommandCreate += "  DELETE FROM Suchtmittel\r\n";
             dbdef.CommandCreate += "  WHERE DD_Eigenpflege = 1 \r\n";
             dbdef.CommandCreate += "    AND NOT EXISTS(SELECT * FROM StaerkeStueck WHERE Suchtmittel.SuchtmittelNr = StaerkeStueck.SuchtmittelNr)\r\n";
-            dbdef.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 \r\n";
+            dbdef.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.LieferantNr = Lieferant.LieferantNr)\r\n";
             dbdef.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL\r\n";
             dbdef.CommandCreate += "    \r\n";
             dbdef.CommandCreate += "  --DELETE FROM Protokoll WHERE Typ = @ALTDATEN --XYZ, 24.04.2013: nicht löschen\r\n";
