@@ -1326,10 +1326,10 @@ namespace SuchtmittelnachweisService.DAL
             proc.CommandCreate += "    --Setze Korrigiert auf NULL für alle Belege, für die noch ein Originalbeleg existiert (welcher aufgrund des obigen UPDATEs noch eine Referenz besitzt)\r\n";
             proc.CommandCreate += "    -- Fall Altdaten: Reorg = 2012 KorrekturBeleg: KorrEin = 2012 Beleg: Ein = 2013 ('Spezial'-Fall)\r\n";
             proc.CommandCreate += "    INSERT INTO @tmpTable\r\n";
-            // The opposite case: a deleted Beleg whose correction is kept. Its KorrigiertVon is
+            // The opposite case: a kept Beleg whose correction is deleted. Its KorrigiertVon is
             // cleared and its flag reset. Since these rows keep ReorgFlag 0, the DELETE below
             // leaves them in place.
-            proc.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 1 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE KorrekturBeleg.Korrigiert = Beleg.BelegNr AND KorrekturBeleg.ReorgFlag = 0)\r\n";
+            proc.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 0 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE Beleg.KorrigiertVon = KorrekturBeleg.BelegNr AND KorrekturBeleg.ReorgFlag = 1)\r\n";
             proc.CommandCreate += "    \r\n";
             proc.CommandCreate += "    --SELECT * FROM @tmpTable\r\n";
             proc.CommandCreate += "    \r\n";
@@ -1344,12 +1344,12 @@ namespace SuchtmittelnachweisService.DAL
             proc.CommandCreate += "    DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
             proc.CommandCreate += "    \r\n";
             proc.CommandCreate += "    --Rückbestätigungsinformationen an SAP löschen\r\n";
-            proc.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            proc.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            proc.CommandCreate += "    DELETE FROM BelegConf WHERE BuchungsDatum <= @Jahr\r\n";
+            proc.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            proc.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            proc.CommandCreate += "    DELETE FROM BelegConf WHERE YEAR(BuchungsDatum) <= @Jahr\r\n";
             proc.CommandCreate += "    \r\n";
             proc.CommandCreate += "    --Protokolldaten löschen\r\n";
-            proc.CommandCreate += "    DELETE FROM Protokoll WHERE Zeitpunkt <= @Jahr\r\n";
+            proc.CommandCreate += "    DELETE FROM Protokoll WHERE YEAR(Zeitpunkt) <= @Jahr\r\n";
             proc.CommandCreate += "    \r\n";
             proc.CommandCreate += "     DECLARE @tmpLagerstandNachher TABLE(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             proc.CommandCreate += "     INSERT INTO @tmpLagerstandNachher\r\n";
