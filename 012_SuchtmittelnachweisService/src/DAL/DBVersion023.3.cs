@@ -547,10 +547,10 @@ namespace SuchtmittelnachweisService.DAL
             Def.CommandCreate += "\t\t\tSELECT TOP 1 @SortOrderId = SortOrderId \r\n";
             Def.CommandCreate += "\t\t\t       FROM inserted \r\n";
             Def.CommandCreate += "\t\t\t       WHERE QueueId = @iQueue \r\n";
-            // Since 0 is never less than -50000, this BETWEEN range is empty and @SortOrderId is
-            // never assigned here. It keeps its value from the previous queue's pass (the DECLARE
-            // is not re-executed per loop), or stays NULL on the first pass.
-            Def.CommandCreate += "\t\t\t         AND SortOrderId BETWEEN 0 AND -50000\r\n";
+            // Only negative values above -50000 are picked up here. When no row matches,
+            // @SortOrderId keeps its value from the previous queue's pass (the DECLARE is not
+            // re-executed per loop), or stays NULL on the first pass.
+            Def.CommandCreate += "\t\t\t         AND SortOrderId < 0 AND SortOrderId > -50000\r\n";
             Def.CommandCreate += "\t\t\t\r\n";
             Def.CommandCreate += "\t\t\t--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue\r\n";
             Def.CommandCreate += "\t\t\t-- -> SortOrderId = -10 -> Element soll auf Position 10 kommen -> Element mit Pos 10 hat SortOrderId 100  - 1 = 99 \r\n";
