@@ -340,7 +340,7 @@ namespace SuchtmittelnachweisService.DAL
             tmpDef.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
             // The column order must match the @AddDetails = 0 output of spGetLagerstand, because
             // INSERT ... EXEC fills the columns by position.
-            tmpDef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            tmpDef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             tmpDef.CommandCreate += "  \r\n";
             tmpDef.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             // -1 means all items. -2 means no voucher is excluded, and unlike 0 it does not count
@@ -431,7 +431,7 @@ namespace SuchtmittelnachweisService.DAL
             tmpDef.CommandCreate += "  --Prüft, ob es negativen Bestand gibt\r\n";
             // Same capture of spGetLagerstand as in the inventory check. The column order has to
             // match its five-column output.
-            tmpDef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal)\r\n";
+            tmpDef.CommandCreate += "  CREATE TABLE #ttLagerstand(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             tmpDef.CommandCreate += "  \r\n";
             tmpDef.CommandCreate += "  INSERT INTO #ttLagerstand\t\r\n";
             tmpDef.CommandCreate += "  EXEC spGetLagerstand @Stichtag, -1, -2, 0\r\n";
@@ -1437,17 +1437,15 @@ namespace SuchtmittelnachweisService.DAL
             tmpDef.CommandCreate += "    --Setze Korrigiert auf NULL für alle Belege, für die noch ein Originalbeleg existiert (welcher aufgrund des obigen UPDATEs noch eine Referenz besitzt)\r\n";
             tmpDef.CommandCreate += "    -- Fall Altdaten: Reorg = 2012 KorrekturBeleg: KorrEin = 2012 Beleg: Ein = 2013 ('Spezial'-Fall)\r\n";
             tmpDef.CommandCreate += "    INSERT INTO @tmpTable\r\n";
-            // The reverse case: a deleted original that a kept correction points at. The selection
-            // condition does not match the comment above it exactly, and the flag is raised and
-            // lowered around the KorrigiertVon edit just as before.
-            tmpDef.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 1 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE KorrekturBeleg.Korrigiert = Beleg.BelegNr AND KorrekturBeleg.ReorgFlag = 0)\r\n";
+            // The reverse case: a kept original whose KorrigiertVon points at a deleted correction.
+            // The flag is raised and lowered around the KorrigiertVon edit just as before.
+            tmpDef.CommandCreate += "    SELECT BelegNr FROM Beleg WHERE KorrigiertVon IS NOT NULL AND ReorgFlag = 0 AND EXISTS(SELECT * FROM Beleg AS KorrekturBeleg WHERE Beleg.KorrigiertVon = KorrekturBeleg.BelegNr AND KorrekturBeleg.ReorgFlag = 1)\r\n";
             tmpDef.CommandCreate += "    \r\n";
             tmpDef.CommandCreate += "    --SELECT * FROM @tmpTable\r\n";
             tmpDef.CommandCreate += "    \r\n";
             tmpDef.CommandCreate += "    UPDATE Beleg SET ReorgFlag = 1 WHERE BelegNr IN (SELECT * FROM @tmpTable)\r\n";
             tmpDef.CommandCreate += "    UPDATE Beleg SET KorrigiertVon = NULL WHERE BelegNr IN (SELECT * FROM @tmpTable)\r\n";
-            // Setting ReorgFlag to 0 here takes these vouchers out of the delete below, even
-            // though they were marked for reorganisation before.
+            // Setting ReorgFlag back to 0 here keeps these kept vouchers out of the delete below.
             tmpDef.CommandCreate += "    UPDATE Beleg SET ReorgFlag = 0 WHERE BelegNr IN (SELECT * FROM @tmpTable)\r\n";
             tmpDef.CommandCreate += "    \r\n";
             tmpDef.CommandCreate += "    DELETE FROM @tmpTable\r\n";
@@ -1459,12 +1457,12 @@ namespace SuchtmittelnachweisService.DAL
             tmpDef.CommandCreate += "    DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
             tmpDef.CommandCreate += "    \r\n";
             tmpDef.CommandCreate += "    --Rückbestätigungsinformationen an SAP löschen\r\n";
-            tmpDef.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            tmpDef.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND BuchungsDatum <= @Jahr)\r\n";
-            tmpDef.CommandCreate += "    DELETE FROM BelegConf WHERE BuchungsDatum <= @Jahr\r\n";
+            tmpDef.CommandCreate += "    DELETE FROM BelegConfPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegConfPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            tmpDef.CommandCreate += "    DELETE FROM BelegOrigPosition WHERE EXISTS (SELECT * FROM BelegConf WHERE BelegOrigPosition.BelegConfNr = BelegConf.BelegConfNr AND YEAR(BuchungsDatum) <= @Jahr)\r\n";
+            tmpDef.CommandCreate += "    DELETE FROM BelegConf WHERE YEAR(BuchungsDatum) <= @Jahr\r\n";
             tmpDef.CommandCreate += "    \r\n";
             tmpDef.CommandCreate += "    --Protokolldaten löschen\r\n";
-            tmpDef.CommandCreate += "    DELETE FROM Protokoll WHERE Zeitpunkt <= @Jahr\r\n";
+            tmpDef.CommandCreate += "    DELETE FROM Protokoll WHERE YEAR(Zeitpunkt) <= @Jahr\r\n";
             tmpDef.CommandCreate += "    \r\n";
             tmpDef.CommandCreate += "     DECLARE @tmpLagerstandNachher TABLE(StaerkeStueckNr int, GesamtBezeichnung nvarchar(250), BestandsJahr int, LastOrder datetime, Anzahl decimal(10,3))\r\n";
             tmpDef.CommandCreate += "     INSERT INTO @tmpLagerstandNachher\r\n";
@@ -1803,8 +1801,8 @@ namespace SuchtmittelnachweisService.DAL
             tmpDef.CommandCreate += "  DELETE FROM Abschluss WHERE ReorgFlag = 1\r\n";
             tmpDef.CommandCreate += "  \r\n";
             // Locally maintained items go only when no position still uses them. The same goes for
-            // conversions and substances that have no items left, and for suppliers, which are
-            // deleted with no check for remaining vouchers. The order matters: items first, then
+            // conversions and substances that have no items left, and for suppliers that no
+            // remaining voucher refers to. The order matters: items first, then
             // conversions, then substances.
             tmpDef.CommandCreate += "  DELETE FROM StaerkeStueck  \r\n";
             tmpDef.CommandCreate += "    WHERE EXISTS(SELECT * FROM Suchtmittel WHERE DD_Eigenpflege = 1 AND Suchtmittel.SuchtmittelNr = StaerkeStueck.SuchtmittelNr) \r\n";
@@ -1820,7 +1818,7 @@ namespace SuchtmittelnachweisService.DAL
             tmpDef.CommandCreate += "  DELETE FROM Suchtmittel\r\n";
             tmpDef.CommandCreate += "  WHERE DD_Eigenpflege = 1 \r\n";
             tmpDef.CommandCreate += "    AND NOT EXISTS(SELECT * FROM StaerkeStueck WHERE Suchtmittel.SuchtmittelNr = StaerkeStueck.SuchtmittelNr)\r\n";
-            tmpDef.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 \r\n";
+            tmpDef.CommandCreate += "  DELETE FROM Lieferant WHERE DD_Eigenpflege = 1 AND NOT EXISTS(SELECT * FROM Beleg WHERE Beleg.LieferantNr = Lieferant.LieferantNr)\r\n";
             tmpDef.CommandCreate += "  DELETE FROM Kunde WHERE AltbestandKey IS NOT NULL\r\n";
             tmpDef.CommandCreate += "    \r\n";
             tmpDef.CommandCreate += "  --DELETE FROM Protokoll WHERE Typ = @ALTDATEN --XYZ, 24.04.2013: nicht löschen\r\n";
