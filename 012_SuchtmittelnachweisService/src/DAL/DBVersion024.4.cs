@@ -152,10 +152,9 @@ namespace SuchtmittelnachweisService.DAL
 				table.CommandCreate += "  0 AS PositionNr,\r\n"; 
 				// For an inventory, the remark is built as "Journalnummern: <von> - <bis>". A
 				// non-empty Abschluss.Bemerkung is appended on a new line (CR LF). If Bemerkung is
-				// NULL, the whole concatenation becomes NULL, because only the empty string is
-				// tested.
+				// NULL, it is treated like the empty string and nothing is appended.
 				table.CommandCreate += "  case Typ when 1 then ('Journalnummern: ' + cast(Abschluss.JournalNummerVon as nvarchar(10)) + ' - ' + cast(Abschluss.JournalNummerBis as nvarchar(10))\r\n"; 
-				table.CommandCreate += "                          + (case when Abschluss.Bemerkung = '' then '' else char(13) + char(10) + Abschluss.Bemerkung end))\r\n"; 
+				table.CommandCreate += "                          + (case when Coalesce(Abschluss.Bemerkung, '') = '' then '' else char(13) + char(10) + Abschluss.Bemerkung end))\r\n"; 
 				table.CommandCreate += "                when 2 then Abschluss.Bemerkung \r\n"; 
 				table.CommandCreate += "                else '' end AS Bemerkung,\r\n"; 
 				table.CommandCreate += "  BemerkungAufgehoben,\r\n"; 
