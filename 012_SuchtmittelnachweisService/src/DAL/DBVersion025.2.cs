@@ -572,7 +572,7 @@ namespace SuchtmittelnachweisService.DAL
             // Only an inserted row in this queue whose SortOrderId satisfies this range is picked
             // as the element to move; if none matches, @SortOrderId keeps its value from the
             // previous queue or stays NULL, and the UPDATE below then changes no row.
-            trg.CommandCreate += "			         AND SortOrderId BETWEEN 0 AND -50000\r\n";
+            trg.CommandCreate += "			         AND SortOrderId BETWEEN -49999 AND -1\r\n";
             trg.CommandCreate += "			\r\n";
             trg.CommandCreate += "			--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue\r\n";
             trg.CommandCreate += "			-- -> SortOrderId = -10 -> Element soll auf Position 10 kommen -> Element mit Pos 10 hat SortOrderId 100  - 1 = 99 \r\n";
