@@ -644,9 +644,9 @@ namespace SuchtmittelnachweisService.DAL
             LCTD.CommandCreate += $"\t\t\tSELECT TOP 1 @SortOrderId = SortOrderId \r\n";
             LCTD.CommandCreate += $"\t\t\t       FROM inserted \r\n";
             LCTD.CommandCreate += $"\t\t\t       WHERE QueueId = @iQueue \r\n";
-            // BETWEEN 0 AND -50000 has its lower bound above its upper bound, so it matches no
-            // row.
-            LCTD.CommandCreate += $"\t\t\t         AND SortOrderId BETWEEN 0 AND -50000\r\n";
+            // BETWEEN -49999 AND -1 picks a row with a negative sort index that asks to be moved
+            // to a given position in its queue.
+            LCTD.CommandCreate += $"\t\t\t         AND SortOrderId BETWEEN -49999 AND -1\r\n";
             LCTD.CommandCreate += $"\t\t\t\r\n";
             LCTD.CommandCreate += $"\t\t\t--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue\r\n";
             LCTD.CommandCreate += $"\t\t\t-- -> SortOrderId = -10 -> Element soll auf Position 10 kommen -> Element mit Pos 10 hat SortOrderId 100  - 1 = 99 \r\n";
