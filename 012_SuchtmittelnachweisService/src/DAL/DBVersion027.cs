@@ -42,7 +42,7 @@ namespace SuchtmittelnachweisService.DAL
             def.CommandUpdate = "";
             // The version number is written into a VARCHAR column as a bare numeric literal, so
             // SQL Server converts it implicitly and stores its text form.
-            def.CommandUpdate += "INSERT INTO DBVersion(VersionsNummer) VALUES (26) \r\n";
+            def.CommandUpdate += "INSERT INTO DBVersion(VersionsNummer) VALUES (27) \r\n";
 
             lstCreates.Add(def);
 
