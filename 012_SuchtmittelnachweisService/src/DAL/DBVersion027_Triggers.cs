@@ -641,7 +641,7 @@ namespace SuchtmittelnachweisService.DAL
             trigger.CommandCreate += "\t\t\tSELECT TOP 1 @SortOrderId = SortOrderId \r\n";
             trigger.CommandCreate += "\t\t\t       FROM inserted \r\n";
             trigger.CommandCreate += "\t\t\t       WHERE QueueId = @iQueue \r\n";
-            trigger.CommandCreate += "\t\t\t         AND SortOrderId BETWEEN 0 AND -50000\r\n";
+            trigger.CommandCreate += "\t\t\t         AND SortOrderId < 0 AND SortOrderId > -50000\r\n";
             trigger.CommandCreate += "\t\t\t\r\n";
             trigger.CommandCreate += "\t\t\t--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue\r\n";
             // The matching row is the queue's Num-th non-negative entry. Its SortOrderId minus 1
