@@ -697,7 +697,7 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "\t\t\tSELECT TOP 1 @SortOrderId = SortOrderId \r\n";
             definition.CommandCreate += "\t\t\t       FROM inserted \r\n";
             definition.CommandCreate += "\t\t\t       WHERE QueueId = @iQueue \r\n";
-            definition.CommandCreate += "\t\t\t         AND SortOrderId BETWEEN 0 AND -50000\r\n";
+            definition.CommandCreate += "\t\t\t         AND SortOrderId < 0 AND SortOrderId > -50000\r\n";
             definition.CommandCreate += "\t\t\t\r\n";
             definition.CommandCreate += "\t\t\t--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue\r\n";
             definition.CommandCreate += "\t\t\t-- -> SortOrderId = -10 -> Element soll auf Position 10 kommen -> Element mit Pos 10 hat SortOrderId 100  - 1 = 99 \r\n";
