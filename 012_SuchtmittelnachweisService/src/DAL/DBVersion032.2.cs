@@ -656,7 +656,7 @@ namespace SuchtmittelnachweisService.DAL
             loDBDefinition.CommandCreate += "\t\t\tSELECT TOP 1 @SortOrderId = SortOrderId " + nl;
             loDBDefinition.CommandCreate += "\t\t\t       FROM inserted " + nl;
             loDBDefinition.CommandCreate += "\t\t\t       WHERE QueueId = @iQueue " + nl;
-            loDBDefinition.CommandCreate += "\t\t\t         AND SortOrderId BETWEEN 0 AND -50000" + nl;
+            loDBDefinition.CommandCreate += "\t\t\t         AND SortOrderId BETWEEN -49999 AND -1" + nl;
             loDBDefinition.CommandCreate += "\t\t\t" + nl;
             loDBDefinition.CommandCreate += "\t\t\t--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue" + nl;
             loDBDefinition.CommandCreate += "\t\t\t-- -> SortOrderId = -10 -> Element soll auf Position 10 kommen -> Element mit Pos 10 hat SortOrderId 100  - 1 = 99 " + nl;
