@@ -640,7 +640,7 @@ namespace SuchtmittelnachweisService.DAL
             defTemp.CommandCreate += "			SELECT TOP 1 @SortOrderId = SortOrderId \r\n";
             defTemp.CommandCreate += "			       FROM inserted \r\n";
             defTemp.CommandCreate += "			       WHERE QueueId = @iQueue \r\n";
-            defTemp.CommandCreate += "			         AND SortOrderId BETWEEN 0 AND -50000\r\n";
+            defTemp.CommandCreate += "			         AND SortOrderId > -50000 AND SortOrderId < 0\r\n";
             defTemp.CommandCreate += "			\r\n";
             defTemp.CommandCreate += "			--Sortiert ein Element mit einem negativen Sortindex an die entsprechend Positive Position innerhalb der Queue\r\n";
             defTemp.CommandCreate += "			-- -> SortOrderId = -10 -> Element soll auf Position 10 kommen -> Element mit Pos 10 hat SortOrderId 100  - 1 = 99 \r\n";
