@@ -307,6 +307,11 @@ namespace SuchtmittelnachweisService.IPC
                 }
                 catch (Exception ec)
                 {
+                    lock (lock_output)
+                    {
+                        _output = false;
+                        output.Clear();
+                    }
                     Thread.Sleep(500);
                 }
             } while (!_bShutdown);
