@@ -17,7 +17,8 @@ namespace SuchtmittelnachweisService
 			try
 			{
 				sFilename = sFilename.Trim('"');
-				using FileStream fs = new FileStream(sFilename, FileMode.Open, FileAccess.Read, FileShare.Read);
+				byte[] fileBytes = File.ReadAllBytes(sFilename);
+				using MemoryStream fs = new MemoryStream(fileBytes, writable: false);
 				// The signature is checked before anything is installed. Any result other than
 				// "OK" stops the import.
 				string text = CheckZipFileSignature(fs);
@@ -28,7 +29,7 @@ namespace SuchtmittelnachweisService
 					return text;
 				}
 				FileInfo fileInfo = new FileInfo(sFilename);
-				ServiceMain.ServiceActionResult serviceActionResult = Aufgaben.VerarbeiteProgZip(fileInfo.CreationTime, fileInfo.Length, File.ReadAllBytes(sFilename));
+				ServiceMain.ServiceActionResult serviceActionResult = Aufgaben.VerarbeiteProgZip(fileInfo.CreationTime, fileBytes.Length, fileBytes);
 				// A failed cleanup must not change the outcome of the import.
 				try
 				{
