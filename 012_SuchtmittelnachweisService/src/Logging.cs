@@ -181,6 +181,7 @@ namespace SuchtmittelnachweisService
                         if (GLOBAL_pfad != GetTempPath())
                         {
                             GLOBAL_pfad = GetTempPath();
+                            Directory.CreateDirectory(GLOBAL_pfad);
                             logfileToday = GLOBAL_LogNameToday;
                             iIndex = 0;
                             // In a do-while, continue jumps to the condition; bOpened is still
