@@ -159,7 +159,7 @@ namespace SuchtmittelnachweisService
             // Sentry is enabled only when the value in the 32-bit registry view is exactly the
             // string "1". If the value is missing, the default "0" applies.
             if ("1" == (string)RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)
-                .OpenSubKey(@"Software\Obleza Telnovia Apotheker-AG\AIT2 Suchtmittelnachweis", false).GetValue("SentryEnabled", "0"))
+                .OpenSubKey(@"Software\Obleza Telnovia Apotheker-AG\AIT2 Suchtmittelnachweis", false)?.GetValue("SentryEnabled", "0"))
             {
                 QUAVABEXSentry.InitSentryV1(s =>
                 {
