@@ -452,6 +452,7 @@ namespace WebDAL
                                 {
                                     bool bIsSM = false;
                                     //Es werden ggf SM-Positionen angezeigt
+                                    if (row2.Positions.Position != null)
                                     foreach (ct_DeliveryDetailResponsePosition pos2 in row2.Positions.Position)
                                     {
                                         // One controlled-substance PZN is enough to mark the row,
@@ -514,7 +515,7 @@ namespace WebDAL
                                                     {
                                                         string sFind = "Handling Unit";
                                                         int iIndex = sValue.IndexOf(sFind);
-                                                        if (iIndex != -1)
+                                                        if (iIndex != -1 && iIndex + sFind.Length + 1 <= sValue.Length)
                                                         {
                                                             // The HUID is the text after "Handling Unit" and one
                                                             // separator character, up to the next space. For
@@ -648,6 +649,7 @@ namespace WebDAL
                             {
                                 bool bIsSM = false;
 
+                                if (row2.Positions.Position != null)
                                 foreach (ct_DeliveryDetailResponsePosition pos2 in row2.Positions.Position)
                                 {
                                     if (TestPZNSM(pos2.CentralPharmaNumber))
