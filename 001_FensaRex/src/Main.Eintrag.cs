@@ -694,7 +694,7 @@ namespace FensaRex
 
             // Returns early only when neither list view exists, except for EntsorgungsLieferung.
             if (!GetLagerstandFromUI(ref lstLagerstand1, currState.lvBelegPositionenLagerstandVorher)
-                && !GetLagerstandFromUI(ref lstLagerstand2, currState.lvBelegPositionenLagerstandNachher)
+                & !GetLagerstandFromUI(ref lstLagerstand2, currState.lvBelegPositionenLagerstandNachher)
                 && currState.BelegArt != BelegArt.KorrekturBeleg)
             {   // KorrBelegAusgang : Ist nur für Anbruch/Stueck/SG2 wegen Dose wichtig.
                 // SG1(KB-Ausgang) würde Entfernen, wenn Ursachenbeleg da ist.

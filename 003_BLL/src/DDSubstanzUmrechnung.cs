@@ -117,6 +117,7 @@ namespace BLL
             }
             if (GesamtBezeichnung == "") GesamtBezeichnung = null;
             if (PZN == "") PZN = null;
+            if (DatendienstGuid == "") DatendienstGuid = null;
         }
 
         /// <summary>

@@ -552,9 +552,9 @@ namespace BLL
                             {
                                 CreatePackage(tempVisuals, tempDCs, sEinschraenkung, bPreview);
                             }
-                            // The flag tells the caller whether the cut-off happened on the very
-                            // last entry. When a Kopf is given, nothing is packaged here.
-                            return new CreateListeResult(JournalZeilen.Last() == je);
+                            // The entry at the cut-off is not drawn yet, so the result always
+                            // reports further pages. When a Kopf is given, nothing is packaged here.
+                            return new CreateListeResult(false);
 
                         }
                     }

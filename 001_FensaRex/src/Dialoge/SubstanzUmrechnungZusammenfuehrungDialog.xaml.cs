@@ -54,7 +54,7 @@ namespace FensaRex.Dialoge
             // that has the same PZN.
             foreach (BLL.DDSubstanzUmrechnung ssLeft in zus.FromResteListeSubstanz.ToList())
             {
-                BLL.DDSubstanzUmrechnung ssRight = zus.ToResteListeSubstanz.FirstOrDefault(n => n.EqualsToByPZN(ssLeft));
+                BLL.DDSubstanzUmrechnung ssRight = lbDatendienst.Items.OfType<BLL.DDSubstanzUmrechnung>().FirstOrDefault(n => n.EqualsToByPZN(ssLeft));
                 if (ssRight != null)
                 {
                     DoZusammenfuehren(ssLeft, ssRight);

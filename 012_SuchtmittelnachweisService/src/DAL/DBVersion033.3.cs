@@ -166,7 +166,7 @@ SELECT
   null AS StueckVoll,
   0 AS PositionNr,
   case Typ when 1 then ('Journalnummern: ' + cast(Abschluss.JournalNummerVon as nvarchar(10)) + ' - ' + cast(Abschluss.JournalNummerBis as nvarchar(10))
-                          + (case when Abschluss.Bemerkung = '' then '' else char(13) + char(10) + Abschluss.Bemerkung end))
+                          + (case when Coalesce(Abschluss.Bemerkung, '') = '' then '' else char(13) + char(10) + Abschluss.Bemerkung end))
                 when 2 then Abschluss.Bemerkung 
                 else '' end AS Bemerkung,
   cast(0 as bit) AS IstDokuZeile,
