@@ -234,6 +234,65 @@ namespace Tests.BLL
 			var sub4 = Suchtmittel((int)SuchtmittelTyp.Substanz, (10, "1 g", "2222222"));
 			Assert.False(sub1.StaerkenListe.Single(n => n.PZN != null).EqualsToByPZN(sub4.StaerkenListe[0]));
 		}
+
+		[Fact]
+		public void RecordsWithoutGuidSurviveTheXmlRoundTrip()
+		{
+			// ToXML writes a missing GUID as an empty attribute; read back, it must stay "no GUID".
+			var doc = new XmlDocument();
+			var lief = new DDLieferant() { Name = "Eigener", Anschrift = "", Telefon = "", Mail = "", UniqueSearchKey = "E" };
+			var liefBack = new DDLieferant();
+			liefBack.FromXML(lief.ToXML(doc));
+			var l = new Lieferant();
+			liefBack.ToEntity(l, false);
+			Assert.True(l.DD_Eigenpflege);
+			Assert.Null(l.DatendienstGuid);
+
+			var sm = new DDSuchtmittel();
+			var smNode = (XmlElement)Suchtmittel((int)SuchtmittelTyp.Substanz).ToXML(doc, 102);
+			smNode.SetAttribute("DatendienstGuid", "");
+			var ss = new DDStaerkeStueck() { Staerke = "1 g", StaerkeDisplay = "", PZN = "" };
+			smNode.AppendChild(ss.ToXML(doc, 102));
+			var su = new DDSubstanzUmrechnung() { GesamtBezeichnung = "Dose", PZN = "4444444", Mengeninhalt = 1 };
+			smNode.AppendChild(su.ToXML(doc, 102));
+			sm.FromXML(smNode, 102);
+
+			// ToEntity parses every GUID that is not null.
+			Assert.Null(sm.DatendienstGuid);
+			Assert.Null(Assert.Single(sm.StaerkenListe).DatendienstGuid);
+			Assert.Null(Assert.Single(sm.SubstanzUmrechnungListe).DatendienstGuid);
+		}
+
+		[Fact]
+		public void OrderabilityTurnedOffByTheServiceIsAChangeEvenWithStock()
+		{
+			var lokal = Suchtmittel((int)SuchtmittelTyp.FertigArzneiMittel, (10, "10 mg", "1111111")).StaerkenListe[0];
+			var dienst = Suchtmittel((int)SuchtmittelTyp.FertigArzneiMittel, (10, "10 mg", "1111111")).StaerkenListe[0];
+			lokal.LagerstandNumber = 5;
+			Assert.True(lokal.EqualsTo(dienst));
+
+			// Turning orderability off is applied at once, as ToEntity does.
+			dienst.IstBestellbar = false;
+			Assert.False(lokal.EqualsTo(dienst));
+
+			// Turning it on waits until the stock is zero.
+			lokal.IstBestellbar = false;
+			dienst.IstBestellbar = true;
+			Assert.True(lokal.EqualsTo(dienst));
+			lokal.LagerstandNumber = 0;
+			Assert.False(lokal.EqualsTo(dienst));
+		}
+	}
+
+	public class WaWiConnectionTests
+	{
+		[Fact]
+		public void ApoCheckWithoutLogDelegateReportsNoConnection()
+		{
+			// No log delegate is set before mode detection; a host without the APO key is no APO.
+			WaWiConnectionManager.SchreibeLog = null;
+			Assert.False(WaWiConnectionManager.CheckApoConnection());
+		}
 	}
 
 	public class SecurityTests

@@ -65,5 +65,44 @@ namespace Tests.BelveDex
                 mgr.Shutdown();
             }
         }
+
+        // These drive CleanUp themselves, since another test may already have shut the manager's
+        // loop down.
+        [Fact]
+        public void ThreadManager_ParameterizedStart_HandsTheParameterOn()
+        {
+            TThreadManager mgr = TThreadManager.Current;
+            object received = null;
+            var ran = new ManualResetEventSlim();
+
+            mgr.StartThread(p => { received = p; ran.Set(); }, TThreadOperation.LoadingSaldoConfUpload, "Beleg 4711");
+
+            Assert.True(SpinWait.SpinUntil(() => { mgr.CleanUp(); return ran.IsSet; }, 5000));
+            Assert.Equal("Beleg 4711", received);
+        }
+
+        [Fact]
+        public void ThreadManager_WhileOneOfTheOperationWaits_StartsNoOther()
+        {
+            TThreadManager mgr = TThreadManager.Current;
+            var waiting = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            var secondRan = new ManualResetEventSlim();
+            try
+            {
+                mgr.StartThread(() => { waiting.Set(); release.Wait(); }, TThreadOperation.DocumentSelect);
+                Assert.True(SpinWait.SpinUntil(() => { mgr.CleanUp(); return waiting.IsSet; }, 5000));
+
+                mgr.StartThread(() => secondRan.Set(), TThreadOperation.DocumentSelect);
+                Assert.False(SpinWait.SpinUntil(() => { mgr.CleanUp(); return secondRan.IsSet; }, 1000));
+
+                release.Set();
+                Assert.True(SpinWait.SpinUntil(() => { mgr.CleanUp(); return secondRan.IsSet; }, 5000));
+            }
+            finally
+            {
+                release.Set();
+            }
+        }
     }
 }

@@ -252,6 +252,19 @@ namespace Tests.DAL
 		}
 	}
 
+	public class LoggingTests
+	{
+		// A SoapException without detail is written like any other error.
+		[Fact]
+		public void ExceptionTextOfSoapFaultWithoutDetail()
+		{
+			// The tests reference no System.Web.Services, so the type is loaded by name.
+			Type soap = Type.GetType("System.Web.Services.Protocols.SoapException, System.Web.Services, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", true);
+			string text = Logging.GetExceptionText((Exception)Activator.CreateInstance(soap, "Fehler", System.Xml.XmlQualifiedName.Empty));
+			Assert.Contains("[Exception][Message]: Fehler", text);
+		}
+	}
+
 	public class WaWiTests
 	{
 		// A WaWi line becomes a customer; an anonymous customer keeps its data on later lines

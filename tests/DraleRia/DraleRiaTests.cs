@@ -78,6 +78,8 @@ namespace Tests.DraleRia
 			Assert.Equal(new[] { "0,5", "5", "10", "20 mg", "100", "2.5/1", "10/5" }, staerken.Where(n => n != "2,5").ToArray());
 			Assert.Equal(0, StaerkeStueckSorter.CompareStaerken("2,5", "2.5"));
 			Assert.True(StaerkeStueckSorter.CompareStaerken("2,5", "5") < 0);
+			Assert.True(StaerkeStueckSorter.CompareStaerken("5/10", "10/5") < 0);
+			Assert.True(StaerkeStueckSorter.CompareStaerken("2,25", "2,5") < 0);
 		}
 
 		[Fact]

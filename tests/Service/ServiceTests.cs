@@ -163,6 +163,36 @@ namespace Tests.Service
         }
 
         [Fact]
+        public void Program_StartsWithoutTheProductRegistryKey()
+        {
+            // An empty machine registry: the program's HKLM key is missing, so Sentry stays off.
+            string registry = Path.Combine(Path.GetTempPath(), "smnw-registry-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(registry);
+            try
+            {
+                var psi = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SuchtmittelnachweisService.exe") + "\" /?")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true
+                };
+                psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+                using (var p = System.Diagnostics.Process.Start(psi))
+                {
+                    var stderr = p.StandardError.ReadToEndAsync();
+                    string stdout = p.StandardOutput.ReadToEnd();
+                    Assert.True(p.WaitForExit(60000));
+                    Assert.True(p.ExitCode == 0, stderr.Result);
+                    Assert.Contains("Kurzdokumentation", stdout);
+                }
+            }
+            finally
+            {
+                Directory.Delete(registry, true);
+            }
+        }
+
+        [Fact]
         public void ConfigMgmt_TakesTheMainProgramsConnectionString_AndPointsItAtEachDatabase()
         {
             const string ef = "metadata=res://*/AIT2Suchtmittelnachweis.csdl|res://*/AIT2Suchtmittelnachweis.ssdl|res://*/AIT2Suchtmittelnachweis.msl;provider=System.Data.SqlClient;provider connection string=\"";

@@ -75,6 +75,11 @@ namespace Tests.WebDAL
                 Assert.Contains("ArchiveDocDownload DOC1", _server.Requests);
                 Assert.DoesNotContain("DeliveryDetail 0080000011", _server.Requests);
                 Assert.DoesNotContain("DeliveryDetail 0080000013", _server.Requests);
+                // A delivery without positions is opened and passes the test too.
+                _server.Deliveries.Add(new Delivery { CustomerId = CUSTOMER, DeliveryNumber = "0080000014", DeliveryDate = DateTime.Today.AddDays(-2) });
+                test = con.Test(pzn => pzn == "0001234567");
+                Assert.True(test.Item1, test.Item2);
+                Assert.Contains("DeliveryDetail 0080000014", _server.Requests);
 
                 SAPDeliveryData data = new SAPDeliveryData { IN_DeliveryNumber = "0080000010", IN_WarehouseJobNumber = "HU4711", IN_DOKUMENT = "JVBERi0xLjQ=" };
                 con.GetPositionData(data);
