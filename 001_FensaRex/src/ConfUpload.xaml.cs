@@ -413,7 +413,7 @@ namespace FensaRex
                         // ConfStatus 1 is saved for every selected delivery before the background
                         // upload begins, and each row is saved on its own. A BelegConfNr that no
                         // longer exists throws here, which is caught below as "Fehler 2".
-                        beleg.ConfStatus = 1;
+                        beleg.ConfStatus = (int)BLL.Sonstige.BelConfStatus.ZuBuchen;
                         em.SaveChanges();
                     }
                 }

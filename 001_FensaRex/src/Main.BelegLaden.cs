@@ -739,15 +739,15 @@ namespace FensaRex
                 // After an inventory (Typ 1), booking on the inventory date itself is allowed;
                 // after a year-end closing (Typ 2), the date must lie strictly after the closing
                 // date.
-                if ((letzteInvent.Abschluss.Typ == 1 && letzteInvent.Abschlussdatum.Value.Date > DateTime.Parse(currState.txtBelegDatum.Text))
+                if ((letzteInvent.Abschluss.Typ == (int)AbschlussTyp.Inventur && letzteInvent.Abschlussdatum.Value.Date > DateTime.Parse(currState.txtBelegDatum.Text))
                     ||
-                    (letzteInvent.Abschluss.Typ == 2 && letzteInvent.Abschlussdatum.Value.Date >= DateTime.Parse(currState.txtBelegDatum.Text))
+                    (letzteInvent.Abschluss.Typ == (int)AbschlussTyp.JahresAbschluss && letzteInvent.Abschlussdatum.Value.Date >= DateTime.Parse(currState.txtBelegDatum.Text))
                 )
                 {
                     isValid -= 1;
 
                     //Meldung zum Inventurstichtag
-                    if (letzteInvent.Abschluss.Typ == 1)
+                    if (letzteInvent.Abschluss.Typ == (int)AbschlussTyp.Inventur)
                     {
                         messages.Add("Sie können nicht vor der Inventur vom " + letzteInvent.Abschlussdatum.Value.ToDateTimeString() + " buchen!");
                         toFocus = toFocus ?? currState.txtBelegDatum;

@@ -539,7 +539,7 @@ namespace FensaRex
                 // positionOptionalPartialAnbruch is position1 from AddCurrentPosition; filling its
                 // StaerkeStueck here keeps it from being removed again after the booking.
                 positionOptionalPartialAnbruch.StaerkeStueck = selectedStaerkeStueck;
-                positionOptionalPartialAnbruch.Menge = LagerstandUmrechnung.EncodeMenge((decimal)TeilersetzungGanzePackungen
+                positionOptionalPartialAnbruch.Menge = LagerstandUmrechnung.EncodeMenge(TeilersetzungGanzePackungen
                                         , currState.BelegArtEcht);
 
                 positionOptionalPartialAnbruch.AbgabeStueck = positionOptionalPartialAnbruch.CalcStueckVoll;
@@ -630,7 +630,7 @@ namespace FensaRex
                                 // other lines, covers the required count. Example: pack size 20, 7
                                 // open, need 50: i = 2 gives 40 + 7 = 47, too few; i = 3 gives 67,
                                 // so Teilersetzung = 3.
-                                if ((decimal)((i * sgpPackungsGr) + mengeAnbruchVorhanden.Item2 + MengenkorrekturIncoming) 
+                                if (((i * sgpPackungsGr) + mengeAnbruchVorhanden.Item2 + MengenkorrekturIncoming) 
                                                             >= (decimal)TablettenZahl)
                                 {
                                     // Partial use is offered only if the whole packs alone stay

@@ -250,7 +250,7 @@ namespace FensaRex
 
                         SelectBelegTab(BelegArt.Jahresabschluss);
 
-                        Abschluss abschluss = lstAbschluesse.Items.OfType<Abschluss>().FirstOrDefault(n => n.AbschlussNummer == vw.BelegNummer && n.Typ == 2);
+                        Abschluss abschluss = lstAbschluesse.Items.OfType<Abschluss>().FirstOrDefault(n => n.AbschlussNummer == vw.BelegNummer && n.Typ == (int)AbschlussTyp.JahresAbschluss);
                         lstAbschluesse.SelectedItem = abschluss;
                     }
                     else if (vw.BelegArt == (int)BelegArt.Inventur_EXT)
@@ -260,7 +260,7 @@ namespace FensaRex
 
                         SelectBelegTab(BelegArt.Inventur);
 
-                        Abschluss abschluss = lstAbschluesse.Items.OfType<Abschluss>().FirstOrDefault(n => n.AbschlussNummer == vw.BelegNummer && n.Typ == 1);
+                        Abschluss abschluss = lstAbschluesse.Items.OfType<Abschluss>().FirstOrDefault(n => n.AbschlussNummer == vw.BelegNummer && n.Typ == (int)AbschlussTyp.Inventur);
                         lstAbschluesse.SelectedItem = abschluss;
                     }
                 }

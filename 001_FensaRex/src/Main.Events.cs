@@ -183,7 +183,7 @@ namespace FensaRex
                     line.Menge = line.MengeStueck;
                     line.MengeStueck = 0;
                 }
-                pos.Menge = LagerstandUmrechnung.EncodeMenge(((decimal)line.Menge), currState.BelegArtEcht, false);
+                pos.Menge = LagerstandUmrechnung.EncodeMenge(line.Menge, currState.BelegArtEcht, false);
 
             }
 
@@ -205,7 +205,7 @@ namespace FensaRex
             if (line.MengeStueck == 0) //Normale Abgabe
             {
                 pos.StaerkeStueck = bboKB.GetStaerkeStueck(ss, false);
-                pos.Menge = LagerstandUmrechnung.EncodeMenge(((decimal)line.Menge), currState.BelegArtEcht, false);
+                pos.Menge = LagerstandUmrechnung.EncodeMenge(line.Menge, currState.BelegArtEcht, false);
                 pos.StueckVoll = pos.CalcStueckVoll;
                 pos.AbgabeStueck = pos.StueckVoll;
             }
@@ -228,7 +228,7 @@ namespace FensaRex
                 if (Fixwerte.Parameter.Anbruch == 2 || Fixwerte.Parameter.Anbruch == 1) //Anbruch wird berücksichtigt, AbgabeStueck ist also die Zahl drin und Menge ist der aufgerundete Anbruch
                 {
 
-                    pos.Menge = LagerstandUmrechnung.EncodeMenge(((decimal)((int)dblCount)), currState.BelegArtEcht, false);
+                    pos.Menge = LagerstandUmrechnung.EncodeMenge((int)dblCount, currState.BelegArtEcht, false);
                     pos.StueckVoll = pos.CalcStueckVoll;
 
                     // The sign of StueckVoll after encoding carries the booking direction, so
@@ -243,7 +243,7 @@ namespace FensaRex
                 }
                 else //Anbruch wird NICHT berücksichtigt, die Menge (StueckVoll) ist also der aufgerundete Anbruch und AbgabeStueck ist von der Packungsgröße berechnet
                 {
-                    pos.Menge = LagerstandUmrechnung.EncodeMenge(((decimal)((int)dblCount)), currState.BelegArtEcht, false);
+                    pos.Menge = LagerstandUmrechnung.EncodeMenge((int)dblCount, currState.BelegArtEcht, false);
                     pos.StueckVoll = pos.CalcStueckVoll;
                     pos.AbgabeStueck = pos.StueckVoll;
                 }
@@ -332,7 +332,7 @@ namespace FensaRex
                         // the status shown in the UI.
                         try
                         {
-                            BLL.Utils.LogWithNewEntities(strSeriousSAPError, 20001);
+                            BLL.Utils.LogWithNewEntities(strSeriousSAPError, BLL.Utils.LogEintragTyp.FehlerSAP);
                         }
                         catch {}
 

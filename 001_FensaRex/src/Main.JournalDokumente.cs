@@ -197,22 +197,22 @@ namespace FensaRex
 					}
 					if (it is ScanDataAttached)
 					{
-						ScanDataAttached asda = it as ScanDataAttached;
+						ScanDataAttached sda = it as ScanDataAttached;
 						{
 							// The image is set again only when another document is chosen, so
 							// clicking the same item does not reload it.
-							if (currState.docBelegViewer.CurrentDocument != asda)
+							if (currState.docBelegViewer.CurrentDocument != sda)
 							{
-								currState.docBelegViewer.CurrentDocument = asda;
-								currState.docBelegViewer.SetDocument(asda, DocumentManager.IsResizeType(asda.Typ));
+								currState.docBelegViewer.CurrentDocument = sda;
+								currState.docBelegViewer.SetDocument(sda, DocumentManager.IsResizeType(sda.Typ));
 							}
 							if (zugeordnet)
 							{
-								currState.docBelegViewer.SetSource("zum Beleg zugeordnet", false, asda.DBDokument != null && asda.DBDokument.IstGeloescht, currState.StateIsViewing);
+								currState.docBelegViewer.SetSource("zum Beleg zugeordnet", false, sda.DBDokument != null && sda.DBDokument.IstGeloescht, currState.StateIsViewing);
 							}
 							else
 							{
-								currState.docBelegViewer.SetSource("in der Warteschlange", true, asda.DBDokument != null && asda.DBDokument.IstGeloescht, currState.StateIsViewing);
+								currState.docBelegViewer.SetSource("in der Warteschlange", true, sda.DBDokument != null && sda.DBDokument.IstGeloescht, currState.StateIsViewing);
 							}
 						}
 					}
@@ -250,14 +250,14 @@ namespace FensaRex
 			}
 			if (it is ScanDataAttached)
 			{
-				ScanDataAttached asda = it as ScanDataAttached;
+				ScanDataAttached sda = it as ScanDataAttached;
 				{
-					if (currState.docBelegViewer.CurrentDocument != asda)
+					if (currState.docBelegViewer.CurrentDocument != sda)
 					{
-						currState.docBelegViewer.CurrentDocument = asda;
-						currState.docBelegViewer.SetDocument(asda.BitmapHighRes, asda.ImageBytes, DocumentManager.IsResizeType(asda.Typ));
+						currState.docBelegViewer.CurrentDocument = sda;
+						currState.docBelegViewer.SetDocument(sda.BitmapHighRes, sda.ImageBytes, DocumentManager.IsResizeType(sda.Typ));
 					}
-					currState.docBelegViewer.SetSource("in der Warteschlange", true, asda.DBDokument != null && asda.DBDokument.IstGeloescht, currState.StateIsViewing);
+					currState.docBelegViewer.SetSource("in der Warteschlange", true, sda.DBDokument != null && sda.DBDokument.IstGeloescht, currState.StateIsViewing);
 				}
 			}
 			if (!currState.lstDokumente.IsDragDropActive && !currState.lstDokumente.IsContextMenuOpen && !currState.lstDokumente.IsContextMenuQueueOpen

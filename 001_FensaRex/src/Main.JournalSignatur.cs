@@ -55,10 +55,10 @@ namespace FensaRex
             // of signing. They are also removed from the visible selection, so the later expansion
             // does not add them back.
             var lstLaufb = lstAllePositionen.Where(n => 
-                (n.BelegArt == 101
-                || n.BelegArt == 401
-                || n.BelegArt == 102
-                || n.BelegArt == 402)
+                (n.BelegArt == (int)BelegArt.Inventur
+                || n.BelegArt == (int)BelegArt.Inventur_EXT
+                || n.BelegArt == (int)BelegArt.Jahresabschluss
+                || n.BelegArt == (int)BelegArt.Jahresabschluss_EXT)
                 && !n.Status
                 && string.IsNullOrWhiteSpace(n.Signator)
             ).ToList();
@@ -171,11 +171,11 @@ namespace FensaRex
                                     }
                                     else if (jou.IsInventurOrAbschluss())
                                     {
-                                        var ablbl = ve.Abschluss.FirstOrDefault(n => n.AbschlussNr == jou.BelegNr);
-                                        if (ablbl != null)
+                                        var abschluss = ve.Abschluss.FirstOrDefault(n => n.AbschlussNr == jou.BelegNr);
+                                        if (abschluss != null)
                                         {
-                                            ablbl.Signator = ben;
-                                            ablbl.Sig_Signator_Datum = DateTime.Now;
+                                            abschluss.Signator = ben;
+                                            abschluss.Sig_Signator_Datum = DateTime.Now;
                                         }
                                     }
                                 }
@@ -220,10 +220,10 @@ namespace FensaRex
             lstBetroffene.Any(sel => 
             sel.BelegNummer == m.BelegNummer 
             && (sel.BelegArt == m.BelegArt 
-            || m.BelegArt == 2 && sel.BelegArt == 1
-            || m.BelegArt == 1 && sel.BelegArt == 2
-            || m.BelegArt == 5 && sel.BelegArt == 4
-            || m.BelegArt == 4 && sel.BelegArt == 5))))
+            || m.BelegArt == (int)BelegArt.Anbruch && sel.BelegArt == (int)BelegArt.KundenBeleg
+            || m.BelegArt == (int)BelegArt.KundenBeleg && sel.BelegArt == (int)BelegArt.Anbruch
+            || m.BelegArt == (int)BelegArt.KorrekturAnbruch && sel.BelegArt == (int)BelegArt.KorrekturKundenBeleg
+            || m.BelegArt == (int)BelegArt.KorrekturKundenBeleg && sel.BelegArt == (int)BelegArt.KorrekturAnbruch))))
             .ToList();
 
             lstAllePositionen = new List<VWJournal>();
@@ -379,7 +379,7 @@ namespace FensaRex
 
         private static bool IsAbschluss(VWJournal vwJouSelected)
         {
-            return (vwJouSelected.BelegArt == 402 || vwJouSelected.BelegArt == 401);
+            return (vwJouSelected.BelegArt == (int)BelegArt.Jahresabschluss_EXT || vwJouSelected.BelegArt == (int)BelegArt.Inventur_EXT);
         }
 
         private bool CheckKorrigierenMoeglich(List<VWJournal> lstJouSelected, VWJournal jou)
@@ -387,8 +387,8 @@ namespace FensaRex
             return lstJouSelected.Count == 1
                 && jou.KorrigiertVonRef == null
                 && jou.KorrigiertRef == null
-                && jou.BelegArt != 11
-                && jou.BelegArt != 5
+                && jou.BelegArt != (int)BelegArt.KorrekturBeleg
+                && jou.BelegArt != (int)BelegArt.KorrekturAnbruch
                 && !jou.IstDokuZeile
                 ;
         }

@@ -221,7 +221,7 @@ namespace FensaRex {
 		/// <summary>Prüft ob wir die Anbruchsmeldung anzeigen müssen.</summary>
 		private static void CheckClearAnbruch(Buchungsstatus currState, Beleg bOriginalBelegReferenz) {
 			//Anbruchprüfung, aber nicht bei einem Kundenbeleg als Referenz
-			if (bOriginalBelegReferenz == null || bOriginalBelegReferenz.BelegArt != 1) {
+			if (bOriginalBelegReferenz == null || bOriginalBelegReferenz.BelegArt != (int)BelegArt.KundenBeleg) {
 				var lstBelegPositionen = currState.lvBelegPositionen.ItemsSource.OfType<PositionsEintrag>().ToList();
 				// A quantity in pieces that differs from the full pack count would create a broken
 				// pack. The quantity is set back to the full pack and the user is told.

@@ -479,7 +479,7 @@ namespace FensaRex
 
         private void ShowCurrentPosition(object sender)
         {
-            Buchungsstatus currState = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => (object)n.lvBelegPositionen == sender);
+            Buchungsstatus currState = _BuchungsstatusInfo.lstBuchungsstatus.FirstOrDefault(n => n.lvBelegPositionen == sender);
             ShowCurrentPosition(currState);
         }
 

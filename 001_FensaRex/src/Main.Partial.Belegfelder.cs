@@ -240,7 +240,7 @@ namespace FensaRex
                 {
                     // Type 1 drugs always get their first pack preselected, but only when focus
                     // changes are allowed, so loading a stored line is never overridden.
-                    if (suchtmittel.Typ == 1) //immer das erste ausgewählt!
+                    if (suchtmittel.Typ == (byte)SuchtmittelTyp.Substanz) //immer das erste ausgewählt!
                     {
                         if (bDoNotChangeFocus == false)
                         {

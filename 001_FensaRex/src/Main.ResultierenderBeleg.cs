@@ -416,11 +416,11 @@ namespace FensaRex
 			// selection has rested for 250 ms; with no selection an empty Suchtmittel marked
 			// IsEmpty is used instead of null.
 			dtSuchtmittelStamm.Stop();
-			DAL.Suchtmittel sechs = listBoxSuchtmittel.SelectedItem.GetObject<DAL.Suchtmittel>() ?? new DAL.Suchtmittel {IsEmpty = true};
-			_currentSM = sechs;
+			DAL.Suchtmittel sm = listBoxSuchtmittel.SelectedItem.GetObject<DAL.Suchtmittel>() ?? new DAL.Suchtmittel {IsEmpty = true};
+			_currentSM = sm;
 			_neuesSuchtmittel = null; // another narcotic chosen: the one begun with "Neu" is dropped
-			rbGeschaeftsPartnerDeAktivieren.IsEnabled = !sechs.IstDeaktiviert && BLL.PermissionManager.GetPermissionSuchtmittelDeaktivieren();
-			rbGeschaeftsPartnerReAktivieren.IsEnabled = sechs.IstDeaktiviert && BLL.PermissionManager.GetPermissionSuchtmittelReaktivieren();
+			rbGeschaeftsPartnerDeAktivieren.IsEnabled = !sm.IstDeaktiviert && BLL.PermissionManager.GetPermissionSuchtmittelDeaktivieren();
+			rbGeschaeftsPartnerReAktivieren.IsEnabled = sm.IstDeaktiviert && BLL.PermissionManager.GetPermissionSuchtmittelReaktivieren();
 
 			dtSuchtmittelStamm.Start();
 		}

@@ -54,12 +54,12 @@ namespace FensaRex
                     else
                         ;
 
-                    bool alsofail = false;
+                    bool bNichtZugeordnetImFokus = false;
                     // If an unassigned document was in focus at save time, the register could be
                     // booked against the wrong document, so this flag is set before the selection
                     // below resets the viewer.
                     if (newbs.lstDokumente.DocViewer.GetSource_Zugeordnet() == false && newbs.lstDokumente.Dokumente.Items.Count > 0)
-                        alsofail = true;
+                        bNichtZugeordnetImFokus = true;
 
                     // Selecting the first document brings the viewer back to an assigned document.
                     // With no documents, the viewer, queue and voucher viewer are emptied so
@@ -73,7 +73,7 @@ namespace FensaRex
                         newbs.docBelegViewer.SetSource("", false, false, newbs.StateIsViewing);
                     }
 
-                    if (alsofail == true)
+                    if (bNichtZugeordnetImFokus == true)
                     {
                         var res = new TMessageBox("ACHTUNG! Bei Durchführung dieser Buchung stand ein nicht zugeordnetes Dokument im Fokus. Die Anzeige wurde soeben richtig gestellt - bitte prüfen Sie, ob die Buchung mit dem nun angezeigten Dokument korreliert und ob Sie daher fortfahren oder für allfällige Korrekturen zurück in den Beleg wollen?", "JALVORA Suchtmittelnachweis", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No);
                         res.SetTexts("_Fortfahren", "_Zurück");

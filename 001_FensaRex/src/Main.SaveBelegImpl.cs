@@ -140,13 +140,13 @@ namespace FensaRex
                             return null;
                     }
 
-                    List<Tuple<StaerkeStueck, decimal, StaerkeStueck>> _sap;
-                    List<StaerkeStueck> _supaka;
-                    PrepareListsForCalcLagerstand(ukb, out _sap, out _supaka);
+                    List<Tuple<StaerkeStueck, decimal, StaerkeStueck>> lstAnbruch;
+                    List<StaerkeStueck> lstDistinctBetroffene;
+                    PrepareListsForCalcLagerstand(ukb, out lstAnbruch, out lstDistinctBetroffene);
                     DoCalcLagerstandAsync(ukb, null, null, true, false, lstLagerstandVorher, lstLagerstandNachher,
 											bdate,
 											DateTime.Parse(ukb.txtBelegDatum.Text),
-                                            _sap, _supaka, false);
+                                            lstAnbruch, lstDistinctBetroffene, false);
                 }
 
                 var dtStart = DateTime.Now;
@@ -353,10 +353,10 @@ namespace FensaRex
                         k.ErfassungsDatum = DateTime.Now;
                         k.IstDokuBeleg = ukb.IstDokuBeleg;
 
-                        var ktg = GetBelegBO().GetBenutzer(BLL.PermissionManager.CurrentUser);
+                        var erfasser = GetBelegBO().GetBenutzer(BLL.PermissionManager.CurrentUser);
                         foreach (var kt in pos)
                         {
-                            kt.Erfasser = ktg;
+                            kt.Erfasser = erfasser;
                             kt.Sig_Erfasser_Datum = DateTime.Now;
                             kt.Beleg = k;
                         }
@@ -554,19 +554,19 @@ namespace FensaRex
                     }
                     else if (ukb.StateIsCreating)
                     {
-                        var abc = new List<Tuple<string, decimal, string, int>>();
+                        var lstSAPPos = new List<Tuple<string, decimal, string, int>>();
                         // Pulls any stored request for this order, with its article lines and
                         // customer id, so they are saved with the new document. When there is no
                         // history entry, an empty list and a null customer are passed.
                         var hst = WebDAL.SAPConnection.GetRequestFromHistory(k.Auftragsnummer, k.LagerAuftragsNummer);
                         if (hst != null && hst.OUT_Data != null)
                         {
-                            abc.AddRange(hst.OUT_Data.Select(n => new Tuple<string, decimal, string, int>(n.PZN, n.Menge, n.Bezeichnung, n.PosNr)).ToArray());
+                            lstSAPPos.AddRange(hst.OUT_Data.Select(n => new Tuple<string, decimal, string, int>(n.PZN, n.Menge, n.Bezeichnung, n.PosNr)).ToArray());
                         }
 
                         AktiviereSuchtmittel(ukb, pos);
 
-                        GetBelegBO().AddBelegAndSave(k, pos, s, abc, hst == null ? null : hst.OUT_CustomerId);
+                        GetBelegBO().AddBelegAndSave(k, pos, s, lstSAPPos, hst == null ? null : hst.OUT_CustomerId);
                         Utils.LogWithNewEntities(k.BelegText + " gebucht",
                                               (int)Utils.LogEintragTyp.BelegGebucht, UIBindingHelper.Current.GetJahrInt(), UIBindingHelper.Current.GetMinOpenJahr());
                     }

@@ -100,7 +100,7 @@ namespace FensaRex
 
         private void ambParameter_Click(object sender, RoutedEventArgs e)
         {
-            Window w = new Dialoge.ParameterPflege(DraleRia.Fixwerte.Parameter, (bool)this.ambParameter.IsDialogReadOnly, _pbo);
+            Window w = new Dialoge.ParameterPflege(DraleRia.Fixwerte.Parameter, this.ambParameter.IsDialogReadOnly, _pbo);
             w.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
             w.Owner = this;
             w.ShowDialog();

@@ -103,16 +103,16 @@ namespace FensaRex
                 // keep a stock of 0 and get no positive-stock or recent-receipt flag.
                 List<DAL.ViewKlassen.VWLagerstand> lager = DAL.ViewAccess.GetLagerstand(dt);
 
-                List<Suchtmittel> xxx = pBBo.GetSuchtmittel();
+                List<Suchtmittel> lstSM = pBBo.GetSuchtmittel();
                 // Deactivated substances are filtered out before the flags are computed, so the
                 // cache entry for false never contains them.
                 if (!bDeaktivierteAnzeigen)
                 {
-                    xxx = xxx.Where(n => !n.IstDeaktiviert).ToList();
+                    lstSM = lstSM.Where(n => !n.IstDeaktiviert).ToList();
                 }
-                for (int i = 0; i < xxx.Count; i++)
+                for (int i = 0; i < lstSM.Count; i++)
                 {
-                    var sm = xxx[i];
+                    var sm = lstSM[i];
 
                     // All flags are reset first, because the same entity instances are reused
                     // across calls and would otherwise keep the values from an earlier date.
@@ -140,21 +140,21 @@ namespace FensaRex
                             lock (pBBo.en) pBBo.en.Refresh(RefreshMode.StoreWins, ss);
 
                         // im Lager wird immer berechnet
-                        var zz = lager.FirstOrDefault(n => n.StaerkeStueckNr == ss.StaerkeStueckNr);
-                        if (zz != null)
+                        var lagerstand = lager.FirstOrDefault(n => n.StaerkeStueckNr == ss.StaerkeStueckNr);
+                        if (lagerstand != null)
                         {
-                            ss.FL_Lagerstand = zz.Anzahl;
+                            ss.FL_Lagerstand = lagerstand.Anzahl;
 
                             // A single strength with positive stock is enough to mark the whole
                             // substance as positive; the substance flag is never reset inside this
                             // loop.
-                            if (zz.Anzahl > 0)
+                            if (lagerstand.Anzahl > 0)
                             {
                                 sm.FL_SuchtmittelLagerstandPositiv = true;
                                 ss.FL_SuchtmittelLagerstandPositiv = true;
                             }
                             // auch alle anderen Datenpunkte sind aus deren Formel zu berechnen
-                            if (zz.LastOrder >= dt1JahrZurueck)
+                            if (lagerstand.LastOrder >= dt1JahrZurueck)
                             {
                                 sm.FL_SuchtmittelEingangInLetzten2Jahren = true;
                                 ss.FL_SuchtmittelEingangInLetzten2Jahren = true;
@@ -189,7 +189,7 @@ namespace FensaRex
 
                 // The key values are stored after the list, all under the lock; the next call with
                 // the same key returns this list instance without copying it.
-                currState.TempLagerstandListe = xxx;
+                currState.TempLagerstandListe = lstSM;
                 currState.TempLagerstandChangeset = journalCS;
                 currState.TempLagerstandStichtag = dt;
                 currState.TempSMChangeset = smVersion;

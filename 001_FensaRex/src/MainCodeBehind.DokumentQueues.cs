@@ -183,12 +183,12 @@ namespace FensaRex
             // Only entries without a database document are removed from the list and have their
             // temporary scan deleted; a reference of 0 means there is no temporary scan to delete.
             // The ToList copy allows removal while iterating.
-            foreach (ScanDataAttached dsa in lst.Where(n => n.DBDokument == null).ToList())
+            foreach (ScanDataAttached sda in lst.Where(n => n.DBDokument == null).ToList())
             {
-              lst.Remove(dsa);
-              if (dsa.TemporaryReference != 0)
+              lst.Remove(sda);
+              if (sda.TemporaryReference != 0)
               {
-                BLL.DocumentManager.ClientAliveSystem_DeleteTemporaryScanWithThread(dsa.TemporaryReference);
+                BLL.DocumentManager.ClientAliveSystem_DeleteTemporaryScanWithThread(sda.TemporaryReference);
               }
             }
 

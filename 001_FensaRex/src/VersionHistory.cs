@@ -40,14 +40,12 @@ namespace FensaRex
             // Returns null when the current version has no entry or is not newer than the last
             // login. Version's == compares values, so only an entry for exactly vCurrent can
             // match.
-            var vhe = lstVersionHistory.Where(n => n.Versionsnummer == vCurrent && n.Versionsnummer > vLastLogin).OrderByDescending(n=>n.Versionsnummer).FirstOrDefault();
-            return vhe;
+            return lstVersionHistory.Where(n => n.Versionsnummer == vCurrent && n.Versionsnummer > vLastLogin).OrderByDescending(n=>n.Versionsnummer).FirstOrDefault();
         }
 
         static public bool ExistsEntryBetweenVersions(Version vLastLogin, Version vCurrent)
         {
-            var vhe = lstVersionHistory.Any(n => n.Versionsnummer <= vCurrent && n.Versionsnummer > vLastLogin);
-            return vhe;
+            return lstVersionHistory.Any(n => n.Versionsnummer <= vCurrent && n.Versionsnummer > vLastLogin);
         }
     }
 

@@ -281,12 +281,12 @@ namespace AIT2Suchtmittelnachweis
 
                   // An older file is refused once a newer type 3 or 4 import has succeeded. Failed
                   // imports never block.
-                  if (en.DatendienstInfo.Any(n => n.Datum > dir.DateiDatum_Date && n.Success && (n.Typ == 3 || 4 == n.Typ)))
+                  if (en.DatendienstInfo.Any(n => n.Datum > dir.DateiDatum_Date && n.Success && (n.Typ == DatendienstManager.TYP_XML_LIEF || DatendienstManager.TYP_XML_SM == n.Typ)))
                     Environment.Exit(6003);
 
                   // The same file date is refused only if an earlier run succeeded, so a failed
                   // import can be repeated.
-                  if (en.DatendienstInfo.Any(n => n.Datum == dir.DateiDatum_Date && n.Success && (n.Typ == 3 || n.Typ == 4)))
+                  if (en.DatendienstInfo.Any(n => n.Datum == dir.DateiDatum_Date && n.Success && (n.Typ == DatendienstManager.TYP_XML_LIEF || n.Typ == DatendienstManager.TYP_XML_SM)))
                     Environment.Exit(6002);
 
                   bAllSuccessful = DoSMCompare(bAllSuccessful, dir, en);
@@ -300,8 +300,8 @@ namespace AIT2Suchtmittelnachweis
                   di.Dateiversion = dir.DateiVersion;
                   di.Datum = dir.DateiDatum_Date;
                   di.Einspieldatum = DateTime.Now;
-                  di.Quelle = 3;
-                  di.Typ = 4;
+                  di.Quelle = DatendienstManager.QUELLE_SVC;
+                  di.Typ = DatendienstManager.TYP_XML_SM;
                   di.Success = bAllSuccessful;
                   if (!bAllSuccessful)
                     di.Status = "Fehler aufgetreten.";
@@ -350,8 +350,8 @@ namespace AIT2Suchtmittelnachweis
                   di.Dateiversion = dir.DateiVersion;
                   di.Datum = dir.DateiDatum_Date;
                   di.Einspieldatum = DateTime.Now;
-                  di.Quelle = 3;
-                  di.Typ = 3;
+                  di.Quelle = DatendienstManager.QUELLE_SVC;
+                  di.Typ = DatendienstManager.TYP_XML_LIEF;
                   di.Success = bAllSuccessful;
                   if (!bAllSuccessful)
                     di.Status = "Fehler aufgetreten.";
@@ -427,10 +427,10 @@ namespace AIT2Suchtmittelnachweis
 
                   // Same refusal rules as /ddxml, for type 5 and without the table lock. Exit
                   // codes are 6001, 6005, 6003, 6002 and 6004 as there.
-                  if (en.DatendienstInfo.Any(n => n.Datum > dirGestohlen.DateiDatum_Date && n.Success && (n.Typ == 5)))
+                  if (en.DatendienstInfo.Any(n => n.Datum > dirGestohlen.DateiDatum_Date && n.Success && (n.Typ == DatendienstManager.TYP_XML_GEST)))
                     Environment.Exit(6003);
 
-                  if (en.DatendienstInfo.Any(n => n.Datum == dirGestohlen.DateiDatum_Date && n.Success && (n.Typ == 5)))
+                  if (en.DatendienstInfo.Any(n => n.Datum == dirGestohlen.DateiDatum_Date && n.Success && (n.Typ == DatendienstManager.TYP_XML_GEST)))
                     Environment.Exit(6002);
 
                   DatendienstManager.GestohlenMgmt.InsertGestohlen(dirGestohlen, new AnyConnectionHelper.dlgSchreibeLog((string sMessage) => DAL.Logging.WriteMessage("AIT2.GsVig", sMessage)));
@@ -1361,8 +1361,7 @@ namespace AIT2Suchtmittelnachweis
     public static string GetAssemblyPath()
     {
       // Folder of the entry exe, used to find the config file, the service and the main exe.
-      string sAssemblyPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-      return sAssemblyPath;
+      return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
     }
 
     private static void CheckUebungsmodus(StartupEventArgs e)

@@ -124,7 +124,7 @@ namespace FensaRex.Dialoge
                         TMessageBox.ShowError("Die Anlage eines Benutzers mit dem Benutzernamen '" +
                             _b.BenutzerName + "' ist unzulässig. Bitte wählen Sie einen anderen Benutzernamen.",
                             "Fehler bei der Benutzeranlage");
-                        Utils.LogWithNewEntities("Benutzeranlage gescheitert: " + _b.BenutzerName, 20);
+                        Utils.LogWithNewEntities("Benutzeranlage gescheitert: " + _b.BenutzerName, Utils.LogEintragTyp.Benutzer);
                         p.txtBenutzername.Focus();
                         // Resets _b so that the next OK click takes the new-account branch again
                         // and does not treat the rejected object as an existing user.
@@ -138,7 +138,7 @@ namespace FensaRex.Dialoge
                     {
                         TMessageBox.ShowError("Der Benutzer '" + _b.BenutzerName + "' wurde bereits "
                             + "angelegt. Bitte verwenden Sie einen eindeutigen Benutzernamen.", "Fehler bei der Benutzeranlage");
-                        Utils.LogWithNewEntities("Benutzeranlage gescheitert (existiert bereits): " + _b.BenutzerName, 20);
+                        Utils.LogWithNewEntities("Benutzeranlage gescheitert (existiert bereits): " + _b.BenutzerName, Utils.LogEintragTyp.Benutzer);
                         p.txtBenutzername.Focus();
                         _b = null;
                         return;
@@ -149,7 +149,7 @@ namespace FensaRex.Dialoge
                     // Log entries are written through a separate context (LogWithNewEntities), so
                     // they do not depend on the state of en.
                     if (chg != "")
-                        Utils.LogWithNewEntities("Benutzeranlage: " + _b.BenutzerName + "\r\n" + chg, 20);
+                        Utils.LogWithNewEntities("Benutzeranlage: " + _b.BenutzerName + "\r\n" + chg, Utils.LogEintragTyp.Benutzer);
 
                     NewCreated = _b;
 

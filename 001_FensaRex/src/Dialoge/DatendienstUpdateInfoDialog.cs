@@ -124,11 +124,11 @@ namespace FensaRex.Dialoge
                     DatendienstInfo inf =
                         mode == MODE_NIX || mode == MODE_SM
                         ? aent.DatendienstInfo
-                            .Where(n => n.Typ == 3 || n.Typ == 4)
+                            .Where(n => n.Typ == DatendienstManager.TYP_XML_LIEF || n.Typ == DatendienstManager.TYP_XML_SM)
                                 .OrderByDescending(n => n.Datum)
                                 .FirstOrDefault()
                         : aent.DatendienstInfo
-                            .Where(n => n.Typ == 5)
+                            .Where(n => n.Typ == DatendienstManager.TYP_XML_GEST)
                                 .OrderByDescending(n => n.Datum)
                                 .FirstOrDefault();
                     if (inf != null)
@@ -171,7 +171,7 @@ namespace FensaRex.Dialoge
                         // be imported again.
                         if (aent.DatendienstInfo.Any(n => 
                             n.Datum > _dir.DateiDatum_Date && n.Success && 
-                            (n.Typ == 3 || n.Typ == 4)))
+                            (n.Typ == DatendienstManager.TYP_XML_LIEF || n.Typ == DatendienstManager.TYP_XML_SM)))
                         {
                             txtStatus.Text = "Neuere Version bereits eingespielt!";
                             txtStatus.Foreground = System.Windows.Media.Brushes.Red;
@@ -181,7 +181,7 @@ namespace FensaRex.Dialoge
                         }
                         else if (aent.DatendienstInfo.Any(n =>
                            n.Datum == _dir.DateiDatum_Date && n.Success &&
-                           (n.Typ == 3 || n.Typ == 4)))
+                           (n.Typ == DatendienstManager.TYP_XML_LIEF || n.Typ == DatendienstManager.TYP_XML_SM)))
                         {
                             txtStatus.Text = "Version bereits eingespielt!";
                             txtStatus.Foreground = System.Windows.Media.Brushes.Green;
@@ -261,7 +261,7 @@ namespace FensaRex.Dialoge
                         txtDateiVersion.Text = _dirGestohlen.DateiVersion + " (Dateiformat)";
                         using (TORVANOREntities aent = DT.GetNewEntities())
                         {
-                            if (aent.DatendienstInfo.Any(n => n.Datum > _dirGestohlen.DateiDatum_Date && n.Success && n.Typ == 5))
+                            if (aent.DatendienstInfo.Any(n => n.Datum > _dirGestohlen.DateiDatum_Date && n.Success && n.Typ == DatendienstManager.TYP_XML_GEST))
                             {
                                 txtDateiinhalt.Text = "Registrierte SG-Vignetten: " + _dirGestohlen.lstGestohlen.Count.ToString();
                                 txtStatus.Text = "Neuere Version bereits eingespielt!";
@@ -271,7 +271,7 @@ namespace FensaRex.Dialoge
                                 btnOK.IsEnabled = false;
                             }
                             else if (aent.DatendienstInfo.Any(n => 
-                                n.Datum == _dirGestohlen.DateiDatum_Date && n.Success && n.Typ == 5))
+                                n.Datum == _dirGestohlen.DateiDatum_Date && n.Success && n.Typ == DatendienstManager.TYP_XML_GEST))
                             {
                                 txtDateiinhalt.Text = "Registrierte SG-Vignetten: " + _dirGestohlen.lstGestohlen.Count.ToString();
                                 txtStatus.Text = "Version bereits eingespielt!";
@@ -413,8 +413,8 @@ namespace FensaRex.Dialoge
                                     di.Dateiversion = _dir.DateiVersion;
                                     di.Datum = _dir.DateiDatum_Date;
                                     di.Einspieldatum = DateTime.Now;
-                                    di.Quelle = 1;
-                                    di.Typ = 3;
+                                    di.Quelle = DatendienstManager.QUELLE_DIALOG;
+                                    di.Typ = DatendienstManager.TYP_XML_LIEF;
                                     // The entry's success comes from the merge dialog. A failed
                                     // merge is stored with Success = false, so the "already
                                     // imported" checks in CheckFile will not block this file.
@@ -474,8 +474,8 @@ namespace FensaRex.Dialoge
                     di.Dateiversion = _dir.DateiVersion;
                     di.Datum = _dir.DateiDatum_Date;
                     di.Einspieldatum = DateTime.Now;
-                    di.Quelle = 1;
-                    di.Typ = 4;
+                    di.Quelle = DatendienstManager.QUELLE_DIALOG;
+                    di.Typ = DatendienstManager.TYP_XML_SM;
                     di.Success = sus.AllSuccessfulZusammenfuehrung;
                     di.Status = sus.Status;
                     aent.AddToDatendienstInfo(di);

@@ -735,7 +735,7 @@ namespace FensaRex.Dialoge
                 ConfigStore.DocumentHandlingSelect = BLL.Utils.GetChanges("Dokumenteneinzug", (int?)(int)cboDocumentHandlingSelect.SelectedValue, ConfigStore.DocumentHandlingSelect, ref changes);
 
             if (changes != "")
-                BLL.Utils.LogWithNewEntities("Parameteränderung: " + changes, 30, -1, -1);
+                BLL.Utils.LogWithNewEntities("Parameteränderung: " + changes, BLL.Utils.LogEintragTyp.SystemSettings, -1, -1);
         }
 
         private void ValidateLicense()

@@ -74,7 +74,7 @@ namespace FensaRex.Dialoge
                             // Specialties (Typ 0) pair up by PZN alone. Substances must also have
                             // the same unit, compared after trimming and ignoring case, and they
                             // pair up by PZN and substance.
-                            if (sm.Typ == 0)
+                            if (sm.Typ == (int)SuchtmittelTyp.FertigArzneiMittel)
                             {
                                 // The match must be unique. If there are zero or two or more
                                 // candidate strengths with the same PZN, the candidate is rejected
