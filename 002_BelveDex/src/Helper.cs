@@ -67,7 +67,7 @@ namespace BelveDex
             int count = VisualTreeHelper.GetChildrenCount(sender);
             for (int i = 0; i < count; i++)
             {
-                DependencyObject v = (DependencyObject)VisualTreeHelper.GetChild(sender, i);
+                DependencyObject v = VisualTreeHelper.GetChild(sender, i);
                 if (v is T t)
                 {
                     return (T)(object)v;
@@ -75,7 +75,7 @@ namespace BelveDex
                 T v1 = FindVisualChild<T>(v);
                 if (v1 != null)
                 {
-                    return (T)(object)v1;
+                    return v1;
                 }
             }
             return null;
@@ -86,7 +86,7 @@ namespace BelveDex
             int count = VisualTreeHelper.GetChildrenCount(sender);
             for (int i = 0; i < count; i++)
             {
-                DependencyObject elem = (DependencyObject)VisualTreeHelper.GetChild(sender, i);
+                DependencyObject elem = VisualTreeHelper.GetChild(sender, i);
                 if (elem is T t)
                 {
                     // Yields matches lazily in pre-order; a match is also searched for further
@@ -106,7 +106,7 @@ namespace BelveDex
             int count = VisualTreeHelper.GetChildrenCount(sender);
             for (int i = 0; i < count; i++)
             {
-                DependencyObject elem = (DependencyObject)VisualTreeHelper.GetChild(sender, i);
+                DependencyObject elem = VisualTreeHelper.GetChild(sender, i);
                 yield return elem;
                 foreach (var c in FindAllVisualChildren(elem))
                 {

@@ -330,7 +330,7 @@ namespace BelveDex
             // wins, so a score of 25000 replaces an earlier 21000 as bestMatch.
             int tr = pi.Filter(searchText);
 
-            if (tr.Between(0, 10000))
+            if (tr.Between(PflegeListBoxItem.MATCH_RANGESTART, PflegeListBoxItem.MATCH_RANGEEND))
             {
                 if (firstMatch == null || ifirstMatch < tr)
                 {
@@ -345,7 +345,7 @@ namespace BelveDex
                 }
                 return true;
             }
-            if (tr.Between(40000, 50000))
+            if (tr.Between(PflegeListBoxItem.START_MATCH_RANGESTART, PflegeListBoxItem.START_MATCH_RANGEEND))
             {
                 if (startMatch == null || istartMatch < tr)
                 {
@@ -354,7 +354,7 @@ namespace BelveDex
                 }
                 return true;
             }
-            if (tr.Between(20000, 30000))
+            if (tr.Between(PflegeListBoxItem.EXACT_MATCH_RANGESTART, PflegeListBoxItem.EXACT_MATCH_RANGEEND))
             {
                 if (bestMatch == null || ibestMatch < tr)
                 {
@@ -431,7 +431,7 @@ namespace BelveDex
         {
             // The half-second delay lets pending layout and focus changes finish before focus is
             // moved; Focus must run on the dispatcher thread.
-            Thread tTest = new Thread(new ThreadStart(delegate
+            Thread focusThread = new Thread(new ThreadStart(delegate
             {
                 Thread.Sleep(500);
                 this.Dispatcher.Invoke(new Action(() =>
@@ -439,7 +439,7 @@ namespace BelveDex
                     textBoxSuche.Focus();
                 }));
             }));
-            tTest.Start();
+            focusThread.Start();
         }
         void DoEdit(object p = null)
         {

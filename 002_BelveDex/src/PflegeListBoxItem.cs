@@ -144,17 +144,17 @@ namespace BelveDex
 
         public static string GetSearchString(object c)
         {
-            object tmpCCC = c;
+            object content = c;
             if (c is PflegeListBoxItem)
-                tmpCCC = (c as PflegeListBoxItem).Content;
+                content = (c as PflegeListBoxItem).Content;
             string tmp = "";
             // Only public readable string properties are used, each followed by a space. A null
             // value adds only the space.
-            foreach (var item in tmpCCC.GetType().GetProperties())
+            foreach (var item in content.GetType().GetProperties())
             {
                 if (item.PropertyType == typeof(string) && item.CanRead)
                 {
-                    string i = (string)item.GetAccessors()[0].Invoke(tmpCCC, null);
+                    string i = (string)item.GetAccessors()[0].Invoke(content, null);
                     tmp += i + " ";
                 }
             }

@@ -542,7 +542,7 @@ namespace BelveDex
         /// Counts zoom reapplies while fitting several pages across; the position is applied after
         /// three.
         /// </summary>
-        private int bSetZoom2 = 0;
+        private int zoomReapplyCount = 0;
 
         private void SetPositionAndZoom(double horizontalOffset, double verticalOffset, double ScrollableHeight, double ScrollableWidth, double zoom, double SVHeight, double SVWidth, int MaxPagesAcross)
         {
@@ -576,7 +576,7 @@ namespace BelveDex
                 {
                     bSetMaxPages = false;
                     bSetZoom = true;
-                    bSetZoom2 = 0;
+                    zoomReapplyCount = 0;
 
                     if (_MaxPagesAcross > 1)
                         this.docViewer.docViewer.FitToMaxPagesAcross(_MaxPagesAcross);
@@ -599,7 +599,7 @@ namespace BelveDex
             {
                 bSetMaxPages = false;
                 bSetZoom = true;
-                bSetZoom2 = 0;
+                zoomReapplyCount = 0;
 
                 if (_MaxPagesAcross > 1)
                     this.docViewer.docViewer.FitToMaxPagesAcross(_MaxPagesAcross);
@@ -623,10 +623,10 @@ namespace BelveDex
             {
                 // With several pages across, the fit can reset the zoom, so it is reapplied on
                 // three more layout passes.
-                if (_MaxPagesAcross > 1 && bSetZoom2 < 3)
+                if (_MaxPagesAcross > 1 && zoomReapplyCount < 3)
                 {
                     this.docViewer.Zoom = _zoom;
-                    bSetZoom2++;
+                    zoomReapplyCount++;
                     return;
                 }
 

@@ -710,7 +710,7 @@ namespace BelveDex
                 {
                     // Refresh rebuilds the whole view, while RaiseRefreshEvents only notifies,
                     // which is cheaper when the data did not change.
-                    if (view.NeedsReferesh)
+                    if (view.NeedsRefresh)
                         view.Refresh();
                     else
                         view.RaiseRefreshEvents();
@@ -1598,7 +1598,7 @@ namespace BelveDex
                             TCollectionView view = GetCollectionView();
                             if (view != null)
                             {
-                                if (view.NeedsReferesh)
+                                if (view.NeedsRefresh)
                                     view.Refresh();
                                 else
                                     view.RaiseRefreshEvents();

@@ -284,10 +284,10 @@ namespace BelveDex
                     return;
                 devData.Wait();
 
-                Rootobject_screenshot diffomObject = JsonConvert.DeserializeObject<Rootobject_screenshot>(devData.Result);
+                Rootobject_screenshot screenshot = JsonConvert.DeserializeObject<Rootobject_screenshot>(devData.Result);
                 // The protocol returns the PNG as base64 in "data"; the decoded bytes are stored
                 // as Thumb.
-                byte[] imgdata = Convert.FromBase64String(diffomObject.data);
+                byte[] imgdata = Convert.FromBase64String(screenshot.data);
 
                 using (MemoryStream ms = new MemoryStream(imgdata))
                 {

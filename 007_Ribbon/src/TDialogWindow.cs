@@ -120,7 +120,7 @@ namespace Ribbon
             {
                 // The current zoom must be one of the percentages in Fixwerte.ZoomFactors;
                 // otherwise nIdx is -1 and scrolling up selects the first entry.
-                var nIdx = Fixwerte.ZoomFactors.ToList().IndexOf((int)((int)(100.0 * TDialogWindow.ZoomFactor)));
+                var nIdx = Fixwerte.ZoomFactors.ToList().IndexOf((int)(100.0 * TDialogWindow.ZoomFactor));
                 if (e.Delta > 0)
                 {
                     // Stops at the last entry; e.g. 1.25 becomes 125 and moves to the next listed

@@ -539,18 +539,18 @@ namespace DraleRia
 
             if (part1.Length == 4 && part2.Length == 4)
             {
-                bool different = true;
+                bool allEqual = true;
                 for (int i = 0; i < 4; i++)
                 {
                     int iRes = CompareInt64Strings(part1[i], part2[i]);
                     if (iRes != 0)
                     {
                         retVal = iRes;
-                        different = false;
+                        allEqual = false;
                         break;
                     }
                 }
-                if (different)
+                if (allEqual)
                 {
                     retVal = 0;
                 }

@@ -979,7 +979,7 @@ namespace BelveDex.PflegeControls
             // other score hides the item. Within a band a strictly higher score replaces the
             // stored one, so on a tie the first item seen keeps it.
             int filterResult = item.Filter(this._filterText);
-            if (ControlHelper.Between(filterResult, 0, 10000))
+            if (ControlHelper.Between(filterResult, PflegeListBoxItem.MATCH_RANGESTART, PflegeListBoxItem.MATCH_RANGEEND))
             {
                 if (firstMatch == null || firstMatchFilterErg < filterResult)
                 {
@@ -992,7 +992,7 @@ namespace BelveDex.PflegeControls
                 return true;
             }
 
-            if (ControlHelper.Between(filterResult, 40000, 50000))
+            if (ControlHelper.Between(filterResult, PflegeListBoxItem.START_MATCH_RANGESTART, PflegeListBoxItem.START_MATCH_RANGEEND))
             {
                 if (startMatch == null || startMatchFilterErg < filterResult)
                 {
@@ -1002,7 +1002,7 @@ namespace BelveDex.PflegeControls
                 return true;
             }
 
-            if (ControlHelper.Between(filterResult, 20000, 30000))
+            if (ControlHelper.Between(filterResult, PflegeListBoxItem.EXACT_MATCH_RANGESTART, PflegeListBoxItem.EXACT_MATCH_RANGEEND))
             {
                 if (bestMatch == null || bestMatchFilterErg < filterResult)
                 {

@@ -88,11 +88,6 @@ namespace DraleRia
             get { return _builtShape != Shape() || base.NeedsRefresh; }
         }
 
-        public bool NeedsReferesh
-        {
-            get { return NeedsRefresh; }
-        }
-
         public dlgSyncViewPos SyncViewPosition { get; set; }
 
         public dlgTrySetCurrentItem TrySetCurrentItem { get; set; }
