@@ -389,11 +389,11 @@ namespace BLL
             // The latest active closing of either type decides the start: after a year-end closing
             // (Typ 2) the start is 31 December of that year; after a stocktaking dated before
             // today it is the day after; otherwise it is the stocktaking date itself.
-            Abschluss abschluss = DT.ASEntities.Abschluss.Where(a => a.Status == 1).OrderByDescending(a => a.DatumStichtag).FirstOrDefault();
+            Abschluss abschluss = DT.ASEntities.Abschluss.Where(a => a.Status == (int)AbschlussStatus.Abgeschlossen).OrderByDescending(a => a.DatumStichtag).FirstOrDefault();
             // With no active closing at all, the caller's first of January is used as the start.
             if (abschluss != null)
             {
-                if (abschluss.Typ == 2)
+                if (abschluss.Typ == (int)AbschlussTyp.JahresAbschluss)
                 {
                     retDate =  new DateTime(abschluss.Jahr, 12, 31);
                 }
@@ -423,7 +423,7 @@ namespace BLL
         {
             // Only active stocktakings (Typ 1) count here; year-end closings do not move the
             // minimum journal number.
-            Abschluss abschluss = DT.ASEntities.Abschluss.Where(a => a.Status == 1 && a.Typ == 1).OrderByDescending(a => a.DatumStichtag).FirstOrDefault();
+            Abschluss abschluss = DT.ASEntities.Abschluss.Where(a => a.Status == (int)AbschlussStatus.Abgeschlossen && a.Typ == (int)AbschlussTyp.Inventur).OrderByDescending(a => a.DatumStichtag).FirstOrDefault();
             if (abschluss != null)
             {
                 // JournalNummerBis is nullable and .Value throws InvalidOperationException if the
@@ -489,7 +489,7 @@ namespace BLL
             // Numbering restarts at 1 in each year and counts all year-end closings of that year,
             // including cancelled ones (Status is not filtered), so a number is never reused after
             // a cancellation.
-            var query = DT.ASEntities.Abschluss.Where(ja => ja.Jahr == BuchungsJahr && ja.Typ == 2).Select(ja => ja.AbschlussNummer);
+            var query = DT.ASEntities.Abschluss.Where(ja => ja.Jahr == BuchungsJahr && ja.Typ == (int)AbschlussTyp.JahresAbschluss).Select(ja => ja.AbschlussNummer);
             if (!query.Any()) return 1;
             return query.Max() + 1;
         }
@@ -503,7 +503,7 @@ namespace BLL
             RefreshAbschlussListe();
             // Same as the year-end numbering, but for stocktakings (Typ 1); cancelled entries
             // still occupy their numbers.
-            var query = DT.ASEntities.Abschluss.Where(ja => ja.Jahr == BuchungsJahr && ja.Typ == 1).Select(ja => ja.AbschlussNummer);
+            var query = DT.ASEntities.Abschluss.Where(ja => ja.Jahr == BuchungsJahr && ja.Typ == (int)AbschlussTyp.Inventur).Select(ja => ja.AbschlussNummer);
             if (!query.Any()) return 1;
             return query.Max() + 1;
         }
@@ -527,8 +527,8 @@ namespace BLL
             // date is; Status 1 marks it active and Typ 2 marks it as a year-end closing.
             abschluss.DatumStichtag = new DateTime(Jahr, 12, 31);
             abschluss.AbschlussNummer = JahresabschlussNr;
-            abschluss.Status = 1;
-            abschluss.Typ = 2;
+            abschluss.Status = (byte)AbschlussStatus.Abgeschlossen;
+            abschluss.Typ = (byte)AbschlussTyp.JahresAbschluss;
             abschluss.Bemerkung = strBemerkung;
             abschluss.Erfasser = PermissionManager.CurrentUser;
             abschluss.Sig_Erfasser_Datum = DateTime.Now;
@@ -608,7 +608,7 @@ namespace BLL
             abschluss.BemerkungAufgehoben = bemerkung;
             // Cancelling a closing does not delete it: Status 0 marks it inactive and the reason
             // is stored in BemerkungAufgehoben. Number lookups still count it.
-            abschluss.Status = 0;
+            abschluss.Status = (byte)AbschlussStatus.Offen;
             DT.DetectSingleObjectChangesAndSave(en,abschluss);
         }
 
@@ -623,8 +623,8 @@ namespace BLL
             // Among active closings of either type, the latest is the one with the highest year
             // and then the highest journal number; the date itself is not used for ordering.
             var query = from n in DT.ASEntities.Abschluss
-                        where (n.Typ == 1 || n.Typ == 2) &&
-                               n.Status == 1
+                        where (n.Typ == (int)AbschlussTyp.Inventur || n.Typ == (int)AbschlussTyp.JahresAbschluss) &&
+                               n.Status == (int)AbschlussStatus.Abgeschlossen
                         orderby n.Jahr descending, n.JournalNummer descending
                         select n;
 
@@ -640,8 +640,8 @@ namespace BLL
         {
             RefreshAbschlussListe();
             var query = from n in DT.ASEntities.Abschluss
-                        where n.Typ == 1 &&
-                               n.Status == 1
+                        where n.Typ == (int)AbschlussTyp.Inventur &&
+                               n.Status == (int)AbschlussStatus.Abgeschlossen
                         orderby n.Jahr descending, n.JournalNummer descending
                         select n;
 
@@ -666,8 +666,8 @@ namespace BLL
             RefreshAbschlussListe();
             DT.ASEntities.Refresh(RefreshMode.StoreWins, DT.ASEntities.Abschluss);
             var query = from n in DT.ASEntities.Abschluss
-                        where n.Typ == 2 &&
-                               n.Status == 1
+                        where n.Typ == (int)AbschlussTyp.JahresAbschluss &&
+                               n.Status == (int)AbschlussStatus.Abgeschlossen
                         orderby n.Jahr descending
                         select n;
             // Only the year is used for ordering; if one year holds several active year-end
@@ -685,8 +685,8 @@ namespace BLL
             RefreshAbschlussListe();
             DT.ASEntities.Refresh(RefreshMode.StoreWins, DT.ASEntities.Abschluss);
             var query = from n in DT.ASEntities.Abschluss
-                        where n.Typ == 2 &&
-                               n.Status == 1
+                        where n.Typ == (int)AbschlussTyp.JahresAbschluss &&
+                               n.Status == (int)AbschlussStatus.Abgeschlossen
                         orderby n.Jahr
                         select n;
             Abschluss ab = query.FirstOrDefault();
@@ -705,7 +705,7 @@ namespace BLL
             // cancelled ones, and its remark is joined with its cancellation remark.
             var bemerkung = (from ja in
                                  (from ja in DT.ASEntities.Abschluss
-                                 where ja.Typ == 2 &&
+                                 where ja.Typ == (int)AbschlussTyp.JahresAbschluss &&
                                        ja.Jahr == CurrentJahr
                                  orderby ja.AbschlussNr descending
                                  select ja)

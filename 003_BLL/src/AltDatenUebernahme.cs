@@ -408,14 +408,14 @@ namespace BLL
                         // Types 2 and 5 link to a main receipt as an Anbruch, and types 3 and 4 as
                         // a correction. A failed lookup means the target row has not been read
                         // yet.
-                        if (crrBel.BelegArt == 2 || crrBel.BelegArt == 5)
+                        if (crrBel.BelegArt == (int)BelegArt.Anbruch || crrBel.BelegArt == (int)BelegArt.KorrekturAnbruch)
                         {
                             if (!SetAnbruchsReferenzen(_Journ_Beleg, crrBel, crrJournNr, false))
                             {
                                 lateInfoAnbruchBelege.Add(new LateReferenceBelegInfo() { Bel = crrBel, JournNr = crrJournNr.Value });
                             }
                         }
-                        else if (crrBel.BelegArt == 4 || crrBel.BelegArt == 3)
+                        else if (crrBel.BelegArt == (int)BelegArt.KorrekturKundenBeleg || crrBel.BelegArt == (int)BelegArt.KorrekturLieferantenBeleg)
                         {
                             if (!SetKorrekturReferenzen(_Journ_Beleg, crrBel, crrJournNr))
                             {
@@ -551,7 +551,7 @@ namespace BLL
         /// </summary>
         static private bool SetAnbruchsReferenzPosition(Dictionary<int, Position> _Journ_Pos, Beleg beleg, Position position, int? zuJournPos)
         {
-            if (beleg.BelegArt == 2 || beleg.BelegArt == 5)
+            if (beleg.BelegArt == (int)BelegArt.Anbruch || beleg.BelegArt == (int)BelegArt.KorrekturAnbruch)
             {
                 if (_Journ_Pos.ContainsKey(zuJournPos.Value))
                 {

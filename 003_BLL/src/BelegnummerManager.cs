@@ -33,7 +33,7 @@ namespace BLL
                 // Max throws on an empty sequence, so this assumes the stolen-info source returns
                 // at least one row whenever its change marker differs.
                 LastChanged_Gestohlen = lstGestohlen.Max(n => n.LastChanged);
-                _diGSVig = DT.ASEntities.DatendienstInfo.Where(n => n.Typ == 5).OrderByDescending(n => n.Datum).FirstOrDefault();
+                _diGSVig = DT.ASEntities.DatendienstInfo.Where(n => n.Typ == DatendienstManager.TYP_XML_GEST).OrderByDescending(n => n.Datum).FirstOrDefault();
             }
             
             // LastChanged is never advanced in this method, so each call fetches from the same

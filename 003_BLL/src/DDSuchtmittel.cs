@@ -128,7 +128,7 @@ namespace BLL
         {
             get
             {
-                return this.Typ == 1;
+                return this.Typ == (int)SuchtmittelTyp.Substanz;
             }
         }
 
@@ -214,9 +214,9 @@ namespace BLL
 
                 foreach (DAL.StaerkeStueck itemStaerkeStueck in sm.StaerkeStueck)
                 {
-                    DDStaerkeStueck ddStaerkeStuek = new DDStaerkeStueck();
-                    ddStaerkeStuek.FromEntity(itemStaerkeStueck, this);
-                    StaerkenListe.Add(ddStaerkeStuek);
+                    DDStaerkeStueck ddStaerkeStueck = new DDStaerkeStueck();
+                    ddStaerkeStueck.FromEntity(itemStaerkeStueck, this);
+                    StaerkenListe.Add(ddStaerkeStueck);
                 }
 
                 // Sorted by strength, then by piece count when both have one. This order is also
@@ -234,12 +234,12 @@ namespace BLL
                 }
 
                 // Sofort sortieren.
-                foreach (DAL.SubstanzUmrechnung unrechnung in sm.SubstanzUmrechnung)
+                foreach (DAL.SubstanzUmrechnung umrechnung in sm.SubstanzUmrechnung)
                 {
-                    DDSubstanzUmrechnung ddKonto = new DDSubstanzUmrechnung();
-                    ddKonto.FromEntity(unrechnung, this);
+                    DDSubstanzUmrechnung ddUmrechnung = new DDSubstanzUmrechnung();
+                    ddUmrechnung.FromEntity(umrechnung, this);
 
-                    this.SubstanzUmrechnungListe.Add(ddKonto);
+                    this.SubstanzUmrechnungListe.Add(ddUmrechnung);
                 }
 
                 // The database path sorts by UI_Bezeichnung while FromXML sorts by
@@ -360,7 +360,7 @@ namespace BLL
                 return false;
             }
 
-            bool Test1 = this.Bezeichnung == other.Bezeichnung
+            bool fieldsEqual = this.Bezeichnung == other.Bezeichnung
                 && this.DatendienstGuid == other.DatendienstGuid
                 && this.Einheit == other.Einheit
                 && this.SG3 == other.SG3
@@ -369,10 +369,10 @@ namespace BLL
                 && this.EinheitStaerke == other.EinheitStaerke;
 
             // Equal activation flags mean only the plain fields decide equality.
-            bool IstDeaktiviert = this.IstDeaktiviert == other.IstDeaktiviert;
-            if (IstDeaktiviert)
+            bool sameActivation = this.IstDeaktiviert == other.IstDeaktiviert;
+            if (sameActivation)
             {
-                return Test1;
+                return fieldsEqual;
             }
 
             // All() returns true for an empty list, so a record without strengths counts as having
@@ -387,7 +387,7 @@ namespace BLL
             bool thisFns = this.EF_Id != 0 && other.EF_Id == 0 && !this.IstDeaktiviert && other.IstDeaktiviert;
 
             // Unterschiedliche Aktivität.
-            if (!IstDeaktiviert)
+            if (!sameActivation)
             {
                 // Soll zu ändernde Deaktiviert bleiben und Lagerstand auf new=0?
                 // Oder soll zu behaltendes Deaktiviert nicht gelöscht werden und Lagerstand auf existing (here: new)=0?
@@ -398,7 +398,7 @@ namespace BLL
                 }
             }
 
-            return Test1;
+            return fieldsEqual;
         }
 
         public void FromXML(XmlNode suchtmittelNode, int DDVersion)
@@ -452,13 +452,13 @@ namespace BLL
             }
 
             this.SubstanzUmrechnungListe = new List<DDSubstanzUmrechnung>();
-            foreach (XmlNode stueckNode in suchtmittelNode.ChildNodes.OfType<XmlNode>().Where(n => n.Name == "SubstanzUmrechnung").ToList())
+            foreach (XmlNode umrechnungNode in suchtmittelNode.ChildNodes.OfType<XmlNode>().Where(n => n.Name == "SubstanzUmrechnung").ToList())
             {
-                DDSubstanzUmrechnung unrechnung = new DDSubstanzUmrechnung();
-                unrechnung.FromXML(stueckNode, DDVersion);
+                DDSubstanzUmrechnung ddUmrechnung = new DDSubstanzUmrechnung();
+                ddUmrechnung.FromXML(umrechnungNode, DDVersion);
 
                 // Sofort sortieren - sonst muss beim Hinzufügen aufgepasst werden.
-                this.SubstanzUmrechnungListe.Add(unrechnung);
+                this.SubstanzUmrechnungListe.Add(ddUmrechnung);
                 // Each item is added and the list is sorted again at once, so it is ordered at
                 // every step of the loop.
                 this.SubstanzUmrechnungListe = this.SubstanzUmrechnungListe.OrderBy(ul => ul.GesamtBezeichnung).ToList();
@@ -648,7 +648,7 @@ namespace BLL
             if (ddSuchtmittel.StaerkenListe == null) { ddSuchtmittel.StaerkenListe = new List<DDStaerkeStueck>(); }
             // Each narcotic row becomes its own strength. A substance keeps a single strength and
             // collects one package conversion per row.
-            if (ddSuchtmittel.Typ == 0)
+            if (ddSuchtmittel.Typ == (int)SuchtmittelTyp.FertigArzneiMittel)
             {
                 DDStaerkeStueck ddStaerkeStueck = new DDStaerkeStueck();
                 ddStaerkeStueck.FromAccess(record, ddSuchtmittel, StaerkeZahlParsed, stkNumParsed);
@@ -790,7 +790,7 @@ namespace BLL
 
                 if (l != null)
                 {
-                    if (ss.SMRef.Typ == 1)
+                    if (ss.SMRef.Typ == (int)SuchtmittelTyp.Substanz)
                     {
                         // Substances show three decimals with thousands separators, e.g. 1234.5
                         // becomes "1,234.500" under an English culture. Narcotics show whole

@@ -92,7 +92,7 @@ namespace BLL
             st.Start();
             // Eager loading keeps the journal list from triggering one lazy load per position for
             // every related entity.
-            var poseable = DT.ASEntities.Position
+            var positionQuery = DT.ASEntities.Position
                 .Include("StaerkeStueck")
                 .Include("StaerkeStueck.Suchtmittel")
                 .Include("Signator")
@@ -101,7 +101,7 @@ namespace BLL
                 .Include("Beleg.Kunde")
                 .Include("Beleg.Lieferant");
 
-            var pos = poseable.Where(p => p.Beleg.Jahr == Jahr).ToList();
+            var pos = positionQuery.Where(p => p.Beleg.Jahr == Jahr).ToList();
             st.Stop();
 
             // Newest bookings come first.

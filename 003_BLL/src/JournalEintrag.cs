@@ -185,7 +185,7 @@ namespace BLL
             v.NEU_Typ = j.Typ;
             // Typ 1 marks a substance whose quantities carry decimals; the journal helper formats
             // Typ 1 with three decimals.
-            v.NEU_Substanz = j.Typ == 1;
+            v.NEU_Substanz = j.Typ == (int)SuchtmittelTyp.Substanz;
             v.NEU_Bestellbar = j.IstBestellbar;
             v.NEU_AnbruchZulaessig = j.IstAnbruchZulaessig;
             v.NEU_JournalNummer = j.JournalNummer;

@@ -16,19 +16,19 @@ namespace BLL
         {
             for (int x = 0; x < posList.Count; x++)
             {
-                _CalcuateBelegText(posList[x]);
-                if (posList[x].KorrigiertRef != null) _CalcuateBelegText(posList[x].KorrigiertRef);
-                if (posList[x].KorrigiertVonRef != null) _CalcuateBelegText(posList[x].KorrigiertVonRef);
+                _CalculateBelegText(posList[x]);
+                if (posList[x].KorrigiertRef != null) _CalculateBelegText(posList[x].KorrigiertRef);
+                if (posList[x].KorrigiertVonRef != null) _CalculateBelegText(posList[x].KorrigiertVonRef);
             }
         }
 
         public static void CalculateBelegText(List<VWJournalMinimal> posList)
         {
             for (int x = 0; x < posList.Count; x++)
-                _CalcuateBelegText(posList[x]);
+                _CalculateBelegText(posList[x]);
         }
 
-        private static void _CalcuateBelegText(VWJournalMinimal n)
+        private static void _CalculateBelegText(VWJournalMinimal n)
         {
             n.BelegText = Beleg.BelegTextEx(n.BelegArt, n.BelegNummer, false);
         }
@@ -66,7 +66,7 @@ namespace BLL
 
                     // Substances show three decimals, other items whole numbers, for example
                     // 1234.5 as "1.234,500" or "1.235" under a German culture.
-                    if (posList[x].Typ == 1)
+                    if (posList[x].Typ == (int)SuchtmittelTyp.Substanz)
                         posList[x].Bemerkung = $"Zählmenge: {lagerstand_neu.ToString("#,##0.000")} ";
                     else
                         posList[x].Bemerkung = $"Zählmenge: {lagerstand_neu.ToString("#,##0")} ";
@@ -124,7 +124,7 @@ namespace BLL
                     // The fraction is formatted on its own, for example 12.250 gives "0,250"; the
                     // comma checks rely on a culture whose decimal separator is a comma.
                     posList[x].MengeKomma = (posList[x].Menge - (int)posList[x].Menge).ToString("0.000");
-                    if (posList[x].Typ == 0)
+                    if (posList[x].Typ == (int)SuchtmittelTyp.FertigArzneiMittel)
                     {
                         // Items of Typ 0 show no fraction when it is zero, for example "0,000"
                         // becomes empty.

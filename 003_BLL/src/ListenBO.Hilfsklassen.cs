@@ -7,7 +7,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Windows.Media;
 using DraleRia;
-using four = DraleRia.Fixwerte;
 using DAL;
 using DAL.ViewKlassen;
 using BLL.Events;
@@ -103,7 +102,7 @@ namespace BLL
                 }
                 for (int i = 0; i < JournalZeilen.Count; i++)
                 {
-                    JournalZeilen[i].NEU_GroupHeaders = new List<string>() { GetMonthName((four.Monate)JournalZeilen[i].NEU_Datum.Month) };
+                    JournalZeilen[i].NEU_GroupHeaders = new List<string>() { GetMonthName((Fixwerte.Monate)JournalZeilen[i].NEU_Datum.Month) };
                 }
             }
             return JournalZeilen;
@@ -180,7 +179,7 @@ namespace BLL
         {
             CreateNewEmptyVisual(tempVisuals, tempDCs, ref visual, ref cx);
             iPosY = 0;
-            cx.DrawText(R.GetText(four.Anschrift, false, true, 16.0), new Point(720.0, iPosY));
+            cx.DrawText(R.GetText(Fixwerte.Anschrift, false, true, 16.0), new Point(720.0, iPosY));
             iPosY = 70;
             string text = "";
             if (Kopf == null)
@@ -541,10 +540,10 @@ namespace BLL
                 }
                 else
                 {
-                    StaerkeStueck aSIL = lstStaerkeStueck.FirstOrDefault(n => n.PZNFormatted == pzn);
-                    if (aSIL != null)
+                    StaerkeStueck ss = lstStaerkeStueck.FirstOrDefault(n => n.PZNFormatted == pzn);
+                    if (ss != null)
                     {
-                        StaerkeStueckNr = aSIL.StaerkeStueckNr;
+                        StaerkeStueckNr = ss.StaerkeStueckNr;
                     }
                 }
                 PendenzSummary temp = null;

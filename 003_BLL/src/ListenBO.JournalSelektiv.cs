@@ -340,7 +340,7 @@ namespace BLL
                 // For Typ 1 the whole-number part and the decimal part are drawn at the same
                 // anchor. Otherwise only the whole-number part is drawn, plus an optional partial
                 // quantity in the far column.
-                if (je.NEU_Typ == 1)
+                if (je.NEU_Typ == (int)SuchtmittelTyp.Substanz)
                 {
                     cx.DrawText(R.GetGZ(je.NEU_MengeUI), new Point(MENGE530, iPosY));
                     cx.DrawText(R.GetNK(je.NEU_MengeUI), new Point(MENGE530, iPosY));
@@ -653,7 +653,7 @@ namespace BLL
             {
                 if ((AktuelleListe == ListenArt.Kundenkonto) || (AktuelleListe == ListenArt.Journal))
                 {
-                    if (je.NEU_Typ == 1)
+                    if (je.NEU_Typ == (int)SuchtmittelTyp.Substanz)
                     {
                         cx.DrawText(R.GetGZ(je.NEU_MengeUI), new Point(MENGE530, iPosY));
                         cx.DrawText(R.GetNK(je.NEU_MengeUI), new Point(MENGE530, iPosY));

@@ -576,7 +576,7 @@ namespace BLL
                     // For type 1 the quantity is drawn as an integer part plus decimal places at
                     // the same anchor. Other types draw the integer part and the partial quantity
                     // in a separate column.
-                    if (j.NEU_Typ == 1)
+                    if (j.NEU_Typ == (int)SuchtmittelTyp.Substanz)
                     {
                         cx.DrawText(BOs.R.GetGZ(j.NEU_MengeUI, null, false), new System.Windows.Point(580, iPosY));
                         cx.DrawText(BOs.R.GetNK(j.NEU_MengeUI, null), new System.Windows.Point(580, iPosY));

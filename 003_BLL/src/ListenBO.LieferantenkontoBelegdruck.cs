@@ -29,7 +29,7 @@ namespace BLL
         {
             SolidColorBrush dkGrey = new SolidColorBrush(Color.FromRgb(230, 230, 230));
 
-            var XXX = new List<ListenBO.XPSResult>();
+            var CompletePackages = new List<ListenBO.XPSResult>();
             var bGroupHeadersNew = new List<string>();
             var pLine1 = new Pen(Brushes.Black, 0.5);
             var pLine2 = new Pen(Brushes.Black, 1);
@@ -107,7 +107,7 @@ namespace BLL
                     // lists.
                     if (tempVisuals.Count >= 50)
                     {
-                        XXX.Add(CreatePartPackage(tempVisuals, tempDCs, sEinschraenkung, bPreview, sDruckdatum));
+                        CompletePackages.Add(CreatePartPackage(tempVisuals, tempDCs, sEinschraenkung, bPreview, sDruckdatum));
                         tempVisuals.Clear();
                         tempDCs.Clear();
                     }
@@ -189,7 +189,7 @@ namespace BLL
             // loop.
             DrawWasserzeichen(Wasserzeichen, ctx, Abschluss == null);
 
-            return new ListenBO.CreateListeResult(false, tempVisuals, tempDCs, sEinschraenkung, bPreview, XXX);
+            return new ListenBO.CreateListeResult(false, tempVisuals, tempDCs, sEinschraenkung, bPreview, CompletePackages);
         }
 
         private static void DrawLieferantenkonto_MengeEinheit(int iPosY, TDrawingContext cx, JournalEintrag je)
@@ -202,7 +202,7 @@ namespace BLL
             {
                 // Type 1 draws the integer part and the decimal part at the same anchor; other
                 // types only show the integer part.
-                if (je.NEU_Typ == 1)
+                if (je.NEU_Typ == (int)SuchtmittelTyp.Substanz)
                 {
                     cx.DrawText(R.GetGZ(je.NEU_MengeUI, null, false), new Point(660, iPosY));
                     cx.DrawText(R.GetNK(je.NEU_MengeUI, null), new Point(660, iPosY));
@@ -691,7 +691,7 @@ namespace BLL
                 je.NEU_BelegArt != BelegArt.Jahresabschluss && je.NEU_BelegArt != BelegArt.Jahresabschluss_EXT &&
                 !je.IstDokuZeile)
             {
-                if (je.NEU_Typ == 1)
+                if (je.NEU_Typ == (int)SuchtmittelTyp.Substanz)
                 {
                     cx.DrawText(R.GetGZ(je.NEU_MengeUI, null, false), new Point(MENGE530, iPosY));
                     cx.DrawText(R.GetNK(je.NEU_MengeUI, null), new Point(MENGE530, iPosY));

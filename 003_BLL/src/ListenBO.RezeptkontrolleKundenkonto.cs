@@ -634,7 +634,7 @@ namespace BLL
             {
                 // Type 1 draws the whole and decimal parts at the same anchor. Other types draw
                 // the whole part, plus any Teilmenge right-aligned at the page edge.
-                if (je.NEU_Typ == 1)
+                if (je.NEU_Typ == (int)DAL.SuchtmittelTyp.Substanz)
                 {
                     cx.DrawText(je.NEU_MengeUI.GetGZ(), new Point(MENGE530, iPosY));
                     cx.DrawText(je.NEU_MengeUI.GetNK(), new Point(MENGE530, iPosY));

@@ -199,14 +199,14 @@ namespace BLL
             DDSuchtmittel smModelOrig = new DDSuchtmittel();
             using (TORVANOREntities en = DT.GetNewEntities())
             {
-                Suchtmittel smOtr = en.Suchtmittel.FirstOrDefault(n => n.SuchtmittelNr == sm.SuchtmittelNr);
+                Suchtmittel smOrig = en.Suchtmittel.FirstOrDefault(n => n.SuchtmittelNr == sm.SuchtmittelNr);
 
                 // Both child collections must be loaded before FromEntity, or their entries would
                 // be logged as new.
-                smOtr.SubstanzUmrechnung.Load();
-                smOtr.StaerkeStueck.Load();
+                smOrig.SubstanzUmrechnung.Load();
+                smOrig.StaerkeStueck.Load();
 
-                smModelOrig.FromEntity(smOtr);
+                smModelOrig.FromEntity(smOrig);
 
             }
 
@@ -324,7 +324,7 @@ namespace BLL
         private static string CreateAnbruch(ref string res, TORVANOREntities en, bool bAdd = false, bool bAddAsDeaktiviert = false)
         {
             // Only active entries with Typ 0 get "Anbruch" rows, one per distinct strength.
-            foreach (var item in en.Suchtmittel.Include("StaerkeStueck").Where(n => n.Typ == 0 && n.IstDeaktiviert == false).ToList())
+            foreach (var item in en.Suchtmittel.Include("StaerkeStueck").Where(n => n.Typ == (int)SuchtmittelTyp.FertigArzneiMittel && n.IstDeaktiviert == false).ToList())
             {
                 var alleStaerkenAbschlag = item.StaerkeStueck.DistinctBy(n => n.Staerke).ToList();
 

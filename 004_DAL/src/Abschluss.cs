@@ -29,7 +29,7 @@ namespace DAL
         /// </summary>
         public override string ToString()
         {
-            if (Typ == 2)
+            if (Typ == (int)AbschlussTyp.JahresAbschluss)
             {
                 return "Jahresabschluss/" + this.AbschlussNummer.ToString() + " " + this.Jahr.ToString();
             }

@@ -162,8 +162,8 @@ namespace DAL
         }
         public static string GetAssemblyPath()
         {
-            var assemlyLocation = System.Reflection.Assembly.GetEntryAssembly().Location;
-            var serverPath = Path.GetDirectoryName(assemlyLocation);
+            var assemblyLocation = System.Reflection.Assembly.GetEntryAssembly().Location;
+            var serverPath = Path.GetDirectoryName(assemblyLocation);
             return serverPath;
         }
 

@@ -984,9 +984,9 @@ namespace DAL
 
             public static System.Windows.Media.Brush GetBackground(int BelegArt)
             {
-                if (BelegArt == 101)
+                if (BelegArt == (int)DAL.BelegArt.Inventur)
                     return System.Windows.Media.Brushes.Green;
-                else if (BelegArt == 102)
+                else if (BelegArt == (int)DAL.BelegArt.Jahresabschluss)
                     return System.Windows.Media.Brushes.Red;
                 else
                 {

@@ -10,11 +10,11 @@ namespace DAL
         /// </summary>
         public static bool IsInventurOrAbschluss(this VWJournal jou)
         {
-            return jou != null && (jou.BelegArt == 101 || jou.BelegArt == 401 || jou.BelegArt == 102 || jou.BelegArt == 402);
+            return jou != null && (jou.BelegArt == (int)BelegArt.Inventur || jou.BelegArt == (int)BelegArt.Inventur_EXT || jou.BelegArt == (int)BelegArt.Jahresabschluss || jou.BelegArt == (int)BelegArt.Jahresabschluss_EXT);
         }
         public static bool IsAbschluss(this VWJournal jou)
         {
-            return jou != null && (jou.BelegArt == 102 || jou.BelegArt == 402);
+            return jou != null && (jou.BelegArt == (int)BelegArt.Jahresabschluss || jou.BelegArt == (int)BelegArt.Jahresabschluss_EXT);
         }
     }
 }

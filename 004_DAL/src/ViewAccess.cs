@@ -138,7 +138,7 @@ namespace DAL
 
                             // Overwrites the raw unit with the display unit. EinheitTM must
                             // already be set at this point.
-                            JWLine.Einheit = LagerstandInfo.GetEinheit(JWLine.Einheit, JWLine.StueckZahlPkg, JWLine.IstBestellbar, JWLine.Typ == 1, JWLine.IstAnbruchZulaessig);
+                            JWLine.Einheit = LagerstandInfo.GetEinheit(JWLine.Einheit, JWLine.StueckZahlPkg, JWLine.IstBestellbar, JWLine.Typ == (int)SuchtmittelTyp.Substanz, JWLine.IstAnbruchZulaessig);
                             // A piece count is shown only when it differs in size from whole packs
                             // times quantity, with signs ignored. Example: a pack of 20 with Menge
                             // 1 and AbgabeStueck 5 gives "(5 <unit>)". With AbgabeStueck 20 or -20

@@ -190,7 +190,7 @@ namespace BLL.BOs
             // without calling the service.
             if (Fixwerte.NoSAPConfUpload)
             {
-                beleg.ConfStatus = 2;
+                beleg.ConfStatus = (int)Sonstige.BelConfStatus.Fehler;
                 beleg.ConfStatusChanged();
                 beleg.GetContext().SaveChanges();
                 return;
@@ -199,7 +199,7 @@ namespace BLL.BOs
             beleg.BelegReference.Load();
             if (beleg.Beleg == null)
             {
-                beleg.ConfStatus = 2;
+                beleg.ConfStatus = (int)Sonstige.BelConfStatus.Fehler;
                 beleg.ConfStatusChanged();
                 beleg.GetContext().SaveChanges();
                 return;
@@ -366,7 +366,7 @@ namespace BLL.BOs
                 catch (Exception ex)
                 {
                     // Any exception during upload leaves the delivery at status 2.
-                    beleg.ConfStatus = 2;
+                    beleg.ConfStatus = (int)Sonstige.BelConfStatus.Fehler;
                     beleg.ConfStatusChanged();
                     string sMsg = "Fehler beim Hochladen der Rückbestätigung. Auftrag: " + sapDel.IN_DeliveryNumber + ", " + sapDel.IN_BelegNummer_SGBuch + "\r\n\r\nErweiterte Fehlermeldung:\r\n" + ex.ToString();
                     Logging.WriteError(sMsg);
