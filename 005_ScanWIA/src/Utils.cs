@@ -67,8 +67,8 @@ namespace ScanWIA
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(REGPATH, false);
                 object objVal = key.GetValue("DocumentHandlingSelect");
                 // Only integer (DWORD) values are taken; other value types are ignored.
-                if (objVal != null && objVal is int dummy) {
-                    DocumentHandlingSelect = (int)objVal;
+                if (objVal != null && objVal is int value) {
+                    DocumentHandlingSelect = value;
                 }
             } catch {
                 /// Ignored

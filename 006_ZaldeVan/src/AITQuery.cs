@@ -25,7 +25,7 @@ namespace ZaldeVan
             "Driver={Microsoft ODBC for Oracle};Server=";
         private static readonly string AIT_CONNECTIONSTRING2 = ";" +
             "Uid=" + ConnectInteropNames.PrimaryUser + ";" +
-            "Pwd=" + ConnectInteropNames.PrimaryProvider + ";";
+            "Pwd=" + ConnectInteropNames.PrimaryPassword + ";";
 
         /// <summary>
         /// The Char parameter sizes below must match the column widths in the database. A shorter
@@ -184,15 +184,15 @@ namespace ZaldeVan
                         {
                             AIT1DBIODrivers iod = new AIT1DBIODrivers();
                             iod.Driver = dr["Driver"].ToString();
-                            iod.CLID = (decimal)DALH.GetValue<decimal>(dr, "CLID");
+                            iod.CLID = DALH.GetValue<decimal>(dr, "CLID");
                             iod.ConnectedTo_Node = dr["ConnectedTo_Node"].ToString();
                             iod.ConnectedTo_Driver = dr["ConnectedTo_Driver"].ToString();
                             iod.ConnectedTo_CLID = dr["ConnectedTo_CLID"].ToString();
-                            iod.Speed = (decimal)DALH.GetValue<decimal>(dr, "Speed");
-                            iod.Databits = (decimal)DALH.GetValue<decimal>(dr, "Databits");
-                            iod.Parity = (decimal)DALH.GetValue<decimal>(dr, "Parity");
-                            iod.Stopbits = (decimal)DALH.GetValue<decimal>(dr, "Stopbits");
-                            iod.Handshake = (decimal)DALH.GetValue<decimal>(dr, "Handshake");
+                            iod.Speed = DALH.GetValue<decimal>(dr, "Speed");
+                            iod.Databits = DALH.GetValue<decimal>(dr, "Databits");
+                            iod.Parity = DALH.GetValue<decimal>(dr, "Parity");
+                            iod.Stopbits = DALH.GetValue<decimal>(dr, "Stopbits");
+                            iod.Handshake = DALH.GetValue<decimal>(dr, "Handshake");
                             
 
 
@@ -268,8 +268,8 @@ namespace ZaldeVan
                             ln.Rezept_Node = DALH.GetValue<string>(dr, "Rezept_Node");
                             ln.Taxiert_GFNr = DALH.GetValue<string>(dr, "Taxiert_GFNr");
                             ln.Taxiert_Node = DALH.GetValue<string>(dr, "Taxiert_Node");
-                            ln.TaxiertDatum = (DateTime)DALH.GetValue<DateTime>(dr, "TaxiertDatum");
-                            ln.TaraDatum = (DateTime)DALH.GetValue<DateTime>(dr, "TaraDatum");
+                            ln.TaxiertDatum = DALH.GetValue<DateTime>(dr, "TaxiertDatum");
+                            ln.TaraDatum = DALH.GetValue<DateTime>(dr, "TaraDatum");
 
                             lstGF.Add(ln);
                         }
@@ -348,8 +348,7 @@ namespace ZaldeVan
                     {
                         cmd.Connection = cn;
 
-                        // The literal 8 here equals LENGTH_GFNR.
-                        cmd.Parameters.Add("?", OdbcType.Char, 8).Value = strGFNr;
+                        cmd.Parameters.Add("?", OdbcType.Char, LENGTH_GFNR).Value = strGFNr;
                         cmd.Parameters.Add("?", OdbcType.Char, LENGTH_NODE).Value = strNode;
                         using (OdbcDataReader dr = cmd.ExecuteReader())
                         {

@@ -46,7 +46,7 @@ namespace ZaldeVan
     public class AVSDBQuery
     {
         private static readonly string DRAMEVAN_CONNECTIONSTRING1 = @"Driver={Microsoft ODBC for Oracle};Server=";
-        private static readonly string DRAMEVAN_CONNECTIONSTRING2 = @";Uid=" + ConnectInteropNames.SecondaryUser + @";Pwd=" + ConnectInteropNames.SecondaryProvider + @";";
+        private static readonly string DRAMEVAN_CONNECTIONSTRING2 = @";Uid=" + ConnectInteropNames.SecondaryUser + @";Pwd=" + ConnectInteropNames.SecondaryPassword + @";";
 
         /// <summary>
         /// One connection shared by every method; it is opened on first use and replaced when it is

@@ -69,7 +69,7 @@ namespace ZaldeVan
                     DoOutput("Unbekannter Helper-Typ: " + args[2]);
 
                     // Exit code 53 marks an unknown helper type.
-                    ExitAndLog(53);
+                    ExitAndLog(ConnectProgramExitCodes.EXITCODE_UNKNOWN_TYP);
                 }
             }
             else if (args.Length == 2 && args[0].ToLower() == "/debug" && int.TryParse(args[1], out Main_PId))
@@ -114,7 +114,7 @@ namespace ZaldeVan
                     DoOutput("EMail: " + (param.OUT_Data[0].EMail).ToString());
                     DoOutput("SVNr: " + (param.OUT_Data[0].SVNr).ToString());
 
-                    ExitAndLog(0);
+                    ExitAndLog(ConnectProgramExitCodes.EXITCODE_OK);
                 }
                 else
                 {
@@ -130,7 +130,7 @@ namespace ZaldeVan
                     GetMandantInfos(args);
                     GetTableColumDetails(args);
 
-                    ExitAndLog(0);
+                    ExitAndLog(ConnectProgramExitCodes.EXITCODE_OK);
                 }
                 else
                     Console.WriteLine("Oracle-Verbindung funktioniert nicht!");
@@ -236,14 +236,14 @@ namespace ZaldeVan
 
                         // Diagnostic exit codes: 50 means success, 51 means no Oracle client, 52
                         // means the query threw. The AIT1 test uses 60, 61 and 62 in the same way.
-                        ExitAndLog(50);
+                        ExitAndLog(ConnectProgramExitCodes.EXITCODE_DRAMEVAN_FOUND);
                     }
                     catch (Exception e)
                     {
                         DoOutput(e.Message);
                         DoOutput(e.ToString());
 
-                        ExitAndLog(52);
+                        ExitAndLog(ConnectProgramExitCodes.EXITCODE_DRAMEVAN_FOUND_ERROR);
                     }
                 }
                 else
@@ -251,7 +251,7 @@ namespace ZaldeVan
                     DoOutput("Oracle-Verbindung erfolgreich getestet!");
 
 
-                    ExitAndLog(51);
+                    ExitAndLog(ConnectProgramExitCodes.EXITCODE_DRAMEVAN_NOTFOUND);
                 }
             }
             else if (args.Length == 3 && args[0].ToLower() == "/testavs")
@@ -273,13 +273,13 @@ namespace ZaldeVan
                         param.IN_TNS = args[2];
                         AVSDBQuery.GetRezeptPositionen(param);
 
-                        ExitAndLog(50);
+                        ExitAndLog(ConnectProgramExitCodes.EXITCODE_DRAMEVAN_FOUND);
                     }
                     catch(Exception e)
                     {
                         DoOutput(e.ToString());
 
-                        ExitAndLog(52);
+                        ExitAndLog(ConnectProgramExitCodes.EXITCODE_DRAMEVAN_FOUND_ERROR);
                     }
                 }
                 else
@@ -287,7 +287,7 @@ namespace ZaldeVan
                     DoOutput("Oracle-Verbindung erfolgreich getestet!");
 
 
-                    ExitAndLog(51);
+                    ExitAndLog(ConnectProgramExitCodes.EXITCODE_DRAMEVAN_NOTFOUND);
                 }
             }
             else if (args.Length == 2 && args[0].ToLower() == "/testait.1")
@@ -303,13 +303,13 @@ namespace ZaldeVan
                         param.IN_TNS = args[1];
                         AIT1DBQuery.GetRezeptPositionen(param);
 
-                        ExitAndLog(60);
+                        ExitAndLog(ConnectProgramExitCodes.EXITCODE_AIT_1_FOUND);
                     }
                     catch (Exception e)
                     {
                         DoOutput(e.ToString());
 
-                        ExitAndLog(62);
+                        ExitAndLog(ConnectProgramExitCodes.EXITCODE_AIT_1_FOUND_ERROR);
                     }
                 }
                 else
@@ -317,7 +317,7 @@ namespace ZaldeVan
                     DoOutput("Oracle-Verbindung erfolgreich getestet!");
 
 
-                    ExitAndLog(61);
+                    ExitAndLog(ConnectProgramExitCodes.EXITCODE_AIT_1_NOTFOUND);
                 }
             }
         }
@@ -435,14 +435,14 @@ namespace ZaldeVan
                     {
                         while (!_bShutdown)
                         {
-                            SharedMemInterop.CInterOpDataRezept iod = new SharedMemInterop.CInterOpDataRezept(); ;
+                            SharedMemInterop.CInterOpDataRezept iod = new SharedMemInterop.CInterOpDataRezept();
                             // A read counts only when it succeeds and the block is marked as
                             // filled; an empty block falls through to the 500 ms sleep below.
                             if (mem.Read(ref iod) && iod.m_nIsNotEmpty != 0)
                             {
                                 DoOutput("Read! " + iod.m_nType.ToString());
 
-                                if (iod.m_nType == 10) // Query
+                                if (iod.m_nType == SharedMemInterop.CInterOpDataRezept.TYPE_REZEPTPOSABFRAGE_QUERY)
                                 {
                                     List<AnyDBLineData> listQuery = new List<AnyDBLineData>();
                                     if (_Mode == MODE_DRAMEVAN)
@@ -473,7 +473,7 @@ namespace ZaldeVan
                                         DoOutput("Result: " + param.OUT_Data.Count.ToString() + " lines, " + stopwatch.ElapsedMilliseconds.ToString() + " ms");
                                         if(param.OUT_Data != null)
                                         {
-                                            listQuery.AddRange(param.OUT_Data.Select(n => (AnyDBLineData)n).ToList());
+                                            listQuery.AddRange(param.OUT_Data);
                                         }
                                     }
                                     else if(_Mode == MODE_AIT1)
@@ -492,7 +492,7 @@ namespace ZaldeVan
                                         DoOutput("Result: " + param.OUT_Data.Count.ToString() + " lines, " + stopwatch.ElapsedMilliseconds.ToString() + " ms");
                                         if (param.OUT_Data != null)
                                         {
-                                            listQuery.AddRange(param.OUT_Data.Select(n => (AnyDBLineData)n).ToList());
+                                            listQuery.AddRange(param.OUT_Data);
                                         }
                                     }
 
@@ -502,7 +502,7 @@ namespace ZaldeVan
                                     if (listQuery.Count == 0)
                                     {
                                         iod.m_strMessage = "Keine Daten gefunden!";
-                                        iod.m_nType = 12;
+                                        iod.m_nType = SharedMemInterop.CInterOpDataRezept.TYPE_REZEPTABFRAGE_RESPONSE_END;
                                         iod.m_nIsNotEmpty = 1;
                                         if (mem.WriteAndWaitOnRead(iod))
                                         {
@@ -519,7 +519,7 @@ namespace ZaldeVan
                                         // next record.
                                         for (int i = 0; i < 60; i++)
                                         {
-                                            if (mem.Read(ref iod) && iod.m_nIsNotEmpty == 0 && iod.m_nType == 0)
+                                            if (mem.Read(ref iod) && iod.m_nIsNotEmpty == 0 && iod.m_nType == SharedMemInterop.CInterOpDataRezept.TYPE_REZEPTPOSABFRAGE_EMPTY)
                                             {
                                                 break;
                                             }
@@ -542,9 +542,9 @@ namespace ZaldeVan
                                             // the last is sent as type 11, and the last as type 12
                                             // so the reader knows the transfer is complete.
                                             if (iF == listQuery.Count - 1) // übertragung beenden..
-                                                iod.m_nType = 12; // cnTypeQueryEnd
+                                                iod.m_nType = SharedMemInterop.CInterOpDataRezept.TYPE_REZEPTABFRAGE_RESPONSE_END;
                                             else
-                                                iod.m_nType = 11; // cnTypeQueryNext
+                                                iod.m_nType = SharedMemInterop.CInterOpDataRezept.TYPE_REZEPTABFRAGE_RESPONSE;
 
                                             // The same iod instance is reused for every row, so
                                             // any field not assigned here keeps the value from the
@@ -577,7 +577,7 @@ namespace ZaldeVan
 
                                             for (int i = 0; i < 60; i++)
                                             {
-                                                if (mem.Read(ref iod) && iod.m_nIsNotEmpty == 0 && iod.m_nType == 0)
+                                                if (mem.Read(ref iod) && iod.m_nIsNotEmpty == 0 && iod.m_nType == SharedMemInterop.CInterOpDataRezept.TYPE_REZEPTPOSABFRAGE_EMPTY)
                                                 {
                                                     break;
                                                 }

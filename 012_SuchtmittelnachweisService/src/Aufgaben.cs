@@ -775,7 +775,7 @@ namespace SuchtmittelnachweisService
             }
             catch (Exception ex)
             {
-                QUAVABEXEventlog.WriteWarning(6001, "Fehler beim Herunterladen einer neuen Datendienstversion aus dem Internet." + "\r\n" + ex.Message.ToString());
+                QUAVABEXEventlog.WriteWarning(QUAVABEXEventlog.WARNING_DOWNLOAD_DATENDIENST, "Fehler beim Herunterladen einer neuen Datendienstversion aus dem Internet." + "\r\n" + ex.Message.ToString());
                 return new ServiceMain.ServiceActionResult()
                 {
                     BeSilent = false,
@@ -1031,7 +1031,7 @@ namespace SuchtmittelnachweisService
             }
             catch (Exception ex)
             {
-                QUAVABEXEventlog.WriteWarning(6000, "Fehler beim Herunterladen einer neuen Programmversion aus dem Internet." + "\r\n" + ex.Message.ToString());
+                QUAVABEXEventlog.WriteWarning(QUAVABEXEventlog.WARNING_DOWNLOAD_UPDATE, "Fehler beim Herunterladen einer neuen Programmversion aus dem Internet." + "\r\n" + ex.Message.ToString());
                 return new ServiceMain.ServiceActionResult()
                 {
                     BeSilent = false,
@@ -1779,7 +1779,7 @@ namespace SuchtmittelnachweisService
                     }
                     catch (Exception ex)
                     {
-                        QUAVABEXEventlog.WriteError(160, "Fehler beim Anlegen des Sicherungsordners {" + settings.Path + "}" + ex.ToString());
+                        QUAVABEXEventlog.WriteError(QUAVABEXEventlog.ERROR_BACKUP_FOLDER, "Fehler beim Anlegen des Sicherungsordners {" + settings.Path + "}" + ex.ToString());
                     }
 
                     try
@@ -1909,7 +1909,7 @@ namespace SuchtmittelnachweisService
                     {
                         // Any error in creating or handling this database's backup counts as a
                         // backup failure for the daily counter.
-                        QUAVABEXEventlog.WriteError(155, "Fehler beim Sichern {" + db.DBName + "}: " + Environment.NewLine + ex.ToString()); bSuccessCreation = false;
+                        QUAVABEXEventlog.WriteError(QUAVABEXEventlog.ERROR_BACKUP, "Fehler beim Sichern {" + db.DBName + "}: " + Environment.NewLine + ex.ToString()); bSuccessCreation = false;
                     }
                 }
             }
@@ -2466,7 +2466,7 @@ namespace SuchtmittelnachweisService
             }
             catch (Exception ex)
             {
-                QUAVABEXEventlog.WriteWarning(6001, "Fehler beim Herunterladen einer neuen Datendienstversion aus dem Internet." + "\r\n" + ex.Message.ToString());
+                QUAVABEXEventlog.WriteWarning(QUAVABEXEventlog.WARNING_DOWNLOAD_DATENDIENST, "Fehler beim Herunterladen einer neuen Datendienstversion aus dem Internet." + "\r\n" + ex.Message.ToString());
                 return new ServiceMain.ServiceActionResult()
                 {
                     BeSilent = false,

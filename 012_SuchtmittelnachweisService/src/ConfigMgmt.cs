@@ -48,10 +48,10 @@ namespace SuchtmittelnachweisService
 						sb.AppendLine(n.ServerName + "\\" + n.InstanceName);
 					});
 					QUAVABEXEventlog.WriteInfo(1902, "Ergebnis der Datenbankerkennung: \r\n" + sb.ToString());
-					SQLUtils.SQLInstance sQLInstance = Enumerable.FirstOrDefault(list);
+					SQLUtils.SQLInstance instance = Enumerable.FirstOrDefault(list);
 					// TrimEnd drops the backslash left when the instance name is empty, so "PC\"
 					// becomes "PC".
-					return "Config-File (" + SetDBToConfigFile((sQLInstance.ServerName + "\\" + sQLInstance.InstanceName).TrimEnd('\\')) + ") geändert, Server=\"" + sQLInstance.ServerName + "\\" + sQLInstance.InstanceName + "\"";
+					return "Config-File (" + SetDBToConfigFile((instance.ServerName + "\\" + instance.InstanceName).TrimEnd('\\')) + ") geändert, Server=\"" + instance.ServerName + "\\" + instance.InstanceName + "\"";
 				}
 				return "Keinen SQL Server gefunden!";
 			}
@@ -89,18 +89,18 @@ namespace SuchtmittelnachweisService
 		/// </summary>
 		public static string FindDBAndSetConnStrFromFile()
 		{
-			string text = FindDBFromConfigFile();
-			if (text != null)
+			string connStr = FindDBFromConfigFile();
+			if (connStr != null)
 			{
-				Fixwerte.SetConnStr(text);
+				Fixwerte.SetConnStr(connStr);
 				SyncConfigFiles();
 				return "OK";
 			}
 			string result = FindSQLAndCreateConfigFile();
-			text = FindDBFromConfigFile();
-			if (text != null)
+			connStr = FindDBFromConfigFile();
+			if (connStr != null)
 			{
-				Fixwerte.SetConnStr(text);
+				Fixwerte.SetConnStr(connStr);
 			}
 			SyncConfigFiles();
 			return result;
@@ -113,11 +113,11 @@ namespace SuchtmittelnachweisService
 		{
 			try
 			{
-				string text = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE + ".config";
-				if (File.Exists(text))
+				string configFile = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE + ".config";
+				if (File.Exists(configFile))
 				{
 					string xml = null;
-					using (StreamReader streamReader = new StreamReader(text))
+					using (StreamReader streamReader = new StreamReader(configFile))
 					{
 						xml = streamReader.ReadToEnd();
 					}
@@ -150,18 +150,18 @@ namespace SuchtmittelnachweisService
 		/// </summary>
 		private static void SyncConfigFiles()
 		{
-			string text = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE + ".config";
-			string text2 = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE_32 + ".config";
+			string configFile = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE + ".config";
+			string configFile32 = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE_32 + ".config";
 			try
 			{
-				if (!FilesContentsAreEqual(text, text2))
+				if (!FilesContentsAreEqual(configFile, configFile32))
 				{
-					File.Copy(text, text2, overwrite: true);
+					File.Copy(configFile, configFile32, overwrite: true);
 				}
 			}
 			catch (Exception ex)
 			{
-				QUAVABEXEventlog.WriteWarning(1903, "Fehler beim Synchronisieren der Konfigurationsdatei.\r\nQuelle: " + text + "\r\nZiel: " + text2 + ex.ToString());
+				QUAVABEXEventlog.WriteWarning(1903, "Fehler beim Synchronisieren der Konfigurationsdatei.\r\nQuelle: " + configFile + "\r\nZiel: " + configFile32 + ex.ToString());
 			}
 		}
 
@@ -172,18 +172,18 @@ namespace SuchtmittelnachweisService
 		/// </summary>
 		private static string SetDBToConfigFile(string Server_Instance)
 		{
-			bool flag = false;
-			string text = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE + ".default.config";
-			string text2 = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE + ".config";
-			if (!File.Exists(text2) && File.Exists(text))
+			bool bCopiedDefault = false;
+			string defaultConfigFile = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE + ".default.config";
+			string configFile = Fixwerte.GetAssemblyPath() + "\\" + Fixwerte.MAIN_EXE + ".config";
+			if (!File.Exists(configFile) && File.Exists(defaultConfigFile))
 			{
-				File.Copy(text, text2);
-				flag = true;
+				File.Copy(defaultConfigFile, configFile);
+				bCopiedDefault = true;
 			}
-			if (File.Exists(text2))
+			if (File.Exists(configFile))
 			{
 				string xml = null;
-				using (StreamReader streamReader = new StreamReader(text2))
+				using (StreamReader streamReader = new StreamReader(configFile))
 				{
 					xml = streamReader.ReadToEnd();
 				}
@@ -204,14 +204,14 @@ namespace SuchtmittelnachweisService
 						}
 					}
 				}
-				xmlDocument.Save(text2);
-				QUAVABEXEventlog.WriteInfo(1901, "Konfigurationsdatei geändert.\r\n" + Server_Instance + " " + flag);
+				xmlDocument.Save(configFile);
+				QUAVABEXEventlog.WriteInfo(1901, "Konfigurationsdatei geändert.\r\n" + Server_Instance + " " + bCopiedDefault);
 				SyncConfigFiles();
-				return text2;
+				return configFile;
 			}
 			// Reached only when neither the config nor the default file exists. The caller turns
 			// this into its error text.
-			throw new FileNotFoundException("Es wurde keine Konfigurationsdatei '" + text2 + "' und keine Standard-Konfigurationsdatei '" + text + "' gefunden!");
+			throw new FileNotFoundException("Es wurde keine Konfigurationsdatei '" + configFile + "' und keine Standard-Konfigurationsdatei '" + defaultConfigFile + "' gefunden!");
 		}
 
 		public static bool FilesContentsAreEqual(string file1, string file2)
@@ -235,26 +235,26 @@ namespace SuchtmittelnachweisService
 
 		private static bool StreamsContentsAreEqual(Stream stream1, Stream stream2)
 		{
-			byte[] array = new byte[8192];
-			byte[] array2 = new byte[8192];
+			byte[] buffer1 = new byte[8192];
+			byte[] buffer2 = new byte[8192];
 			while (true)
 			{
-				int num = stream1.Read(array, 0, 8192);
-				int num2 = stream2.Read(array2, 0, 8192);
-				if (num != num2)
+				int read1 = stream1.Read(buffer1, 0, 8192);
+				int read2 = stream2.Read(buffer2, 0, 8192);
+				if (read1 != read2)
 				{
 					break;
 				}
-				if (num == 0)
+				if (read1 == 0)
 				{
 					return true;
 				}
 				// Compares in 8-byte blocks. For example, 8192 bytes read gives 1024 comparisons,
 				// and 10 bytes gives 2.
-				int num3 = (int)Math.Ceiling((double)num / 8.0);
-				for (int i = 0; i < num3; i++)
+				int blocks = (int)Math.Ceiling(read1 / 8.0);
+				for (int i = 0; i < blocks; i++)
 				{
-					if (BitConverter.ToInt64(array, i * 8) != BitConverter.ToInt64(array2, i * 8))
+					if (BitConverter.ToInt64(buffer1, i * 8) != BitConverter.ToInt64(buffer2, i * 8))
 					{
 						return false;
 					}

@@ -68,15 +68,14 @@ namespace SuchtmittelnachweisService
 		/// </summary>
 		public static string GenerateHash(string content, string salt)
 		{
-			string text = content;
-			string text2 = content;
-			string result = "";
+			string hash = content;
+			string previousHash = "";
 			for (int i = 0; i < 20; i++)
 			{
-				result = text2;
-				text2 = CalcSalted(text + text2, i + salt);
+				previousHash = hash;
+				hash = CalcSalted(content + hash, i + salt);
 			}
-			return result + text2;
+			return previousHash + hash;
 		}
 
 		private static string CalcSalted(string content, string salt)

@@ -21,12 +21,12 @@ namespace SuchtmittelnachweisService
 				using MemoryStream fs = new MemoryStream(fileBytes, writable: false);
 				// The signature is checked before anything is installed. Any result other than
 				// "OK" stops the import.
-				string text = CheckZipFileSignature(fs);
+				string signatureResult = CheckZipFileSignature(fs);
 				fs.Close();
 				fs.Dispose();
-				if (text != "OK")
+				if (signatureResult != "OK")
 				{
-					return text;
+					return signatureResult;
 				}
 				FileInfo fileInfo = new FileInfo(sFilename);
 				ServiceMain.ServiceActionResult serviceActionResult = Aufgaben.VerarbeiteProgZip(fileInfo.CreationTime, fileBytes.Length, fileBytes);
@@ -58,34 +58,34 @@ namespace SuchtmittelnachweisService
 		/// </summary>
 		public static string CheckZipFileSignature(Stream fs)
 		{
-			ZipInManager zipInManager = new ZipInManager((Stream)fs, (string)null);
-			ZipFileInfo fileInfoOrDefault = zipInManager.GetFilesFromFolder("").FirstOrDefault((ZipFileInfo n) => n.FileName == "Hashes.txt");
-			if (fileInfoOrDefault == null)
+			ZipInManager zipInManager = new ZipInManager(fs, null);
+			ZipFileInfo hashFile = zipInManager.GetFilesFromFolder("").FirstOrDefault((ZipFileInfo n) => n.FileName == "Hashes.txt");
+			if (hashFile == null)
 			{
 				return "Kein Hashfile gefunden!";
 			}
-			string[] array = null;
-			using (StreamReader streamReader = new StreamReader((Stream)new MemoryStream(fileInfoOrDefault.Content, writable: false)))
+			string[] hashes = null;
+			using (StreamReader streamReader = new StreamReader(new MemoryStream(hashFile.Content, writable: false)))
 			{
-				array = streamReader.ReadToEnd().Split(new string[1] { "\r\n" }, StringSplitOptions.None);
+				hashes = streamReader.ReadToEnd().Split(new string[1] { "\r\n" }, StringSplitOptions.None);
 			}
-			if (array == null || array.Length < 2)
+			if (hashes == null || hashes.Length < 2)
 			{
 				return "Falsches Hashfile gefunden!";
 			}
 			// The public key must be set before the verification calls below use it.
 			Helper.SetKey(sPublic);
-			ZipFileInfo fileInfo = zipInManager.GetFilesFromFolder("").FirstOrDefault((ZipFileInfo n) => n.FileName == "AIT2Suchtmittelnachweis.msi");
-			ZipFileInfo fileInfo2 = zipInManager.GetFilesFromFolder("").FirstOrDefault((ZipFileInfo n) => n.FileName == "SMWN1.cab");
-			if (fileInfo2 == null || fileInfo == null)
+			ZipFileInfo msiFile = zipInManager.GetFilesFromFolder("").FirstOrDefault((ZipFileInfo n) => n.FileName == "AIT2Suchtmittelnachweis.msi");
+			ZipFileInfo cabFile = zipInManager.GetFilesFromFolder("").FirstOrDefault((ZipFileInfo n) => n.FileName == "SMWN1.cab");
+			if (cabFile == null || msiFile == null)
 			{
 				return "CAB/MSI fehlt!";
 			}
-			if (!Helper.VerifySignedHash(fileInfo.Content, array[0]))
+			if (!Helper.VerifySignedHash(msiFile.Content, hashes[0]))
 			{
 				return "MSI-File beschädigt!";
 			}
-			if (!Helper.VerifySignedHash(fileInfo2.Content, array[1]))
+			if (!Helper.VerifySignedHash(cabFile.Content, hashes[1]))
 			{
 				return "CAB-File beschädigt!";
 			}

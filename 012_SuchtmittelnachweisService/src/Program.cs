@@ -21,7 +21,7 @@ namespace SuchtmittelnachweisService
     internal static class Program
     {
         #region "Felder"
-        private static string _baseDir2 = null;
+        private static string _baseDir = null;
         private static string _version = null;
         static bool bIsInStartUpdateService = false;
         #endregion
@@ -33,7 +33,7 @@ namespace SuchtmittelnachweisService
         {
             get
             {
-                return Program._baseDir2;
+                return Program._baseDir;
             }
         }
 
@@ -153,7 +153,7 @@ namespace SuchtmittelnachweisService
             {
                 // If the log file cannot be opened, the error goes only to the Windows event log.
                 // Start-up then continues.
-                QUAVABEXEventlog.WriteError(8000, "Fehler beim Initialisieren des Logfiles:\r\n" + ex.ToString());
+                QUAVABEXEventlog.WriteError(QUAVABEXEventlog.EVTL_ERROR_INIT_LOGGING, "Fehler beim Initialisieren des Logfiles:\r\n" + ex.ToString());
             }
 
             // Sentry is enabled only when the value in the 32-bit registry view is exactly the
@@ -176,8 +176,8 @@ namespace SuchtmittelnachweisService
 
             // The program folder comes from the entry assembly. BaseDir and all paths built from
             // it depend on this assignment running before any other use.
-            _baseDir2 = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            _version = FileVersionInfo.GetVersionInfo(_baseDir2 + "\\" + "SuchtmittelnachweisService.exe").FileVersion;
+            _baseDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            _version = FileVersionInfo.GetVersionInfo(_baseDir + "\\" + "SuchtmittelnachweisService.exe").FileVersion;
 
             Logging.WriteMessage("Version", _version);
 
@@ -312,17 +312,17 @@ namespace SuchtmittelnachweisService
                         // and 51 means the service did not answer.
                         if (SuchtmittelnachweisService.IPC.IPC.SendIn("ForceBackup " + Process.GetCurrentProcess().SessionId) == "OK")
                         {
-                            QuitProgram(0);
+                            QuitProgram(Consts.EXITCODE_DBBACKUP_SUCCESS);
                         }
                         else
                         {
-                            QuitProgram(52);
+                            QuitProgram(Consts.EXITCODE_DBBACKUP_ERROR_BACKUP);
                         }
                     }
                     else
                     {
                         Logging.TryWriteMessage("Console", "Keine Antwort erhalten! Dienst nicht gestartet?");
-                        QuitProgram(51);
+                        QuitProgram(Consts.EXITCODE_DBBACKUP_ERROR_SERVICENOTREACHABLE);
                     }
                 }
                 else if (args.Any(n => n.ToLower() == "/forcebackuptest"))
@@ -334,17 +334,17 @@ namespace SuchtmittelnachweisService
                         // The same exit codes as /forcebackup apply: 0, 52 and 51.
                         if (SuchtmittelnachweisService.IPC.IPC.SendIn("ForceBackupTest " + Process.GetCurrentProcess().SessionId) == "OK")
                         {
-                            QuitProgram(0);
+                            QuitProgram(Consts.EXITCODE_DBBACKUP_SUCCESS);
                         }
                         else
                         {
-                            QuitProgram(52);
+                            QuitProgram(Consts.EXITCODE_DBBACKUP_ERROR_BACKUP);
                         }
                     }
                     else
                     {
                         Logging.TryWriteMessage("Console", "Keine Antwort erhalten! Dienst nicht gestartet?");
-                        QuitProgram(51);
+                        QuitProgram(Consts.EXITCODE_DBBACKUP_ERROR_SERVICENOTREACHABLE);
                     }
                 }
                 //UpdateUI anzeigen
@@ -781,7 +781,7 @@ namespace SuchtmittelnachweisService
                 //Hochladen des Programmupdates verarbeiten ...
                 if (args.Any(n => n.ToLower() == "/uploadprogupdate"))
                 {
-                    QUAVABEXEventlog.WriteInfo(3001, "Verarbeite Programmupdate ... {" + args[1] + "}");
+                    QUAVABEXEventlog.WriteInfo(QUAVABEXEventlog.EVTL_UPLOADPROGUPDATE_1, "Verarbeite Programmupdate ... {" + args[1] + "}");
 
                     // The program waits 10 seconds before the file is checked and the service is
                     // contacted.
@@ -794,7 +794,7 @@ namespace SuchtmittelnachweisService
                     if (!File.Exists(args[1]))
                     {
                         Logging.TryWriteMessage("Console", "Programmupdate nicht gefunden! {" + args[1] + "}");
-                        QUAVABEXEventlog.WriteInfo(3002, "Programmupdate nicht gefunden!");
+                        QUAVABEXEventlog.WriteInfo(QUAVABEXEventlog.EVTL_UPLOADPROGUPDATE_2, "Programmupdate nicht gefunden!");
 
                         QuitProgram(EXITCODE_UPLOAD_DD_UPDATE_INVALIDFILEPATH);
                         return;
@@ -867,7 +867,7 @@ namespace SuchtmittelnachweisService
                         try
                         {
                             Logging.TryWriteMessage("Console", "Fehler beim Hochladen des Datendienst-ZIPs:\r\n" + ex.Message.ToString());
-                            QUAVABEXEventlog.WriteError(6011, "Fehler beim Hochladen des Datendienst-ZIPs:\r\n" + ex.Message.ToString());
+                            QUAVABEXEventlog.WriteError(QUAVABEXEventlog.WARNING_UPLOAD_DD_UPDATE, "Fehler beim Hochladen des Datendienst-ZIPs:\r\n" + ex.Message.ToString());
                         }
                         catch
                         {
@@ -925,7 +925,7 @@ namespace SuchtmittelnachweisService
                         try
                         {
                             Logging.TryWriteMessage("Console", "Fehler beim Hochladen des Gestohlen-Datendienst-ZIPs:\r\n" + ex.Message.ToString());
-                            QUAVABEXEventlog.WriteError(6012, "Fehler beim Hochladen des Gestohlen-Datendienst-ZIPs:\r\n" + ex.Message.ToString());
+                            QUAVABEXEventlog.WriteError(QUAVABEXEventlog.WARNING_UPLOAD_GESTOHLEN_DD_UPDATE, "Fehler beim Hochladen des Gestohlen-Datendienst-ZIPs:\r\n" + ex.Message.ToString());
                         }
                         catch
                         {
@@ -1577,7 +1577,7 @@ namespace SuchtmittelnachweisService
         {
             try
             {
-                QUAVABEXEventlog.WriteError(501, "Unbehandelte Ausnahme: " + e.Message + "\r\n" + e.ToString());
+                QUAVABEXEventlog.WriteError(QUAVABEXEventlog.ERROR_UNHANDLED_EXCEPTION, "Unbehandelte Ausnahme: " + e.Message + "\r\n" + e.ToString());
             }
             catch
             {
@@ -1624,7 +1624,7 @@ namespace SuchtmittelnachweisService
                         "/LogFile="
                         ,"/username=" + args[1]
                         ,"/password=" + args[2]
-                        ,_baseDir2 + "\\" + "SuchtmittelnachweisService.exe"
+                        ,_baseDir + "\\" + "SuchtmittelnachweisService.exe"
                     };
                 }
                 else
@@ -1633,7 +1633,7 @@ namespace SuchtmittelnachweisService
                     {
                         "/LogFile="
                         ,"/LOCAL=TRUE"
-                        ,_baseDir2 + "\\" + "SuchtmittelnachweisService.exe"
+                        ,_baseDir + "\\" + "SuchtmittelnachweisService.exe"
                     };
                 }
 
@@ -1670,7 +1670,7 @@ namespace SuchtmittelnachweisService
                     {
                         "/LogFile="
                         ,"/u"
-                        ,_baseDir2 + "\\" + "SuchtmittelnachweisService.exe"
+                        ,_baseDir + "\\" + "SuchtmittelnachweisService.exe"
                     };
                     WriteLineAligned("Ausgabe der Deinstallation");
                     ManagedInstallerClass.InstallHelper(saArgs);
@@ -1796,7 +1796,7 @@ namespace SuchtmittelnachweisService
                                 // zähler has already been decremented by the loop condition. A
                                 // success on the first try therefore logs 49, and a lower number
                                 // means more retries were needed.
-                                QUAVABEXEventlog.WriteInfo(5001, "Dienststart: " + zähler.ToString() + "\r\n" + strMessageForEventLOG);
+                                QUAVABEXEventlog.WriteInfo(QUAVABEXEventlog.INFO_SERVICE_STARTS, "Dienststart: " + zähler.ToString() + "\r\n" + strMessageForEventLOG);
 
                                 break;
                             }

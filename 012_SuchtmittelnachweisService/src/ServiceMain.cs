@@ -613,7 +613,7 @@ namespace SuchtmittelnachweisService
                 if (!_bShutdown)
                 {
                     _bInitialized = true;
-                    QUAVABEXEventlog.WriteInfo(3000, "Dienst erfolgreich initialisiert...");
+                    QUAVABEXEventlog.WriteInfo(QUAVABEXEventlog.EVTL_INITIALIZED, "Dienst erfolgreich initialisiert...");
                 }
 
                 try
@@ -638,7 +638,7 @@ namespace SuchtmittelnachweisService
             {
                 try
                 {
-                    QUAVABEXEventlog.WriteError(1550, "Fehler beim Initialisieren des Dienstes: \r\n\r\n" + ex.ToString());
+                    QUAVABEXEventlog.WriteError(QUAVABEXEventlog.EXITCODE_UNKNOWNINITERROR, "Fehler beim Initialisieren des Dienstes: \r\n\r\n" + ex.ToString());
                 }
                 catch { }
                 Program.QuitProgram(1550, false);
@@ -646,7 +646,7 @@ namespace SuchtmittelnachweisService
             }
 
             if (_bShutdown)
-                QUAVABEXEventlog.WriteWarning(2999, "Während der Initialisierung wurde ein Dienst-Shutdown angefordert");
+                QUAVABEXEventlog.WriteWarning(QUAVABEXEventlog.EVTL_INITIALIZING_SHUTDOWN, "Während der Initialisierung wurde ein Dienst-Shutdown angefordert");
         }
 
         #region EXEC

@@ -29,7 +29,7 @@ namespace ScanDAL
             int j1 = bm.Height;
 
             // Hypotenuse ausrechnen, 20px "Sicherheitsabstand" zu jeder Seite.
-            int iDim = (int)Math.Ceiling(Math.Sqrt((double)(bm.Width * bm.Width + bm.Height * bm.Height))) + 20;
+            int iDim = (int)Math.Ceiling(Math.Sqrt(bm.Width * bm.Width + bm.Height * bm.Height)) + 20;
 
             // aktuellen (alten) Mittelpunkt berechnen
             int i1Center = i1 / 2;

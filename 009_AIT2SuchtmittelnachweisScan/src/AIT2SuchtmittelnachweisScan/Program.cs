@@ -28,7 +28,7 @@ namespace AIT2SuchtmittelnachweisScan
             // The exit code stays -1 unless a mode sets it, so a caller sees -1 whenever a run
             // returns early or ends in an error dialog.
             Environment.ExitCode = -1;
-            string scannerId = "";
+            string connectionString = "";
             
 
             if (args.Length == 1)
@@ -73,14 +73,13 @@ namespace AIT2SuchtmittelnachweisScan
             bool bSGScheinSharp = false;
 
             // With two or more arguments, args[1] is a base64 connection string and is decoded
-            // into scannerId. The name is kept, but /scan passes it to DoScan as the connection
-            // string and the real scanner id comes from args[4].
+            // into connectionString; /scan takes the scanner id from args[4].
             if (args.Length != 0  && args.Length != 1 )
             {
                 try
                 {
-                    scannerId = ScanDALUtils.DecodeFrom64(args[1]);
-                    using (SqlConnection Conn = new SqlConnection(scannerId))
+                    connectionString = ScanDALUtils.DecodeFrom64(args[1]);
+                    using (SqlConnection Conn = new SqlConnection(connectionString))
                     {
                         Conn.Open();
                         // This opens the database before any mode runs, so a bad connection string
@@ -117,7 +116,7 @@ namespace AIT2SuchtmittelnachweisScan
                     {
                         // The exit code is the number of pages uploaded, or 0 when the scanner
                         // could not be set up.
-                        Environment.ExitCode = ScanLogic.DoScan(scannerId, iQUEUE, lAliveId, args[4], @"Software\Obleza Telnovia Apotheker-AG\AIT2 Suchtmittelnachweis", iDARK, iROTATE, iHELLIGKEITSOFFSET, false);
+                        Environment.ExitCode = ScanLogic.DoScan(connectionString, iQUEUE, lAliveId, args[4], @"Software\Obleza Telnovia Apotheker-AG\AIT2 Suchtmittelnachweis", iDARK, iROTATE, iHELLIGKEITSOFFSET, false);
                     }
                     catch (WiaOperationException ex)
                     {
@@ -167,7 +166,7 @@ namespace AIT2SuchtmittelnachweisScan
                         ScanData.InitLibsX86Only();
                         List<ScanData> lstScanData = new List<ScanData>();
 
-                        lstScanData.Add(DocumentScan.GetImage(scannerId, iScanId));
+                        lstScanData.Add(DocumentScan.GetImage(connectionString, iScanId));
                         ScanLogic.DisableSGScheinSharp = bSGScheinSharp;
                         foreach (ScanData sd in lstScanData)
                         {
@@ -188,7 +187,7 @@ namespace AIT2SuchtmittelnachweisScan
                             {
                                 try
                                 {
-                                    DocumentScan.UploadThumb(scannerId, iScanId, sd.BitmapThumb);
+                                    DocumentScan.UploadThumb(connectionString, iScanId, sd.BitmapThumb);
                                     break;
                                 }
                                 catch (Exception ex)
@@ -261,7 +260,7 @@ namespace AIT2SuchtmittelnachweisScan
                         }
 
 
-                        ScanData.UploadImages(lstScanData, scannerId, iScanId, iQUEUE, lAliveId);
+                        ScanData.UploadImages(lstScanData, connectionString, iScanId, iQUEUE, lAliveId);
 
 
 
@@ -304,8 +303,8 @@ namespace AIT2SuchtmittelnachweisScan
             // values.
             switch ((uint)errorcode)
             {
-                case 0x80210005:
-                case 0x80210015:
+                case (uint)WiaScannerError.ScannerOffline:
+                case (uint)WiaScannerError.ScannerNotAvailable:
                     {
                         MessageBox.Show("Bitte stellen Sie sicher, dass der Scanner angeschlossen und eingeschaltet ist!", "Fehler beim Scannen",
                 MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -321,7 +320,7 @@ namespace AIT2SuchtmittelnachweisScan
 
                 // 0x80040154 is the COM "class not registered" error, raised when the WIA
                 // component is missing.
-                case 0x80040154:
+                case (uint)WiaScannerError.LibraryNotInstalled:
                     {
                         MessageBox.Show("Die erforderliche WIA-Bibliothek ist nicht installiert. Bitte wenden Sie sich an den Kundendienst!", "Fehler beim Scannen",
                 MessageBoxButtons.OK, MessageBoxIcon.Hand);

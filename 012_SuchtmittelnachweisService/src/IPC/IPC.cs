@@ -462,13 +462,13 @@ namespace SuchtmittelnachweisService.IPC
                             }
                             Thread.Sleep(500);
                         }
-                        QUAVABEXEventlog.WriteInfo(3003, "Programmupdate wird hochgeladen...");
+                        QUAVABEXEventlog.WriteInfo(QUAVABEXEventlog.EVTL_UPLOADPROGUPDATE_3, "Programmupdate wird hochgeladen...");
                         ConfigMgmt.FindDBAndSetConnStrFromFile();
                         return ImportUpdate.ImportFile(parameter) + "\r\nbye";
                     }
                     catch (Exception ex)
                     {
-                        QUAVABEXEventlog.WriteError(3004, "Fehler beim Hochladen des Updates!\r\n\r\n" + ex.ToString());
+                        QUAVABEXEventlog.WriteError(QUAVABEXEventlog.EVTL_UPLOADPROGUPDATE_4, "Fehler beim Hochladen des Updates!\r\n\r\n" + ex.ToString());
                         return "Fehler beim Hochladen des Updates:\r\n" + ex.ToString() + "\r\nbye";
                     }
                 case "ResetUpdFlag":
