@@ -81,7 +81,7 @@ namespace BLL
             result.SetAttribute("StaerkeDisplay", StaerkeDisplay);
             // Reaktivierung exists only from protocol version 102 on; writing it for older
             // versions would send an attribute the other side does not read.
-            if (DDVersion >= 102)
+            if (DDVersion >= DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)
             {
                 result.SetAttribute("Reaktivierung", DatendienstManager.ToJaNein(Reaktivierung));
             }
@@ -213,7 +213,7 @@ namespace BLL
             IstBestellbar = DatendienstManager.ToBool(stNode.Attributes["IstBestellbar"].Value);
             DatendienstGuid = stNode.Attributes["DatendienstGuid"].Value;
             StaerkeDisplay = stNode.Attributes["StaerkeDisplay"].Value;
-            if (DDVersion >= 102)
+            if (DDVersion >= DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)
             {
                 Reaktivierung = DatendienstManager.ToBool(stNode.Attributes["Reaktivierung"].Value);
             }

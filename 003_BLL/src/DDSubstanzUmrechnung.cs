@@ -48,7 +48,7 @@ namespace BLL
             result.SetAttribute("PZN", PZN);
             result.SetAttribute("IstAktiv", DatendienstManager.ToJaNein(IstAktiv));
             result.SetAttribute("DatendienstGuid", DatendienstGuid);
-            if (DDVersion >= 102)
+            if (DDVersion >= DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)
             {
                 result.SetAttribute("Reaktivierung", DatendienstManager.ToJaNein(Reaktivierung));
             }
@@ -111,7 +111,7 @@ namespace BLL
             PZN = substanzUmrechnungNode.Attributes["PZN"].Value;
             IstAktiv = DatendienstManager.ToBool(substanzUmrechnungNode.Attributes["IstAktiv"].Value);
             DatendienstGuid = substanzUmrechnungNode.Attributes["DatendienstGuid"].Value;
-            if (DDVersion >= 102)
+            if (DDVersion >= DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)
             {
                 Reaktivierung = DatendienstManager.ToBool(substanzUmrechnungNode.Attributes["Reaktivierung"].Value);
             }

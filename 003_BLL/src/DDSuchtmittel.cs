@@ -143,8 +143,8 @@ namespace BLL
             // Attributes added in later protocol versions are written only when the peer's version
             // is at least 101 or 102. FromXML reads them under the same bounds and throws if they
             // are absent.
-            if (DDVersion >= 101) { Suchtmittel.SetAttribute("Flunitrazepam", DatendienstManager.ToJaNein(this.Flunitrazepam)); }
-            if (DDVersion >= 102) { Suchtmittel.SetAttribute("Reaktivierung", DatendienstManager.ToJaNein(this.Reaktivierung)); }
+            if (DDVersion >= DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_01) { Suchtmittel.SetAttribute("Flunitrazepam", DatendienstManager.ToJaNein(this.Flunitrazepam)); }
+            if (DDVersion >= DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02) { Suchtmittel.SetAttribute("Reaktivierung", DatendienstManager.ToJaNein(this.Reaktivierung)); }
 
             Suchtmittel.SetAttribute("Einheit", this.Einheit);
             Suchtmittel.SetAttribute("DatendienstGuid", this.DatendienstGuid);
@@ -410,8 +410,8 @@ namespace BLL
             this.Typ = Int32.Parse(suchtmittelNode.Attributes["Typ"].Value);
             this.SG3 = DatendienstManager.ToBool(suchtmittelNode.Attributes["SG3"].Value);
 
-            if (DDVersion >= 101) { this.Flunitrazepam = DatendienstManager.ToBool(suchtmittelNode.Attributes["Flunitrazepam"].Value); }
-            if (DDVersion >= 102) { this.Reaktivierung = DatendienstManager.ToBool(suchtmittelNode.Attributes["Reaktivierung"].Value); }
+            if (DDVersion >= DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_01) { this.Flunitrazepam = DatendienstManager.ToBool(suchtmittelNode.Attributes["Flunitrazepam"].Value); }
+            if (DDVersion >= DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02) { this.Reaktivierung = DatendienstManager.ToBool(suchtmittelNode.Attributes["Reaktivierung"].Value); }
 
             this.Einheit = suchtmittelNode.Attributes["Einheit"].Value;
             this.DatendienstGuid = suchtmittelNode.Attributes["DatendienstGuid"].Value;

@@ -26,15 +26,15 @@ namespace DraleRia
 
         public const string S_DATENDIENST_DATEIVERSION_GESTOHLEN_AKTUELL = "1.0";
         public const string S_DATENDIENST_DATEIVERSION1_0 = "1.0";
-        public const string S_DATENDIENST_DATEIVERSION1_01 = "1.01"; //MND-232      
-        public const string S_DATENDIENST_DATEIVERSION1_02 = "1.02"; //MND-232      
+        public const string S_DATENDIENST_DATEIVERSION1_01 = "1.01";
+        public const string S_DATENDIENST_DATEIVERSION1_02 = "1.02";
         public const string S_DATENDIENST_DATEIVERSIONAKTUELL = "1.02";
         
         public const int JAHR_BENUTZER_DOKUMENTE = 1;
 
         public const int DATENDIENST_DATEIVERSION_1_0 = 100;
-        public const int DATENDIENST_DATEIVERSION_1_01 = 101; //MND-232      
-        public const int DATENDIENST_DATEIVERSION_1_02 = 102; //MND-232      
+        public const int DATENDIENST_DATEIVERSION_1_01 = 101;
+        public const int DATENDIENST_DATEIVERSION_1_02 = 102;
         public const int DATENDIENST_DATEIVERSIONAKTUELL_INT = DATENDIENST_DATEIVERSION_1_02;
 
 

@@ -303,7 +303,7 @@ namespace FensaRex.Dialoge
                                     // before the entity is marked for deletion, so every removed
                                     // row has a recorded copy tied to this merge.
                                     en.ExecuteStoreQuery<object>("exec spInsUmbuchungOrigData {0}, {1}, {2}, {3}, {4}",
-                                        this.DATATYPE_LIEFERANT, zus.From.EF_Id, iTransId, 102, zus.From.ToXML()).Dispose();
+                                        this.DATATYPE_LIEFERANT, zus.From.EF_Id, iTransId, DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02, zus.From.ToXML()).Dispose();
 
 
                                     en.DeleteObject(ef);
@@ -448,7 +448,7 @@ namespace FensaRex.Dialoge
                                                 // transaction id before the row is marked for
                                                 // deletion.
                                                 en.ExecuteStoreQuery<object>("exec spInsUmbuchungOrigData {0}, {1}, {2}, {3}, {4}", 
-                                                    this.DATATYPE_STAERKESTEUCK, tup.Item1.EF_Id, iTransId, 102, tup.Item1.ToXML(102)).Dispose();
+                                                    this.DATATYPE_STAERKESTEUCK, tup.Item1.EF_Id, iTransId, DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02, tup.Item1.ToXML(DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)).Dispose();
 
                                                 en.DeleteObject(ss);
                                             }
@@ -476,7 +476,7 @@ namespace FensaRex.Dialoge
                                                 }
 
                                                 en.ExecuteStoreQuery<object>("exec spInsUmbuchungOrigData {0}, {1}, {2}, {3}, {4}",
-                                                    this.DATATYPE_SUBSTANZUMRECHNUNG, tup.Item1.EF_Id, iTransId, 102, tup.Item1.ToXML(102)).Dispose();
+                                                    this.DATATYPE_SUBSTANZUMRECHNUNG, tup.Item1.EF_Id, iTransId, DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02, tup.Item1.ToXML(DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)).Dispose();
 
                                                 en.DeleteObject(su);
                                             }
@@ -503,7 +503,7 @@ namespace FensaRex.Dialoge
                                             }
 
                                             en.ExecuteStoreQuery<object>("exec spInsUmbuchungOrigData {0}, {1}, {2}, {3}, {4}",
-                                                this.DATATYPE_SUBSTANZUMRECHNUNG, rest.EF_Id, iTransId, 102, rest.ToXML(102)).Dispose();
+                                                this.DATATYPE_SUBSTANZUMRECHNUNG, rest.EF_Id, iTransId, DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02, rest.ToXML(DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)).Dispose();
 
                                             en.DeleteObject(su);
                                         }
@@ -539,7 +539,7 @@ namespace FensaRex.Dialoge
                                         else
                                         {
                                             en.ExecuteStoreQuery<object>("exec spInsUmbuchungOrigData {0}, {1}, {2}, {3}, {4}",
-                                                this.DATATYPE_SUCHTMITTEL, zus.From.EF_Id, iTransId, 102, zus.From.ToXML(102)).Dispose();
+                                                this.DATATYPE_SUCHTMITTEL, zus.From.EF_Id, iTransId, DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02, zus.From.ToXML(DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)).Dispose();
 
 
                                             en.DeleteObject(ef);
@@ -575,7 +575,7 @@ namespace FensaRex.Dialoge
                                             ss.IstBestellbar = false;
 
                                             en.ExecuteStoreQuery<object>("exec spInsUmbuchungOrigData {0}, {1}, {2}, {3}, {4}",
-                                                this.DATATYPE_STAERKESTEUCK, tup.Item1.EF_Id, iTransId, 102, tup.Item1.ToXML(102)).Dispose();
+                                                this.DATATYPE_STAERKESTEUCK, tup.Item1.EF_Id, iTransId, DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02, tup.Item1.ToXML(DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)).Dispose();
                                         }
                                     }
 
@@ -602,7 +602,7 @@ namespace FensaRex.Dialoge
                                         ReportStatus(" Deaktiviere eigengepflegtes Suchtmittel " + zus.From.UI_Bezeichnung + " ...");
 
                                         en.ExecuteStoreQuery<object>("exec spInsUmbuchungOrigData {0}, {1}, {2}, {3}, {4}",
-                                            this.DATATYPE_SUCHTMITTEL, zus.From.EF_Id, iTransId, 102, zus.From.ToXML(102)).Dispose();
+                                            this.DATATYPE_SUCHTMITTEL, zus.From.EF_Id, iTransId, DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02, zus.From.ToXML(DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02)).Dispose();
 
                                         ef.IstDeaktiviert = true;
 

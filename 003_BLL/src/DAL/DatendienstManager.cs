@@ -159,7 +159,7 @@ namespace DAL
             // BTM-Gesetz-Anlage
             foreach (var ddsm in lstSM)
             {
-                xmlDoc.DocumentElement.AppendChild(ddsm.ToXML(xmlDoc, 102));
+                xmlDoc.DocumentElement.AppendChild(ddsm.ToXML(xmlDoc, DraleRia.Fixwerte.DATENDIENST_DATEIVERSION_1_02));
             }
 
             // Lieferanten
