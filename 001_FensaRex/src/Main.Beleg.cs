@@ -51,9 +51,8 @@ namespace FensaRex
 				mcb.SetBackgroundSM(sms, currState.BelegArtEcht, bSuchtmittellisteFarben, bSuchtmittellisteFarbcodesRelevant);
 				sms = sms.OrderBy(n => n.Order).ThenBy(n => n.Bezeichnung).ToList();
 
-				// Invoke blocks this worker until the UI update has run, so with bSync the Join
-				// below returns only after the list is refreshed. Calling with bSync from a thread
-				// the dispatcher must serve would deadlock.
+				// Invoke blocks this worker until the UI update has run, so with bSync the wait
+				// below returns only after the list is refreshed.
 				Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 				{
 					if (suchtmittelbox != null)
@@ -187,8 +186,12 @@ namespace FensaRex
             th.Start();
             if (bSync==true)
             {
-                // Blocks until the worker has finished, including its UI update.
-                th.Join(); //blokieren bis Thread fertig..
+                // Waits until the worker has finished, including its UI update; the message queue
+                // is pumped meanwhile, since that update is dispatched to this thread.
+                while (!th.Join(10))
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                }
             }
         }
 

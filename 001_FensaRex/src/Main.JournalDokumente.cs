@@ -301,7 +301,7 @@ namespace FensaRex
 				if (pvLB.DokumenteQueue.Items.Count == 0 || pvLB.DokumenteQueue.SelectedItem == null)
 				{
 					dv.CurrentDocument = null;
-					dv.SetDocument(null, false);
+					dv.SetDocument((byte[])null, (byte[])null, true);
 					dv.ClearZugeordnet();
 				}
 			}

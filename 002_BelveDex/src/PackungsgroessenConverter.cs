@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Windows;
 using System.Windows.Data;
 
 namespace BelveDex
@@ -56,11 +57,11 @@ namespace BelveDex
                 if (Decimal.TryParse(data, out decValue))
                 {
                     // Rounded to three places, matching the display format. Text that cannot be
-                    // parsed yields the int 1, not a decimal.
+                    // parsed, or an empty box, is rejected and the bound quantity stays unchanged.
                     return Math.Round(decValue, 3);
                 }
             }
-            return 1;
+            return DependencyProperty.UnsetValue;
         }
 
     }

@@ -387,6 +387,7 @@ namespace BelveDex
 
                     docViewer.Visibility = Visibility.Collapsed;
                     sda.Typ = "ePDF";
+                    _XpsDocument = null;
                     pdfViewer.Document = null;
                     pdfViewer.Document = sda;
                     return;
@@ -415,6 +416,7 @@ namespace BelveDex
         {
             _IsImage_CanRotate = isImage;
             XPSBytes = null;
+            _XpsDocument = null;
             pdfViewContainer.Visibility = Visibility.Collapsed;
             if (pdfViewer != null)
                 pdfViewer.Visibility = Visibility.Collapsed;
@@ -1421,13 +1423,14 @@ namespace BelveDex
         /// <summary>
         /// Rotation applies only to images. The angle builds up in CurrentDocument.Rotation modulo
         /// 360; for example 270 + 180 gives 90. OnRotateDone fires before the redraw so listeners
-        /// can save the new angle. This requires CurrentDocument to be set.
+        /// can save the new angle. Without CurrentDocument there is no angle to build up, and
+        /// nothing is rotated.
         /// </summary>
         internal void RotateImpl(int angle)
         {
             if (!_IsImage_CanRotate)
                 return;
-            if (ImageDataShow == null || BitmapImage == null)
+            if (ImageDataShow == null || BitmapImage == null || CurrentDocument == null)
                 return;
 
             CurrentDocument.Rotation = (CurrentDocument.Rotation + angle) % 360;

@@ -523,7 +523,7 @@ namespace FensaRex.Dialoge
                                             ClearStatus();
                                             trans.Rollback();
                                             AllSuccessfulZusammenfuehrung = false;
-                                            continue;
+                                            throw new InvalidOperationException("Eigengepflegtes Suchtmittel (ID=" + zus.From.EF_Id.ToString() + ") nicht gefunden.");
                                         }
 
                                         // Packages deleted earlier in this same context still
@@ -589,7 +589,7 @@ namespace FensaRex.Dialoge
                                         ClearStatus();
                                         trans.Rollback();
                                         AllSuccessfulZusammenfuehrung = false;
-                                        continue;
+                                        throw new InvalidOperationException("Eigengepflegtes Suchtmittel (ID=" + zus.From.EF_Id.ToString() + ") nicht gefunden.");
                                     }
 
                                     // The substance is deactivated only when none of its packages
