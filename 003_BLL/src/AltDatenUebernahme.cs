@@ -472,22 +472,22 @@ namespace BLL
             }
 
 
-            // The three late passes run in this order: Anbruch links first, because a late
-            // Anbruchkorrektur takes Korrigiert from its main receipt, which correction links may
-            // set. Then receipt corrections, then position links.
-            foreach (LateReferenceBelegInfo lateInfo in lateInfoAnbruchBelege)
-            {
-                if (!SetAnbruchsReferenzen(_Journ_Beleg, lateInfo.Bel, lateInfo.JournNr, true))
-                {
-                    throw new Exception("Fehler beim verspäteten Setzen der Anbruchsreferenz! {" + lateInfo.Bel.BelegArt + ", " + lateInfo.Bel.BelegNummer + ", " + lateInfo.JournNr + "}");
-                }
-            }
-
+            // The three late passes run in this order: receipt corrections first, because a late
+            // Anbruchkorrektur takes Korrigiert from its main receipt, which correction links set.
+            // Then Anbruch links, then position links.
             foreach (LateReferenceBelegInfo lateInfo in lateInfoKorrekturBelege)
             {
                 if (!SetKorrekturReferenzen(_Journ_Beleg, lateInfo.Bel, lateInfo.JournNr))
                 {
                     throw new Exception("Fehler beim verspäteten Setzen der Korrekturbelegreferenz! {" + lateInfo.Bel.BelegArt + ", " + lateInfo.Bel.BelegNummer + ", " + lateInfo.JournNr + "}");
+                }
+            }
+
+            foreach (LateReferenceBelegInfo lateInfo in lateInfoAnbruchBelege)
+            {
+                if (!SetAnbruchsReferenzen(_Journ_Beleg, lateInfo.Bel, lateInfo.JournNr, true))
+                {
+                    throw new Exception("Fehler beim verspäteten Setzen der Anbruchsreferenz! {" + lateInfo.Bel.BelegArt + ", " + lateInfo.Bel.BelegNummer + ", " + lateInfo.JournNr + "}");
                 }
             }
 

@@ -726,9 +726,9 @@ namespace BLL
             // Nur bei BTM Zahlen herausfiltern.
             if (typ == 0) { Staerke = new string(Staerke.Where(n => !Char.IsNumber(n)).ToArray()); }
 
-            // Decimal separators are removed after the digits. For substances "2,5 MG" becomes "25
-            // MG".
-            Staerke = new string(Staerke.Where(n => n != '.' && n != ',').ToArray());
+            // Dots and commas are removed unless they stand between two digits, so for substances
+            // "2,5 MG." becomes "2,5 MG".
+            Staerke = new string(Staerke.Where((n, i) => (n != '.' && n != ',') || (i > 0 && i < Staerke.Length - 1 && Char.IsNumber(Staerke[i - 1]) && Char.IsNumber(Staerke[i + 1]))).ToArray());
 
             while (Staerke.Contains("  ")) { Staerke = Staerke.Replace("  ", " "); }
             while (Staerke.Contains("\r")) { Staerke = Staerke.Replace("\r", ""); }

@@ -4,8 +4,8 @@ using System.Diagnostics;
 namespace DAL
 {
     /// <summary>
-    /// Times a method and its parts; part timings are collected in a list that is emptied when the
-    /// whole method exceeds the limit.
+    /// Times a method and its parts; part timings are collected in a list that is emptied when a
+    /// method starts and when the whole method exceeds the limit.
     /// </summary>
     public class QUAVABEXStopwatch
     {
@@ -17,6 +17,7 @@ namespace DAL
         public void StartMethod()
         {
             swMethod.Restart();
+            sOut.Clear();
         }
 
         /// <summary>

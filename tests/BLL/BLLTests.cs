@@ -282,6 +282,13 @@ namespace Tests.BLL
 			lokal.LagerstandNumber = 0;
 			Assert.False(lokal.EqualsTo(dienst));
 		}
+
+		[Fact]
+		public void LegacySubstanceStrengthKeepsItsDecimals()
+		{
+			Assert.Equal("2,5 MG", DDSuchtmittel.ParseStaerkeFromAccess("2,5 mg.", (int)SuchtmittelTyp.Substanz));
+			Assert.Equal("MG", DDSuchtmittel.ParseStaerkeFromAccess("2,5 mg.", (int)SuchtmittelTyp.FertigArzneiMittel));
+		}
 	}
 
 	public class WaWiConnectionTests
