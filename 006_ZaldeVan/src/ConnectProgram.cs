@@ -430,7 +430,8 @@ namespace ZaldeVan
                 {
                     // The inner loop runs until shutdown, so this outer loop only reopens the
                     // block after the inner loop ends, which happens only when shutdown is set. An
-                    // exception inside leaves DoWork entirely through the outer catch.
+                    // exception inside leaves DoWork through the outer catch, which ends the helper
+                    // with the mode's error exit code.
                     using (CSharedMem<SharedMemInterop.CInterOpDataRezept> mem = new CSharedMem<SharedMemInterop.CInterOpDataRezept>("TORVANORConnect", memName, false))
                     {
                         while (!_bShutdown)
@@ -620,6 +621,7 @@ namespace ZaldeVan
             catch(Exception e)
             {
                 DoOutput(e.ToString());
+                ExitAndLog(_Mode == MODE_AIT1 ? ConnectProgramExitCodes.EXITCODE_AIT_1_FOUND_ERROR : ConnectProgramExitCodes.EXITCODE_DRAMEVAN_FOUND_ERROR);
             }
         }
 

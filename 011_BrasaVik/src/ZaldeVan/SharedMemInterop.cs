@@ -77,10 +77,9 @@ namespace ZaldeVan
 			public int m_nIsNotEmpty;
 			public int m_nType;
 			/// <summary>
-			/// A "D"-format GUID is exactly 36 characters, which fills this buffer and leaves no
-			/// room for the terminator.
+			/// A "D"-format GUID is exactly 36 characters; the buffer holds them and the terminator.
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 36)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 37)]
 			public string m_str_GUID;
 			/// <summary>
 			/// DateTime is not blittable; this field marshals as an OLE date double, not as the
