@@ -1126,6 +1126,7 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzpr\u00fcfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             definition.CommandCreate += "    SET @AllOk = 0\r\n";
             definition.CommandCreate += "  END\r\n";
+            definition.CommandCreate += "  SELECT @AllOk\r\n";
             definition.CommandCreate += "END\r\n";
 
             definition.CommandDrop = "";
@@ -1171,6 +1172,7 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzpr\u00fcfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             definition.CommandCreate += "    SET @AllOk = 0\r\n";
             definition.CommandCreate += "  END\r\n";
+            definition.CommandCreate += "  SELECT @AllOk\r\n";
             definition.CommandCreate += "END\r\n";
 
             definition.CommandDrop = "";
@@ -1226,14 +1228,15 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             definition.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
             definition.CommandCreate += "  \r\n";
-            // The subquery must return at most one row. Both checks insert into the same table
-            // variable, so the second test reads whatever rows are there at that point.
+            // The subquery must return at most one row. Each check returns @AllOk as one row, and
+            // the table variable is emptied before the second check, so each test reads its own.
             definition.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)\r\n";
             definition.CommandCreate += "  BEGIN\r\n";
             definition.CommandCreate += "    SET @bAllOk = 0\r\n";
             definition.CommandCreate += "    ROLLBACK\r\n";
             definition.CommandCreate += "  END\r\n";
             definition.CommandCreate += "  \r\n";
+            definition.CommandCreate += "  DELETE FROM @ConsistencyCheckTable\r\n";
             definition.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             definition.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             definition.CommandCreate += "  \r\n";
@@ -1272,7 +1275,11 @@ namespace SuchtmittelnachweisService.DAL
             definition.CommandCreate += "BEGIN\r\n";
 
             definition.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
+            // The checks' result rows are captured, so none reaches the caller; their errors still do.
+            definition.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+            definition.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             definition.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+            definition.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             definition.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             definition.CommandCreate += "  \r\n";
 

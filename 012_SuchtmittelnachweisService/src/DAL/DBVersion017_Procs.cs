@@ -1063,6 +1063,7 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
 			tempProc.CommandCreate += "    SET @AllOk = 0\r\n";
 			tempProc.CommandCreate += "  END\r\n";
+			tempProc.CommandCreate += "  SELECT @AllOk\r\n";
 			tempProc.CommandCreate += "END\r\n";
 			
 			tempProc.CommandDrop = "";
@@ -1103,6 +1104,7 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
 			tempProc.CommandCreate += "    SET @AllOk = 0\r\n";
 			tempProc.CommandCreate += "  END\r\n";
+			tempProc.CommandCreate += "  SELECT @AllOk\r\n";
 			tempProc.CommandCreate += "END\r\n";
 			
 			tempProc.CommandDrop = "";
@@ -1143,15 +1145,15 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "  SET @bAllOk = 1\r\n";
 			tempProc.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
 			tempProc.CommandCreate += "  \r\n";
-			// The check procedures end without a final SELECT, so nothing is inserted into this
+			// The check procedures end with SELECT @AllOk, and that row is inserted into this
 			// table. Their RAISERROR calls reach the caller directly.
 			tempProc.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
 			tempProc.CommandCreate += "  \r\n";
 			tempProc.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
 			tempProc.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
 			tempProc.CommandCreate += "  \r\n";
-			// The subquery is an error if it returns more than one row, which is possible after
-			// the second INSERT.
+			// The subquery is an error if it returns more than one row, so the table is emptied
+			// before the second INSERT.
 			tempProc.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)\r\n";
 			tempProc.CommandCreate += "  BEGIN\r\n";
 			tempProc.CommandCreate += "    SET @bAllOk = 0\r\n";
@@ -1159,6 +1161,7 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "    ROLLBACK\r\n";
 			tempProc.CommandCreate += "  END\r\n";
 			tempProc.CommandCreate += "  \r\n";
+			tempProc.CommandCreate += "  DELETE FROM @ConsistencyCheckTable\r\n";
 			tempProc.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
 			tempProc.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
 			tempProc.CommandCreate += "  \r\n";
@@ -1191,7 +1194,11 @@ namespace SuchtmittelnachweisService.DAL
 			tempProc.CommandCreate += "AS\r\n";
 			tempProc.CommandCreate += "BEGIN\r\n";
 			tempProc.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
+			// The checks' result rows are captured, so none reaches the caller; their errors still do.
+			tempProc.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+			tempProc.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
 			tempProc.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+			tempProc.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
 			tempProc.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
 			tempProc.CommandCreate += "  \r\n";
 			tempProc.CommandCreate += "  DECLARE @tmpJahre TABLE(Jahr int)\r\n";

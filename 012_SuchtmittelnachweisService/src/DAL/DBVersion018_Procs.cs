@@ -1097,6 +1097,7 @@ namespace SuchtmittelnachweisService.DAL
       dbDefinition.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
       dbDefinition.CommandCreate += "    SET @AllOk = 0\r\n";
       dbDefinition.CommandCreate += "  END\r\n";
+      dbDefinition.CommandCreate += "  SELECT @AllOk\r\n";
       dbDefinition.CommandCreate += "END\r\n";
       //DROP
       dbDefinition.CommandDrop = "";
@@ -1137,6 +1138,7 @@ namespace SuchtmittelnachweisService.DAL
       dbDefinition.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
       dbDefinition.CommandCreate += "    SET @AllOk = 0\r\n";
       dbDefinition.CommandCreate += "  END\r\n";
+      dbDefinition.CommandCreate += "  SELECT @AllOk\r\n";
       dbDefinition.CommandCreate += "END\r\n";
       //DROP
       dbDefinition.CommandDrop = "";
@@ -1188,6 +1190,7 @@ namespace SuchtmittelnachweisService.DAL
       dbDefinition.CommandCreate += "    ROLLBACK\r\n";
       dbDefinition.CommandCreate += "  END\r\n";
       dbDefinition.CommandCreate += "  \r\n";
+      dbDefinition.CommandCreate += "  DELETE FROM @ConsistencyCheckTable\r\n";
       dbDefinition.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
       dbDefinition.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
       dbDefinition.CommandCreate += "  \r\n";
@@ -1217,7 +1220,11 @@ namespace SuchtmittelnachweisService.DAL
       dbDefinition.CommandCreate += "BEGIN\r\n";
       // Refreshing the changeset also ends any active disable.
       dbDefinition.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
+      // The checks' result rows are captured, so none reaches the caller; their errors still do.
+      dbDefinition.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+      dbDefinition.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
       dbDefinition.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+      dbDefinition.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
       dbDefinition.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
       dbDefinition.CommandCreate += "  \r\n";
       dbDefinition.CommandCreate += "  DECLARE @tmpJahre TABLE(Jahr int)\r\n";

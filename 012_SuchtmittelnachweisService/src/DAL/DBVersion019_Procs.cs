@@ -1081,6 +1081,7 @@ namespace SuchtmittelnachweisService.DAL
             dbDef.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             dbDef.CommandCreate += "    SET @AllOk = 0\r\n";
             dbDef.CommandCreate += "  END\r\n";
+            dbDef.CommandCreate += "  SELECT @AllOk\r\n";
             dbDef.CommandCreate += "END\r\n";
             dbDef.CommandDrop = "";
             dbDef.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyBeleg')\r\n";
@@ -1122,6 +1123,7 @@ namespace SuchtmittelnachweisService.DAL
             dbDef.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             dbDef.CommandCreate += "    SET @AllOk = 0\r\n";
             dbDef.CommandCreate += "  END\r\n";
+            dbDef.CommandCreate += "  SELECT @AllOk\r\n";
             dbDef.CommandCreate += "END\r\n";
             dbDef.CommandDrop = "";
             dbDef.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyPosition')\r\n";
@@ -1169,15 +1171,15 @@ namespace SuchtmittelnachweisService.DAL
             dbDef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             dbDef.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
             dbDef.CommandCreate += "  \r\n";
-            // The consistency procedures return no result set of their own, so
-            // @ConsistencyCheckTable stays empty and the comparison is against NULL. Failure is
-            // reported through their RAISERROR.
+            // The consistency procedures return @AllOk as one row, so a failed check compares 0
+            // here and rolls back. Each failure is also reported through their RAISERROR.
             dbDef.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)\r\n";
             dbDef.CommandCreate += "  BEGIN\r\n";
             dbDef.CommandCreate += "    SET @bAllOk = 0\r\n";
             dbDef.CommandCreate += "    ROLLBACK\r\n";
             dbDef.CommandCreate += "  END\r\n";
             dbDef.CommandCreate += "  \r\n";
+            dbDef.CommandCreate += "  DELETE FROM @ConsistencyCheckTable\r\n";
             dbDef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             dbDef.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             dbDef.CommandCreate += "  \r\n";
@@ -1208,7 +1210,11 @@ namespace SuchtmittelnachweisService.DAL
             dbDef.CommandCreate += "AS\r\n";
             dbDef.CommandCreate += "BEGIN\r\n";
             dbDef.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
+            // The checks' result rows are captured, so none reaches the caller; their errors still do.
+            dbDef.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+            dbDef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             dbDef.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+            dbDef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             dbDef.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             dbDef.CommandCreate += "  \r\n";
             // ChangesetInformation keeps exactly one row per year that has a Beleg. Missing years

@@ -1163,6 +1163,7 @@ namespace SuchtmittelnachweisService.DAL
       d.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
       d.CommandCreate += "    SET @AllOk = 0\r\n";
       d.CommandCreate += "  END\r\n";
+      d.CommandCreate += "  SELECT @AllOk\r\n";
       d.CommandCreate += "END\r\n";
 
       d.CommandDrop = "";
@@ -1209,6 +1210,7 @@ namespace SuchtmittelnachweisService.DAL
       d.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
       d.CommandCreate += "    SET @AllOk = 0\r\n";
       d.CommandCreate += "  END\r\n";
+      d.CommandCreate += "  SELECT @AllOk\r\n";
       d.CommandCreate += "END\r\n";
 
       d.CommandDrop = "";
@@ -1271,6 +1273,7 @@ namespace SuchtmittelnachweisService.DAL
       d.CommandCreate += "    ROLLBACK\r\n";
       d.CommandCreate += "  END\r\n";
       d.CommandCreate += "  \r\n";
+      d.CommandCreate += "  DELETE FROM @ConsistencyCheckTable\r\n";
       d.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
       d.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
       d.CommandCreate += "  \r\n";
@@ -1308,7 +1311,11 @@ namespace SuchtmittelnachweisService.DAL
       d.CommandCreate += "AS\r\n";
       d.CommandCreate += "BEGIN\r\n";
       d.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
+      // The checks' result rows are captured, so none reaches the caller; their errors still do.
+      d.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+      d.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
       d.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+      d.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
       d.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
       d.CommandCreate += "  \r\n";
       d.CommandCreate += "  DECLARE @tmpJahre TABLE(Jahr int)\r\n";

@@ -989,7 +989,7 @@ namespace SuchtmittelnachweisService.DAL
             lstProcs.Add(item);
 
             // Raises an error for each failed check: an unknown BelegArt, or a missing Erfasser or
-            // Erfasser date. It returns no result set.
+            // Erfasser date. It returns @AllOk as a single row.
             item = new DBDefinition();
             item.Name = "spCheckConsistencyBeleg";
             item.CommandCreate = "";
@@ -1013,6 +1013,7 @@ namespace SuchtmittelnachweisService.DAL
             item.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             item.CommandCreate += "    SET @AllOk = 0\r\n";
             item.CommandCreate += "  END\r\n";
+            item.CommandCreate += "  SELECT @AllOk\r\n";
             item.CommandCreate += "END\r\n";
             item.CommandDrop = "";
             item.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyBeleg')\r\n";
@@ -1050,6 +1051,7 @@ namespace SuchtmittelnachweisService.DAL
             item.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             item.CommandCreate += "    SET @AllOk = 0\r\n";
             item.CommandCreate += "  END\r\n";
+            item.CommandCreate += "  SELECT @AllOk\r\n";
             item.CommandCreate += "END\r\n";
             item.CommandDrop = "";
             item.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyPosition')\r\n";
@@ -1088,14 +1090,15 @@ namespace SuchtmittelnachweisService.DAL
             item.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             item.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
             item.CommandCreate += "  \r\n";
-            // The check procedures select no result, so @ConsistencyCheckTable stays empty and
-            // this comparison is NULL. The checks report failures only through RAISERROR.
+            // The check procedures select @AllOk, so a failed check compares 0 here and rolls
+            // back. The checks also report each failure through RAISERROR.
             item.CommandCreate += "  IF((SELECT Col1 FROM @ConsistencyCheckTable) = 0)\r\n";
             item.CommandCreate += "  BEGIN\r\n";
             item.CommandCreate += "    SET @bAllOk = 0\r\n";
             item.CommandCreate += "    ROLLBACK\r\n";
             item.CommandCreate += "  END\r\n";
             item.CommandCreate += "  \r\n";
+            item.CommandCreate += "  DELETE FROM @ConsistencyCheckTable\r\n";
             item.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             item.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             item.CommandCreate += "  \r\n";
@@ -1126,7 +1129,11 @@ namespace SuchtmittelnachweisService.DAL
             // The consistency checks run first. A failure raises an error, and the refresh below
             // still runs.
             item.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
+            // The checks' result rows are captured, so none reaches the caller; their errors still do.
+            item.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+            item.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             item.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+            item.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             item.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             item.CommandCreate += "  \r\n";
             item.CommandCreate += "  DECLARE @tmpJahre TABLE(Jahr int)\r\n";

@@ -1102,6 +1102,7 @@ namespace SuchtmittelnachweisService.DAL
             dbdef.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             dbdef.CommandCreate += "    SET @AllOk = 0\r\n";
             dbdef.CommandCreate += "  END\r\n";
+            dbdef.CommandCreate += "  SELECT @AllOk\r\n";
             dbdef.CommandCreate += "END\r\n";
             dbdef.CommandDrop = "";
             dbdef.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyBeleg')\r\n";
@@ -1143,6 +1144,7 @@ namespace SuchtmittelnachweisService.DAL
             dbdef.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             dbdef.CommandCreate += "    SET @AllOk = 0\r\n";
             dbdef.CommandCreate += "  END\r\n";
+            dbdef.CommandCreate += "  SELECT @AllOk\r\n";
             dbdef.CommandCreate += "END\r\n";
             dbdef.CommandDrop = "";
             dbdef.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyPosition')\r\n";
@@ -1189,6 +1191,7 @@ namespace SuchtmittelnachweisService.DAL
             dbdef.CommandCreate += "    ROLLBACK\r\n";
             dbdef.CommandCreate += "  END\r\n";
             dbdef.CommandCreate += "  \r\n";
+            dbdef.CommandCreate += "  DELETE FROM @ConsistencyCheckTable\r\n";
             dbdef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             dbdef.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             dbdef.CommandCreate += "  \r\n";
@@ -1219,7 +1222,11 @@ namespace SuchtmittelnachweisService.DAL
             dbdef.CommandCreate += "BEGIN\r\n";
             // This also lifts any pending suspension before checking.
             dbdef.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
+            // The checks' result rows are captured, so none reaches the caller; their errors still do.
+            dbdef.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+            dbdef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             dbdef.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+            dbdef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             dbdef.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             dbdef.CommandCreate += "  \r\n";
             dbdef.CommandCreate += "  DECLARE @tmpJahre TABLE(Jahr int)\r\n";

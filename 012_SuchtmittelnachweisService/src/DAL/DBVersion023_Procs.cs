@@ -1075,6 +1075,7 @@ namespace SuchtmittelnachweisService.DAL
             proc.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             proc.CommandCreate += "    SET @AllOk = 0\r\n";
             proc.CommandCreate += "  END\r\n";
+            proc.CommandCreate += "  SELECT @AllOk\r\n";
             proc.CommandCreate += "END\r\n";
             proc.CommandDrop = "";
             proc.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyBeleg')\r\n";
@@ -1113,6 +1114,7 @@ namespace SuchtmittelnachweisService.DAL
             proc.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             proc.CommandCreate += "    SET @AllOk = 0\r\n";
             proc.CommandCreate += "  END\r\n";
+            proc.CommandCreate += "  SELECT @AllOk\r\n";
             proc.CommandCreate += "END\r\n";
             proc.CommandDrop = "";
             proc.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyPosition')\r\n";
@@ -1157,6 +1159,7 @@ namespace SuchtmittelnachweisService.DAL
             proc.CommandCreate += "    ROLLBACK\r\n";
             proc.CommandCreate += "  END\r\n";
             proc.CommandCreate += "  \r\n";
+            proc.CommandCreate += "  DELETE FROM @ConsistencyCheckTable\r\n";
             proc.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             proc.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             proc.CommandCreate += "  \r\n";
@@ -1186,7 +1189,11 @@ namespace SuchtmittelnachweisService.DAL
             // This also clears the disable markers and runs both consistency checks before
             // refreshing.
             proc.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
+            // The checks' result rows are captured, so none reaches the caller; their errors still do.
+            proc.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+            proc.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             proc.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+            proc.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             proc.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             proc.CommandCreate += "  \r\n";
             proc.CommandCreate += "  DECLARE @tmpJahre TABLE(Jahr int)\r\n";

@@ -1135,8 +1135,8 @@ namespace SuchtmittelnachweisService.DAL
 
             // Raises an error for each inconsistency in Beleg: an unknown voucher type, a missing
             // recorder, or a missing recording date. Every failing test raises its own error, and
-            // the procedure keeps going after each one. @AllOk is only set inside it and is never
-            // returned.
+            // the procedure keeps going after each one. @AllOk is returned as a single row at the
+            // end.
             tmpDef = new DBDefinition();
             tmpDef.Name = "spCheckConsistencyBeleg";
             tmpDef.CommandCreate = "";
@@ -1163,6 +1163,7 @@ namespace SuchtmittelnachweisService.DAL
             tmpDef.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Belege mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             tmpDef.CommandCreate += "    SET @AllOk = 0\r\n";
             tmpDef.CommandCreate += "  END\r\n";
+            tmpDef.CommandCreate += "  SELECT @AllOk\r\n";
             tmpDef.CommandCreate += "END\r\n";
             tmpDef.CommandDrop = "";
             tmpDef.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyBeleg')\r\n";
@@ -1204,6 +1205,7 @@ namespace SuchtmittelnachweisService.DAL
             tmpDef.CommandCreate += "    RAISERROR('Fehler bei der Konsistenzprüfung: Es existieren Positionen mit unbekanntem Erfassungsdatum!', 16, 2)\r\n";
             tmpDef.CommandCreate += "    SET @AllOk = 0\r\n";
             tmpDef.CommandCreate += "  END\r\n";
+            tmpDef.CommandCreate += "  SELECT @AllOk\r\n";
             tmpDef.CommandCreate += "END\r\n";
             tmpDef.CommandDrop = "";
             tmpDef.CommandDrop += "IF EXISTS(SELECT * FROM sys.procedures where name = 'spCheckConsistencyPosition')\r\n";
@@ -1254,6 +1256,7 @@ namespace SuchtmittelnachweisService.DAL
             tmpDef.CommandCreate += "    ROLLBACK\r\n";
             tmpDef.CommandCreate += "  END\r\n";
             tmpDef.CommandCreate += "  \r\n";
+            tmpDef.CommandCreate += "  DELETE FROM @ConsistencyCheckTable\r\n";
             tmpDef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             tmpDef.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             tmpDef.CommandCreate += "  \r\n";
@@ -1286,7 +1289,11 @@ namespace SuchtmittelnachweisService.DAL
             // Clears the disable markers here as well, so an unmatched disable cannot outlive this
             // refresh.
             tmpDef.CommandCreate += "  DELETE FROM TemporaryCheckDisable\r\n";
+            // The checks' result rows are captured, so none reaches the caller; their errors still do.
+            tmpDef.CommandCreate += "  DECLARE @ConsistencyCheckTable TABLE(Col1 int)\r\n";
+            tmpDef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             tmpDef.CommandCreate += "  exec spCheckConsistencyPosition\r\n";
+            tmpDef.CommandCreate += "  INSERT INTO @ConsistencyCheckTable\r\n";
             tmpDef.CommandCreate += "  exec spCheckConsistencyBeleg\r\n";
             tmpDef.CommandCreate += "  \r\n";
             tmpDef.CommandCreate += "  DECLARE @tmpJahre TABLE(Jahr int)\r\n";
