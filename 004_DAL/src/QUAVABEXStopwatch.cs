@@ -21,8 +21,8 @@ namespace DAL
         }
 
         /// <summary>
-        /// The limit defaults to 120 ms. The list is cleared only when the elapsed time is above
-        /// it.
+        /// The limit defaults to 120 ms. Here the list is cleared only when the elapsed time is above
+        /// it; the next StartMethod empties it in any case.
         /// </summary>
         public void EndMethod(string sMethodName, int iMinMS = LIMIT_MS)
         {
